@@ -1,0 +1,30 @@
+using System.Runtime.InteropServices;
+
+namespace Interop.CERTENROLLLib
+{
+    /// <summary>
+    /// The base formats are 1 to 4. The larger values are modifier flags that are ORed onto them;
+    /// NONE is 0.
+    /// </summary>
+    [TypeIdentifier("728AB348-217D-11DA-B2A4-000E7BBB2B09", "Interop.CERTENROLLLib.X500NameFlags")]
+    public enum X500NameFlags
+    {
+        XCN_CERT_NAME_STR_NONE,
+        XCN_CERT_SIMPLE_NAME_STR,
+        XCN_CERT_OID_NAME_STR,
+        XCN_CERT_X500_NAME_STR,
+        XCN_CERT_XML_NAME_STR,
+        XCN_CERT_NAME_STR_SEMICOLON_FLAG = 1073741824,
+        XCN_CERT_NAME_STR_NO_PLUS_FLAG = 536870912,
+        XCN_CERT_NAME_STR_NO_QUOTING_FLAG = 268435456,
+        XCN_CERT_NAME_STR_CRLF_FLAG = 134217728,
+        XCN_CERT_NAME_STR_COMMA_FLAG = 67108864,
+        XCN_CERT_NAME_STR_REVERSE_FLAG = 33554432,
+        XCN_CERT_NAME_STR_FORWARD_FLAG = 16777216,
+        XCN_CERT_NAME_STR_DISABLE_IE4_UTF8_FLAG = 65536,
+        XCN_CERT_NAME_STR_ENABLE_T61_UNICODE_FLAG = 131072,
+        XCN_CERT_NAME_STR_ENABLE_UTF8_UNICODE_FLAG = 262144,
+        XCN_CERT_NAME_STR_FORCE_UTF8_DIR_STR_FLAG = 524288,
+        XCN_CERT_NAME_STR_DISABLE_UTF8_DIR_STR_FLAG = 1048576
+    }
+}

@@ -1,0 +1,19 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+
+[ExcludeFromCodeCoverage]
+[GeneratedCode("Nerdbank.GitVersioning.Tasks", "3.4.231.31994")]
+internal static class ThisAssembly
+{
+    internal const string AssemblyConfiguration = "Release";
+    internal const string AssemblyFileVersion = "4.2.802.42177";
+    internal const string AssemblyInformationalVersion = "4.2.802+c1a45aa802";
+    internal static readonly global::System.DateTime GitCommitDate = new global::System.DateTime(637656838420000000L, global::System.DateTimeKind.Utc);
+    internal const string AssemblyName = "sytevel.Common.Configuration";
+    internal const string AssemblyTitle = "sytevel.Common.Configuration";
+    internal const string AssemblyVersion = "4.2.0.0";
+    internal const string GitCommitId = "c1a45aa802a2b16cbcec21e352235a8ea53f7298";
+    internal const bool IsPrerelease = false;
+    internal const bool IsPublicRelease = true;
+    internal const string RootNamespace = "sytevel.Common.Configuration";
+}

@@ -1,0 +1,10 @@
+namespace sytevel.Common.Data.Abstractions
+{
+   /// <summary>
+   /// Text naming the record in rule-violation messages.
+   /// </summary>
+   public interface ISupportRuleViolationObjectDescription
+   {
+      string GetRuleViolationObjectDescription();
+   }
+}

@@ -1,0 +1,5 @@
+using System;
+using System.Resources;
+
+// CLS Compilance
+[assembly: CLSCompliant(true)]

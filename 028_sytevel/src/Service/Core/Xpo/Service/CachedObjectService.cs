@@ -1,0 +1,52 @@
+using DevExpress.Xpo;
+using DevExpress.Xpo.DB;
+using DevExpress.Xpo.Metadata;
+using NLog;
+using sytevel.Common.Core.Xpo;
+using sytevel.Common.Core.Xpo.Service;
+using System;
+using System.Collections.Concurrent;
+using System.ServiceModel;
+
+namespace sytevel.Service.Core.Xpo.Service
+{
+    public class CachedObjectService : CachedObjectServiceBase
+    {
+        #region +++++ ServiceDataStore
+        public static ICachedDataStore ServiceDataStore { get; protected set; }
+        #endregion
+
+        #region +++++ ServiceDataLayer
+        public static IServiceDataLayer ServiceDataLayer { get; private set; }
+        #endregion
+
+        protected static IDisposable[] ObjectsToDisposeOnDisconnect { get; set; }
+
+        public CachedObjectService()
+            : base(ServiceDataStore)
+        {
+        }
+
+        #region +++++ DataLayer
+        public override IServiceDataLayer DataLayer
+        {
+            get
+            {
+                IServiceDataLayer dataLayer = ServiceDataLayer;
+                if (dataLayer == null)
+                {
+                    XPDictionary dictionary = GetDictionary();
+                    dataLayer = new ServiceDataLayer(this, dictionary, ServiceDataStore);
+                    ServiceDataLayer = dataLayer;
+                }
+                return dataLayer;
+            }
+        }
+        #endregion
+
+        public override void Dispose()
+        {
+            base.Dispose();
+        }
+    }
+}

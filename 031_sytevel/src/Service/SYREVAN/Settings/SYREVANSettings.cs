@@ -1,0 +1,13 @@
+namespace sytevel.Service.SYREVAN.Settings
+{
+    public class SYREVANSettings
+    {
+        /// <summary>
+        /// Has no members yet; the constructor sets nothing.
+        /// </summary>
+        public SYREVANSettings()
+        {
+
+        }
+    }
+}
