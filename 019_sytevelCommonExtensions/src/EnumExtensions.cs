@@ -5,7 +5,7 @@ namespace sytevel.Common.Extensions
     /// <summary>
     /// Erweiterungsmethoden für ein <see cref="System.Enum"/> Objekt.
     /// </summary>
-    public static class EnumExtensions
+    public static partial class EnumExtensions
     {
     
         /// <summary>

@@ -9,7 +9,7 @@ namespace sytevel.Common.Extensions
     /// <summary>
     /// Enthält die Erweiterungsmethoden für Enumerationstypen.
     /// </summary>
-    public static class EnumExtensions
+    public static partial class EnumExtensions
     {
         #region Private, konstante Felder
         /// <summary> Enthält die Zuordnung zwischen Wert und Bezeichung einer Enumeration. </summary>
