@@ -26,21 +26,21 @@ namespace sytevel.Common.Feiertage
             _logger = logger;
             foreach (IBundeslandFeiertagskalender bundeslandFeiertagskalender in new List<IBundeslandFeiertagskalender>()
             {
-                new BundeslandFeiertagskalender(Bundesland.BadenWuerttemberg),
+                new BundeslandFeiertagskalender(Bundesland.Baden_Wuerttemberg),
                 new BundeslandFeiertagskalender(Bundesland.Bayern),
                 new BundeslandFeiertagskalender(Bundesland.Berlin),
                 new BundeslandFeiertagskalender(Bundesland.Brandenburg),
                 new BundeslandFeiertagskalender(Bundesland.Bremen),
                 new BundeslandFeiertagskalender(Bundesland.Hamburg),
                 new BundeslandFeiertagskalender(Bundesland.Hessen),
-                new BundeslandFeiertagskalender(Bundesland.MecklenburgVorpommern),
+                new BundeslandFeiertagskalender(Bundesland.Mecklenburg_Vorpommern),
                 new BundeslandFeiertagskalender(Bundesland.Niedersachsen),
-                new BundeslandFeiertagskalender(Bundesland.NordrheinWestfalen),
-                new BundeslandFeiertagskalender(Bundesland.RheinlandPfalz),
+                new BundeslandFeiertagskalender(Bundesland.Nordrhein_Westfalen),
+                new BundeslandFeiertagskalender(Bundesland.Rheinland_Pfalz),
                 new BundeslandFeiertagskalender(Bundesland.Saarland),
                 new BundeslandFeiertagskalender(Bundesland.Sachsen),
-                new BundeslandFeiertagskalender(Bundesland.SachsenAnhalt),
-                new BundeslandFeiertagskalender(Bundesland.SchleswigHolstein),
+                new BundeslandFeiertagskalender(Bundesland.Sachsen_Anhalt),
+                new BundeslandFeiertagskalender(Bundesland.Schleswig_Holstein),
                 new BundeslandFeiertagskalender(Bundesland.Thueringen)
             })
             {

@@ -150,24 +150,24 @@ namespace sytevel.Common.Feiertage.Model
             // Built in calendar order, but callers should not rely on the order. Entries typed
             // Ohne are included alongside the real holidays.
             IList<IFeiertagsInfo> returnValue = new List<IFeiertagsInfo>();
-            returnValue.Add(new FeiertagsInfo(Bundesland, Neujahr(jahr), Feiertag.Neujahr, Feiertagstyp.Feiertag));
-            if (HasHeiligeDreiKoenige) returnValue.Add(new FeiertagsInfo(Bundesland, HeiligeDreiKoenige(jahr), Feiertag.HeiligeDreiKoenige, Feiertagstyp.Feiertag));
+            returnValue.Add(new FeiertagsInfo(Bundesland, Neujahr(jahr), Feiertag.Neujahrstag, Feiertagstyp.Feiertag));
+            if (HasHeiligeDreiKoenige) returnValue.Add(new FeiertagsInfo(Bundesland, HeiligeDreiKoenige(jahr), Feiertag.Heilige_Drei_Koenige, Feiertagstyp.Feiertag));
             returnValue.Add(new FeiertagsInfo(Bundesland, Karfreitag(jahr), Feiertag.Karfreitag, Feiertagstyp.Feiertag));
             returnValue.Add(new FeiertagsInfo(Bundesland, Ostermontag(jahr), Feiertag.Ostermontag, Feiertagstyp.Feiertag));
-            returnValue.Add(new FeiertagsInfo(Bundesland, TagDerArbeit(jahr), Feiertag.TagDerArbeit, Feiertagstyp.Feiertag));
-            returnValue.Add(new FeiertagsInfo(Bundesland, ChristiHimmelfahrt(jahr), Feiertag.ChristiHimmelfahrt, Feiertagstyp.Feiertag));
+            returnValue.Add(new FeiertagsInfo(Bundesland, TagDerArbeit(jahr), Feiertag.Tag_der_Arbeit, Feiertagstyp.Feiertag));
+            returnValue.Add(new FeiertagsInfo(Bundesland, ChristiHimmelfahrt(jahr), Feiertag.Christi_Himmelfahrt, Feiertagstyp.Feiertag));
             returnValue.Add(new FeiertagsInfo(Bundesland, Pfingstmontag(jahr), Feiertag.Pfingstmontag, Feiertagstyp.Feiertag));
-            if (HasFronleinchnam) returnValue.Add(new FeiertagsInfo(Bundesland, Fronleinchnam(jahr), Feiertag.Fronleinchnam, Feiertagstyp.Feiertag));
-            if (HasMariaeHimmelfahrt) returnValue.Add(new FeiertagsInfo(Bundesland, MariaeHimmelfahrt(jahr), Feiertag.MariaeHimmelfahrt, Feiertagstyp.Feiertag));
-            returnValue.Add(new FeiertagsInfo(Bundesland, TagDerDeutschenEinheit(jahr), Feiertag.TagDerDeutschenEinheit, Feiertagstyp.Feiertag));
+            if (HasFronleinchnam) returnValue.Add(new FeiertagsInfo(Bundesland, Fronleinchnam(jahr), Feiertag.Fronleichnam, Feiertagstyp.Feiertag));
+            if (HasMariaeHimmelfahrt) returnValue.Add(new FeiertagsInfo(Bundesland, MariaeHimmelfahrt(jahr), Feiertag.Mariae_Himmelfahrt, Feiertagstyp.Feiertag));
+            returnValue.Add(new FeiertagsInfo(Bundesland, TagDerDeutschenEinheit(jahr), Feiertag.Tag_der_Deutschen_Einheit, Feiertagstyp.Feiertag));
             if (HasReformationstag) returnValue.Add(new FeiertagsInfo(Bundesland, Reformationstag(jahr), Feiertag.Reformationstag, Feiertagstyp.Feiertag));
-            if (HasInternationalerFrauentag) returnValue.Add(new FeiertagsInfo(Bundesland, InternationalerFrauentag(jahr), Feiertag.InternationalerFrauentag, Feiertagstyp.Feiertag));
+            if (HasInternationalerFrauentag) returnValue.Add(new FeiertagsInfo(Bundesland, InternationalerFrauentag(jahr), Feiertag.Internationaler_Frauentag, Feiertagstyp.Feiertag));
             if (HasWeltkindertag) returnValue.Add(new FeiertagsInfo(Bundesland, Weltkindertag(jahr), Feiertag.Weltkindertag, Feiertagstyp.Feiertag));
             if (HasAllerheiligen) returnValue.Add(new FeiertagsInfo(Bundesland, Allerheiligen(jahr), Feiertag.Allerheiligen, Feiertagstyp.Feiertag));
-            if (HasBussUndBettag) returnValue.Add(new FeiertagsInfo(Bundesland, BussUndBettag(jahr), Feiertag.BussUndBettag, Feiertagstyp.Feiertag));
-            returnValue.Add(new FeiertagsInfo(Bundesland, HeiligAbend(jahr), Feiertag.HeiligAbend, Feiertagstyp.Ohne));
-            returnValue.Add(new FeiertagsInfo(Bundesland, ErsterWeihnachtsfeiertag(jahr), Feiertag.ErsterWeihnachtsfeiertag, Feiertagstyp.Feiertag));
-            returnValue.Add(new FeiertagsInfo(Bundesland, ZweiterWeihnachtsfeiertag(jahr), Feiertag.ZweiterWeihnachtsfeiertag, Feiertagstyp.Feiertag));
+            if (HasBussUndBettag) returnValue.Add(new FeiertagsInfo(Bundesland, BussUndBettag(jahr), Feiertag.Buss_und_Bettag, Feiertagstyp.Feiertag));
+            returnValue.Add(new FeiertagsInfo(Bundesland, HeiligAbend(jahr), Feiertag.Heilig_Abend, Feiertagstyp.Ohne));
+            returnValue.Add(new FeiertagsInfo(Bundesland, ErsterWeihnachtsfeiertag(jahr), Feiertag.Erster_Weihnachtsfeiertag, Feiertagstyp.Feiertag));
+            returnValue.Add(new FeiertagsInfo(Bundesland, ZweiterWeihnachtsfeiertag(jahr), Feiertag.Zweiter_Weihnachtsfeiertag, Feiertagstyp.Feiertag));
             returnValue.Add(new FeiertagsInfo(Bundesland, Sylvester(jahr), Feiertag.Sylvester, Feiertagstyp.Ohne));
             return returnValue;
         }

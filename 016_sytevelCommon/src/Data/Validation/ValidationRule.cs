@@ -13,7 +13,7 @@ namespace sytevel.Common.Data.Validation
       private readonly Func<string> _messageFunction;
 
       public ValidationRule(string propertyName, Func<bool> validationFunction, Func<string> messageFunction,
-         Data.Enumerations.ExecutionContext executionContext)
+         Data.Enumerations.ExecutionContext executionContext = Data.Enumerations.ExecutionContext.Frontend)
       {
          PropertyName = propertyName;
          _validationFunction = validationFunction;

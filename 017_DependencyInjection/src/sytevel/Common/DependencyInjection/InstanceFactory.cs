@@ -272,7 +272,7 @@ namespace sytevel.Common.DependencyInjection
             var activeParams = parameterExpressions.Take(types.Count).ToList();
             var newExp = Expression.New(ctor, activeParams);
             // The constructed instance is returned as object; for a value type this boxes it.
-            var construct = Expression.Lambda<Func<TArg1, TArg2, TArg3, TArg4, TArg5, object>>(newExp, parameterExpressions);
+            var construct = Expression.Lambda<Func<TArg1, TArg2, TArg3, TArg4, TArg5, object>>(Expression.Convert(newExp, typeof(object)), parameterExpressions);
             return construct.Compile();
         }
     }

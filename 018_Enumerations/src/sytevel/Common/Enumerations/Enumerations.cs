@@ -88,7 +88,7 @@ namespace sytevel.Common.Enumerations
 		[ValueAndCaption(Caption = "Tag der Deutschen Einheit")] Tag_der_Deutschen_Einheit,
 		[ValueAndCaption(Caption = "Reformationstag")] Reformationstag,
 		[ValueAndCaption(Caption = "Allerheiligen")] Allerheiligen,
-		[ValueAndCaption(Caption = "Buss undBettag")] Buss_und_Bettag,
+		[ValueAndCaption(Caption = "Buss und Bettag")] Buss_und_Bettag,
 		[ValueAndCaption(Caption = "Erster Weihnachtsfeiertag")] Erster_Weihnachtsfeiertag,
 		[ValueAndCaption(Caption = "Zweiter Weihnachtsfeiertag")] Zweiter_Weihnachtsfeiertag,
 		[ValueAndCaption(Caption = "Sylvester")] Sylvester,
@@ -103,8 +103,10 @@ namespace sytevel.Common.Enumerations
 	public enum Feiertagstyp
 	{
 		/// <summary>
-		/// Starts at 1 as well, so 0 is not a valid type.
+		/// Ohne (0) marks a listed day that is no holiday (Heilig Abend, Sylvester) and is the
+		/// result for a day that is not listed at all.
 		/// </summary>
+		[ValueAndCaption(Caption = "Ohne")] Ohne = 0,
 		[ValueAndCaption(Caption = "Feiertag")] Feiertag = 1,
 		[ValueAndCaption(Caption = "Halber Feiertag")] HalberFeiertag,
 	};
