@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using sytevel.Common.Data.Abstract;
 using sytevel.Common.Data.Enumerations;
-using sytevel.Common.Data.Logger;
 using sytevel.Common.Data.Validation;
 using sytevel.Common.Extensions;
-using sytevel.Model.Data.Abstractions.Kartei.Abstract;
 
 namespace sytevel.Model.Data.Abstractions.Abstract
 {

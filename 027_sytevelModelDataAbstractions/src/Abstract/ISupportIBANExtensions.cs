@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using sytevel.Common.Data.Enumerations;
-using sytevel.Common.Data.Logger;
 using sytevel.Common.Data.Validation;
 using sytevel.Model.Data.Abstractions.Abstract.Extensions;
 

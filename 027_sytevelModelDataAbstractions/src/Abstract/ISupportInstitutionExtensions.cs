@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using sytevel.Common.Data.Abstract;
 using sytevel.Common.Data.Enumerations;
-using sytevel.Common.Data.Logger;
 using sytevel.Common.Data.Validation;
 using sytevel.Common.Extensions;
 

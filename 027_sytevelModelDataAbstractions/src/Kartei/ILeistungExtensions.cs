@@ -48,11 +48,11 @@ namespace sytevel.Model.Data.Abstractions.Kartei
 		                		 , () => string.Format("Der Wert {0} der Eigenschaft {1} entspricht nicht der Multiplikaton von {2}, {3} und {4}.", obj.Zuzahlungsbetrag, "Zuzahlungsbetrag", "Menge", "Faktor", "Zuzahlung")
 		                		 , ExecutionContext.Model)
 		              ,	new ValidationRule("Nettobetrag", 
-                                                 () => obj.Nettobetrag != obj.Bruttobetrag + obj.Steuerbetrag
+                                                 () => obj.Nettobetrag != obj.Bruttobetrag - obj.Steuerbetrag
 		                		 , () => string.Format("Der Wert {0} der Eigenschaft {1} entspricht nicht der Differenz aus {2} und {3}.", obj.Nettobetrag, "Nettobetrag", "Bruttobetrag", "Steuerbetrag")
 		                		 , ExecutionContext.Model)
 		              ,	new ValidationRule("Steuerbetrag", 
-                                                 () => obj.Steuerbetrag != -(obj.Bruttobetrag-obj.Nettobetrag)
+                                                 () => obj.Steuerbetrag != obj.Bruttobetrag - obj.Nettobetrag
 		                		 , () => string.Format("Der Wert {0} der Eigenschaft {1} entspricht nicht der Differenz aus {2} und {3}.", obj.Steuerbetrag, "Steuerbetrag", "Bruttobetrag", "Nettobetrag")
 		                		 , ExecutionContext.Model)
 				};

@@ -16,7 +16,7 @@ namespace sytevel.Model.Data.Abstractions.Kartei.Enumerations
     private static readonly Verordnungstyp?[] privatHeilmittel = [Verordnungstyp.Privat, Verordnungstyp.Beihilfe];
     private static readonly Verordnungstyp?[] selbstzahler = [Verordnungstyp.Selbstzahler];
     private static readonly Verordnungstyp?[] rehasport = { Verordnungstyp.RehasportGKV };
-    private static readonly Verordnungstyp?[] grv = { Verordnungstyp.RehasportGKV };
+    private static readonly Verordnungstyp?[] grv = { Verordnungstyp.RehasportGRV };
     private static readonly Verordnungstyp?[] gkv = [Verordnungstyp.PhysiotherapieGKV, Verordnungstyp.ErgotherapieGKV, Verordnungstyp.PodologieGKV, Verordnungstyp.ErnaehrungstherapieGKV, Verordnungstyp.LogopaedieGKV, Verordnungstyp.ZahnarztGKV, Verordnungstyp.RehasportGKV, Verordnungstyp.Muster13, Verordnungstyp.Muster14, Verordnungstyp.Muster16, Verordnungstyp.Muster18, Verordnungstyp.MusterZA];
 
     /// <summary>
