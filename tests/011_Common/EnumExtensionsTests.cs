@@ -1,0 +1,36 @@
+using System;
+using sytevel.Common.Enumerations;
+using sytevel.Common.Extensions;
+using Xunit;
+
+namespace sytevel.Tests.Common
+{
+    public class EnumExtensionsTests
+    {
+        [Fact]
+        public void Lookup_by_caption_and_value_on_ValueAndCaption_enum()
+        {
+            Assert.Equal("Baden-Württemberg", Bundesland.Baden_Wuerttemberg.GetEnumCaption());
+            Assert.Equal("09", Bundesland.Bayern.GetEnumValue());
+            Assert.Equal(Bundesland.Hessen, Bundesland.Keines.GetEnumFromCaption("Hessen"));
+            Assert.Equal(Bundesland.Bayern, Bundesland.Keines.GetEnumFromValue("09", Bundesland.Keines));
+            Assert.Equal((Enum)Bundesland.Saarland, ((Enum)Bundesland.Keines).GetEnumFromValue("10", Bundesland.Keines));
+            Assert.Equal(17, Bundesland.Keines.ToDictionary().Count);
+        }
+
+        [Fact]
+        public void Holiday_enums_have_one_member_per_value()
+        {
+            // GetEnumCaption/ToDictionary throw when two members share a number.
+            Assert.Equal("Ohne", Feiertagstyp.Ohne.GetEnumCaption());
+            Assert.Equal(3, Feiertagstyp.Feiertag.ToDictionary().Count);
+            Assert.Equal(19, Feiertag.Sylvester.ToDictionary().Count);
+        }
+
+        [Fact]
+        public void Unknown_caption_throws()
+        {
+            Assert.Throws<ArgumentException>(() => Bundesland.Keines.GetEnumFromCaption("Atlantis"));
+        }
+    }
+}
