@@ -83,9 +83,13 @@ namespace sytevel.Common.Authorization.Client.Services
                         throw new InvalidOperationException("Fehler in der Impersonation, der ursprüngliche Context kann nicht wiederhergestellt werden.");
                     }
 
-                    _httpContextAccessor.SetJwtSecurityToken(_impersonationToken.GetOriginToken());
-                    _impersonationToken = null;
-                    _logger.LogDebug("revert Impersonation to '{0}'", _httpContextAccessor.GetUserName());
+                    // Nothing was impersonated: nothing to restore.
+                    if (tokens != null)
+                    {
+                        _httpContextAccessor.SetJwtSecurityToken(_impersonationToken.GetOriginToken());
+                        _impersonationToken = null;
+                        _logger.LogDebug("revert Impersonation to '{0}'", _httpContextAccessor.GetUserName());
+                    }
                 }
 
                 // Guards against repeated Dispose calls restoring more than once.

@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using NLog.Extensions.Logging;
 using sytevel.Common.Logging.Abstractions;
+using sytevel.Common.Logging.Factories;
 using sytevel.Common.Logging.TraceListeners;
 
 namespace sytevel.Common.Logging.Extensions
@@ -44,6 +45,9 @@ namespace sytevel.Common.Logging.Extensions
             services.AddLogging(builder =>
             {
                 builder.ClearProviders();
+                // Without an XML config file the targets come from the NLogSettings section.
+                if (!NLogConfigurationFactory.GetNLogSettings(config).UseXmlConfigFile)
+                    NLog.LogManager.Configuration = NLogConfigurationFactory.CreateDefaultConfiguration(config);
                 builder.AddNLog(config);
             });
             services.AddNLogTraceListener();

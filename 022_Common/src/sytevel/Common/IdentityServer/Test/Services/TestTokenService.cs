@@ -76,7 +76,7 @@ namespace sytevel.Common.IdentityServer.Test.Services
 
             // When a different user is already signed in, that user's raw token is carried in an
             // OriginToken claim; impersonating yourself or no current user adds nothing.
-            var subject = _httpContextAccessor.GetSubject();
+            var subject = _httpContextAccessor.HttpContext?.Request.Headers.ContainsKey("Authorization") == true ? _httpContextAccessor.GetSubject() : null;
 
             if (!string.IsNullOrEmpty(subject))
             {
