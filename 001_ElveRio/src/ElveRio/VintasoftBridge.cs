@@ -168,9 +168,6 @@ namespace ElveRio
                                 currentDevice.AcquiredImage.ChangeContrast(deviceSettings.Contrast);
                             }
 
-                            //encode image in filename
-                            filename = System.IO.Path.Combine(directoryForImages, "Image0" + imageCounter + "." + deviceSettings.Format);
-
                             //encode and save image based on format setting
                             TWLog.Instance.Debug("Engine 3 -> ImageAcquired -> deviceSettings.Format: " + deviceSettings.Format + ", deviceSettings.DataSourceCompression: " + deviceSettings.DataSourceCompression, LogLevel.INFO, true);
 
@@ -313,6 +310,9 @@ namespace ElveRio
 
                             }
 
+
+                            //encode image in filename (after the JPEG counter went up)
+                            filename = System.IO.Path.Combine(directoryForImages, "Image0" + imageCounter + "." + deviceSettings.Format);
 
                             bool blank = false;
 

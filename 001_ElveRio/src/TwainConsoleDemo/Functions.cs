@@ -158,7 +158,7 @@ namespace TwainConsoleDemo
 
         }
 
-        public static void log(string errormessage, string type, string scanner, string other)
+        public static void log(string errormessage, string type, string scanner, string other = "")
         {
             //logging errors for scanning purposes
             StreamWriter file2 = new StreamWriter(profilelocation("") + "TSScanLog.txt", true);
