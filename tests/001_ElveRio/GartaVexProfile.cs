@@ -12,6 +12,8 @@ namespace sytevel.Tests.GartaVex
     /// </summary>
     public sealed class GartaVexProfile : IDisposable
     {
+        private static readonly string[] Variables = { "XDG_CONFIG_HOME", "TMPDIR", "TWAIN_SIMULATOR" };
+        private readonly string[] _saved = Variables.Select(Environment.GetEnvironmentVariable).ToArray();
         private readonly string _root = Path.Combine(Path.GetTempPath(), "gartavex-" + Guid.NewGuid().ToString("N"));
 
         public GartaVexProfile()
@@ -51,7 +53,7 @@ namespace sytevel.Tests.GartaVex
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TWAIN_SIMULATOR", null);
+            for (int i = 0; i < Variables.Length; i++) Environment.SetEnvironmentVariable(Variables[i], _saved[i]);
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
     }
