@@ -7,7 +7,7 @@ using System.Data;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Xml;
+using System.Xml.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo.DB;
 using DevExpress.Xpo.Metadata;
@@ -176,59 +176,23 @@ namespace DevExpress.Xpo.DB
 
         public void WriteXml(string fileName)
         {
-            using (var w = XmlWriter.Create(fileName, new XmlWriterSettings { Indent = true }))
-            {
-                w.WriteStartElement("InMemoryDataStore");
-                lock (tables)
-                    foreach (var table in tables)
-                    {
-                        w.WriteStartElement("Table");
-                        w.WriteAttributeString("Name", table.Key);
-                        foreach (var row in table.Value)
-                        {
-                            w.WriteStartElement("Row");
-                            foreach (var cell in row.Where(c => c.Value != null))
-                            {
-                                w.WriteStartElement("Column");
-                                w.WriteAttributeString("Name", cell.Key);
-                                w.WriteAttributeString("Type", cell.Value.GetType().FullName);
-                                w.WriteString(cell.Value is byte[] bytes ? Convert.ToBase64String(bytes)
-                                    : cell.Value is DateTime d ? XmlConvert.ToString(d, XmlDateTimeSerializationMode.RoundtripKind)
-                                    : Convert.ToString(cell.Value, CultureInfo.InvariantCulture));
-                                w.WriteEndElement();
-                            }
-                            w.WriteEndElement();
-                        }
-                        w.WriteEndElement();
-                    }
-                w.WriteEndElement();
-            }
+            lock (tables)
+                new XElement("InMemoryDataStore", tables.Select(t => new XElement("Table", new XAttribute("Name", t.Key),
+                    t.Value.Select(row => new XElement("Row", row.Where(c => c.Value != null)
+                        .Select(c => { var e = Wire.Value("Column", c.Value); e.SetAttributeValue("Name", c.Key); return e; }))))))
+                .Save(fileName);
         }
 
         /// <summary>Replaces the store's content with the file's.</summary>
         public void ReadXml(string fileName)
         {
-            var doc = new XmlDocument();
-            doc.Load(fileName);
+            var root = XElement.Load(fileName);
             lock (tables)
             {
                 tables.Clear();
-                foreach (XmlElement table in doc.DocumentElement.SelectNodes("Table"))
-                {
-                    var rows = Table(table.GetAttribute("Name"));
-                    foreach (XmlElement row in table.SelectNodes("Row"))
-                    {
-                        var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-                        foreach (XmlElement cell in row.SelectNodes("Column"))
-                        {
-                            var type = Type.GetType(cell.GetAttribute("Type"));
-                            values[cell.GetAttribute("Name")] = type == typeof(byte[]) ? Convert.FromBase64String(cell.InnerText)
-                                : type == typeof(DateTime) ? XmlConvert.ToDateTime(cell.InnerText, XmlDateTimeSerializationMode.RoundtripKind)
-                                : StorageValues.ChangeType(cell.InnerText, type);
-                        }
-                        rows.Add(values);
-                    }
-                }
+                foreach (var table in root.Elements("Table"))
+                    Table((string)table.Attribute("Name")).AddRange(table.Elements("Row").Select(row =>
+                        row.Elements("Column").ToDictionary(c => (string)c.Attribute("Name"), Wire.ReadValue, StringComparer.OrdinalIgnoreCase)));
             }
         }
     }
@@ -290,23 +254,6 @@ namespace DevExpress.Xpo.DB
             }
         }
     }
-
-    /// <summary>A data store whose service side also keeps a cache.</summary>
-    public interface ICachedDataStore : IDataStore { }
-
-    /// <summary>Contract of a service that serves a serializable object layer.</summary>
-    public interface ISerializableObjectLayerService { }
-
-    /// <summary>Contract of a service that serves a cached data store.</summary>
-    public interface ICachedDataStoreWarpService { }
-
-    [Serializable]
-    public class OperationResult<T>
-    {
-        public OperationResult() { }
-        public OperationResult(T result) { Result = result; }
-        public T Result { get; set; }
-    }
 }
 
 namespace DevExpress.Xpo.DB.Exceptions
@@ -316,16 +263,6 @@ namespace DevExpress.Xpo.DB.Exceptions
         public SqlExecutionErrorException(string sql, string parameters, Exception innerException)
             : base($"Executing '{sql}' ({parameters}) failed: {innerException?.Message}", innerException) { }
     }
-}
-
-namespace DevExpress.Xpo.Helpers
-{
-    /// <summary>An object layer that can be served over a channel.</summary>
-    public interface ISerializableObjectLayer { }
-
-    public interface ISerializableObjectLayerEx { }
-
-    public interface ISerializableObjectLayerProvider { }
 }
 
 namespace DevExpress.Xpo
@@ -338,10 +275,12 @@ namespace DevExpress.Xpo
         ModificationResult ModifyData(params ModificationStatement[] dmlStatements);
     }
 
-    /// <summary>A layer that serves objects rather than rows.</summary>
+    /// <summary>A layer between sessions and a remote data source.</summary>
     public interface IObjectLayer
     {
         XPDictionary Dictionary { get; }
+        SelectedData SelectData(params SelectStatement[] selects);
+        ModificationResult ModifyData(params ModificationStatement[] dmlStatements);
     }
 
     public class SimpleDataLayer : IDataLayer
@@ -404,6 +343,8 @@ namespace DevExpress.Xpo
             get => session ?? (session = new Session());
             set => session = value;
         }
+
+        public static XPDictionary GetDictionary() => Dictionary;
 
         /// <summary>The default data layer; without one, a layer over a new in-memory store.</summary>
         internal static IDataLayer GetDataLayer() =>

@@ -248,14 +248,18 @@ namespace DevExpress.Xpo
                 var ci = GetClassInfo(o);
                 statements.Add(new DeleteStatement(new DBTable(ci.TableName), Alias, KeyCondition(ci, GetKeyValue(o))));
             }
-            RequireDataLayer().ModifyData(statements.ToArray());
+            ModifyData(statements.ToArray());
         }
 
         private static CriteriaOperator KeyCondition(XPClassInfo ci, object key) =>
             new BinaryOperator(new QueryOperand(ci.KeyProperty.MappingField, Alias), new OperandValue(StorageValues.ToStorage(ci.KeyProperty, key)), BinaryOperatorType.Equal);
 
-        private IDataLayer RequireDataLayer() =>
-            DataLayer ?? throw new NotSupportedException("This session has no data layer to read from or write to.");
+        /// <summary>Runs statements through the session's data layer or object layer.</summary>
+        internal SelectedData SelectData(params SelectStatement[] selects) =>
+            DataLayer?.SelectData(selects) ?? ObjectLayer?.SelectData(selects) ?? throw new NotSupportedException("This session has no layer to read from.");
+
+        internal ModificationResult ModifyData(params ModificationStatement[] dmlStatements) =>
+            DataLayer?.ModifyData(dmlStatements) ?? ObjectLayer?.ModifyData(dmlStatements) ?? throw new NotSupportedException("This session has no layer to write to.");
 
         #endregion
 
@@ -316,7 +320,7 @@ namespace DevExpress.Xpo
                     .Concat(new[] { ClassColumn }).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 var select = new SelectStatement(new DBTable(table.Key), Alias) { Condition = condition };
                 select.Operands.AddRange(columns.Select(c => new QueryOperand(c, Alias)));
-                foreach (var row in RequireDataLayer().SelectData(select).ResultSet[0].Rows)
+                foreach (var row in SelectData(select).ResultSet[0].Rows)
                 {
                     var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     for (int i = 0; i < columns.Count; i++) values[columns[i]] = row.Values[i];
