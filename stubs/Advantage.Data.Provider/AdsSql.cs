@@ -16,9 +16,9 @@ namespace Advantage.Data.Provider
 
         private static readonly Dictionary<string, string> Catalog = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
-            ["TABLES"] = "(SELECT m.name AS Name, (SELECT group_concat(p.name) FROM pragma_table_info(m.name) p WHERE p.pk > 0) AS Table_Primary_Key FROM sqlite_master m WHERE " + UserTables + ")",
-            ["VIEWS"] = "(SELECT m.name AS Name, m.sql AS View_Stmt FROM sqlite_master m WHERE m.type = 'view')",
-            ["COLUMNS"] = "(SELECT p.name AS Name, m.name AS Parent, p.cid + 1 AS Field_Num, p.type AS Field_Type, p.dflt_value AS Field_Default_Value FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE " + UserTables + ")",
+            ["TABLES"] = "(SELECT m.name COLLATE NOCASE AS Name, (SELECT group_concat(p.name) FROM pragma_table_info(m.name) p WHERE p.pk > 0) AS Table_Primary_Key FROM sqlite_master m WHERE " + UserTables + ")",
+            ["VIEWS"] = "(SELECT m.name COLLATE NOCASE AS Name, m.sql AS View_Stmt FROM sqlite_master m WHERE m.type = 'view')",
+            ["COLUMNS"] = "(SELECT p.name COLLATE NOCASE AS Name, m.name COLLATE NOCASE AS Parent, p.cid + 1 AS Field_Num, p.type AS Field_Type, p.dflt_value AS Field_Default_Value FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE " + UserTables + ")",
         };
 
         private static readonly Regex CatalogName = new Regex(@"\bSYSTEM\.(TABLES|VIEWS|COLUMNS)\b", RegexOptions.IgnoreCase);
