@@ -80,8 +80,8 @@ namespace DevExpress.Xpo
             : this(session, objectType, true, null, null)
         {
             this.owner = owner;
-            ownerReference = collectionMember.GetAssociatedMember()
-                ?? throw new InvalidOperationException($"No association member on '{objectType}' for '{collectionMember.Owner.FullName}.{collectionMember.Name}'.");
+            ownerReference = collectionMember.GetAssociatedMember();
+            LoadingEnabled = ownerReference != null;
         }
 
         public Session Session { get; }
@@ -108,7 +108,7 @@ namespace DevExpress.Xpo
 
         private List<object> Load()
         {
-            if (owner == null) return Session.GetObjects(ObjectClassInfo, criteria, sorting);
+            if (ownerReference == null) return Session.GetObjects(ObjectClassInfo, criteria, sorting);
             var key = StorageValues.ToStorage(ownerReference, owner);
             var condition = owner.isNew || key == null ? (CriteriaOperator)new OperandValue(false)
                 : new BinaryOperator(new QueryOperand(ownerReference.MappingField, "N0"), new OperandValue(key), BinaryOperatorType.Equal);
@@ -134,7 +134,8 @@ namespace DevExpress.Xpo
 
         public int BaseAdd(object newObject)
         {
-            if (owner != null) ownerReference.SetValue(newObject, owner);
+            var list = Items;
+            ownerReference?.SetValue(newObject, owner);
             AddLoaded(newObject);
             return IndexOf(newObject);
         }
@@ -142,16 +143,16 @@ namespace DevExpress.Xpo
         public bool BaseRemove(object theObject)
         {
             if (IndexOf(theObject) < 0) return false;
-            if (owner != null && StorageValues.SameObject(ownerReference.GetValue(theObject), owner)) ownerReference.SetValue(theObject, null);
+            if (ownerReference != null && StorageValues.SameObject(ownerReference.GetValue(theObject), owner)) ownerReference.SetValue(theObject, null);
             RemoveLoaded(theObject);
             return true;
         }
 
+        /// <summary>Takes in an object (once) if the objects are loaded already.</summary>
         internal void AddLoaded(object obj)
         {
-            if (items == null && LoadingEnabled) return;
-            if (IndexOf(obj) >= 0) return;
-            Items.Add(obj);
+            if (items == null || IndexOf(obj) >= 0) return;
+            items.Add(obj);
             Raise(NotifyCollectionChangedAction.Add, obj);
         }
 

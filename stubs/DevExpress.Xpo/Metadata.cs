@@ -14,8 +14,10 @@ namespace DevExpress.Xpo.Metadata
         private readonly Dictionary<Type, XPClassInfo> classes = new Dictionary<Type, XPClassInfo>();
         internal readonly object Sync = new object();
 
-        /// <summary>Raised by CreateMember so that classes rebuild their member lists.</summary>
+        /// <summary>Raised when members or attributes change, so that classes rebuild their member lists.</summary>
         internal int Version;
+
+        internal void Changed() => System.Threading.Interlocked.Increment(ref Version);
 
         public ICollection<XPClassInfo> Classes { get { lock (Sync) return classes.Values.ToList(); } }
 
@@ -107,8 +109,8 @@ namespace DevExpress.Xpo.Metadata
         public bool HasAttribute(Type attributeType) => FindAttributeInfo(attributeType) != null;
         public Attribute FindAttributeInfo(Type attributeType) => Attributes.FirstOrDefault(attributeType.IsInstanceOfType);
         public Attribute GetAttributeInfo(Type attributeType) => FindAttributeInfo(attributeType);
-        public void AddAttribute(Attribute attribute) { lock (attributes) attributes.Add(attribute); }
-        public void RemoveAttribute(Type attributeType) { lock (attributes) attributes.RemoveAll(attributeType.IsInstanceOfType); }
+        public void AddAttribute(Attribute attribute) { lock (attributes) attributes.Add(attribute); Dictionary.Changed(); }
+        public void RemoveAttribute(Type attributeType) { lock (attributes) attributes.RemoveAll(attributeType.IsInstanceOfType); Dictionary.Changed(); }
 
         /// <summary>Own table unless mapped into the table of a persistent base class.</summary>
         public string TableName
@@ -124,6 +126,7 @@ namespace DevExpress.Xpo.Metadata
         }
 
         private List<XPMemberInfo> members;
+        private List<XPMemberInfo> persistentMembers;
         private Dictionary<string, XPMemberInfo> membersByName;
         private int membersVersion = -1;
 
@@ -141,11 +144,12 @@ namespace DevExpress.Xpo.Metadata
                 membersByName = new Dictionary<string, XPMemberInfo>();
                 foreach (var m in all) membersByName[m.Name] = m;
                 members = all;
+                persistentMembers = all.Where(m => m.IsPersistent).ToList();
                 membersVersion = Dictionary.Version;
             }
         }
 
-        public ICollection PersistentProperties => Members.Where(m => m.IsPersistent).ToList();
+        public ICollection PersistentProperties { get { BuildMembers(); return persistentMembers; } }
         public IEnumerable<XPMemberInfo> CollectionProperties => Members.Where(m => m.IsCollection).ToList();
         public XPMemberInfo KeyProperty => Members.FirstOrDefault(m => m.IsKey);
 
@@ -164,7 +168,7 @@ namespace DevExpress.Xpo.Metadata
         {
             var m = new XPCustomMemberInfo(this, propertyName, propertyType, attributes);
             lock (ownMembers) ownMembers.Add(m);
-            System.Threading.Interlocked.Increment(ref Dictionary.Version);
+            Dictionary.Changed();
             return m;
         }
 
@@ -213,8 +217,8 @@ namespace DevExpress.Xpo.Metadata
         public bool HasAttribute(Type attributeType) => FindAttributeInfo(attributeType) != null;
         public Attribute FindAttributeInfo(Type attributeType) => Attributes.FirstOrDefault(attributeType.IsInstanceOfType);
         public Attribute GetAttributeInfo(Type attributeType) => FindAttributeInfo(attributeType);
-        public void AddAttribute(Attribute attribute) { lock (attributes) attributes.Add(attribute); }
-        public void RemoveAttribute(Type attributeType) { lock (attributes) attributes.RemoveAll(attributeType.IsInstanceOfType); }
+        public void AddAttribute(Attribute attribute) { lock (attributes) attributes.Add(attribute); Owner.Dictionary.Changed(); }
+        public void RemoveAttribute(Type attributeType) { lock (attributes) attributes.RemoveAll(attributeType.IsInstanceOfType); Owner.Dictionary.Changed(); }
 
         public bool IsKey => HasAttribute(typeof(KeyAttribute));
         public bool IsAutoGenerate => (FindAttributeInfo(typeof(KeyAttribute)) as KeyAttribute)?.AutoGenerate == true;
