@@ -1,0 +1,326 @@
+// Plain stand-in for DevExpress.Xpf.Editors (DevExpress WPF editors): the editor classes the
+// project's own editors derive from, their settings (the editors a grid column creates) and the
+// helper types of their signatures, with the members the WPF parts call.
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using DevExpress.Xpf.Core.Native;
+using DevExpress.Xpf.Editors.Helpers;
+using DevExpress.Xpf.Editors.Settings;
+
+namespace DevExpress.Xpf.Editors
+{
+    public interface IBaseEdit
+    {
+        object EditValue { get; set; }
+        BaseEditSettings Settings { get; }
+        object DataContext { get; set; }
+    }
+
+    public interface IDefaultEditorViewInfo
+    {
+    }
+
+    public enum EditorPlacement
+    {
+        None,
+        EditBox,
+        Popup
+    }
+
+    public class EditValueChangedEventArgs : RoutedEventArgs
+    {
+        public EditValueChangedEventArgs(object oldValue, object newValue)
+        {
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public object OldValue { get; private set; }
+        public object NewValue { get; private set; }
+    }
+
+    public delegate void EditValueChangedEventHandler(object sender, EditValueChangedEventArgs e);
+
+    public class ProcessNewValueEventArgs : RoutedEventArgs
+    {
+        public ProcessNewValueEventArgs(string displayText)
+        {
+            DisplayText = displayText;
+        }
+
+        public string DisplayText { get; private set; }
+    }
+
+    public delegate void ProcessNewValueEventHandler(object sender, ProcessNewValueEventArgs e);
+
+    /// <summary>Editor holding one value (EditValue); raises EditValueChanged when it changes.</summary>
+    public class BaseEdit : Control, IBaseEdit
+    {
+        public static readonly DependencyProperty EditValueProperty = DependencyProperty.Register(nameof(EditValue), typeof(object), typeof(BaseEdit),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((BaseEdit)d).OnEditValueChanged(e.OldValue, e.NewValue)));
+        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(BaseEdit));
+        public static readonly DependencyProperty ShowNullTextProperty = DependencyProperty.Register(nameof(ShowNullText), typeof(bool), typeof(BaseEdit), new PropertyMetadata(true));
+        public static readonly DependencyProperty ShowNullTextForEmptyValueProperty = DependencyProperty.Register(nameof(ShowNullTextForEmptyValue), typeof(bool), typeof(BaseEdit), new PropertyMetadata(true));
+
+        public event EditValueChangedEventHandler EditValueChanged;
+
+        public object EditValue { get => GetValue(EditValueProperty); set => SetValue(EditValueProperty, value); }
+        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
+        public bool ShowNullText { get => (bool)GetValue(ShowNullTextProperty); set => SetValue(ShowNullTextProperty, value); }
+        public bool ShowNullTextForEmptyValue { get => (bool)GetValue(ShowNullTextForEmptyValueProperty); set => SetValue(ShowNullTextForEmptyValueProperty, value); }
+
+        /// <summary>The settings that created this editor, if a grid column created it.</summary>
+        public BaseEditSettings Settings { get; internal set; }
+
+        protected virtual void OnEditValueChanged(object oldValue, object newValue)
+        {
+            EditValueChanged?.Invoke(this, new EditValueChangedEventArgs(oldValue, newValue));
+        }
+    }
+
+    public class TextEdit : BaseEdit
+    {
+        public int SelectionStart { get; private set; }
+        public int SelectionLength { get; private set; }
+
+        public void Select(int start, int length)
+        {
+            SelectionStart = start;
+            SelectionLength = length;
+        }
+    }
+
+    public class ButtonEdit : TextEdit
+    {
+    }
+
+    public class PopupBaseEdit : ButtonEdit
+    {
+        public event RoutedEventHandler PopupOpened;
+        public event CancelEventHandler PopupClosing;
+
+        public bool IsPopupOpen { get; private set; }
+
+        public void ShowPopup()
+        {
+            IsPopupOpen = true;
+            PopupOpened?.Invoke(this, new RoutedEventArgs());
+        }
+
+        public void ClosePopup()
+        {
+            var e = new CancelEventArgs();
+            PopupClosing?.Invoke(this, e);
+            if (!e.Cancel) IsPopupOpen = false;
+        }
+    }
+
+    public class DateEdit : PopupBaseEdit
+    {
+    }
+
+    public class PasswordBoxEdit : BaseEdit
+    {
+    }
+
+    public class CheckEdit : BaseEdit
+    {
+    }
+
+    /// <summary>Editor choosing from ItemsSource; text that matches no item is handed to
+    /// ProcessNewValue unless AllowRejectUnknownValues.</summary>
+    public class LookUpEditBase : PopupBaseEdit
+    {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(LookUpEditBase));
+        public static readonly DependencyProperty ValueMemberProperty = DependencyProperty.Register(nameof(ValueMember), typeof(string), typeof(LookUpEditBase));
+        public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register(nameof(DisplayMember), typeof(string), typeof(LookUpEditBase));
+
+        public event ProcessNewValueEventHandler ProcessNewValue;
+
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public string ValueMember { get => (string)GetValue(ValueMemberProperty); set => SetValue(ValueMemberProperty, value); }
+        public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
+        public bool AllowRejectUnknownValues { get; set; }
+
+        /// <summary>Called with typed text that is not among the items.</summary>
+        public void RaiseProcessNewValue(string displayText)
+        {
+            if (!AllowRejectUnknownValues)
+            {
+                ProcessNewValue?.Invoke(this, new ProcessNewValueEventArgs(displayText));
+            }
+        }
+    }
+
+    public class ComboBoxEdit : LookUpEditBase
+    {
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Helpers
+{
+    public enum EditorOptimizationMode
+    {
+        Disabled,
+        UnLoaded,
+        Simple
+    }
+
+    /// <summary>A field to sort by and its direction.</summary>
+    public class SortingInfo
+    {
+        public SortingInfo(string fieldName, ListSortDirection orderBy)
+        {
+            FieldName = fieldName;
+            OrderBy = orderBy;
+        }
+
+        public string FieldName { get; private set; }
+        public ListSortDirection OrderBy { get; private set; }
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Settings
+{
+    /// <summary>Describes an editor; a grid column creates its cell editors through CreateEditor.</summary>
+    public class BaseEditSettings : FrameworkContentElement
+    {
+        /// <summary>The editor created last by these settings.</summary>
+        public IBaseEdit Editor { get; private set; }
+
+        public virtual IBaseEdit CreateEditor(bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo, EditorOptimizationMode optimizationMode)
+        {
+            var editor = CreateEditorInstance();
+            ApplyToEdit(editor, assignEditorSettings, defaultViewInfo);
+            return editor;
+        }
+
+        /// <summary>Ties the editor to these settings and hands it their data context.</summary>
+        public virtual void ApplyToEdit(IBaseEdit edit, bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo)
+        {
+            Editor = edit;
+            if (assignEditorSettings && edit is BaseEdit baseEdit)
+            {
+                baseEdit.Settings = this;
+            }
+
+            if (edit.DataContext == null)
+            {
+                edit.DataContext = DataContext;
+            }
+        }
+
+        protected virtual IBaseEdit CreateEditorInstance()
+        {
+            return new TextEdit();
+        }
+    }
+
+    public class TextEditSettings : BaseEditSettings
+    {
+    }
+
+    public class CheckEditSettings : BaseEditSettings
+    {
+        protected override IBaseEdit CreateEditorInstance() => new CheckEdit();
+    }
+
+    public class PopupBaseEditSettings : TextEditSettings
+    {
+    }
+
+    public class DateEditSettings : PopupBaseEditSettings
+    {
+        protected override IBaseEdit CreateEditorInstance() => new DateEdit();
+    }
+
+    public class LookUpEditSettingsBase : PopupBaseEditSettings
+    {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(LookUpEditSettingsBase));
+
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public string ValueMember { get; set; }
+        public string DisplayMember { get; set; }
+
+        public override void ApplyToEdit(IBaseEdit edit, bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo)
+        {
+            base.ApplyToEdit(edit, assignEditorSettings, defaultViewInfo);
+            if (edit is LookUpEditBase lookUp)
+            {
+                if (ItemsSource != null) lookUp.ItemsSource = ItemsSource;
+                if (ValueMember != null) lookUp.ValueMember = ValueMember;
+                if (DisplayMember != null) lookUp.DisplayMember = DisplayMember;
+            }
+        }
+    }
+
+    public class ComboBoxEditSettings : LookUpEditSettingsBase
+    {
+        protected override IBaseEdit CreateEditorInstance() => new ComboBoxEdit();
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Popups
+{
+    public enum SelectionEventMode
+    {
+        MouseDown,
+        MouseUp
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Internal
+{
+    public interface ISelectorEdit
+    {
+    }
+
+    /// <summary>Chooses the template that shows a validation error; the stand-in has none of its own.</summary>
+    public class ValidationErrorTemplateSelector
+    {
+        public virtual RenderTemplate SelectTemplate(FrameworkElement chrome, FrameworkRenderElementContext context, object content)
+        {
+            return null;
+        }
+    }
+}
+
+namespace DevExpress.Xpf.Editors.Validation
+{
+    public class ValidationError
+    {
+        public ValidationError(object errorContent, Exception exception, XtraEditors.DXErrorProvider.ErrorType errorType)
+        {
+            ErrorContent = errorContent;
+            Exception = exception;
+            ErrorType = errorType;
+        }
+
+        public object ErrorContent { get; private set; }
+        public Exception Exception { get; private set; }
+        public XtraEditors.DXErrorProvider.ErrorType ErrorType { get; private set; }
+    }
+}
+
+namespace DevExpress.XtraEditors.DXErrorProvider
+{
+    public enum ErrorType
+    {
+        None,
+        Default,
+        Information,
+        Warning,
+        Critical,
+        User1,
+        User2,
+        User3,
+        User4,
+        User5,
+        User6,
+        User7,
+        User8,
+        User9
+    }
+}
