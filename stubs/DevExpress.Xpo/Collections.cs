@@ -253,3 +253,13 @@ namespace DevExpress.Xpo
         public void Dispose() { }
     }
 }
+
+namespace DevExpress.Data.Async.Helpers
+{
+    /// <summary>A row that a list source loaded on another thread; OriginalRow is the object itself.</summary>
+    public class ReadonlyThreadSafeProxyForObjectFromAnotherThread
+    {
+        public ReadonlyThreadSafeProxyForObjectFromAnotherThread(object originalRow) { OriginalRow = originalRow; }
+        public object OriginalRow { get; }
+    }
+}

@@ -46,6 +46,12 @@ namespace DevExpress.Xpo.DB
         public string NodeAlias { get; set; }
     }
 
+    /// <summary>A sub-query inside a condition.</summary>
+    public class QuerySubQueryContainer : CriteriaOperator
+    {
+        public BaseStatement Node { get; set; }
+    }
+
     public abstract class BaseStatement
     {
         protected BaseStatement(DBTable table, string alias)
@@ -296,7 +302,7 @@ namespace DevExpress.Xpo
         public XPDictionary Dictionary { get; }
         public IDataStore ConnectionProvider { get; }
         public AutoCreateOption AutoCreateOption => ConnectionProvider.AutoCreateOption;
-        public virtual IDbConnection Connection => (ConnectionProvider as ConnectionProviderSql)?.Connection;
+        public virtual IDbConnection Connection => (DataCacheRoot.Innermost(ConnectionProvider) as ConnectionProviderSql)?.Connection;
 
         public virtual SelectedData SelectData(params SelectStatement[] selects) => ConnectionProvider.SelectData(selects);
         public virtual ModificationResult ModifyData(params ModificationStatement[] dmlStatements) => ConnectionProvider.ModifyData(dmlStatements);

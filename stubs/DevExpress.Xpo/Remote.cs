@@ -54,6 +54,9 @@ namespace DevExpress.Xpo.DB
         public DataCacheRoot(IDataStore nested) { Nested = nested; }
 
         protected IDataStore Nested { get; }
+
+        /// <summary>The store behind any cache roots.</summary>
+        internal static IDataStore Innermost(IDataStore store) => store is DataCacheRoot root ? Innermost(root.Nested) : store;
         public DataCacheConfiguration Configuration { get; private set; }
         public AutoCreateOption AutoCreateOption => Nested.AutoCreateOption;
 
@@ -274,4 +277,10 @@ namespace DevExpress.Xpo
             new SelectedData(XElement.Parse(text).Elements().Select(t => new SelectStatementResult(
                 t.Elements().Select(w => new SelectStatementResultRow(w.Elements().Select(ReadValue).ToArray())).ToArray())).ToArray());
     }
+}
+
+namespace DevExpress.Xpo.Generators
+{
+    /// <summary>Only here so that files importing this namespace compile; nothing in it is called.</summary>
+    public static class GeneratorsNamespace { }
 }

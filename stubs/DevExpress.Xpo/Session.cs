@@ -424,7 +424,7 @@ namespace DevExpress.Xpo
             SqlStore().ExecuteQuery(sql, parameterNames, parameterValues, true);
 
         private ConnectionProviderSql SqlStore() =>
-            (DataLayer as SimpleDataLayer)?.ConnectionProvider as ConnectionProviderSql
+            DataCacheRoot.Innermost((DataLayer as SimpleDataLayer)?.ConnectionProvider) as ConnectionProviderSql
             ?? throw new NotSupportedException("The data store of this session does not run SQL.");
 
         #endregion
