@@ -50,18 +50,29 @@ namespace sytevel.Common.Core
         }
 
         /// <summary>
-        /// Severities map onto NLog levels: Detail and Always log as Info, and XtraDebug and
-        /// UltraDebug log as Trace. Any other value, including None, writes nothing, because the
-        /// switch has no default.
+        /// Severities map onto NLog levels: Info, Success, Detail and Always log as Info, Data as
+        /// Debug, and XtraDebug, UltraDebug, Trace and Verbose as Trace. Any other value, including
+        /// None, writes nothing, because the switch has no default.
         /// </summary>
         public static void Write(string message, LoggingSeverity severity)
         {
             switch (severity)
             {
                 case LoggingSeverity.Information:
+                case LoggingSeverity.Info:
+                case LoggingSeverity.Success:
                     Logging.logger.Info(message);
                     break;
 
+                case LoggingSeverity.Warning:
+                    Logging.logger.Warn(message);
+                    break;
+
+                case LoggingSeverity.Fatal:
+                    Logging.logger.Fatal(message);
+                    break;
+
+                case LoggingSeverity.Data:
                 case LoggingSeverity.Debug:
                     Logging.logger.Debug(message);
                     break;
@@ -79,6 +90,8 @@ namespace sytevel.Common.Core
                     break;
 
                 case LoggingSeverity.UltraDebug:
+                case LoggingSeverity.Trace:
+                case LoggingSeverity.Verbose:
                     Logging.logger.Trace(message);
                     break;
                 case LoggingSeverity.Always:
@@ -87,6 +100,13 @@ namespace sytevel.Common.Core
             }
         }
 
+        /// <summary>
+        /// Formats the message with the arguments, then writes it like Write(message, severity).
+        /// </summary>
+        public static void Write(string format, LoggingSeverity severity, params object[] args)
+        {
+            Logging.Write(string.Format(format, args), severity);
+        }
 
         public static void Write(string user, string message, LoggingSeverity severity)
         {

@@ -13,6 +13,14 @@ namespace sytevel.Common.Core
         Debug = 0x10,
         XtraDebug = 0x20,
         UltraDebug = 0x40,
-        Always = 0xFF
+        Always = 0xFF,
+
+        // Further names the callers use; each is mapped onto an NLog level in Logging.Write.
+        Info = 0x100,
+        Success = 0x200,
+        Trace = 0x400,
+        Verbose = 0x800,
+        Data = 0x1000,
+        Fatal = 0x2000
     }
 }

@@ -5,15 +5,6 @@ namespace sytevel.Common.Core.Collections
     using System.ComponentModel;
     using NLog;
 
-    public interface IDataBindingList : IBindingList
-    {
-        new bool RaiseListChangedEvents { get; set; }
-    }
-
-    public interface IDataBindingList<T> : IBindingList, IList<T>
-    {
-    }
-
     /// <summary>
     /// BeginUpdate and EndUpdate are a simple flag, not a counter, so nested calls turn the
     /// notifications back on at the first EndUpdate.

@@ -53,7 +53,7 @@ namespace sytevel.Common.Core.Exceptions
                 if (begin >= 0) end = errorString.IndexOf(">", begin);
                 if (begin >= 0 && end >= 0 && begin < end)
                 {
-                    errorString = errorString.Left(begin) + errorString.Substring(end);
+                    errorString = errorString.Left(begin) + errorString.Substring(end + 1);
                     errorString = GetSmartErrorString(errorString);
                 }
             }

@@ -20,6 +20,29 @@ namespace sytevel.Common.Core.Xpo
 
         private static bool _isInCollect = false;
 
+        private static IDataLayer _defaultDataLayer;
+
+        /// <summary>
+        /// Registers the process-wide default data layer; a program calls this once it has built
+        /// its data layer, before contexts and entities ask for it.
+        /// </summary>
+        public static void SetDefaultDataLayer(IDataLayer dataLayer)
+        {
+            _defaultDataLayer = dataLayer;
+            _logger.Trace("default data layer: '{0}'", dataLayer);
+        }
+
+        /// <summary>
+        /// The registered default data layer as T; throws when none is registered or it is of
+        /// another type.
+        /// </summary>
+        public static T GetDefaultDataLayer<T>() where T : class
+        {
+            var dataLayer = _defaultDataLayer as T;
+            ExceptionFactory.ThrowIf(dataLayer == null, "Es ist keine Standard-Datenschicht vom Typ '{0}' registriert.", typeof(T));
+            return dataLayer;
+        }
+
         public static void AddUnitOfWork(XPUnitOfWork unitOfWork, string unitOfWorkDescription)
         {
             string key = unitOfWork.ToString();

@@ -5,7 +5,6 @@ using NLog;
 using sytevel.Common.Core.Validation;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 using sytevel.Common.Core.Xpo.Enumerations;
-using sytevel.Common.Core.Xpo.Validation;
 using sytevel.Common.Data.Abstractions;
 using sytevel.Common.Data.Enumerations;
 

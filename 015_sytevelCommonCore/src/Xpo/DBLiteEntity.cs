@@ -5,7 +5,6 @@ using NLog;
 using sytevel.Common.Core.Validation;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 using sytevel.Common.Core.Xpo.Enumerations;
-using sytevel.Common.Core.Xpo.Validation;
 using sytevel.Common.Data.Abstractions;
 using sytevel.Common.Data.Enumerations;
 
@@ -23,7 +22,7 @@ namespace sytevel.Common.Core.Xpo
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
-        public static void BuildMetadata(XPMetadataBuilder<DBEntity> builder)
+        public static void BuildMetadata(XPMetadataBuilder<DBLiteEntity> builder)
         {
             builder.Property(x => x.Identity).Required(false, x => $"Das Objekt '{x.Identity}' vom Typ '{x.GetType()}' hat keine gültige Identität.");
         }

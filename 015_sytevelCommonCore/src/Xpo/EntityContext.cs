@@ -87,7 +87,7 @@ namespace sytevel.Common.Core.Xpo
         /// </summary>
         protected void OnDefaultSortingChanged()
         {
-            if (Collection is XPInstantFeedbackSource source)
+            if (collection is XPInstantFeedbackSource source)
             {
                 source.DefaultSorting = _defaultSorting;
             }

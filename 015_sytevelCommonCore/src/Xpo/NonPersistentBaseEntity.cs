@@ -6,7 +6,6 @@ using DevExpress.Xpo;
 
 using sytevel.Common.Core.Validation;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
-using sytevel.Common.Core.Xpo.Validation;
 
 using sytevel.Common.Data.Abstractions;
 

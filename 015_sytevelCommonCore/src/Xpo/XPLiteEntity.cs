@@ -10,7 +10,6 @@ namespace sytevel.Common.Core.Xpo
 	using System.Xml.Serialization;
 	using sytevel.Common.Attributes;
 	using Enumerations;
-	using Constants;
 	using DataAnnotations.MetadataBuilders;
 	using DevExpress.Xpo;
 	using NLog;
@@ -35,7 +34,7 @@ namespace sytevel.Common.Core.Xpo
 
 		/// <summary>Builds the metadata.</summary>
 		/// <param name="builder">The builder.</param>
-		public static void BuildMetadata(XPMetadataBuilder<XPBaseEntity> builder) { }
+		public static void BuildMetadata(XPMetadataBuilder<XPLiteEntity> builder) { }
 
 		/// <summary>A Dictionary&lt;string,bool&gt; of read only properties.</summary>
 		private ConcurrentDictionary<string, bool> readOnlyProperties = new ConcurrentDictionary<string, bool>();
@@ -232,7 +231,7 @@ namespace sytevel.Common.Core.Xpo
 		{
 			// Runs before any derived constructor body, so overridden validation must cope with
 			// fields that are not set yet.
-			this.Validate(force: true);
+			this.Validate(raisePropertyErrorsChanged: true);
 		}
 
 		/// <summary>Gets the identity.</summary>
@@ -292,7 +291,7 @@ namespace sytevel.Common.Core.Xpo
 		/// <summary>Validates this object.</summary>
 		public virtual void Validate()
 		{
-			string validationResults = this.Validate(validateOnly: false);
+			string validationResults = this.Validate(raisePropertyErrorsChanged: true);
 			// Any non-empty validation text aborts with an exception; this is what blocks saving.
 			ExceptionFactory.ThrowIfEntity(this, !string.IsNullOrEmpty(validationResults), validationResults);
 		}
@@ -438,7 +437,7 @@ namespace sytevel.Common.Core.Xpo
 			this.InvokeOnChanged(propertyName, oldValue, newValue);
 			// Validation follows the hooks so it sees any values they change. Errors-changed
 			// events are suppressed on this path.
-			this.Validate(propertyName, suppressErrorsChagedEvent: true, force: true);
+			this.Validate(propertyName, raisePropertyErrorsChanged: false, includeValidationGroup: true);
 
 			base.OnChanged(propertyName, oldValue, newValue);
 		}

@@ -1,5 +1,4 @@
 using DevExpress.Xpo.DB;
-using sytevel.Common.Core.Xpo.DataLayer;
 using sytevel.Common.Core.Xpo.Settings;
 
 namespace sytevel.Common.Core.Xpo.Extensions

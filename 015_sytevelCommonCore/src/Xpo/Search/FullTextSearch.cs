@@ -3,8 +3,10 @@ namespace sytevel.Common.Core.Xpo.Search
 	using System;
 	using DevExpress.Data.Filtering;
 	using DevExpress.Xpo;
+	using System.Linq;
 	using System.Reflection;
 	using Enumerations;
+	using sytevel.Common.Extensions;
 
 	/// <summary>
 	/// <para>A static class that defines FullText Search extensions(functions) for XPO data objects.</para> <para>
@@ -42,6 +44,26 @@ namespace sytevel.Common.Core.Xpo.Search
 
 		public static FullTextSearchConfig Config = FullTextSearchConfig.German;
 
+		/// <summary>
+		/// Turns the user's search text into the full-text query syntax: the words are joined with
+		/// "&amp;" (all must match) and a trailing '*' becomes a prefix match, e.g. "Max must*" gives
+		/// "Max &amp; must:*". Query operator characters in the words are dropped.
+		/// </summary>
+		public static string FormatSearchTerm(IDBDataLayer dataLayer, string searchTerm)
+		{
+			if (string.IsNullOrWhiteSpace(searchTerm))
+			{
+				return searchTerm;
+			}
+
+			var words = searchTerm.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+				.Select(word => new { Text = new string(word.Where(c => "&|!():'*\\".IndexOf(c) < 0).ToArray()), IsPrefix = word.EndsWith("*") })
+				.Where(word => word.Text.Length > 0)
+				.Select(word => word.IsPrefix ? word.Text + ":*" : word.Text);
+
+			return string.Join(" & ", words);
+		}
+
 		private abstract class AbstractOperator : ICustomFunctionOperatorQueryable
 		{
 			protected abstract string GetName();
@@ -78,6 +100,16 @@ namespace sytevel.Common.Core.Xpo.Search
 			Type ICustomFunctionOperator.ResultType(params Type[] operands)
 			{
 				return typeof(bool);
+			}
+
+			/// <summary>
+			/// Operand 0 is the column, operand 1 the formatted search term; both are matched in the
+			/// text search configuration set in Config.
+			/// </summary>
+			string ICustomFunctionOperatorFormattable.Format(Type providerType, params string[] operands)
+			{
+				string config = Config.GetEnumValue();
+				return string.Format("(to_tsvector('{0}', {1}) @@ to_tsquery('{0}', {2}))", config, operands[0], operands[1]);
 			}
 		}
 	}

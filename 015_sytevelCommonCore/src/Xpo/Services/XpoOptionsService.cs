@@ -19,6 +19,16 @@ namespace sytevel.Common.Core.Xpo.Services
 		private readonly TraceListener _traceListener;
 		private bool _isTraceEnabled;
 
+		/// <summary>
+		/// The trace output of the mapper goes to NLog through an NLog trace listener.
+		/// </summary>
+		public XpoOptionsService(ILogger<XpoOptionsService> logger, IOptions<XpoSettings> options)
+		{
+			_logger = logger;
+			_options = options;
+			_traceListener = new NLog.NLogTraceListener();
+		}
+
 		public void Configure()
 		{
 			SetTraceEnabled(_options.Value.IsTraceEnabled);
