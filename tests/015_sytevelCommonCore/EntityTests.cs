@@ -5,6 +5,7 @@ using System.Linq;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using sytevel.Common;
+using sytevel.Common.Core.Feiertage.Enumerations;
 using sytevel.Common.Core.Validation;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Extensions;
@@ -33,6 +34,7 @@ namespace sytevel.Tests.CommonCore
 
                 kunde.Name = "Muster";
                 kunde.Ort = "Berlin";
+                kunde.Land = Bundesland.Bayern;
 
                 Assert.Equal(new[] { "->Muster" }, kunde.NameChanges);
                 Assert.False(((INotifyDataErrorInfo)kunde).HasErrors);
@@ -47,6 +49,7 @@ namespace sytevel.Tests.CommonCore
             {
                 var kunde = unitOfWork.GetEntityByKey<Kunde>(identity);
                 Assert.Equal("Muster", kunde.Name);
+                Assert.Equal(Bundesland.Bayern, kunde.Land);
                 Assert.Empty(kunde.NameChanges);
                 Assert.Equal("Muster", kunde.ToString());
 

@@ -10,6 +10,8 @@ using Xunit;
 
 namespace sytevel.Tests.CommonCore
 {
+    using Logging = sytevel.Common.Core.Logging;
+
     public class LoggingAndExceptionTests
     {
         [Fact]

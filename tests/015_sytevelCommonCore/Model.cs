@@ -7,6 +7,8 @@ using sytevel.Common.Core.Validation;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.Core.Xpo.Collections;
+using sytevel.Common.Core.Xpo.Converters;
+using sytevel.Common.Core.Feiertage.Enumerations;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 
 namespace sytevel.Tests.CommonCore.Model
@@ -25,6 +27,7 @@ namespace sytevel.Tests.CommonCore.Model
         private bool isInactive;
         private bool gesperrt;
         private Kunde vermittler;
+        private Bundesland land;
 
         public Kunde(Session session) : base(session)
         {
@@ -55,6 +58,10 @@ namespace sytevel.Tests.CommonCore.Model
         public bool IsInactive { get => isInactive; set => SetPropertyValue(nameof(IsInactive), ref isInactive, value); }
 
         public bool Gesperrt { get => gesperrt; set => SetPropertyValue(nameof(Gesperrt), ref gesperrt, value); }
+
+        [ValueConverter(typeof(EnumStringValueConverter<Bundesland>))]
+        [Size(2)]
+        public Bundesland Land { get => land; set => SetPropertyValue(nameof(Land), ref land, value); }
 
         [NonPersistent]
         [EntityContext(typeof(KundeContext))]
