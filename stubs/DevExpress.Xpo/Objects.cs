@@ -8,9 +8,13 @@ using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo
 {
-    public interface IXPSimpleObject
+    public interface ISessionProvider
     {
         Session Session { get; }
+    }
+
+    public interface IXPSimpleObject : ISessionProvider
+    {
         XPClassInfo ClassInfo { get; }
     }
 

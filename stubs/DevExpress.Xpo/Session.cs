@@ -73,6 +73,7 @@ namespace DevExpress.Xpo
         public virtual bool InTransaction => explicitTransaction;
         public bool IsObjectsLoading => loadingCount > 0;
         public bool IsObjectsSaving { get; private set; }
+        public bool HasBeenDisposed => disposed;
 
         public event EventHandler Disposed;
         public event ObjectChangeEventHandler ObjectChanged;
