@@ -13,25 +13,39 @@ using DevExpress.Mvvm.UI;
 
 namespace DevExpress.Xpf.Docking
 {
-    /// <summary>A document tab: its content is the view, whose DataContext is the document's view model.</summary>
-    public class DocumentPanel : ContentControl, IDocument, IDocumentOwner
+    /// <summary>The panel of a document tab; its content is the view.</summary>
+    public class DocumentPanel : ContentControl
     {
-        internal DockingDocumentUIService Service { get; set; }
+    }
+
+    /// <summary>A document of the docking document service: its panel shows the view, whose
+    /// DataContext is the document's view model.</summary>
+    public class DockingDocument : IDocument, IDocumentOwner
+    {
+        private readonly DockingDocumentUIService service;
+
+        internal DockingDocument(DockingDocumentUIService service, DocumentPanel panel)
+        {
+            this.service = service;
+            DocumentPanel = panel;
+        }
+
+        public DocumentPanel DocumentPanel { get; private set; }
 
         public object Id { get; set; }
 
         public object Title { get; set; }
 
-        object IDocument.Content => (Content as FrameworkElement)?.DataContext ?? Content;
+        public object Content => (DocumentPanel.Content as FrameworkElement)?.DataContext ?? DocumentPanel.Content;
 
         public void Show()
         {
-            Service?.Activate(this);
+            service.Activate(this);
         }
 
         public void Close(bool force = true)
         {
-            var documentContent = ((IDocument)this).Content as IDocumentContent;
+            var documentContent = Content as IDocumentContent;
             if (!force && documentContent != null)
             {
                 var e = new CancelEventArgs();
@@ -39,7 +53,7 @@ namespace DevExpress.Xpf.Docking
                 if (e.Cancel) return;
             }
 
-            Service?.Remove(this);
+            service.Remove(this);
             documentContent?.OnDestroy();
         }
 
@@ -52,7 +66,7 @@ namespace DevExpress.Xpf.Docking
     /// <summary>Creates documents from view names (ViewLocator) and keeps them with the active one.</summary>
     public class DockingDocumentUIService : ServiceBase, IDocumentManagerService
     {
-        private readonly List<DocumentPanel> documents = new List<DocumentPanel>();
+        private readonly List<DockingDocument> documents = new List<DockingDocument>();
         private IDocument activeDocument;
 
         public event ActiveDocumentChangedEventHandler ActiveDocumentChanged;
@@ -70,7 +84,7 @@ namespace DevExpress.Xpf.Docking
                 if (activeDocument == value) return;
                 var old = activeDocument;
                 activeDocument = value;
-                if (DocumentGroup != null && value is DocumentPanel panel) DocumentGroup.SelectedItem = FindTab(panel);
+                if (DocumentGroup != null && value is DockingDocument document) DocumentGroup.SelectedItem = FindTab(document);
                 ActiveDocumentChanged?.Invoke(this, new ActiveDocumentChangedEventArgs(old, value));
             }
         }
@@ -82,34 +96,34 @@ namespace DevExpress.Xpf.Docking
             var viewModel = view.DataContext;
             if (viewModel is ISupportParentViewModel child) child.ParentViewModel = parentViewModel;
             if (viewModel is ISupportParameter withParameter) withParameter.Parameter = parameter;
-            var panel = new DocumentPanel { Content = view, Service = this };
+            var document = new DockingDocument(this, new DocumentPanel { Content = view });
             if (viewModel is IDocumentContent content)
             {
-                content.DocumentOwner = panel;
-                panel.Title = content.Title;
+                content.DocumentOwner = document;
+                document.Title = content.Title;
             }
 
-            documents.Add(panel);
-            DocumentGroup?.Items.Add(new TabItem { Header = panel.Title, Content = panel });
-            return panel;
+            documents.Add(document);
+            DocumentGroup?.Items.Add(new TabItem { Header = document.Title, Content = document.DocumentPanel });
+            return document;
         }
 
-        internal void Activate(DocumentPanel panel)
+        internal void Activate(DockingDocument document)
         {
-            ActiveDocument = panel;
+            ActiveDocument = document;
         }
 
-        internal void Remove(DocumentPanel panel)
+        internal void Remove(DockingDocument document)
         {
-            documents.Remove(panel);
-            var tab = FindTab(panel);
+            documents.Remove(document);
+            var tab = FindTab(document);
             if (tab != null) DocumentGroup.Items.Remove(tab);
-            if (ActiveDocument == panel) ActiveDocument = documents.LastOrDefault();
+            if (ActiveDocument == document) ActiveDocument = documents.LastOrDefault();
         }
 
-        private TabItem FindTab(DocumentPanel panel)
+        private TabItem FindTab(DockingDocument document)
         {
-            return DocumentGroup?.Items.OfType<TabItem>().FirstOrDefault(t => t.Content == panel);
+            return DocumentGroup?.Items.OfType<TabItem>().FirstOrDefault(t => t.Content == document.DocumentPanel);
         }
     }
 }

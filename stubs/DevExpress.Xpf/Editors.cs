@@ -5,6 +5,8 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors.Helpers;
 using DevExpress.Xpf.Editors.Settings;
@@ -80,8 +82,22 @@ namespace DevExpress.Xpf.Editors
         }
     }
 
+    /// <summary>Shows EditValue in a text box.</summary>
     public class TextEdit : BaseEdit
     {
+        static TextEdit()
+        {
+            var box = new FrameworkElementFactory(typeof(TextBox));
+            box.SetBinding(TextBox.TextProperty, new Binding(nameof(EditValue))
+            {
+                RelativeSource = RelativeSource.TemplatedParent,
+                Mode = BindingMode.TwoWay,
+                UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
+            });
+            box.SetBinding(TextBoxBase.IsReadOnlyProperty, new Binding(nameof(IsReadOnly)) { RelativeSource = RelativeSource.TemplatedParent });
+            TemplateProperty.OverrideMetadata(typeof(TextEdit), new FrameworkPropertyMetadata(new ControlTemplate(typeof(TextEdit)) { VisualTree = box }));
+        }
+
         public int SelectionStart { get; private set; }
         public int SelectionLength { get; private set; }
 
@@ -121,8 +137,19 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
+    /// <summary>Takes the password typed into a password box as EditValue.</summary>
     public class PasswordBoxEdit : BaseEdit
     {
+        static PasswordBoxEdit()
+        {
+            var box = new FrameworkElementFactory(typeof(PasswordBox));
+            box.AddHandler(PasswordBox.PasswordChangedEvent, new RoutedEventHandler((sender, e) =>
+            {
+                var passwordBox = (PasswordBox)sender;
+                ((PasswordBoxEdit)passwordBox.TemplatedParent).EditValue = passwordBox.Password;
+            }));
+            TemplateProperty.OverrideMetadata(typeof(PasswordBoxEdit), new FrameworkPropertyMetadata(new ControlTemplate(typeof(PasswordBoxEdit)) { VisualTree = box }));
+        }
     }
 
     public class CheckEdit : BaseEdit

@@ -41,6 +41,7 @@ namespace DevExpress.Pdf
         {
             using (var copy = new MemoryStream())
             {
+                if (stream.CanSeek) stream.Position = 0;
                 stream.CopyTo(copy);
                 content = copy.ToArray();
             }
@@ -202,19 +203,5 @@ namespace DevExpress.XtraReports.UI
             var bytes = encoding.GetBytes(pdf.ToString());
             stream.Write(bytes, 0, bytes.Length);
         }
-    }
-}
-
-namespace DevExpress.Data.Async.Helpers
-{
-    /// <summary>A read-only row handed out by an asynchronous data source; OriginalRow is the object behind it.</summary>
-    public class ReadonlyThreadSafeProxyForObjectFromAnotherThread
-    {
-        public ReadonlyThreadSafeProxyForObjectFromAnotherThread(object originalRow)
-        {
-            OriginalRow = originalRow;
-        }
-
-        public object OriginalRow { get; private set; }
     }
 }

@@ -14,6 +14,7 @@ using DevExpress.Mvvm;
 using DevExpress.Pdf;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.DocumentViewer;
+using DevExpress.Xpf.PdfViewer.Extensions;
 using DevExpress.Xpf.PdfViewer.Themes;
 
 namespace DevExpress.Xpf.DocumentViewer
@@ -117,9 +118,9 @@ namespace DevExpress.Xpf.PdfViewer
                 Resources[resourceKey] = key == PdfViewerThemeKeys.PageSetupDialogStyle ? (object)new Style(typeof(Window)) : new DataTemplate();
             }
 
-            PreviousPageCommand = new DelegateCommand(() => SetPageNumber(CurrentPageNumber - 1), () => CurrentPageNumber > 1);
-            NextPageCommand = new DelegateCommand(() => SetPageNumber(CurrentPageNumber + 1), () => CurrentPageNumber < PageCount);
-            SetPageNumberCommand = new DelegateCommand<int>(SetPageNumber, page => page >= 1 && page <= PageCount);
+            PreviousPageCommand = new DelegateCommand(() => this.SetPageNumber(CurrentPageNumber - 1), () => CurrentPageNumber > 1);
+            NextPageCommand = new DelegateCommand(() => this.SetPageNumber(CurrentPageNumber + 1), () => CurrentPageNumber < PageCount);
+            SetPageNumberCommand = new DelegateCommand<int>(page => this.SetPageNumber(page), page => page >= 1 && page <= PageCount);
             ZoomInCommand = new DelegateCommand(() => SetZoom(ZoomFactor * 1.25), () => Document != null);
             ZoomOutCommand = new DelegateCommand(() => SetZoom(ZoomFactor / 1.25), () => Document != null);
             SetZoomFactorCommand = new DelegateCommand<double>(SetZoom, factor => factor > 0);
@@ -151,11 +152,6 @@ namespace DevExpress.Xpf.PdfViewer
         public ICommand ZoomInCommand { get; private set; }
         public ICommand ZoomOutCommand { get; private set; }
 
-        public void SetPageNumber(int pageNumber)
-        {
-            CurrentPageNumber = Math.Max(0, Math.Min(pageNumber, PageCount));
-        }
-
         public virtual void Print(PdfPrinterSettings printerSettings, bool showPrintStatus = true)
         {
             (Document as PdfDocumentViewModel)?.Processor.Print(printerSettings);
@@ -185,7 +181,6 @@ namespace DevExpress.Xpf.PdfViewer
             if (source is byte[] bytes) stream = new MemoryStream(bytes);
             if (stream != null)
             {
-                if (stream.CanSeek) stream.Position = 0;
                 var processor = new PdfDocumentProcessor();
                 processor.LoadDocument(stream);
                 if (source is string) stream.Dispose();
@@ -193,6 +188,18 @@ namespace DevExpress.Xpf.PdfViewer
             }
 
             CurrentPageNumber = PageCount > 0 ? 1 : 0;
+        }
+    }
+}
+
+namespace DevExpress.Xpf.PdfViewer.Extensions
+{
+    public static class PdfViewerControlExtensions
+    {
+        /// <summary>Shows the page (1 to PageCount; 0 when there are no pages).</summary>
+        public static void SetPageNumber(this PdfViewerControl viewer, int pageNumber)
+        {
+            viewer.CurrentPageNumber = Math.Max(0, Math.Min(pageNumber, viewer.PageCount));
         }
     }
 }
