@@ -23,6 +23,19 @@ namespace sytevel.Common.Core.CloudService.Enumerations
         /// attribute.
         /// </summary>
         [ValueAndCaptionAttribute("WINDOT", "Viewer")]
-        PrePAID = 3
+        PrePAID = 3,
+
+        // The environments below are named by callers that branch on them; no licence code stands
+        // for them, so the environment read from the MODEL setting is never one of them.
+        Testing = 4,
+        Production = 5,
+        Local = 6,
+        Development = 7,
+        Mobile = 8,
+        Market = 9,
+        GermanHosting = 10,
+        Customer = 11,
+        Agent = 12,
+        SFTLOCAL = 13
     }
 }
