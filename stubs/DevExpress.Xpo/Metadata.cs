@@ -261,11 +261,26 @@ namespace DevExpress.Xpo.Metadata
 
         protected virtual bool CanWrite => true;
 
+        private List<XPMemberInfo> subMembers;
+
+        /// <summary>Fields of a struct member, each kept in its own column (a composite key).</summary>
+        public IList<XPMemberInfo> SubMembers => subMembers ?? (subMembers =
+            MemberType.IsValueType && !StorageValues.IsStorable(MemberType)
+                ? MemberType.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Where(f => f.IsPublic || f.IsDefined(typeof(PersistentAttribute), false))
+                    .Select(f => (XPMemberInfo)new ReflectionMemberInfo(Owner, f)).ToList()
+                : new List<XPMemberInfo>());
+
+        public bool IsStruct => SubMembers.Count > 0;
+
+        /// <summary>The members that have a column: the fields of a struct member, else the member itself.</summary>
+        internal IEnumerable<XPMemberInfo> ColumnMembers => IsStruct ? SubMembers : new[] { this };
+
         /// <summary>Stored when writable or marked Persistent, not marked NonPersistent, of a storable type.</summary>
         public bool IsPersistent =>
             !IsCollection && !IsAliased && !HasAttribute(typeof(NonPersistentAttribute))
             && (CanWrite || HasAttribute(typeof(PersistentAttribute)))
-            && (ReferenceType != null || Converter != null || StorageValues.IsStorable(MemberType));
+            && (ReferenceType != null || Converter != null || StorageValues.IsStorable(MemberType) || IsStruct);
 
         /// <summary>The member on the other side of the association.</summary>
         public XPMemberInfo GetAssociatedMember()

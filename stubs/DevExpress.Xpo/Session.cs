@@ -237,12 +237,17 @@ namespace DevExpress.Xpo
             foreach (var o in saving)
             {
                 var ci = GetClassInfo(o);
-                var members = ci.PersistentProperties.Cast<XPMemberInfo>().ToList();
-                var columns = members.Select(m => m.MappingField).Concat(new[] { ClassColumn }).ToList();
-                var values = members.Select(m => StorageValues.ToStorage(m, m.GetValue(o))).Concat(new object[] { ci.FullName }).ToList();
+                var cells = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                foreach (XPMemberInfo m in ci.PersistentProperties)
+                {
+                    var value = m.GetValue(o);
+                    foreach (var c in m.ColumnMembers)
+                        if (!cells.ContainsKey(c.MappingField)) cells[c.MappingField] = StorageValues.ToStorage(c, c == m ? value : c.GetValue(value));
+                }
+                cells[ClassColumn] = ci.FullName;
                 statements.Add(o.isNew
-                    ? (ModificationStatement)new InsertStatement(new DBTable(ci.TableName), Alias, columns, values)
-                    : new UpdateStatement(new DBTable(ci.TableName), Alias, columns, values, KeyCondition(ci, GetKeyValue(o))));
+                    ? (ModificationStatement)new InsertStatement(new DBTable(ci.TableName), Alias, cells.Keys, cells.Values)
+                    : new UpdateStatement(new DBTable(ci.TableName), Alias, cells.Keys, cells.Values, KeyCondition(ci, GetKeyValue(o))));
             }
             foreach (var o in deleting)
             {
@@ -252,8 +257,24 @@ namespace DevExpress.Xpo
             ModifyData(statements.ToArray());
         }
 
-        private static CriteriaOperator KeyCondition(XPClassInfo ci, object key) =>
-            new BinaryOperator(new QueryOperand(ci.KeyProperty.MappingField, Alias), new OperandValue(StorageValues.ToStorage(ci.KeyProperty, key)), BinaryOperatorType.Equal);
+        /// <summary>Key column(s) equal to the key's stored value(s).</summary>
+        private static CriteriaOperator KeyCondition(XPClassInfo ci, object key)
+        {
+            var k = ci.KeyProperty;
+            var parts = k.ColumnMembers.Select(c => (CriteriaOperator)new BinaryOperator(new QueryOperand(c.MappingField, Alias),
+                new OperandValue(StorageValues.ToStorage(c, c == k ? key : c.GetValue(key))), BinaryOperatorType.Equal)).ToArray();
+            return parts.Length == 1 ? parts[0] : new GroupOperator(GroupOperatorType.And, parts);
+        }
+
+        /// <summary>A member's value from a row; a struct member is built from its fields' columns.</summary>
+        private object ReadMember(XPMemberInfo m, Dictionary<string, object> values)
+        {
+            if (!m.IsStruct) return StorageValues.FromStorage(m, values.TryGetValue(m.MappingField, out var raw) ? raw : null, this);
+            var value = Activator.CreateInstance(m.MemberType);
+            foreach (var f in m.SubMembers)
+                f.SetValue(value, StorageValues.FromStorage(f, values.TryGetValue(f.MappingField, out var raw) ? raw : null, this));
+            return value;
+        }
 
         /// <summary>Runs statements through the session's data layer or object layer.</summary>
         internal SelectedData SelectData(params SelectStatement[] selects) =>
@@ -317,7 +338,7 @@ namespace DevExpress.Xpo
             if (DataLayer == null && ObjectLayer == null) return result;
             foreach (var table in ci.PersistentDescendants.GroupBy(c => c.TableName, StringComparer.OrdinalIgnoreCase))
             {
-                var columns = table.SelectMany(c => c.PersistentProperties.Cast<XPMemberInfo>()).Select(m => m.MappingField)
+                var columns = table.SelectMany(c => c.PersistentProperties.Cast<XPMemberInfo>()).SelectMany(m => m.ColumnMembers).Select(m => m.MappingField)
                     .Concat(new[] { ClassColumn }).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
                 var select = new SelectStatement(new DBTable(table.Key), Alias) { Condition = condition };
                 select.Operands.AddRange(columns.Select(c => new QueryOperand(c, Alias)));
@@ -344,7 +365,7 @@ namespace DevExpress.Xpo
         private XPBaseObject Materialize(XPClassInfo ci, Dictionary<string, object> values, bool refresh)
         {
             var keyMember = ci.KeyProperty;
-            var key = StorageValues.FromStorage(keyMember, values[keyMember.MappingField], this);
+            var key = ReadMember(keyMember, values);
             if (identityMap.TryGetValue(MapKey(ci, key), out var obj) && !refresh) return obj;
             if (obj == null)
             {
@@ -354,7 +375,7 @@ namespace DevExpress.Xpo
             Fill(obj, () =>
             {
                 foreach (XPMemberInfo m in ci.PersistentProperties)
-                    if (values.TryGetValue(m.MappingField, out var raw)) m.SetValue(obj, StorageValues.FromStorage(m, raw, this));
+                    if (m.IsStruct || values.ContainsKey(m.MappingField)) m.SetValue(obj, ReadMember(m, values));
             });
             return obj;
         }
