@@ -147,7 +147,7 @@ namespace DevExpress.Xpo.DB
         {
             int classIndex = names.FindIndex(n => n == Session.ClassColumn);
             var classInfo = classIndex < 0 || !(values[classIndex] is string className) ? null : schemaDictionary.QueryClassInfo(string.Empty, className);
-            var members = classInfo?.PersistentProperties.Cast<XPMemberInfo>().ToList() ?? new List<XPMemberInfo>();
+            var members = classInfo?.PersistentProperties.Cast<XPMemberInfo>().SelectMany(m => m.ColumnMembers).ToList() ?? new List<XPMemberInfo>();
             string ColumnType(int i)
             {
                 var member = members.FirstOrDefault(m => string.Equals(m.MappingField, names[i], StringComparison.OrdinalIgnoreCase));
@@ -156,9 +156,9 @@ namespace DevExpress.Xpo.DB
             var columns = GetColumns(table);
             if (columns == null)
             {
-                string key = classInfo?.KeyProperty?.MappingField;
-                var definitions = names.Select((n, i) => Quote(n) + " " + ColumnType(i)
-                    + (string.Equals(n, key, StringComparison.OrdinalIgnoreCase) ? " PRIMARY KEY" : string.Empty));
+                var definitions = names.Select((n, i) => Quote(n) + " " + ColumnType(i)).ToList();
+                var key = classInfo?.KeyProperty?.ColumnMembers.Select(m => Quote(m.MappingField)).ToList();
+                if (key != null) definitions.Add($"PRIMARY KEY ({string.Join(", ", key)})");
                 ExecuteNonQuery($"CREATE TABLE {Quote(table)} ({string.Join(", ", definitions)});", null, null);
                 return;
             }
