@@ -183,20 +183,38 @@ namespace BelreTo.Controls {
 			}
 		}
 		
+		private Bitmap GetOriginal(PictureBox imageBox) {
+			// File and PDF tiles hold no bitmap: the first transform loads it and keeps the tile as
+			// an in-memory image from then on, so "Add selected" passes on what the tile shows.
+			string file;
+			if (imageFiles.TryGetValue(imageBox.Name, out file)) {
+				Match match = Regex.Match(file, @"(.+\.pdf)_Page(\d+)");
+				Bitmap original;
+				if (match.Success) {
+					original = IPdfPrint.GetBitmapFromPdfPage(match.Groups[1].Value, int.Parse(match.Groups[2].Value) + 1, PDFResolution, PDFResolution);
+				} else {
+					using (Image image = Image.FromFile(file)) { original = new Bitmap(image); }
+				}
+				imageFiles.Remove(imageBox.Name);
+				imageOriginals.Add(imageBox.Name, original);
+			}
+			return imageOriginals[imageBox.Name];
+		}
+		
 		private void MirrorVerticalItem_Click(object sender, EventArgs e) {
 			PictureBox imageBox = (PictureBox)((MenuItem)sender).GetContextMenu().SourceControl;
 			// Rotating 180 degrees and then flipping on X amounts to a vertical flip.
-			imageOriginals[imageBox.Name].RotateFlip(RotateFlipType.Rotate180FlipX);
+			GetOriginal(imageBox).RotateFlip(RotateFlipType.Rotate180FlipX);
 			
-			Image scaledImage = TwUtil.ResizeImageWithAspect(imageOriginals[imageBox.Name], ButtonSize.Width, ButtonSize.Height);
+			Image scaledImage = TwUtil.ResizeImageWithAspect(GetOriginal(imageBox), ButtonSize.Width, ButtonSize.Height);
 			imageBox.BackgroundImage = scaledImage;
 		}
 		
 		private void MirrorHorizontalItem_Click(object sender, EventArgs e) {
 			PictureBox imageBox = (PictureBox)((MenuItem)sender).GetContextMenu().SourceControl;
-			imageOriginals[imageBox.Name].RotateFlip(RotateFlipType.RotateNoneFlipX);
+			GetOriginal(imageBox).RotateFlip(RotateFlipType.RotateNoneFlipX);
 			
-			Image scaledImage = TwUtil.ResizeImageWithAspect(imageOriginals[imageBox.Name], ButtonSize.Width, ButtonSize.Height);
+			Image scaledImage = TwUtil.ResizeImageWithAspect(GetOriginal(imageBox), ButtonSize.Width, ButtonSize.Height);
 			imageBox.BackgroundImage = scaledImage;
 		}
 		
@@ -204,17 +222,17 @@ namespace BelreTo.Controls {
 			PictureBox imageBox = (PictureBox)((MenuItem)sender).GetContextMenu().SourceControl;
 			// The stored original is transformed in place, so a later "Add selected" passes on the
 			// rotated bitmap. The thumbnail is rebuilt from it.
-			TwUtil.RotateBitmap(imageOriginals[imageBox.Name], 90);
+			TwUtil.RotateBitmap(GetOriginal(imageBox), 90);
 			
-			Image scaledImage = TwUtil.ResizeImageWithAspect(imageOriginals[imageBox.Name], ButtonSize.Width, ButtonSize.Height);
+			Image scaledImage = TwUtil.ResizeImageWithAspect(GetOriginal(imageBox), ButtonSize.Width, ButtonSize.Height);
 			imageBox.BackgroundImage = scaledImage;
 		}
 		
 		private void RotateLeftItem_Click(object sender, EventArgs e) {
 			PictureBox imageBox = (PictureBox)((MenuItem)sender).GetContextMenu().SourceControl;
-			TwUtil.RotateBitmap(imageOriginals[imageBox.Name], -90);
+			TwUtil.RotateBitmap(GetOriginal(imageBox), -90);
 			
-			Image scaledImage = TwUtil.ResizeImageWithAspect(imageOriginals[imageBox.Name], ButtonSize.Width, ButtonSize.Height);
+			Image scaledImage = TwUtil.ResizeImageWithAspect(GetOriginal(imageBox), ButtonSize.Width, ButtonSize.Height);
 			imageBox.BackgroundImage = scaledImage;
 		}
 

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The suite's tests reach the internal ScanEngineSettings.
+[assembly: InternalsVisibleTo("sytevel.Tests")]
