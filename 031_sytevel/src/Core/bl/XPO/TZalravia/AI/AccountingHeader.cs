@@ -80,14 +80,14 @@ namespace sytevel.Core.bl.XPO.TZalravia.AI
                 if (string.IsNullOrEmpty(TransferDateAsString))
                     return null;
 
-                return DateTime.ParseExact(TransferDateAsString, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                return DateTime.ParseExact(TransferDateAsString, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
             set
             {
                 String valueAsString = null;
                 if (value.HasValue)
                 {
-                    valueAsString = value.Value.ToString("yyyyMMddhhmmss");
+                    valueAsString = value.Value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
 
                 // Change notification is raised only when the formatted string differs, so values

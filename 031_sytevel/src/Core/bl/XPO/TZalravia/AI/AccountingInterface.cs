@@ -14,7 +14,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.AI
     /// </summary>
     [NonPersistent]
 
-    public class AccountingInterface : DBEntity
+    public class AccountingInterface : DB.DBEntity
     {
         #region private
         private NumberRange numberRange;

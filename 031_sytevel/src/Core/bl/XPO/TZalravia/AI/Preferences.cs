@@ -8,7 +8,6 @@ using sytevel.Common.Core.Xpo.Converters;
 
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.AI.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.AI.Resources;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.DI.Enumerations;
 

@@ -28,7 +28,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Attributes
 		/// </summary>
 		/// <param name="columnName">Name of the column.</param>
 		/// <param name="setNo">The set no.</param>
-		public DBSetAttribute(string columnName, int setNo)
+		public DBSetAttribute(string columnName, int setNo = 0)
 		{
 			this._ColumnName = columnName;
 			this._SetNo = setNo;

@@ -390,8 +390,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
 
                         receipt.AddItem<Item>(itemSource);
                         // Propagate is called twice in a row.
-                        receipt.Propagate();
-                        receipt.Propagate();
+                        receipt.Propagate(1);
+                        receipt.Propagate(1);
                     }
 
                     if (this.CashDrawingAmount.HasValue && this.CashDrawingAmount != 0)
@@ -406,7 +406,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                             receipt.User = (global::sytevel.Core.bl.XPO.TZalravia.DI.Provider)unitOfWork.GetNestedObject(this.Closing.User);
                         }
 
-                        receipt.Propagate();
+                        receipt.Propagate(1);
                         // Reuses a periphery item that Propagate may already have added, so the
                         // receipt does not get a second cash line.
                         PeripheryItem periheryItem = receipt.PeripheryItemSet.FirstOrDefault() as PeripheryItem;
@@ -416,12 +416,12 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                         }
                         // Negated so the withdrawal lowers the cash balance.
                         periheryItem.Total = -this.CashDrawingAmount;
-                        receipt.Propagate();
+                        receipt.Propagate(1);
                     }
 
                     // Updates the closing after the new receipts exist inside the same unit of
                     // work.
-                    closing.Propagate();
+                    closing.Propagate(1);
 
                     unitOfWork.CommitChanges();
                 }
@@ -451,7 +451,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                             receipt.User = (global::sytevel.Core.bl.XPO.TZalravia.DI.Provider)unitOfWork.GetNestedObject(this.Closing.User);
                         }
 
-                        receipt.Propagate();
+                        receipt.Propagate(1);
                         PeripheryItem periheryItem = receipt.PeripheryItemSet.FirstOrDefault() as PeripheryItem;
                         if (periheryItem == null)
                         {
@@ -459,7 +459,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                         }
                         // Booked with a positive sign, as an incoming cash amount.
                         periheryItem.Total = this.NewCashAmount;
-                        receipt.Propagate();
+                        receipt.Propagate(1);
 
                         unitOfWork.CommitChanges();
                     }

@@ -416,10 +416,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                                 var reference = item.ItemSource.Reference;
                                 item.ItemSource.PricePerUnit = item.PricePerUnit;
                                 item.ItemCargo = item.ItemSource.Reference;
-                                if (reference.GetType().GetMethod("PaymentReceived", BindingFlags.Default) != null)
+                                if (reference.GetType().GetMethod("PaymentReceived", BindingFlags.Public | BindingFlags.Instance) != null)
                                     reference.GetType().InvokeMember(
                                         "PaymentReceived",  //Methodenname
-                                        BindingFlags.Default,
+                                        BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Instance,
                                         null,
                                         reference, //Instanz
                                         new object[] {item.ItemSource}

@@ -1,8 +1,6 @@
 using DevExpress.Xpo;
 using sytevel.Common.Core.Xpo.Converters;
-using sytevel.Common.Data.Abstractions.Interfaces;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
-using sytevel.Core.bl.XPO.TZalravia.CP;
 using sytevel.Core.bl.XPO.TZalravia.CR.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.DB;
 using sytevel.Core.bl.XPO.TZalravia.Enumerations;

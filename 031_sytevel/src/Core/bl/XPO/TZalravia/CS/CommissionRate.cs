@@ -6,7 +6,6 @@ using NLog;
 
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Extensions;
-using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.Core.Xpo.Enumerations;
 
 using sytevel.Core.bl.XPO.TZalravia.Enumerations;

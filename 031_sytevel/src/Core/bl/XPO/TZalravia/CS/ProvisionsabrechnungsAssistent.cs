@@ -41,7 +41,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
         public int Anzahl
         {
             get { return _anzahl; }
-            set { SetPropertyValue(nameof(Anzahl), ref _anzahl, value); }
+            set { SetPropertyValue(nameof(Anzahl), ref _anzahl, value); OnAnzahlChanged(); }
         }
 
         private void OnAnzahlChanged()
@@ -109,7 +109,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
                         if (provisionsabrechnung != null)
                         {
                             provisionsabrechnung.Calculate();
-                            provisionsabrechnung.Propagate();
+                            provisionsabrechnung.Propagate(1);
 
                             uow.CommitChanges();
 
@@ -176,7 +176,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
                     wfnachweis.IsProvisionsabrechnungErstellt = true;
 
                     done++;
-                    this.Progress = 100 / (toDo / done) - 10;
+                    this.Progress = Math.Max(0, 100 / (toDo / done) - 10);
                     await Task.Delay(10);
                 }
 
@@ -185,7 +185,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
                 if (provisionsabrechnung != null)
                 {
                     provisionsabrechnung.Calculate();
-                    provisionsabrechnung.Propagate();
+                    provisionsabrechnung.Propagate(1);
 
                     uow.CommitChanges();
 

@@ -4,7 +4,6 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS {
 	using DevExpress.Xpo;
 	using DevExpress.Data;
 	using DevExpress.Data.Filtering;
-	using System.ComponentModel.DataAnnotations;
 	using sytevel.Common.Core.Xpo;
 	using sytevel.Common.Core.Xpo.Attributes;
 	using sytevel.Common.Core.Xpo.Extensions;
@@ -274,9 +273,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS {
 					newStorno.CreationDate = DateTime.Today;
 					newStorno.PayMaster = payMaster;
                     newStorno.Company = company;
-					// Propagates to Created only when the new statement starts below that state,
-					// so a default state already at or beyond Created is left untouched.
-					if (newStorno.Flowstate < IC.Enumerations.Flowstate.Created) { newStorno.Propagate(IC.Enumerations.Flowstate.Created); }
+					// Propagates to Cleared (the open state looked for above) only when the new
+					// statement starts below that state.
+					if (newStorno.Flowstate < IC.Enumerations.Flowstate.Cleared) { newStorno.Propagate(1); }
 					uow.CommitChanges();
 
 					// Objects from the inner unit of work must not be mixed with this session;

@@ -17,7 +17,6 @@ using sytevel.Core.bl.XPO.TZalravia.CS.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.IN;
-using sytevel.Core.bl.XPO.TZalravia.IC.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.RS;
 
@@ -28,7 +27,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
   /// </summary>
   [EntityRoot()]
   [MapInheritance(MapInheritanceType.OwnTable)]
-  [DBObjectType(ClassID = "513")]
+  [Attributes.DBObjectType(ClassID = "513")]
 
   public class Salary : _Salary
   {

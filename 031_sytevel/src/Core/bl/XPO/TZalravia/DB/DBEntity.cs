@@ -21,7 +21,6 @@ using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.Core.Xpo.Enumerations;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Common.Core.Xpo.Service;
-using sytevel.Common.Core.Xpo.Service.Interfaces;
 using sytevel.Common.Data.Abstractions;
 using sytevel.Common.Enumerations;
 using sytevel.Common.Extensions;
@@ -118,7 +117,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
             get
             {
                 // The class ID is read from the DBObjectTypeAttribute on the concrete type;
-                // without one an empty string is stored.
+                // without one (and outside net entities) an empty string is stored.
                 object[] a = this.GetType().GetCustomAttributes(typeof(DBObjectTypeAttribute), false);
 
                 if (a.Length > 0)
@@ -126,7 +125,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
                     DBObjectTypeAttribute dboa = a[0] as DBObjectTypeAttribute;
                     return dboa.ClassID;
                 }
-                return String.Empty;
+                // Net entities name their class ID themselves.
+                return (this as DBNetEntity)?.ClassID ?? String.Empty;
             }
         }
 

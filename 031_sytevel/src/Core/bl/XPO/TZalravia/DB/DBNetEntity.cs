@@ -1,6 +1,5 @@
 using DevExpress.Xpo;
 using NLog;
-using sytevel.Common.Core.Validation.DataAnnotations;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 using sytevel.Common.Core.Xpo.Extensions;
@@ -17,7 +16,7 @@ using System.Xml.Serialization;
 namespace sytevel.Core.bl.XPO.TZalravia.DB
 {
     [NonPersistent]
-    public abstract class DBNetEntity : DBEntity, ITZalraviaEntity, IEntity, ISupportLocationRemove, ISupportLocationDeletionsRules
+    public abstract class DBNetEntity : DBEntity, ITZalraviaEntity, sytevel.Common.Core.Xpo.IEntity, ISupportLocationRemove, ISupportLocationDeletionsRules
     {
         #region ITZalraviaEntity
 
@@ -274,7 +273,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
 
         #region IXPO
 
-        string IEntity.Identity => base.Identity;
+        string sytevel.Common.Core.Xpo.IEntity.Identity => base.Identity;
 
         #endregion
     }

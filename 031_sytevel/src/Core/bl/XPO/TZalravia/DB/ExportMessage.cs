@@ -75,8 +75,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
         }
 
         /// <summary>
-        /// The property is named CheckInDate but is stored in the "Created" column and reports
-        /// changes under the name "Created".
+        /// The property is named CheckInDate but is stored in the "Created" column.
         /// </summary>
         private DateTime? created;
         [Persistent("Created")]
@@ -88,7 +87,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
             }
             set
             {
-                SetPropertyValue("Created", ref created, value);
+                SetPropertyValue(nameof(CheckInDate), ref created, value);
             }
         }
 

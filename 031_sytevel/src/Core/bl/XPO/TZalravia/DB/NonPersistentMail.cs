@@ -1,7 +1,6 @@
 using DevExpress.Xpo;
 
 using sytevel.Common.Core.Daten;
-using sytevel.Common.Core.Validation.DataAnnotations;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 using sytevel.Common.SYREVAN.Daten.Sonstige;

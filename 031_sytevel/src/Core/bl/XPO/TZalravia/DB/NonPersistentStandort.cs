@@ -1,5 +1,4 @@
 using DevExpress.Xpo;
-using sytevel.Common.Core.Validation.DataAnnotations;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Common.Extensions;

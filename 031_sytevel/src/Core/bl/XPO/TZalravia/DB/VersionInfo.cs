@@ -7,12 +7,12 @@ using DevExpress.Xpo;
 using NLog;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using sytevel.Common.Core;
-using sytevel.Common.Core.Cryptography;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Database;
 using sytevel.Core.bl.XPO.TZalravia.DB.Enumerations;
 using sytevel.Service.Core;
+using CloudService = sytevel.Service.Core.CloudService;
 
 namespace sytevel.Core.bl.XPO.TZalravia.DB
 {

@@ -264,7 +264,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
         /// A new DI scope is created on every call and disposed on return, so the calendar service
         /// is resolved per call and not cached on the entity.
         /// </summary>
-        public bool IsFeiertag(DateTime datum, Feiertagstyp feiertagstyp = Feiertagstyp.FEIERTAG)
+        public bool IsFeiertag(DateTime datum, Feiertagstyp feiertagstyp = Feiertagstyp.Feiertag)
         {
             using var scope = TZalraviaServices.ServiceProvider.CreateScope();
             var feiertagskalender = scope.ServiceProvider.GetRequiredService<IFeiertagskalender>();

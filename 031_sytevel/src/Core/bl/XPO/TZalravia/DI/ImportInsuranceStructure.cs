@@ -10,6 +10,7 @@ using sytevel.Core.bl.XPO.KTR302;
 using sytevel.Core.bl.XPO.KTR302.Model;
 using sytevel.Core.bl.XPO.KTR302.Model.Enumerations;
 using sytevel.Service.Core;
+using CloudService = sytevel.Service.Core.CloudService;
 using sytevel.Service.Core.Xpo.Ads;
 using sytevel.Service.Core.Xpo.Ads.Enumerations;
 using DevExpress.Xpo;

@@ -6,7 +6,6 @@ using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Common.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.DI.Base;
 using sytevel.Core.bl.XPO.TZalravia.DI.Enumerations;
 
 namespace sytevel.Core.bl.XPO.TZalravia.DI {
@@ -77,14 +76,14 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI {
 
 		/// <summary>
 		/// Unlike the test indicator, the organisation's method is also used when this record's own
-		/// method is Undefined, so a record without an organisation can still return Undefined.
+		/// method is None, so a record without an organisation can still return None.
 		/// </summary>
 		[NonPersistentAttribute]
 		public CoPaymentCalculationMethod UsedCoPaymentCalculationMethod {
 			get {
 				if ( Organisation != null ) {
 					if ( Organisation.InheritCoPaymentCalculationMethod == true 
-						|| CoPaymentCalculationMethod == CoPaymentCalculationMethod.Undefined ) {
+						|| CoPaymentCalculationMethod == CoPaymentCalculationMethod.None ) {
 
 						return Organisation.CoPaymentCalculationMethod;
 					}

@@ -15,7 +15,6 @@ using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia;
 using sytevel.Core.bl.XPO.TZalravia.CR;
 using sytevel.Core.bl.XPO.TZalravia.IN;
-using System.ComponentModel.DataAnnotations;
 
 namespace sytevel.Core.bl.XPO.TZalravia.DI
 {

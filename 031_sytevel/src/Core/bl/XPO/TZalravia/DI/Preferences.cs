@@ -7,7 +7,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
 	using DevExpress.Xpo;
 	using sytevel.Core.bl.XPO.TZalravia.Attributes;
 	using sytevel.Core.bl.XPO.TZalravia.DI.Enumerations;
-	using sytevel.Core.Reporting;
+	using RegionKey = sytevel.Core.bl.XPO.TZalravia.DI.Enumerations.RegionKey;
 	using sytevel.Common.Extensions;
 	/// <summary>
 	/// Stores its fields in the parent table of the hierarchy; the table name "DIPREF" comes from

@@ -12,7 +12,6 @@ using IPlanEntryStations = DevExpress.Xpo.XPQuery<sytevel.Core.bl.XPO.TZalravia.
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.UM;
 using System.Linq;
-using sytevel.Core.bl.XPO.TZalravia.Daten;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.PR;
 using sytevel.Common.Extensions;
@@ -465,11 +464,23 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
         {
             get
             {
-                return this.Sex;
+                switch (this.Sex)
+                {
+                    case Sex.Female: return Geschlecht.Weiblich;
+                    case Sex.Male: return Geschlecht.Maennlich;
+                    case Sex.Divers: return Geschlecht.Divers;
+                    default: return Geschlecht.Keine_Angabe;
+                }
             }
             set
             {
-                this.Sex = value;
+                switch (value)
+                {
+                    case Geschlecht.Weiblich: this.Sex = Sex.Female; break;
+                    case Geschlecht.Maennlich: this.Sex = Sex.Male; break;
+                    case Geschlecht.Divers: this.Sex = Sex.Divers; break;
+                    default: this.Sex = Sex.None; break;
+                }
             }
         }
         #endregion

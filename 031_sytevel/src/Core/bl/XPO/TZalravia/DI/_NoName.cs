@@ -5,7 +5,6 @@ using DevExpress.Xpo;
 
 using sytevel.Common.SYREVAN.Daten.Stammdaten;
 using RootFolder = sytevel.Core.bl.XPO.TZalravia.OF.RootFolder;
-using DBSet = sytevel.Core.bl.XPO.TZalravia.Attributes.DBSetAttribute;
 using DBEntity = sytevel.Core.bl.XPO.TZalravia.DB.DBEntity;
 using Group = sytevel.Core.bl.XPO.TZalravia.RS.Group;
 using Sex = sytevel.Core.bl.XPO.TZalravia.DI.Enumerations.Sex;

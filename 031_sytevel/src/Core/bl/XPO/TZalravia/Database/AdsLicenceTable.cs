@@ -11,8 +11,6 @@ using sytevel.Common.Core.Xpo.DB;
 using sytevel.Common.Data;
 using sytevel.Common.Extensions;
 using sytevel.Service.Core.Xpo.Ads;
-using sytevel.Service.Core.Xpo.DB;
-using sytevel.Service.SYREVAN.Interop;
 using CloudService = sytevel.Service.Core.CloudService;
 
 namespace sytevel.Core.bl.XPO.TZalravia.Database

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using sytevel.Common.Core.Progress;
 using sytevel.Common.Extensions;
-using sytevel.Config.Service;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.OF;
 using DevExpress.Xpo;

@@ -185,16 +185,16 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                     // For update scripts, it confirms that the database reached at least the
                     // target version named in the file name. Otherwise the run counts as failed
                     // even though the SQL itself succeeded.
-                    if ((DataLayer.DDVersionMajor < ToVersionMajor) || (DataLayer.DDVersionMinor < ToVersionMinor))
+                    if ((DataLayer.DDVersionMajor < ToVersionMajor) || (DataLayer.DDVersionMajor == ToVersionMajor && DataLayer.DDVersionMinor < ToVersionMinor))
                     {
                         throw new InvalidOperationException(
                             String.Format(
                             "Die Datenbank hat nach dem ausführen des Scripts '{0}' die Version {1}.{2} erwartet wurde aber die Version {3}.{4}.",
                             FileInfo.Name,
-                            DataLayer.DDVersionMajor,
-                            DataLayer.DDVersionMinor,
                             ToVersionMajor,
-                            ToVersionMinor));
+                            ToVersionMinor,
+                            DataLayer.DDVersionMajor,
+                            DataLayer.DDVersionMinor));
                     }
 
                     if (FileLogging != null)

@@ -8,7 +8,6 @@ using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using sytevel.Common.Core;
 using sytevel.Common.Core.CloudService.Enumerations;
-using sytevel.Common.Core.CloudService.Exceptions;
 using sytevel.Common.Core.CloudService.Interfaces;
 using sytevel.Common.Core.Extensions;
 using sytevel.Service.Core.Xpo.Ads;
@@ -134,7 +133,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                 // The same value is later handed to every DBUpdateSchema, including the XMIG ones.
                 xmigDataSourceDirectory = tZalraviaSimpleDataLayer.DataDictionary;
 
-                if ((tZalraviaSimpleDataLayer.DDVersionMajor < TPBCL_DDVersionMajor) || (tZalraviaSimpleDataLayer.DDVersionMinor < TPBCL_DDVersionMinor))
+                if ((tZalraviaSimpleDataLayer.DDVersionMajor < TPBCL_DDVersionMajor) || (tZalraviaSimpleDataLayer.DDVersionMajor == TPBCL_DDVersionMajor && tZalraviaSimpleDataLayer.DDVersionMinor < TPBCL_DDVersionMinor))
                 {
                     // Datenbank Update erforderlich
                     using (var adsSimpleDataLayer = TZalraviaConnectionHelper.GetTZalraviaSimpleDataLayer(AccountInfo, "EAAAAO7_J28-eVi_MjN37BGlZdPVLjDK9gZ9HOrK6jhHWGDa0", AutoCreateOption.SchemaAlreadyExists))
@@ -144,7 +143,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                         schemaDatabase.Add(schema);
                     }
                 }
-                else if ((tZalraviaSimpleDataLayer.DDVersionMajor >= TPBCL_DDVersionMajor) && (tZalraviaSimpleDataLayer.DDVersionMinor > TPBCL_DDVersionMinor) && (Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
+                else if ((tZalraviaSimpleDataLayer.DDVersionMajor > TPBCL_DDVersionMajor || (tZalraviaSimpleDataLayer.DDVersionMajor == TPBCL_DDVersionMajor && tZalraviaSimpleDataLayer.DDVersionMinor > TPBCL_DDVersionMinor)) && (Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
                 {
                     // Datenbank hat eine höhere Version als die Anwendung ausweißt
                     throw new InvalidOperationException(String.Format(
@@ -249,7 +248,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                             Logging.Write(String.Format("Verify Location Database: {0} ...", key), LoggingSeverity.Debug);
                             Logging.Write(String.Format("Database Version: {0}.{1}", connection.DDVersionMajor, connection.DDVersionMinor), LoggingSeverity.Debug);
 
-							if ((connection.DDVersionMajor < XMIG_DDVersionMajor) || (connection.DDVersionMinor < XMIG_DDVersionMinor))
+							if ((connection.DDVersionMajor < XMIG_DDVersionMajor) || (connection.DDVersionMajor == XMIG_DDVersionMajor && connection.DDVersionMinor < XMIG_DDVersionMinor))
 							{
 								using (var connectionInfoEx = new AdsConnectionInfo()
 								{
@@ -272,7 +271,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                                     }
 								}
 							}
-							else if ((connection.DDVersionMajor >= XMIG_DDVersionMajor) && (connection.DDVersionMinor > XMIG_DDVersionMinor) && (Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
+							else if ((connection.DDVersionMajor > XMIG_DDVersionMajor || (connection.DDVersionMajor == XMIG_DDVersionMajor && connection.DDVersionMinor > XMIG_DDVersionMinor)) && (Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
 							{
 								// Datenbank hat eine höhere Version als die Anwendung ausweißt
 								throw new InvalidOperationException(String.Format(

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Security;
 using DevExpress.Xpo.DB;
 using sytevel.Common.Core;
-using sytevel.Common.Core.CloudService.Exceptions;
 using sytevel.Common.Core.CloudService.Interfaces;
 using sytevel.Common.Core.Extensions;
 using sytevel.Common.Core.Xpo.DB;

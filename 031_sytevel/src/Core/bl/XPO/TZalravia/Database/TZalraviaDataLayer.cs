@@ -39,7 +39,7 @@ using DBEntity = sytevel.Core.bl.XPO.TZalravia.DB.DBEntity;
 
 namespace sytevel.Core.bl.XPO.TZalravia.Database;
 
-public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer
+public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInMemoryDataLayer
 {
     private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
 

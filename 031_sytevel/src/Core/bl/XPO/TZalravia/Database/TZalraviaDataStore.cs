@@ -1,7 +1,6 @@
 using System;
 using DevExpress.Xpo.DB;
 using sytevel.Common.Core.Xpo.Service;
-using sytevel.Config.Service.SYREVAN.Database;
 using sytevel.Service.Core.Xpo.Ads;
 
 namespace sytevel.Core.bl.XPO.TZalravia.Database

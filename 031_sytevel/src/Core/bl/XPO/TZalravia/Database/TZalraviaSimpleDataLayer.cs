@@ -8,7 +8,6 @@ using DevExpress.Xpo.DB.Exceptions;
 using DevExpress.Xpo.Helpers;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using DevExpress.Data.Helpers;
 using DevExpress.Xpo.DB.Helpers;
 using sytevel.Common.Core.Xpo;
 using sytevel.Service.Core.Xpo.Ads;

@@ -19,18 +19,18 @@ namespace sytevel.Core.bl.XPO.TZalravia.Extensions {
 
   /// <summary>   Extensionklasse bzw. erweiterungentitäts. </summary>
   public static class DBEntityExtensions {
-    public static string GetLocationUserKeyById<T>(this T entity, string locationIdentity) where T : DBEntity {
+    public static string GetLocationUserKeyById<T>(this T entity, string locationIdentity) where T : DB.DBEntity {
       return XpoExtensions.GetEntityByKey<Location>(entity.Session, locationIdentity, false).UserKey;
     }
 
-    public static T GetPropertyValue<T>(this T entity, ref T propertyValueHolder, ref string propertyClassIDValueHolder, ref string propertyIDValueHolder ) where T : DBEntity {
+    public static T GetPropertyValue<T>(this T entity, ref T propertyValueHolder, ref string propertyClassIDValueHolder, ref string propertyIDValueHolder ) where T : DB.DBEntity {
       T result = default(T);
 	    try {
         // Loads lazily: only when no object is cached and both the class ID and the object ID are
         // stored, the class type is resolved through the data layer and the object is fetched by
         // key.
         if (propertyValueHolder == null && !string.IsNullOrEmpty(propertyClassIDValueHolder) && !string.IsNullOrEmpty(propertyIDValueHolder)) {
-          Type entityClassType = ((IEntity)entity).GetDataLayer<TZalraviaDataLayer>().GetClassType(propertyClassIDValueHolder);
+          Type entityClassType = ((sytevel.Common.Core.Xpo.IEntity)entity).GetDataLayer<TZalraviaDataLayer>().GetClassType(propertyClassIDValueHolder);
           // The cast with "as" yields null when the fetched object is not of type T; the result is
           // not written back to the holder, so each call repeats the lookup.
           result = entity.Session.GetObjectByKey(entityClassType, propertyIDValueHolder) as T;
@@ -43,7 +43,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Extensions {
 	    return result;
     }
 
-    public static void SetPropertyValue<T>(this T entity, string propertyName, ref T propertyValueHolder, ref string propertyClassIDValueHolder, ref string propertyIDValueHolder, T value ) where T : DBEntity {
+    public static void SetPropertyValue<T>(this T entity, string propertyName, ref T propertyValueHolder, ref string propertyClassIDValueHolder, ref string propertyIDValueHolder, T value ) where T : DB.DBEntity {
       try {
         // Also updates when the same instance is assigned again but its UOID no longer matches the
         // stored ID, so a key that changed after assignment gets picked up.
@@ -66,7 +66,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Extensions {
     }
 
     public static UnitOfWork GetLocationUnitOfWork(this ITZalraviaEntity enttiy, string locationIdentiy) {
-      return ((IEntity)enttiy).GetDataLayer<TZalraviaDataLayer>().GetDefaultLocationUnitOfWorkById(locationIdentiy);
+      return ((sytevel.Common.Core.Xpo.IEntity)enttiy).GetDataLayer<TZalraviaDataLayer>().GetDefaultLocationUnitOfWorkById(locationIdentiy);
     }
 
     /// <summary>   Fügt die spezielle Lokationslöschregel für ein Objekt hinzu. </summary>
