@@ -41,10 +41,10 @@ namespace sytevel.Service.Core.CloudService
         {
             get
             {
-                // Undefined doubles as the "not yet computed" marker, so a detection result of
-                // Undefined (unknown MODEL value) is recomputed on every access instead of being
+                // None (undefined) doubles as the "not yet computed" marker, so a detection result of
+                // None (unknown MODEL value) is recomputed on every access instead of being
                 // cached.
-                if (currentEnvironmentType == EnvironmentType.Undefined)
+                if (currentEnvironmentType == EnvironmentType.None)
                 {
                     currentEnvironmentType = GetEnvironmentType();
                 }
@@ -179,7 +179,7 @@ namespace sytevel.Service.Core.CloudService
             // progressive-release and web-service fall back and require existence.
             var result = Environment.ExpandEnvironmentVariables(new Settings().LicenceFile);
 
-            if ((EnvironmentType == EnvironmentType.ProgressiveRelease) || (EnvironmentType == EnvironmentType.WebService))
+            if ((EnvironmentType == EnvironmentType.PayONCE) || (EnvironmentType == EnvironmentType.PrePAID))
             {
                 // Only the file name survives into the fallback locations; the configured
                 // directory is dropped.
@@ -221,7 +221,7 @@ namespace sytevel.Service.Core.CloudService
             var config = new Settings();
             var result = Environment.ExpandEnvironmentVariables(config.IniFile);
 
-            if ((EnvironmentType == EnvironmentType.ProgressiveRelease) || (EnvironmentType == EnvironmentType.WebService))
+            if ((EnvironmentType == EnvironmentType.PayONCE) || (EnvironmentType == EnvironmentType.PrePAID))
             {
                 // Unlike GetLicenceFile, the file name comes from the unexpanded setting, so
                 // environment variables in the name part stay unexpanded here.
@@ -292,7 +292,7 @@ namespace sytevel.Service.Core.CloudService
             // Domain is read up front but only compared in the FLAT model.
             string domainName = new Settings().Domain;
 
-            EnvironmentType result = EnvironmentType.Undefined;
+            EnvironmentType result = EnvironmentType.None;
 
             // Umgebungsvariable abfragen
             string model = Environment.GetEnvironmentVariable("MODEL", EnvironmentVariableTarget.Process);
@@ -304,7 +304,7 @@ namespace sytevel.Service.Core.CloudService
             }
 
             // Model names are compared ordinally and case-sensitively; "flat" falls through and
-            // leaves Undefined.
+            // leaves None.
             if (model.Equals("FLAT", StringComparison.Ordinal))
             {
                 // GetCurrentDomain throws when the machine is not joined to a domain, rather than
@@ -316,16 +316,16 @@ namespace sytevel.Service.Core.CloudService
                 }
                 else
                 {
-                    result = EnvironmentType.ProgressiveRelease;
+                    result = EnvironmentType.PayONCE;
                 }
             }
             else if (model.Equals("PAYONCE", StringComparison.Ordinal))
             {
-                result = EnvironmentType.ProgressiveRelease;
+                result = EnvironmentType.PayONCE;
             }
             else if (model.Equals("WINDOT", StringComparison.Ordinal))
             {
-                result = EnvironmentType.WebService;
+                result = EnvironmentType.PrePAID;
             }
 
             logger.Trace("CurrentEnvironment: {0}", result);

@@ -10,18 +10,28 @@ namespace sytevel.Service.Core.Extensions {
 	public static class ServiceBaseExtensions {
 		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
-		internal static SessionData Authenticate(ServiceSecurityContext serviceSecurityContext) {
-			var sessionData = new SessionData();
-
-			string fullname = "";
+		internal static SessionData Authenticate(this ServiceSecurityContext serviceSecurityContext) {
+			// Mono's WCF sets no ServiceSecurityContext (Current stays null); there the caller is the identity
+			// that the host's user-name check left with the request.
+			if (serviceSecurityContext == null) {
+				return Authenticate(UserNameCredentialsInspector.GetCallerIdentity(OperationContext.Current), false);
+			}
 
 			logger.Debug("AuthenticationType: '{0}'", serviceSecurityContext.PrimaryIdentity.AuthenticationType);
 			logger.Debug("PrimaryIdentity: '{0}'", serviceSecurityContext.PrimaryIdentity.Name);
 			logger.Debug("WindowsIdentity: '{0}'", serviceSecurityContext.WindowsIdentity.Name);
 			logger.Debug("ImpersonationLevel: '{0}'", serviceSecurityContext.WindowsIdentity.ImpersonationLevel);
 
-			if (serviceSecurityContext.WindowsIdentity.IsAuthenticated) {
-				fullname = serviceSecurityContext.PrimaryIdentity.Name;
+			return Authenticate(serviceSecurityContext.PrimaryIdentity, serviceSecurityContext.WindowsIdentity.IsAuthenticated);
+		}
+
+		private static SessionData Authenticate(IIdentity primaryIdentity, bool isWindowsAuthenticated) {
+			var sessionData = new SessionData();
+
+			string fullname = "";
+
+			if (isWindowsAuthenticated) {
+				fullname = primaryIdentity.Name;
 				sessionData.FullName = fullname;
 				if (!string.IsNullOrEmpty(fullname) && fullname.Contains(@"\")) {
 					sessionData.Login = fullname.SubstringAfter(@"\", StringComparison.OrdinalIgnoreCase);
@@ -33,7 +43,7 @@ namespace sytevel.Service.Core.Extensions {
 				}
 			}
 			else {
-				var iIdentity = serviceSecurityContext.PrimaryIdentity;
+				var iIdentity = primaryIdentity;
 				if (iIdentity.AuthenticationType == "X509") {
                     var cn = iIdentity.Name.Split(';').Where(value => value.StartsWith("CN=")).FirstOrDefault();
                     ExceptionFactory.ThrowIf(string.IsNullOrEmpty(cn), "Der Benutzer konnte nicht vom Zertifikat ermittelt werden.");
@@ -49,7 +59,7 @@ namespace sytevel.Service.Core.Extensions {
 			}
 
             ExceptionFactory.ThrowIf(string.IsNullOrEmpty(sessionData.Login), "Der Benutzername für die Identität '{0}' konnte nicht ermittelt werden.",
-              serviceSecurityContext.PrimaryIdentity.Name);
+              primaryIdentity.Name);
 
 			return sessionData;
 		}

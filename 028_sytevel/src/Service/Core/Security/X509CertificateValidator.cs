@@ -71,7 +71,7 @@ namespace sytevel.Service.Core.Security
          {
             // Cryptographic errors during the chain build become an invalid security token instead
             // of a general fault.
-            ExceptionFactory.ThrowIfSecurityTokenIsInvalid(true, "Client authenticated failed. See inner exception for details.", exception);
+            ExceptionFactory.ThrowIfSecurityTokenIsInvalid(true, exception, "Client authenticated failed. See inner exception for details.");
          }
          catch (Exception ex)
          {

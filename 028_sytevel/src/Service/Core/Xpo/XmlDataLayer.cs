@@ -38,6 +38,8 @@ namespace sytevel.Service.Core.Xpo
                 xmlProvider.WriteXml(XmlFileInfo.FullName);
             }
 
+            // FileInfo caches what it found when created; the file may exist only since the write above.
+            XmlFileInfo.Refresh();
             if (XmlFileInfo.Exists)
             {
                 LastChanged = File.GetLastWriteTime(XmlFileInfo.FullName);
@@ -48,6 +50,7 @@ namespace sytevel.Service.Core.Xpo
 
         private void Load()
         {
+            XmlFileInfo.Refresh();
             if (xmlProvider != null && XmlFileInfo.Exists)
             {
                 logger.Trace("XmlDataLayer - Load: '{0}'", XmlFileInfo.FullName);

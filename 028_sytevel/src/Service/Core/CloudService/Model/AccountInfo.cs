@@ -204,7 +204,7 @@ namespace sytevel.Service.Core.CloudService.Model
         {
             ExceptionFactory.ThrowIfArgumentIsNullOrEmpty(registration, nameof(registration));
 
-            registration.IsValidRegistrationNo(throwExceptionIfInvalid: true);
+            registration.IsValidRegistrationNo(throwOnException: true);
 
             var settings = new Settings();
 
@@ -477,7 +477,7 @@ namespace sytevel.Service.Core.CloudService.Model
         {
             if (CurrentEnvironment.EnvironmentType == EnvironmentType.CloudService)
             {
-                CurrentUserInfo.Current.VerifyAccountPermissions(Registration, forceUserImpersonation: true);
+                CurrentUserInfo.Current.VerifyAccountPermissions(Registration, throwOnException: true);
             }
 
             var settings = new Settings();
@@ -597,7 +597,7 @@ namespace sytevel.Service.Core.CloudService.Model
                 throw new ArgumentNullException(nameof(subject));
             }
 
-            if (string.IsNullOrEmpty(subject))
+            if (string.IsNullOrEmpty(body))
             {
                 throw new ArgumentNullException("body");
             }

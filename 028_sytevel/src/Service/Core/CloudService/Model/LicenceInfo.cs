@@ -39,9 +39,9 @@ namespace sytevel.Service.Core.CloudService.Model
         /// </summary>
         public LicenceInfo(Common.Core.CloudService.Enumerations.EnvironmentType environmentType, string licenceFile, string globalLicenceFile)
         {
-            ExceptionFactory.ThrowIfArgument(environmentType == Common.Core.CloudService.Enumerations.EnvironmentType.Undefined, $"Die aktuelle Lizenzumgebung '{environmentType}' ist ungültig.", nameof(environmentType));
+            ExceptionFactory.ThrowIfArgument(environmentType == Common.Core.CloudService.Enumerations.EnvironmentType.None, nameof(environmentType), $"Die aktuelle Lizenzumgebung '{environmentType}' ist ungültig.");
             ExceptionFactory.ThrowIfArgumentIsNullOrEmpty(licenceFile, nameof(licenceFile));
-            ExceptionFactory.ThrowIfArgument(!File.Exists(licenceFile), $"Die Lizenzdatei '{licenceFile}' existiert nicht.", nameof(licenceFile));
+            ExceptionFactory.ThrowIfArgument(!File.Exists(licenceFile), nameof(licenceFile), $"Die Lizenzdatei '{licenceFile}' existiert nicht.");
 
             EnvironmentType = environmentType;
             LicenceFile = licenceFile;
@@ -49,7 +49,7 @@ namespace sytevel.Service.Core.CloudService.Model
             if (environmentType == Common.Core.CloudService.Enumerations.EnvironmentType.CloudService)
             {
                 ExceptionFactory.ThrowIfArgumentIsNullOrEmpty(globalLicenceFile, nameof(globalLicenceFile));
-                ExceptionFactory.ThrowIfArgument(!File.Exists(globalLicenceFile), $"Die globale Lizenzdatei '{globalLicenceFile}' existiert nicht.", nameof(globalLicenceFile));
+                ExceptionFactory.ThrowIfArgument(!File.Exists(globalLicenceFile), nameof(globalLicenceFile), $"Die globale Lizenzdatei '{globalLicenceFile}' existiert nicht.");
 
                 GlobalLicenceFile = globalLicenceFile;
             }
@@ -174,9 +174,9 @@ namespace sytevel.Service.Core.CloudService.Model
 
             logger.Trace(this.ToString());
 
-            // The constructor rejects Undefined, so this always runs. The decoders throw when
+            // The constructor rejects None (undefined), so this always runs. The decoders throw when
             // ExtraInfoBits is missing or shorter than 32 characters.
-            if (EnvironmentType != Common.Core.CloudService.Enumerations.EnvironmentType.Undefined)
+            if (EnvironmentType != Common.Core.CloudService.Enumerations.EnvironmentType.None)
             {
                 Companies = GetCompanies(ExtraInfoBits);
                 ModulesAndOptions = $"{GetModules(ExtraInfoBits)} {GetOptions(ExtraInfoBits)}";

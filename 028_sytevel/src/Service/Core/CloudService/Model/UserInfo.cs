@@ -40,7 +40,7 @@ namespace sytevel.Service.Core.CloudService.Model
         /// <summary>
         /// Both are read from the Remote Desktop session on every access, not cached.
         /// </summary>
-        public string ClientName => RemoteDesktopServicesHelper.GetClientMachineName(throwOnError: false);
+        public string ClientName => RemoteDesktopServicesHelper.GetClientMachineName(includeSessionId: false);
 
         public int SessionId => RemoteDesktopServicesHelper.GetClientSessionID();
 
@@ -165,7 +165,7 @@ namespace sytevel.Service.Core.CloudService.Model
             bool hasAccount = false;
 
             ExceptionFactory.ThrowIfArgumentIsNullOrEmpty(registration, nameof(registration));
-            registration.IsValidRegistrationNo(throwOnError: true);
+            registration.IsValidRegistrationNo(throwOnException: true);
             // Outside the cloud service this always throws, whatever throwOnException is.
             ExceptionFactory.ThrowIf(CurrentEnvironment.EnvironmentType != EnvironmentType.CloudService, $"Der Benutzer '{UserName}' hat keine Zugriffsrechte für den Account '{registration}'.");
 

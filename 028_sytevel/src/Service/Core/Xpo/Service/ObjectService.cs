@@ -11,6 +11,7 @@ using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Common.Core.Xpo.Service;
 using sytevel.Common.Core.Xpo.Service.Contract;
+using sytevel.Service.Core.Extensions;
 using sytevel.Service.Core.Security;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
@@ -31,48 +32,11 @@ namespace sytevel.Service.Core.Xpo.Service {
 
 		public ObjectService()
 			: base(new ObjectServiceProxy()) {
+			Caption = Assembly.GetExecutingAssembly().Hello();
 			XpoDefault.DataLayer = null;
 			XpoDefault.Session = null;
 
-			this.sessionData = new SessionData();
-
-			string fullname = "";
-
-			logger.Debug("AuthenticationType: '{0}'", ServiceSecurityContext.Current.PrimaryIdentity.AuthenticationType);
-			logger.Debug("PrimaryIdentity: '{0}'", ServiceSecurityContext.Current.PrimaryIdentity.Name);
-			logger.Debug("WindowsIdentity: '{0}'", ServiceSecurityContext.Current.WindowsIdentity.Name);
-			logger.Debug("ImpersonationLevel: '{0}'", ServiceSecurityContext.Current.WindowsIdentity.ImpersonationLevel);
-
-			if (ServiceSecurityContext.Current.WindowsIdentity.IsAuthenticated) {
-			  fullname = ServiceSecurityContext.Current.PrimaryIdentity.Name;
-			  this.sessionData.FullName = fullname;
-			  if (!string.IsNullOrEmpty(fullname) && fullname.Contains(@"\")) {
-				this.sessionData.Login = fullname.SubstringAfter(@"\", StringComparison.OrdinalIgnoreCase);
-			  }
-
-			  if (!string.IsNullOrEmpty(this.sessionData.Login) && this.sessionData.Login.Length >= 5
-				&& this.sessionData.Login.Left(5).IsNumeric()) {
-				this.sessionData.Registration = this.sessionData.Login.Substring(0, 5);
-			  }
-
-			}
-			else {
-
-			  IIdentity iIdentity = ServiceSecurityContext.Current.PrimaryIdentity;
-			  if (iIdentity.AuthenticationType == "X509") {
-                string cn = iIdentity.Name.Split(';').Where(value => value.StartsWith("CN=")).FirstOrDefault();
-                ExceptionFactory.ThrowIf(string.IsNullOrEmpty(cn), "Der Benutzer konnte nicht vom Zertifikat ermittelt werden.");
-                this.sessionData.Login = cn.Substring(3);
-                this.sessionData.Registration = cn.Substring(3, 5);
-                this.sessionData.FullName = this.sessionData.Login;
-              }
-			  else if (iIdentity.AuthenticationType == "UserNamePasswordValidator") {
-				this.sessionData.Login = iIdentity.Name;
-				this.sessionData.Registration = iIdentity.Name.Substring(0, 5);
-				this.sessionData.FullName = iIdentity.Name;
-			  }
-
-			}
+			this.sessionData = ServiceSecurityContext.Current.Authenticate();
 
 			if ((sessionID = OperationContext.Current.SessionId) != null) {
 				sessionDictionary.Add(sessionID, this.sessionData);
@@ -82,9 +46,6 @@ namespace sytevel.Service.Core.Xpo.Service {
 			else {
 				sessionID = "<none>";
 			}
-
-      ExceptionFactory.ThrowIf(string.IsNullOrEmpty(this.sessionData.Login), "Der Benutzername für die Identität '{0}' konnte nicht ermittelt werden.",
-        ServiceSecurityContext.Current.PrimaryIdentity.Name);
 
       logger.Debug("connection established, sessionID={0}", sessionID);
 		}
