@@ -149,4 +149,39 @@ namespace sytevel.Tests.ServiceCore
             Assert.Contains("notified client", output.ToString());
         }
     }
+
+    public class CachedObjectServiceTests
+    {
+        [Fact]
+        public void Cached_client_stores_and_reads_objects_through_the_service_store()
+        {
+            const int port = 18750;
+            ServiceHost host = ObjectServiceHost.Open(typeof(HostCachedObjectService), port, null);
+            try
+            {
+                var client = new CachedObjectServiceClient<ICachedObjectService>(ObjectServiceHost.CreateBinding(),
+                    new EndpointAddress($"net.tcp://127.0.0.1:{port}/HostCachedObjectService/ICachedObjectService"));
+                using (client)
+                {
+                    client.ClientCredentials.UserName.UserName = "12345001";
+                    Assert.Contains("Guten Tag 12345001", client.GetChannel().Hello().Result);
+
+                    string identity;
+                    using (UnitOfWork unitOfWork = client.GetClientUnitOfWork())
+                    {
+                        identity = new ServiceTestItem(unitOfWork) { Name = "cached" }.Identity;
+                        unitOfWork.CommitChanges();
+                    }
+                    using (UnitOfWork unitOfWork = client.GetClientUnitOfWork())
+                    {
+                        Assert.Equal("cached", unitOfWork.GetObjectByKey<ServiceTestItem>(identity).Name);
+                    }
+                }
+            }
+            finally
+            {
+                host.Abort();
+            }
+        }
+    }
 }

@@ -13,7 +13,7 @@ namespace sytevel.Config.Service.Core.Host
         /// <summary>
         /// Assembly-qualified names of the service classes to open, separated by ';'.
         /// </summary>
-        public string Services { get; set; } = "sytevel.Service.Core.Host.HostObjectService, sytevel.Service.Core";
+        public string Services { get; set; } = "sytevel.Service.Core.Host.HostObjectService, sytevel.Service.Core; sytevel.Service.Core.Host.HostCachedObjectService, sytevel.Service.Core";
 
         /// <summary>
         /// Assembly-qualified name of the UserNamePasswordValidator that checks the callers' credentials, e.g.
