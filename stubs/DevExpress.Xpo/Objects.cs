@@ -47,7 +47,7 @@ namespace DevExpress.Xpo
     /// AfterConstruction; an object the session loads skips both and gets OnLoading/OnLoaded.
     /// </summary>
     [NonPersistent]
-    public abstract class XPBaseObject : IXPSimpleObject, INotifyPropertyChanged
+    public abstract class XPBaseObject : IXPSimpleObject, INotifyPropertyChanged, IComparable
     {
         internal bool isLoading;
         internal bool isNew = true;
@@ -90,6 +90,11 @@ namespace DevExpress.Xpo
         internal void CallOnSaved() => OnSaved();
         internal void CallOnDeleting() => OnDeleting();
         internal void CallOnDeleted() => OnDeleted();
+
+        /// <summary>Orders persistent objects by their keys.</summary>
+        public int CompareTo(object value) =>
+            value is XPBaseObject other ? System.Collections.Comparer.Default.Compare(Session.GetKeyValue(this), other.Session.GetKeyValue(other))
+            : value == null ? 1 : throw new ArgumentException($"'{value.GetType()}' is not a persistent object.");
 
         public void Save() => Session.Save(this);
         public void Delete() => Session.Delete(this);
