@@ -419,7 +419,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
 
         // Calling GetNextCaseNo here means each new Salary takes a case number from Preferences as
         // soon as it is created, before it is ever saved.
-        Preferences optionen = Preferences.GetPreferences(Session);
+        IC.Preferences optionen = IC.Preferences.GetPreferences(Session);
 
         this.UserKey = optionen.GetNextCaseNo();
         // CreationDate and ReferenceDate use DateTime.Now, but the "date" column type keeps only

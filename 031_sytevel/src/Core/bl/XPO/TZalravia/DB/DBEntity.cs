@@ -28,6 +28,7 @@ using sytevel.Common.SYREVAN.TZalravia.DB;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.Database;
 using sytevel.Core.bl.XPO.TZalravia.Extensions;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 using sytevel.Service.Core.Xpo.Ads;
 
 namespace sytevel.Core.bl.XPO.TZalravia.DB
@@ -206,6 +207,28 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
         protected TZalraviaDataLayer GetDataLayer()
         {
             return Session.GetDataLayer<TZalraviaDataLayer>();
+        }
+
+        /// <summary>
+        /// The unit of work this entity lives in.
+        /// </summary>
+        public XPUnitOfWork GetXPUnitOfWork()
+        {
+            return (XPUnitOfWork)Session;
+        }
+
+        protected string GetObjectDescriptor()
+        {
+            return ((ISupportObjectDescriptor)this).GetObjectDescriptor();
+        }
+
+        /// <summary>
+        /// Reference to this entity as the legacy program reads it: character 255, the class ID
+        /// padded to 8 characters and the UOID.
+        /// </summary>
+        public string GetLinkReference()
+        {
+            return string.Format("{0}{1}{2}", Convert.ToChar(255), ClassID.PadRight(8), UOID);
         }
 
         protected override void OnSessionDisposed()
@@ -404,7 +427,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
                 isLocked = reader.IsRecordLocked();
             }
 
-            _logger.Trace("Entity: '{0}', Session: '{1}', LockRecord: '{2}'", this.ToString(StringFormat.Full), this.Session, isLocked);
+            _logger.Trace("Entity: '{0}', Session: '{1}', LockRecord: '{2}'", this.ToString(StringFormat.ObjectTypeAndIdentity), this.Session, isLocked);
 
             return isLocked;
         }
@@ -423,7 +446,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
                 }
             }
 
-            _logger.Trace("Entity: '{0}', Session: '{1}', UnLockRecord: '{2}'", this.ToString(StringFormat.Full), this.Session, isUnlocked);
+            _logger.Trace("Entity: '{0}', Session: '{1}', UnLockRecord: '{2}'", this.ToString(StringFormat.ObjectTypeAndIdentity), this.Session, isUnlocked);
 
             return isUnlocked;
         }

@@ -196,7 +196,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
         /// <summary>
         /// Maps the holiday region from the DI preferences onto a state for the holiday calendar.
         /// It throws through ExceptionFactory when this company has no DI preferences. Any region
-        /// without its own case maps to Bundesland.NONE, which the holiday and working-day methods
+        /// without its own case maps to Bundesland.Keines, which the holiday and working-day methods
         /// treat as "no calendar".
         /// </summary>
         private Bundesland GetFeiertagsBundesland()
@@ -211,50 +211,50 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
             switch (feiertagsGebiet)
             {
                 case Feiertagsgebiet.BadenWuerttemberg_Bayern_evangelisch:
-                    feiertagsBundesland = Bundesland.BW;
+                    feiertagsBundesland = Bundesland.Baden_Wuerttemberg;
                     break;
 
                 case Feiertagsgebiet.Bayern_katholisch:
-                    feiertagsBundesland = Bundesland.BY;
+                    feiertagsBundesland = Bundesland.Bayern;
                     break;
 
                 case Feiertagsgebiet.Hessen:
-                    feiertagsBundesland = Bundesland.HE;
+                    feiertagsBundesland = Bundesland.Hessen;
                     break;
 
                 case Feiertagsgebiet.NRW_Rheinland_Pfalz:
-                    feiertagsBundesland = Bundesland.NW;
+                    feiertagsBundesland = Bundesland.Nordrhein_Westfalen;
                     break;
 
                 case Feiertagsgebiet.Schleswig_Holstein_Hamburg_Bremen_Niedersachsen:
-                    feiertagsBundesland = Bundesland.SH;
+                    feiertagsBundesland = Bundesland.Schleswig_Holstein;
                     break;
 
                 case Feiertagsgebiet.Mecklenburg_Vorpommern_Brandenurg_Sachsen_ev:
-                    feiertagsBundesland = Bundesland.MV;
+                    feiertagsBundesland = Bundesland.Mecklenburg_Vorpommern;
                     break;
 
                 case Feiertagsgebiet.Saarland:
-                    feiertagsBundesland = Bundesland.SL;
+                    feiertagsBundesland = Bundesland.Saarland;
                     break;
 
                 case Feiertagsgebiet.Sachsen_Anhalt:
-                    feiertagsBundesland = Bundesland.ST;
+                    feiertagsBundesland = Bundesland.Sachsen_Anhalt;
                     break;
 
                 case Feiertagsgebiet.Sachsen:
-                    feiertagsBundesland = Bundesland.SN;
+                    feiertagsBundesland = Bundesland.Sachsen;
                     break;
 
                 case Feiertagsgebiet.Berlin:
-                    feiertagsBundesland = Bundesland.BE;
+                    feiertagsBundesland = Bundesland.Berlin;
                     break;
 
                 case Feiertagsgebiet.Thueringen:
-                    feiertagsBundesland = Bundesland.TH;
+                    feiertagsBundesland = Bundesland.Thueringen;
                     break;
                 default:
-                    feiertagsBundesland = Bundesland.NONE;
+                    feiertagsBundesland = Bundesland.Keines;
                     break;
             }
 
@@ -272,7 +272,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
             Bundesland bundesland = GetFeiertagsBundesland();
 
             // With no mappable region, no date counts as a holiday.
-            if (bundesland == Bundesland.NONE)
+            if (bundesland == Bundesland.Keines)
             {
                 return false;
             }
@@ -299,7 +299,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
 
             Bundesland bundesland = GetFeiertagsBundesland();
 
-            if (bundesland == Bundesland.NONE)
+            if (bundesland == Bundesland.Keines)
             {
                 return string.Empty;
             }
@@ -328,7 +328,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
 
             // With no mappable region, the count is 0 for any range, the same as a range that
             // holds no working days.
-            if (bundesland == Bundesland.NONE)
+            if (bundesland == Bundesland.Keines)
             {
                 return 0;
             }

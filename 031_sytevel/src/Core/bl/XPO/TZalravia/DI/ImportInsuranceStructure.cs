@@ -133,22 +133,22 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
                 // A value counts as valid only if its text converts to a non-NONE enum and that
                 // enum maps back to the trimmed input. Non-numeric input makes Convert.ToInt32
                 // throw before this check.
-                if (bundeslandValue == Bundesland.NONE || bundeslandValue.GetEnumValue() != bundesland.Trim())
+                if (bundeslandValue == Bundesland.None || bundeslandValue.GetEnumValue() != bundesland.Trim())
                 {
                     throw new ArgumentException(string.Format("Der Wert '{0}' entspricht keinem gültigen Bundesland", bundesland));
                 }
 
-                if (kvbezirkValue == KV_Bezirk.NONE || kvbezirkValue.GetEnumValue() != kvbezirk.Trim())
+                if (kvbezirkValue == KV_Bezirk.None || kvbezirkValue.GetEnumValue() != kvbezirk.Trim())
                 {
                     throw new ArgumentException(string.Format("Der Wert '{0}' entspricht keinem gültigen KV-Bezirk", kvbezirk));
                 }
 
-                if (abrechnungscodeValue == Abrechnungscode.NONE || abrechnungscodeValue.GetEnumValue() != abrechnungscode.Trim())
+                if (abrechnungscodeValue == Abrechnungscode.None || abrechnungscodeValue.GetEnumValue() != abrechnungscode.Trim())
                 {
                     throw new ArgumentException(string.Format("Der Wert '{0}' entspricht keinem gültigen Abrechnungscode", abrechnungscode));
                 }
 
-                Logging.Write(string.Format("ImportPass1 create localizer bundesland: {0}, kvbezirk: {1}, abrechnungscode: {2}", bundesland, kvbezirk, abrechnungscode), LoggingSeverity.CRIT);
+                Logging.Write(string.Format("ImportPass1 create localizer bundesland: {0}, kvbezirk: {1}, abrechnungscode: {2}", bundesland, kvbezirk, abrechnungscode), LoggingSeverity.Fatal);
 
                 Localizer localizer = new Localizer();
                 localizer.Abrechnungscode = abrechnungscodeValue;
@@ -170,7 +170,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
                 // directory. ImportTask then reads from there, so Init must come before Import.
                 TPMLAInterface.Init(path, localizer.DataFile, Path.Combine(appDataDirectory, "KTREDI"), mlaDataDirectory);
 
-                Logging.Write(string.Format("ImportPass1 start importTask for : {0}", localizer.Value), LoggingSeverity.CRIT);
+                Logging.Write(string.Format("ImportPass1 start importTask for : {0}", localizer.Value), LoggingSeverity.Fatal);
 
                 new ImportTask().Import(localizer);
 
@@ -545,7 +545,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
             insurance.PriceGroup = priceGroup;
             insurance.ImportDate = lastImport;
             insurance.CoPaymentRequired = ktrEntry.IsCoPaymentRequired;
-            insurance.DocumentType = ktrEntry.DocumentType;
+            // Both enumerations use the same codes ("05", "10", ...).
+            insurance.DocumentType = insurance.DocumentType.GetEnumFromValue(ktrEntry.DocumentType.GetEnumValue(), insurance.DocumentType);
             insurance.IsInactive = isInactive;
 
             logger.Debug("ImportReadOnlyEntries updated Insurance: {0} ({1})", ktrEntry.Name1, ktrEntry.IK);

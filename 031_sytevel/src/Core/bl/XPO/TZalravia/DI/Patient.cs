@@ -254,7 +254,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
         /// the legacy program, the key is changed to the payer's code and newKeyForLegacy tells so.
         /// Null when no insurer has the code.
         /// </summary>
-        public static _NoName GetPayMaster(Session session, ref string insuranceKey, out string insuranceText, out bool newKeyForLegacy, bool keepKeyForLegacy = false)
+        public static Insurance GetPayMaster(Session session, ref string insuranceKey, out string insuranceText, out bool newKeyForLegacy, bool keepKeyForLegacy = false)
         {
             newKeyForLegacy = false;
             insuranceText = string.Empty;

@@ -15,6 +15,7 @@ using System.Linq;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.PR;
 using sytevel.Common.Extensions;
+using sytevel.Common;
 using sytevel.Core.bl.XPO.TZalravia.Scheduler.Model;
 using sytevel.Core.bl.XPO.TZalravia.CS;
 using sytevel.Core.bl.XPO.TZalravia.CR;
@@ -466,9 +467,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
             {
                 switch (this.Sex)
                 {
-                    case Sex.Female: return Geschlecht.Weiblich;
-                    case Sex.Male: return Geschlecht.Maennlich;
-                    case Sex.Divers: return Geschlecht.Divers;
+                    case Enumerations.Sex.Female: return Geschlecht.Weiblich;
+                    case Enumerations.Sex.Male: return Geschlecht.Maennlich;
+                    case Enumerations.Sex.Divers: return Geschlecht.Divers;
                     default: return Geschlecht.Keine_Angabe;
                 }
             }
@@ -476,10 +477,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
             {
                 switch (value)
                 {
-                    case Geschlecht.Weiblich: this.Sex = Sex.Female; break;
-                    case Geschlecht.Maennlich: this.Sex = Sex.Male; break;
-                    case Geschlecht.Divers: this.Sex = Sex.Divers; break;
-                    default: this.Sex = Sex.None; break;
+                    case Geschlecht.Weiblich: this.Sex = Enumerations.Sex.Female; break;
+                    case Geschlecht.Maennlich: this.Sex = Enumerations.Sex.Male; break;
+                    case Geschlecht.Divers: this.Sex = Enumerations.Sex.Divers; break;
+                    default: this.Sex = Enumerations.Sex.None; break;
                 }
             }
         }

@@ -78,14 +78,14 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
 		{
 			try
 			{
-				Logging.Write($"Import KTL 2015 ...", LoggingSeverity.DEBUG);
+				Logging.Write($"Import KTL 2015 ...", LoggingSeverity.Debug);
 
 				this.done = 0;
 				this.toDo = 1;
 
 				this.Import();
 
-				Logging.Write($"Import KTL 2015 finished successfully.", LoggingSeverity.DEBUG);
+				Logging.Write($"Import KTL 2015 finished successfully.", LoggingSeverity.Debug);
 			}
 			catch (Exception ex)
 			{

@@ -171,7 +171,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
 
 				using (UnitOfWork unitOfWork = new UnitOfWork(dl))
 				{
-					var versionInfo = unitOfWork.GetObjectByKey<VersionInfo>(dl.VersionInfo.Identity);
+					var versionInfo = unitOfWork.GetObjectByKey<DB.VersionInfo>(dl.VersionInfo.Identity);
 					// Marks the database as converted. It is reached only after every file was
 					// processed without an exception.
 					versionInfo.AlterScript = "BLOB";

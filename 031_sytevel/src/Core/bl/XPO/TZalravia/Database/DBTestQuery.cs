@@ -91,9 +91,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database {
                     var invoiceCases = new XPQuery<_InvoiceCase>(uow);
 
                     //Queries
-                    var invoiceCasesBooked = invoiceCases.Where(invoiceCase => invoiceCase.IsYouCASH == true && invoiceCase.Pocket == null && invoiceCase.Flowstate == Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate != null);
+                    var invoiceCasesBooked = invoiceCases.Where(invoiceCase => invoiceCase.IsYouCASH == true && invoiceCase.Pocket == null && invoiceCase.Flowstate == IC.Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate != null);
                     // Counterpart of the previous query for cases that do have a pocket.
-                    var invoiceCasesBooked2 = from invoiceCase in invoiceCases where invoiceCase.IsYouCASH == true && invoiceCase.Pocket != null && invoiceCase.Flowstate == Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate != null select invoiceCase;
+                    var invoiceCasesBooked2 = from invoiceCase in invoiceCases where invoiceCase.IsYouCASH == true && invoiceCase.Pocket != null && invoiceCase.Flowstate == IC.Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate != null select invoiceCase;
 
                     // Only runs when DeadlineDate is null. The constructor sets it to today, so
                     // this takes the clearing date of the first booked cash-payment case from
@@ -108,8 +108,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database {
 
                     // Same filters as the first two queries, except the clearing date must equal
                     // DeadlineDate instead of being merely present.
-                    var invoiceCasesBooked1 = invoiceCases.Where(invoiceCase => invoiceCase.IsYouCASH == true && invoiceCase.Pocket == null && invoiceCase.Flowstate == Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate == this.DeadlineDate);
-                    var invoiceCasesBooked3 = invoiceCases.Where(invoiceCase => invoiceCase.IsYouCASH == true && invoiceCase.Pocket != null && invoiceCase.Flowstate == Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate == this.DeadlineDate);
+                    var invoiceCasesBooked1 = invoiceCases.Where(invoiceCase => invoiceCase.IsYouCASH == true && invoiceCase.Pocket == null && invoiceCase.Flowstate == IC.Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate == this.DeadlineDate);
+                    var invoiceCasesBooked3 = invoiceCases.Where(invoiceCase => invoiceCase.IsYouCASH == true && invoiceCase.Pocket != null && invoiceCase.Flowstate == IC.Enumerations.Flowstate.Invoiced && invoiceCase.Invoice.Company.InstitutionNo == this.InstitutionNo && invoiceCase.Invoice.ClearingDate == this.DeadlineDate);
 
 
                     //Union
@@ -168,7 +168,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database {
 
 
                     //queries
-                    var invoiceCasesYoucashToClear = invoiceCases.Where(invoicecase => invoicecase.Company.InstitutionNo == this.InstitutionNo && invoicecase.Flowstate == Enumerations.Flowstate.Invoiced && invoicecase.Invoice.ClearingDate == null && invoicecase.IsYouCASH == true);
+                    var invoiceCasesYoucashToClear = invoiceCases.Where(invoicecase => invoicecase.Company.InstitutionNo == this.InstitutionNo && invoicecase.Flowstate == IC.Enumerations.Flowstate.Invoiced && invoicecase.Invoice.ClearingDate == null && invoicecase.IsYouCASH == true);
 
                     uow.PreFetch(invoiceCasesYoucashToClear, "Invoice", "Invoice.Company");
                     invoiceCasesYoucashToClear.ToList();

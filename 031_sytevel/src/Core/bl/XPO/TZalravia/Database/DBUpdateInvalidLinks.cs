@@ -909,7 +909,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                         Logging.Write("found Invalid FileFolder Link '{0}' for Object '{1}' of Type '{2}'.", LoggingSeverity.Success, invalid_filefolder_uoid, dataic_class_uoid, dataic_classeId);
 
 
-                        var new_filefolder = new Folder(uow)
+                        var new_filefolder = new PF.Folder(uow)
                         {
                             Caption = "File"
                         };
@@ -1046,7 +1046,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
 
                 using (UnitOfWork uow = new UnitOfWork())
                 {
-                    var types = Assembly.GetAssembly(typeof(DBEntity)).GetTypes();
+                    var types = Assembly.GetAssembly(typeof(DB.DBEntity)).GetTypes();
                     toDo += types.Count();
 
                     foreach (var type in types)
@@ -1064,7 +1064,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                                     int count = (int)row.Values[columnNames["COUNTER"]];
                                     if (count > 0)
                                     {
-                                        FileLogging.Write("found '{0}' invalid  links from Table: '{1}', Column: '{2}' -> Table: '{3}', Column: '{4}'", LoggingSeverity.Debug, count, link.SourceTableName, link.SourceColumnName, link.DestinationTableName, link.DestinationIdentityColumName);
+                                        FileLogging.Write(string.Format("found '{0}' invalid  links from Table: '{1}', Column: '{2}' -> Table: '{3}', Column: '{4}'", count, link.SourceTableName, link.SourceColumnName, link.DestinationTableName, link.DestinationIdentityColumName), LoggingSeverity.Debug);
 
                                         string select_identities = link.GetSQLSelectCommand();
                                         var result_identities = uow.ExecuteQueryWithMetadata(select_identities);
@@ -1073,16 +1073,16 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                                         {
                                             string source = (string)row_identities.Values[columnNames_identities["SOURCEIDENTITY"]];
                                             string destination = (string)row_identities.Values[columnNames_identities["DESTINATIONIDENTITY"]];
-                                            FileLogging.Write("found invalid  link from Table: '{1}', Column: '{2}', Value: '{0}' -> Table: '{3}', Column: '{4}', Value: '{5}'", LoggingSeverity.Debug, source, link.SourceTableName, link.SourceColumnName, link.DestinationTableName, link.DestinationIdentityColumName, destination);
+                                            FileLogging.Write(string.Format("found invalid  link from Table: '{1}', Column: '{2}', Value: '{0}' -> Table: '{3}', Column: '{4}', Value: '{5}'", source, link.SourceTableName, link.SourceColumnName, link.DestinationTableName, link.DestinationIdentityColumName, destination), LoggingSeverity.Debug);
                                         }
 
                                         string update_cmd = link.GetSQLUpdateCommand();
-                                        FileLogging.Write("Default UpdateCommand:" + Environment.NewLine + "{0}", LoggingSeverity.Information, update_cmd);
+                                        FileLogging.Write(string.Format("Default UpdateCommand:" + Environment.NewLine + "{0}", update_cmd), LoggingSeverity.Information);
 
                                         int result_cmd = uow.ExecuteNonQuery(update_cmd);
                                         if (result_cmd > 0)
                                         {
-                                            FileLogging.Write("update '{0}' invalid  links from Table: '{1}', Column: '{2}' -> Table: '{3}', Column: '{4}'", LoggingSeverity.Debug, result_cmd, link.SourceTableName, link.SourceColumnName, link.DestinationTableName, link.DestinationIdentityColumName);
+                                            FileLogging.Write(string.Format("update '{0}' invalid  links from Table: '{1}', Column: '{2}' -> Table: '{3}', Column: '{4}'", result_cmd, link.SourceTableName, link.SourceColumnName, link.DestinationTableName, link.DestinationIdentityColumName), LoggingSeverity.Debug);
                                         }
                                     }
                                 }

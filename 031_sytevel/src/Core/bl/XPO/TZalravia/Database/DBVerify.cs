@@ -234,7 +234,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                 using (var connectionInfo = new AdsConnectionInfo()
                 {
                     DataSource = currentDatabaseDataSource,
-                    ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.Local,
+                    ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.LOCAL,
                     UserID = "EAAAAKw57d9OGGexNxrNJXG6rBdqosjuej_u7hxlXEeazDpw0"
                 })
                 {
@@ -253,7 +253,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
 								using (var connectionInfoEx = new AdsConnectionInfo()
 								{
 									DataSource = currentDatabaseDataSource,
-									ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.Local,
+									ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.LOCAL,
 									UserID = "EAAAAO7_J28-eVi_MjN37BGlZdPVLjDK9gZ9HOrK6jhHWGDa0"
 								})
 								{

@@ -24,7 +24,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
             ExceptionFactory.ThrowIfArgumentIsNullOrEmpty(registration, nameof(registration));
             // The registration number must be valid because it becomes the server-side alias of
             // the connection.
-            registration.IsValidRegistrationNo(throwException: true);
+            registration.IsValidRegistrationNo(throwOnException: true);
 
             if (String.IsNullOrEmpty(userID) == true)
             {

@@ -36,6 +36,7 @@ using sytevel.Core.bl.XPO.TZalravia.Scheduler.Database;
 using sytevel.Core.bl.XPO.TZalravia.UM;
 using sytevel.Service.Core.Xpo.Ads;
 using DBEntity = sytevel.Core.bl.XPO.TZalravia.DB.DBEntity;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 
 namespace sytevel.Core.bl.XPO.TZalravia.Database;
 

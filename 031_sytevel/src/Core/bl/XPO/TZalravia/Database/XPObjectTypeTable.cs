@@ -78,7 +78,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                         // Stamping rows with their type OID runs only when the data dictionary
                         // compares as younger than 7.28; otherwise the type records are committed
                         // but no table rows are touched.
-                        if (dataLayer.CompareDDVersion(7, 28, CompareType.Younger))
+                        if (dataLayer.CompareDDVersion(7, 28, CompareType.GreaterThan))
                         {
                             foreach (var dbObjectType in objectTypes)
                             {
