@@ -102,7 +102,7 @@ namespace sytevel.HMR2020.GraphQL.Client
 
         private static void ConfigureServices(IServiceCollection services)
         {
-            var cloudSettings = new Settings();
+            var cloudSettings = new sytevel.Config.Service.Core.CloudService.Settings();
             // The settings file is required; if hmr2020settings.json is missing in the
             // configuration directory, Build throws during static initialisation. reloadOnChange
             // refreshes the configuration, but the values copied into static fields in the
