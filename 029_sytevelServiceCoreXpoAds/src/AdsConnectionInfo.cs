@@ -214,24 +214,24 @@ namespace sytevel.Service.Core.Xpo.Ads
                         //condition for CloudService user           
                         if (!string.IsNullOrEmpty(ServerSideAlias))
                         {
-                            logger.Trace("try to find alias: '{0}' for currentUsername: '{1}' in AvailableAccounts", ServerSideAlias, Service.Core.CloudService.CurrentUserInfo.Current.UserName);
-                            if (Service.Core.CloudService.CurrentUserInfo.Current.VerifyAccountPermissions(ServerSideAlias))
+                            logger.Trace("try to find alias: '{0}' for currentUsername: '{1}' in AvailableAccounts", ServerSideAlias, CurrentUserInfo.Current.UserName);
+                            if (CurrentUserInfo.Current.VerifyAccountPermissions(ServerSideAlias))
                             {
                                 serverSideAlias = ServerSideAlias;
-                                logger.Trace("alias: '{0}' found in AvailableAccounts for currentUsername: '{1}'", serverSideAlias, Service.Core.CloudService.CurrentUserInfo.Current.UserName);
-                                logger.Trace("set ServerSideAlias to: '{0}' for currentUsername: '{1}'", serverSideAlias, Service.Core.CloudService.CurrentUserInfo.Current.UserName);
+                                logger.Trace("alias: '{0}' found in AvailableAccounts for currentUsername: '{1}'", serverSideAlias, CurrentUserInfo.Current.UserName);
+                                logger.Trace("set ServerSideAlias to: '{0}' for currentUsername: '{1}'", serverSideAlias, CurrentUserInfo.Current.UserName);
                             }
                             else
                             {
-                                logger.Trace("alias: '{0}' not found in AvailableAccounts for currentUsername: '{1}'", serverSideAlias, Service.Core.CloudService.CurrentUserInfo.Current.UserName);                            
+                                logger.Trace("alias: '{0}' not found in AvailableAccounts for currentUsername: '{1}'", serverSideAlias, CurrentUserInfo.Current.UserName);                            
                             }
                         }
                         else
                         {
                             // With no requested alias, a cloud user is pinned to their own
                             // registration as the alias.
-                            serverSideAlias = Service.Core.CloudService.CurrentUserInfo.Current.Registration;
-                            logger.Trace("set ServerSideAlias to: '{0}' for currentUsername: '{1}'", serverSideAlias, Service.Core.CloudService.CurrentUserInfo.Current.UserName);
+                            serverSideAlias = CurrentUserInfo.Current.Registration;
+                            logger.Trace("set ServerSideAlias to: '{0}' for currentUsername: '{1}'", serverSideAlias, CurrentUserInfo.Current.UserName);
                         }
                     }
                     else if (CurrentUserInfo.Current.IsCloudServiceAdminUser())
