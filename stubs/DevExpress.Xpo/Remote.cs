@@ -278,9 +278,3 @@ namespace DevExpress.Xpo
                 t.Elements().Select(w => new SelectStatementResultRow(w.Elements().Select(ReadValue).ToArray())).ToArray())).ToArray());
     }
 }
-
-namespace DevExpress.Xpo.Generators
-{
-    /// <summary>Only here so that files importing this namespace compile; nothing in it is called.</summary>
-    public static class GeneratorsNamespace { }
-}
