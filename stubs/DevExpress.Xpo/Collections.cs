@@ -209,6 +209,11 @@ namespace DevExpress.Xpo
 
         public T this[int index] { get => (T)ItemAt(index); set => throw new NotSupportedException(); }
         public void Add(T newObject) => BaseAdd(newObject);
+
+        public void AddRange(IEnumerable<T> objects)
+        {
+            foreach (var o in objects.ToList()) BaseAdd(o);
+        }
         public bool Remove(T theObject) => BaseRemove(theObject);
         public bool Contains(T theObject) => IndexOf(theObject) >= 0;
         public int IndexOf(T theObject) => base.IndexOf(theObject);
