@@ -13,6 +13,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CloudService = sytevel.Service.Core.CloudService;
 
 #endregion
 
@@ -104,11 +105,11 @@ namespace sytevel.Core.bl.EDI.TPMLA
                     // The highest name in ordinal string order is the highest number only while
                     // every name has the same eight-digit zero-padded prefix.
                     filename = files.Max();
-                    // Takes the eight characters after the last backslash as the counter, so names
+                    // Takes the first eight characters of the file name as the counter, so names
                     // must start with eight digits. Example: highest file "00000041.MLA" gives 41
-                    // + 1 = 42, formatted "00000042.MLA". A name with fewer than eight characters
-                    // after the backslash, or a non-digit among them, throws.
-                    filename = (int.Parse(filename.Substring(filename.LastIndexOf(@"\") + 1, 8)) + 1).ToString(@"D8") + template;
+                    // + 1 = 42, formatted "00000042.MLA". A name with fewer than eight characters,
+                    // or a non-digit among them, throws.
+                    filename = (int.Parse(Path.GetFileName(filename).Substring(0, 8)) + 1).ToString(@"D8") + template;
                 }
                 else
                     filename = "00000000" + template;
@@ -225,7 +226,7 @@ namespace sytevel.Core.bl.EDI.TPMLA
                 parser.Parser.Configuration.SkipInvalidLines = true;
                 // Encoding.Default is the machine's ANSI code page, so non-ASCII names depend on
                 // the system locale.
-                string fileName = parser.ReadFile(interfaceFileName, Encoding.Default).GetValue("ROOT", "Dakotareferenz");
+                string fileName = parser.ReadFile(interfaceFileName, Encoding.Default).GetValue("ROOT", "Dakotareferenz", "");
                 // A trailing dot on the reference is stripped before the file lookup. An empty or
                 // missing value throws here.
                 if (fileName.Substring(fileName.Length - 1, 1) == ".")
@@ -405,7 +406,7 @@ namespace sytevel.Core.bl.EDI.TPMLA
                     throw new ArgumentException(string.Format("Der Wert entspricht keinem gültigen KV-Bezirk"), kvbz);
                 if (((Abrechnungscode)Convert.ToInt32(code)).GetEnumValue() != code.Trim())
                     throw new ArgumentException(string.Format("Der Wert entspricht keinem gültigen Abrechnungscode"), code);
-                IKtr302Controller context = new Ktr302Controller(Path.GetDirectoryName(outputFile), AdsServerType.Local);
+                IKtr302Controller context = new Ktr302Controller(Path.GetDirectoryName(outputFile), AdsServerType.LOCAL);
                 bool checkFile = true;
                 // In Testing and Production a missing output file skips verification, so isValid
                 // stays false and an import follows. In other environments the check runs even

@@ -21,7 +21,7 @@ namespace sytevel.Core.bl.XPO.KTR302
         /// </summary>
         /// <param name="datasource"></param>
         public Ktr302Controller(string datasource)
-            : this(datasource, AdsServerType.ADS_REMOTE_SERVER)
+            : this(datasource, AdsServerType.REMOTE)
         { }
 
         /// <summary>

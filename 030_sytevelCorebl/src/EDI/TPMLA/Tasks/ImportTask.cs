@@ -121,8 +121,8 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 
 				foreach (Abrechnungscode abrechnungscode in abrechnungscodes)
 				{
-					// Invalid is a placeholder value and never gets an output directory or a task.
-					if (abrechnungscode != Abrechnungscode.Invalid)
+					// None is a placeholder value and never gets an output directory or a task.
+					if (abrechnungscode != Abrechnungscode.None)
 					{
 						// Each billing code gets its own folder under KTR302 next to the master
 						// file. Parallel tasks therefore never write to the same table.
@@ -207,7 +207,7 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 
 				foreach (Abrechnungscode abrechnungscode in abrechnungscodes)
 				{
-					if (abrechnungscode != Abrechnungscode.Invalid)
+					if (abrechnungscode != Abrechnungscode.None)
 					{
 						string outputPath = Path.Combine(Path.GetDirectoryName(tpmlaDataFile), "KTR302", abrechnungscode.GetEnumValue());
 
@@ -271,7 +271,7 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 							{
 								// Both tables must lie in this directory, since the query names
 								// them without a path.
-								using (var myConnection = new AdsConnection(string.Format("data source={0}; ServerType=LOCAL, TrimTrailingSpaces=true; TableType=CDX",
+								using (var myConnection = new AdsConnection(string.Format("data source={0}; ServerType=LOCAL; TrimTrailingSpaces=true; TableType=CDX",
 									Path.GetDirectoryName(destinationFile))))
 								{
 									Logging.Write($"Kopiere alle Werte für den Abrechnungscode '{outputDirectory.Name}' ...");
@@ -376,7 +376,7 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 
 		/// <summary>
 		/// For each valid Bundesland, only the KV_Bezirk values that are compatible with it are
-		/// kept. An Invalid billing code returns an empty list.
+		/// kept. A None billing code returns an empty list.
 		/// </summary>
 		private List<Localizer> GetValidLocalizersForAbrechnungscode(Abrechnungscode abrechnungscode, string outputFile = "")
 		{
@@ -387,15 +387,15 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 				Array kv_bezirke = Enum.GetValues(typeof(KV_Bezirk));
 				Array bundeslaender = Enum.GetValues(typeof(Bundesland));
 
-				if (abrechnungscode != Abrechnungscode.Invalid)
+				if (abrechnungscode != Abrechnungscode.None)
 				{
 					foreach (Bundesland bundesland in bundeslaender)
 					{
-						if (bundesland != Bundesland.Invalid)
+						if (bundesland != Bundesland.None)
 						{
 							foreach (KV_Bezirk kv_bezirk in kv_bezirke)
 							{
-								if (kv_bezirk != KV_Bezirk.Invalid && kv_bezirk.IsBundeslandCompatible(bundesland))
+								if (kv_bezirk != KV_Bezirk.None && kv_bezirk.IsBundeslandCompatible(bundesland))
 								{
 
 									Localizer localizer = new Localizer
@@ -438,15 +438,15 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 
 				foreach (Abrechnungscode abrechnungscode in abrechnungscodes)
 				{
-					if (abrechnungscode != Abrechnungscode.Invalid)
+					if (abrechnungscode != Abrechnungscode.None)
 					{
 						foreach (Bundesland bundesland in bundeslaender)
 						{
-							if (bundesland != Bundesland.Invalid)
+							if (bundesland != Bundesland.None)
 							{
 								foreach (KV_Bezirk kv_bezirk in kv_bezirke)
 								{
-									if (kv_bezirk != KV_Bezirk.Invalid && kv_bezirk.IsBundeslandCompatible(bundesland))
+									if (kv_bezirk != KV_Bezirk.None && kv_bezirk.IsBundeslandCompatible(bundesland))
 									{
 
 										Localizer localizer = new Localizer

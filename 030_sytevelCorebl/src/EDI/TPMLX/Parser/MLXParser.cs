@@ -21,6 +21,14 @@ namespace sytevel.Core.bl.EDI.TPMLX.Parser
         /// </summary>
         public const string ROOT ="ROOT";
 
+        /// <summary>
+        /// Amounts use "." as the decimal separator and no group separator, so "123,45" is refused.
+        /// </summary>
+        private static decimal ParseAmount(string value)
+        {
+            return decimal.Parse(value, NumberStyles.Number & ~NumberStyles.AllowThousands, new NumberFormatInfo { NumberDecimalSeparator = "." });
+        }
+
        
         /// <summary>
         /// liest eine MLX-Datei und liefert ein Root-Objekt zurück
@@ -52,7 +60,7 @@ namespace sytevel.Core.bl.EDI.TPMLX.Parser
                 _rechnung.Rechnungsnummer = data.GetValue(ROOT, "Rechnungsnummer", "");
                 // Amounts always use "." as the decimal separator whatever the current culture, so
                 // "123.45" gives 123.45 and "123,45" fails the whole parse.
-                _rechnung.Rechnungsbetrag = decimal.Parse(data.GetValue(ROOT, "Rechnungsendbetrag", "0"), new NumberFormatInfo { NumberDecimalSeparator = "." });
+                _rechnung.Rechnungsbetrag = ParseAmount(data.GetValue(ROOT, "Rechnungsendbetrag", "0"));
                 _rechnung.Rechnungsart = data.GetValue(ROOT, "Rechnungsart","");
                 // Missing keys fall back to a default: "01" for the processing mark, "13" for the
                 // TA version, and an empty string for the other header fields.
@@ -97,8 +105,8 @@ namespace sytevel.Core.bl.EDI.TPMLX.Parser
 
                         // FallSumme and FallAnteil default to 0 when absent, so a missing value
                         // yields a zero amount rather than an error.
-                        decimal FallSumme = decimal.Parse(data.GetValue(section_name, "FallSumme", "0"), new NumberFormatInfo { NumberDecimalSeparator = "." });
-                        decimal FallAnteil = decimal.Parse(data.GetValue(section_name, "FallAnteil", "0"), new NumberFormatInfo { NumberDecimalSeparator = "." });
+                        decimal FallSumme = ParseAmount(data.GetValue(section_name, "FallSumme", "0"));
+                        decimal FallAnteil = ParseAmount(data.GetValue(section_name, "FallAnteil", "0"));
 
                         // The gross amount is stored net of the co-payment: FallSumme 100.00 with
                         // FallAnteil 10.00 gives 90.00, and the 10.00 goes separately into the
@@ -106,7 +114,7 @@ namespace sytevel.Core.bl.EDI.TPMLX.Parser
                         var _brutto = FallSumme - FallAnteil;
                         _Verordnung.Gesamtbetrag_brutto = _brutto;
                         _Verordnung.Gesamt_Eigenanteil_brutto = 0;
-                        _Verordnung.Gesamt_Zuzahlungsbetrag_brutto = decimal.Parse(data.GetValue(section_name, "FallAnteil", "0"), new NumberFormatInfo { NumberDecimalSeparator = "." });
+                        _Verordnung.Gesamt_Zuzahlungsbetrag_brutto = ParseAmount(data.GetValue(section_name, "FallAnteil", "0"));
 
                         foreach (KeyData key in section.Keys)
                         {
@@ -124,10 +132,10 @@ namespace sytevel.Core.bl.EDI.TPMLX.Parser
                                 var parts = v.Split(';');
                                 position.Datum_Leistungserbringung = parts[0];
                                 position.Positionsnummer = parts[1];
-                                position.Anzahl_Menge = decimal.Parse(parts[2], new NumberFormatInfo { NumberDecimalSeparator = "." });
-                                position.Gefahrene_Kilometer = decimal.Parse(parts[3], new NumberFormatInfo { NumberDecimalSeparator = "." });
-                                position.Einzelbetrag = decimal.Parse(parts[4], new NumberFormatInfo { NumberDecimalSeparator = "." });
-                                position.Betrag_MwSt = decimal.Parse(parts[6], new NumberFormatInfo { NumberDecimalSeparator = "." });
+                                position.Anzahl_Menge = ParseAmount(parts[2]);
+                                position.Gefahrene_Kilometer = ParseAmount(parts[3]);
+                                position.Einzelbetrag = ParseAmount(parts[4]);
+                                position.Betrag_MwSt = ParseAmount(parts[6]);
                                 // The co-payment type comes from the section, not from the
                                 // position, so every position in one prescription carries the same
                                 // value.

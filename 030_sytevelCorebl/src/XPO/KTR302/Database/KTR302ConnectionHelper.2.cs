@@ -52,7 +52,7 @@ namespace sytevel.Core.bl.XPO.KTR302.Database
         /// Creates a data layer over the directory database; callers own it, and the disposables
         /// passed in are released with it.
         /// </summary>
-        public static AdsDataLayer GetKTR302DataLayer(string datasource, AdsServerType serverType, AutoCreateOption autocreateOption)
+        public static AdsDataLayer GetKTR302DataLayer(string datasource, AdsServerType serverType, AutoCreateOption autocreateOption = AutoCreateOption.SchemaAlreadyExists)
         {
             AdsDataLayer dataLayer = null;
             try
