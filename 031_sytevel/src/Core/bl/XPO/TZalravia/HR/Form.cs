@@ -155,7 +155,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.HR
     {
       try
       {
-        using (SecureString connectionString = this.GetConnectionString(this.DataSourceDirectory, AdsServerType.Local))
+        using (SecureString connectionString = this.GetConnectionString(this.DataSourceDirectory, AdsServerType.LOCAL))
         {
           IDisposable[] disposables;
 
@@ -209,8 +209,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.HR
         {
           DataSource = datasource,
           ServerType = serverType,
-          TableType = Service.Core.Xpo.Ads.Enumerations.AdsTableType.CdxDummy,
-          CharType = Service.Core.Xpo.Ads.Enumerations.AdsCharType.Oem437_US,
+          TableType = global::sytevel.Service.Core.Xpo.Ads.Enumerations.AdsTableType.CDX,
+          CharType = global::sytevel.Service.Core.Xpo.Ads.Enumerations.AdsCharType.OEM,
           AutoDiscovery = false
         })
         {

@@ -4,12 +4,9 @@ using DevExpress.Data.Filtering;
 
 using sytevel.Core.bl.XPO.TZalravia;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
-using sytevel.Core.bl.XPO.TZalravia.BK;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Common.Core.Xpo.Converters;
-using sytevel.Common.Services.EvoEinheiro;
-using sytevel.Core.bl.XPO.TZalravia.XR;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
 {

@@ -9,7 +9,6 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
     using sytevel.Common.Core.Xpo.Extensions;
     using sytevel.Common.Extensions;
     using sytevel.Service.SYREVAN.Abstractions;
-    using sytevel.Service.SYREVAN.Abstractions.Extensions;
 
     using System;
     using System.Linq;
@@ -250,9 +249,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             else
             {
                 // Ermittel die Preisliste.
-                preisliste = this.Verordnung.PriceGroup?.GetPriceList(einzelfallnachweisDatum, checkinDate, checkoutDate, creationDate, this.Verordnung.Company, RS.Enumerations.Currency.EUR, readPrivatePrices: true);
+                preisliste = this.Verordnung.PriceGroup?.GetPriceList(einzelfallnachweisDatum, checkinDate, checkoutDate, creationDate, this.Verordnung.Company, RS.Enumerations.Currency.EUR, throwOnError: true);
 
-                einzelpreis = preisliste.GetRate(this.Leistung, readPrivatePrices: true).Price.Value;
+                einzelpreis = preisliste.GetRate(this.Leistung, throwOnError: true).Price.Value;
 
                 // Wenn es im Preis einen Steuersatz gibt: Setze die Steuer.
                 if (preisliste.TaxRate.HasValue)
@@ -336,15 +335,15 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                 // multiplication by units and factor follows below. This call reads
                 // Leistungsvorlage.Leistung, not this.Leistung.
                 zuzahlung = _InsuranceInvoiceCase.BerechneZuzahlung(
-                        betrag: this.Einzelpreis,
-                        leistungserbringungsdatum: this.Datum,
-                        hasicCPRequired: isZuzahlungspflichtig,
+                        einzelpreis: this.Einzelpreis,
+                        leistungstag: this.Datum,
+                        isZuzahlungspflichtig: isZuzahlungspflichtig,
                         itemType: this.Leistungsvorlage.Leistung.ItemType,
-                        dayOfBirth: insuranceInvoiceCase.DateOfBirth,
-                        exemptFromCoPaymentSinceDate: insuranceInvoiceCase.CoPaymentFreeSince,
-                        exemptFromCoPaymentUntilDate: insuranceInvoiceCase.CoPaymentFreeThrough,
-                        isSocialHome: insuranceInvoiceCase.IsSocialHome == true,
-                        isPregnancy: insuranceInvoiceCase.CareSpecifics == TZalravia.IC.Enumerations.CareSpecifics.Pregnancy);
+                        geburtsDatum: insuranceInvoiceCase.DateOfBirth,
+                        befreitAb: insuranceInvoiceCase.CoPaymentFreeSince,
+                        befreitBis: insuranceInvoiceCase.CoPaymentFreeThrough,
+                        useSozialeEinrichtung: insuranceInvoiceCase.IsSocialHome == true,
+                        isSchwangerschaft: insuranceInvoiceCase.CareSpecifics == TZalravia.IC.Enumerations.CareSpecifics.Pregnancy);
             }
 
             if (this.Leistungsvorlage!.Einheiten > 0)
@@ -490,7 +489,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             this.AddRequiredRule(nameof(this.Preisliste));
 
             // Wenn es sich um eine bereits abgerechnete Verordnung handelt, dann wird die folgende Validierung übersprungen.
-            if (this.Verordnung?.Flowstate >= _InvoiceCase.FlowstateC.Fertig)
+            if (this.Verordnung?.Flowstate >= Enumerations.Flowstate.Cleared)
             {
                 return;
             }

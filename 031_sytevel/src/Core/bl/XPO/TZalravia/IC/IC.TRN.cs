@@ -4,7 +4,6 @@ using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.RE;
 using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
 using System;
 
@@ -72,8 +71,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             if (this.Verarbeitungskennzeichen == Verarbeitungskennzeichen.Zuzahlungsforderung && this.Ursprungsbeleg.IsInstanceOf<InsurancePrescription2020>())
             {
                 var hmrCase = (InsurancePrescription2020)this.Ursprungsbeleg;
-                if ((hmrCase.HeilmittelBereich == Heilmittelbereich.Therapie) ||
-                    (hmrCase.HeilmittelBereich == Heilmittelbereich.Folgeverordnung))
+                if ((hmrCase.Verordnungsart == Verordnungsart.Erstverordnung) ||
+                    (hmrCase.Verordnungsart == Verordnungsart.Folgeverordnung))
                 {
                     DateTime? lastTreatmentDate = hmrCase.GetLetzterTermin();
                     DateTime? deadline = (!lastTreatmentDate.HasValue ? null : new DateTime?((lastTreatmentDate.GetValueOrDefault().EndOfMonth().AddMonths(9).EndOfMonth())));

@@ -12,7 +12,9 @@ using sytevel.Common.Data.Abstractions;
 using sytevel.Common.Data.Enumerations;
 using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
+using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
 using sytevel.HMR2020.GraphQL.Client.Abstractions;
 using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
 using sytevel.Model.Data.Abstractions.HMR.Enumerations;
@@ -158,13 +160,13 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
         {
             var leitsymptomatiken = new List<Leitsymptomatik>();
             if (HasLeitsymptomatikFlagA)
-                leitsymptomatiken.Add(Leitsymptomatik.A);
+                leitsymptomatiken.Add(Leitsymptomatik.a);
             if (HasLeitsymptomatikFlagB)
-                leitsymptomatiken.Add(Leitsymptomatik.B);
+                leitsymptomatiken.Add(Leitsymptomatik.b);
             if (HasLeitsymptomatikFlagC)
-                leitsymptomatiken.Add(Leitsymptomatik.C);
+                leitsymptomatiken.Add(Leitsymptomatik.c);
             if (HasLeitsymptomatikFlagX)
-                leitsymptomatiken.Add(Leitsymptomatik.X);
+                leitsymptomatiken.Add(Leitsymptomatik.x);
             return leitsymptomatiken;
         }
 
@@ -386,7 +388,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             PatientenIndividuelleLeitsymptomatik = string.Empty;
             Therapiefrequenz = string.Empty;
              Verordnungsart = Verordnungsart.Folgeverordnung;
-             HeilmittelBereich = Heilmittelbereich.Krankengymnastik;
+             HeilmittelBereich = Heilmittelbereich.Physiotherapie;
         }
 
         public int GetHeilmittelBereichAsInteger()
@@ -403,13 +405,13 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             // Logopädie, Podologie and, for prescriptions created on or after 1 August 2021,
             // Ergotherapie use the deadline check below; every other remedy area falls through to
             // the base class check.
-            if(HeilmittelBereich == Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.LogopädieSt ||
-                HeilmittelBereich == Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.PodologieSt ||
+            if(HeilmittelBereich == Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.Logopaedie ||
+                HeilmittelBereich == Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.Podologie ||
                 (CreationDate >= DateTime.ParseExact("01.08.2021","dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture ) &&
                 HeilmittelBereich == Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.Ergotherapie))
             {
                 DateTime? verjaehrungsdatum = null;
-                if(Verarbeitungskennzeichen == Verarbeitungskennzeichen.Erstverordnung ||
+                if(Verarbeitungskennzeichen == Verarbeitungskennzeichen.Regelabrechnung ||
                     Verarbeitungskennzeichen == Verarbeitungskennzeichen.Nachforderung)
                 {
                     var letzterTermin = GetLetzterTermin();

@@ -11,13 +11,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
     using sytevel.Common.Data.Abstractions;
     using sytevel.Common.Data.Enumerations;
     using sytevel.Common.Extensions;
-    using sytevel.Common.SYREVAN.Extensions;
     using sytevel.Core.bl.XPO.TZalravia.Database;
     using sytevel.Core.bl.XPO.TZalravia.DB;
-    using sytevel.Core.bl.XPO.TZalravia.IC.Abstractions;
     using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
     using sytevel.Core.bl.XPO.TZalravia.RS;
-    using sytevel.Core.bl.XPO.TZalravia.RS.Abstractions;
     using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
     using sytevel.Service.SYREVAN.Abstractions;
     using sytevel.Service.SYREVAN.Enumerations;
@@ -435,7 +432,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             // Once the prescription is read-only or at least active, the amounts are frozen and an
             // empty list is returned. Only a protocol-only request still builds the price
             // information, and it writes nothing back.
-            if (Verordnung?.IsReadOnly == true || Verordnung?.Flowstate >= ICFlowstate.Aktiv)
+            if (Verordnung?.IsReadOnly == true || Verordnung?.Flowstate >= Enumerations.Flowstate.Cleared)
             {
                 if (!showProtokollOnly)
                 {
@@ -591,7 +588,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                     betrag = amount * (decimal)Menge;
                     // Verordnung is dereferenced without a null check here, unlike the
                     // null-conditional accesses elsewhere in this method.
-                    if (Verordnung.TaxCalculationMethod == TaxCalculationMethod.CalculateTaxFromTotal)
+                    if (Verordnung.TaxCalculationMethod == TaxCalculationMethod.Insurance)
                     {
                         // Tax is taken out of the gross total in one step. Example: Betrag 119.00
                         // at 19 percent gives 119 / 119 * 19 = 19.00 with no rounding.
@@ -890,7 +887,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                 var ausstellungsDatum = Verordnung.CreationDate ?? neueVerordnungsdatum;
                 var checkInDate = Verordnung.CheckInDate ?? ausstellungsDatum;
                 var wirksamesAnDatum = Verordnung.CheckInDate ?? checkInDate;
-                var preisliste = Verordnung?.PriceGroup?.GetPriceList(neueVerordnungsdatum, checkInDate, wirksamesAnDatum, ausstellungsDatum, Verordnung.Company, Currency.EUR, includeInvisible: true);
+                var preisliste = Verordnung?.PriceGroup?.GetPriceList(neueVerordnungsdatum, checkInDate, wirksamesAnDatum, ausstellungsDatum, Verordnung.Company, Currency.EUR, throwOnError: true);
                 // Comparing by UOID avoids assigning the same price list again, and with it
                 // triggering UpdateLeistung.
                 if (Preisliste?.UOID != preisliste?.UOID)
@@ -944,7 +941,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             // billing cannot be deleted.
             this.AddDeletionRule(() => Einzelfallnachweise.Any(), () => $"Die Leistungsvorlage für '{Leistung?.UserKey}' kann nicht gelöscht werden, da bereits Einzelfallnachweise für diese Leistungsvorlage erfasst wurden.");
 
-            this.AddDeletionRule(() => Verordnung?.Flowstate >= ICFlowstate.Aktiv, () => $"Die Leistungsvorlage für '{Leistung?.UserKey}' kann nicht gelöscht werden, da die Verordnung bereits abgerechnet wurde.");
+            this.AddDeletionRule(() => Verordnung?.Flowstate >= Enumerations.Flowstate.Cleared, () => $"Die Leistungsvorlage für '{Leistung?.UserKey}' kann nicht gelöscht werden, da die Verordnung bereits abgerechnet wurde.");
             this.AddDeletionRule(() => IsProvisionsabrechnungErstellt, () => $"Die Leistungsvorlage für '{Leistung?.UserKey}' kann nicht gelöscht werden, da für diese Leistung bereits Provisionsabrechnungspositionen erstellt wurden.");
         }
 

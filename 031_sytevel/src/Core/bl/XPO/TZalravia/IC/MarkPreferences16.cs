@@ -1,6 +1,5 @@
 using DevExpress.Xpo;
 
-using sytevel.Core.bl.XPO.TZalravia.BK;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;

@@ -2,9 +2,8 @@ using DevExpress.Xpo;
 using NLog;
 using System;
 using System.Linq;
-using static sytevel.Common.Extensions.StringExtensions;
+using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
-using sytevel.Core.bl.XPO.TZalravia.BK;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
 {

@@ -7,12 +7,9 @@ using DevExpress.Data.Filtering;
 
 using sytevel.Core.bl.XPO.TZalravia;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
-using sytevel.Core.bl.XPO.TZalravia.BK;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Common.Core.Xpo.Converters;
-using sytevel.Common.Services.EvoEinheiro;
-using sytevel.Core.bl.XPO.TZalravia.XR;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
 {
@@ -84,7 +81,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             {
                 base.InitCase(documentType);
 
-                if (ObjectExtensions.IsInstanceOf(this.PayMaster, typeof(sytevel.Core.bl.XPO.TZalravia.DI.Insurance)))
+                if (TypeCheckExtensions.IsInstanceOf(this.PayMaster, typeof(sytevel.Core.bl.XPO.TZalravia.DI.Insurance)))
                 {
                     this.PayMaster = this.Patient;
 

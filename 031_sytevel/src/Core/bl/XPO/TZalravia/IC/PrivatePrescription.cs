@@ -3,13 +3,9 @@ using DevExpress.Xpo;
 
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 
-using sytevel.Core.bl.XPO.TZalravia.BK;
 using sytevel.Core.bl.XPO.TZalravia.DI;
-using sytevel.Core.bl.XPO.TZalravia.MT;
 using sytevel.Core.bl.XPO.TZalravia.RS;
-using sytevel.Core.bl.XPO.TZalravia.XR;
 
-using sytevel.Common.Core.ServiceModel.Transported.DTO;
 using sytevel.Common.Extensions;
 using sytevel.Common.Core.Xpo.Converters;
 

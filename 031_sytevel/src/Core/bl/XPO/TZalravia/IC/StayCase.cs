@@ -1,5 +1,4 @@
 using DevExpress.Xpo;
-using sytevel.Core.bl.SF;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;

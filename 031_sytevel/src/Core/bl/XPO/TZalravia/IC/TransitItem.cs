@@ -4,6 +4,7 @@ using NLog;
 using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC

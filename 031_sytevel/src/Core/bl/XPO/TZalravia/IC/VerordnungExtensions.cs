@@ -7,7 +7,6 @@ using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Database;
 using sytevel.Core.bl.XPO.TZalravia.IC;
-using sytevel.Service.Core.Exceptions;
 using IgnoreKopierenAttribute = sytevel.Common.Core.Xpo.Attributes.IgnoreKopieren;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
@@ -93,7 +92,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
         public static TEntity Aufteilen<TEntity>(this TEntity sourceVerordnung, DateTime? stichtag, bool isDuplikat)
             where TEntity : _InvoiceCase
         {
-            ExceptionFactory.ThrowIf(sourceVerordnung.Flowstate >= InvoiceCaseFlowstate.In_Invoice, "'{0}' wurde bereits abgerechenet. Abgerechnete Verordnungen können nicht augeteilt werden.", sourceVerordnung.DisplayCaption);
+            ExceptionFactory.ThrowIf(sourceVerordnung.Flowstate >= Enumerations.Flowstate.Invoiced, "'{0}' wurde bereits abgerechenet. Abgerechnete Verordnungen können nicht augeteilt werden.", sourceVerordnung.DisplayCaption);
             ExceptionFactory.ThrowIf(!stichtag.HasValue && !isDuplikat, "'{0}' kann nicht augeteilt werden. Bitte geben Sie einen Stichtag an.", sourceVerordnung.DisplayCaption);
 
             // Copies without services because this method adds or moves them itself, depending on
@@ -114,10 +113,11 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                     _ziel_verordnung.IsInstanceOf<_InsuranceInvoiceCase>() &&
                     !isDuplikat)
                 {
-                    // Applies only when splitting an insurance prescription, never for a
-                    // duplicate.
-                    var zielIC = (_InsurancePrescription) _ziel_verordnung;
-                    zielIC.Regelfallnummer = 99;
+                    // Applies only when splitting an insurance case, never for a duplicate; only
+                    // prescriptions carry a standard case number.
+                    var zielIC = (_InsuranceInvoiceCase) _ziel_verordnung;
+                    if (zielIC is _InsurancePrescription zielPrescription)
+                        zielPrescription.Regelfallnummer = 99;
                     zielIC.IsSuppressCoPaymentBase = true;
                 }
 
@@ -212,7 +212,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             foreach (var leistungsvorlage in sourceVerordnung.Leistungsvorlagen)
                 leistungsvorlage.Einzelfallnachweise.Reload();
 
-            sourceVerordnung.Calculate();
+            sourceVerordnung.Calculate(false);
 
             return ziel_verordnung;
         }

@@ -6,7 +6,6 @@ using sytevel.Common.Data.Enumerations;
 using sytevel.Common.Data.Abstractions;
 using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.RS;
-using sytevel.Core.bl.XPO.TZalravia.HK;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
 

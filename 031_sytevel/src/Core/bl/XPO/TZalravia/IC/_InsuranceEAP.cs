@@ -6,7 +6,6 @@ using sytevel.Common.Core.Xpo.Converters;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DI;
-using sytevel.Core.bl.XPO.TZalravia.EL;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.RS;
 

@@ -9,6 +9,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
     using sytevel.Common.Data.Enumerations;
     using sytevel.Common.Extensions;
     using sytevel.Core.bl.XPO.TZalravia.Attributes;
+    using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
     using sytevel.Core.bl.XPO.TZalravia.DI;
     using sytevel.Core.bl.XPO.TZalravia.Database;
     using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;

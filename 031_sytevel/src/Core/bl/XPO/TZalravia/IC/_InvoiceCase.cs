@@ -20,8 +20,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
     using sytevel.Common.Data.Abstractions;
     using sytevel.Common.Extensions;
     using sytevel.Core.bl.XPO.TZalravia.Attributes;
+    using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
     using sytevel.Core.bl.XPO.TZalravia.CS;
     using sytevel.Core.bl.XPO.TZalravia.DB;
+    using DBEntity = sytevel.Core.bl.XPO.TZalravia.DB.DBEntity;
     using sytevel.Core.bl.XPO.TZalravia.Database;
     using sytevel.Core.bl.XPO.TZalravia.DI;
     using sytevel.Core.bl.XPO.TZalravia.Extensions;
@@ -337,6 +339,11 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
             get => isReadOnly;
             set => SetPropertyValue(@"IsReadOnly", ref isReadOnly, value);
         }
+        /// <summary>
+        /// Billed: the flow state has left Not_Cleared (the same bound the deletion rule uses).
+        /// </summary>
+        [NonPersistent]
+        public bool IsAbgerechnet => (Int32)Flowstate >= 1;
         [IgnoreKopieren()]
         [Persistent(@"ClearingDate"), DbType(@"date")]
         public System.Nullable<DateTime> ClearingDate {
@@ -731,7 +738,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
             this.UserKey = preferences.GetNextCaseNo();
             this.CreationDate = DateTime.Today;
             this.ReferenceDate = DateTime.Today;
-            this.Currency = Currency.EUR;
+            this.Currency = sytevel.Core.bl.XPO.TZalravia.Enumerations.Currency.EUR;
             this.IsReadOnly = false;
             this.CoPaymentBalance = 0;
             this.CoPaymentReceived = 0;
@@ -1149,7 +1156,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
         /// </summary>
         public virtual bool IsCaseOfAbrechnungsdienst() {
             var result = false;
-            if (sytevel.Service.Core.CloudService.CurrentEnvironment.EnvironmentType == sytevel.Common.Core.CloudService.Enumerations.EnvironmentType.Cloud) {
+            if (sytevel.Service.Core.CloudService.CurrentEnvironment.EnvironmentType == sytevel.Common.Core.CloudService.Enumerations.EnvironmentType.CloudService) {
                 if (sytevel.Service.Core.CloudService.CurrentEnvironment.GetAccountInfo(this.GetDataLayer().Registration).IsMemberOfAbrechnungsdienst) {
                     if (this.Company != null) {
                         if (this.IsInstanceOf<sytevel.Core.bl.XPO.TZalravia.IC._InsurancePrescription>() || this.IsInstanceOf<sytevel.Core.bl.XPO.TZalravia.IC._AccidentInsurancePrescription>() || this.IsInstanceOf<sytevel.Core.bl.XPO.TZalravia.IC._InsuranceEAP>() || this.IsInstanceOf<sytevel.Core.bl.XPO.TZalravia.IC.SimpleTransitCase>()) {
@@ -1416,7 +1423,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
                     _logger.Debug("DeleteEinzelfallnachweis -> Einzelfallnachweis: '{0}', Datum: '{1}', Leistung: '{2}', Behandler: '{3}' gelöscht", einzelfallnachweis.Identity, einzelfallnachweis.Datum, einzelfallnachweis.Leistung?.UserKey, einzelfallnachweis.Behandler?.UserKey);
                 }
             }
-            this.Einzelfallnachweise.ReloadObjects();
+            this.Einzelfallnachweise.Reload();
         }
 
         /// <summary>

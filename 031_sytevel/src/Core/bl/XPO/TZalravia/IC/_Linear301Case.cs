@@ -2,11 +2,8 @@ using System;
 using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.IC.Interfaces;
 using sytevel.Common.Core.Xpo.Converters;
 using sytevel.Core.bl.XPO.TZalravia.CS;
-using sytevel.Core.bl.XPO.TZalravia.EL;
-using sytevel.Core.bl.XPO.TZalravia.RI;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
 {

@@ -4,7 +4,6 @@ using sytevel.Common.Core.Xpo.Converters;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.IC.Interfaces;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
 {

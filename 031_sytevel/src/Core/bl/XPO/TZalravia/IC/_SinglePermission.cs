@@ -2,7 +2,6 @@ using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.IC.Interfaces;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IC
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Threading;
-using System.ComponentModel.DataAnnotations;
 using DevExpress.Xpo;
 using Advantage.Data.Provider;
 using NLog;
@@ -29,7 +28,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     [MapInheritance(MapInheritanceType.ParentTable)]
     public class CompanyPreferences : _Preferences, IBetrieb
     {
-        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+        private static readonly Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>
         /// Diese Klasse dient lediglich zum Speichern der IKs, für die bereits Abrechnungen versandt wurden.
@@ -264,7 +263,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
             builder.Property(x => x.FactoringAccountType).Required(
                 (p, x) =>
                 {
-                    if ((x.Agent != null) && (p == Enums.FactoringAccountType.Undefined))
+                    if ((x.Agent != null) && (p == Enums.FactoringAccountType.None))
                     {
                         return false;
                     }

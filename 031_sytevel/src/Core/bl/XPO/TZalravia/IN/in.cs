@@ -1,4 +1,5 @@
 using sytevel.Core.bl.XPO.TZalravia.DB;
+using DBEntity = sytevel.Core.bl.XPO.TZalravia.DB.DBEntity;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.IN;
@@ -11,20 +12,16 @@ using System.Linq;
 using System.Xml.Serialization;
 using DevExpress.Xpo;
 using System.Drawing;
-using sytevel.Core.bl.XPO.TZalravia.XPO;
 using DevExpress.Data.Filtering;
-using sytevel.Core.bl.XPO.TZalravia.TI;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using sytevel.Common.Core.Xpo.Interfaces;
-using sytevel.Common.Core.Workflow;
 
 namespace sytevel.Core.bl.XPO.TZalravia.IN 
 {
     /// <summary>
     /// Kostenübernahmeanfrageeinstellungen
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "543")]
     public class CoPaymentDemandPreferences : _Layout
     {
@@ -34,7 +31,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
    /// Honorarvereinbarungen 
    /// </summary>
-	[MapInheritance(MapInheritanceType.Parent)]
+	[MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "544")]
     public class FeeAgreementPreferences : _Layout
     {
@@ -44,7 +41,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Rechnungsvorschauprotokoll
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "6321")]
     public class InvoiceLayout : _Layout
     {
@@ -79,7 +76,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Cash box for invoices
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "65")]
     public class Pocket : _Pocket
     {
@@ -193,7 +190,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Klasse für Mahnungsbeleg
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "662")]
     public class Reminder : _Document
     {
@@ -249,7 +246,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Mahnungsvorschauprotokoll
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "6322")]
     public class ReminderLayout : _Layout
     {
@@ -259,7 +256,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Gutschriftsvorschauprotokoll
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "6323")]
     public class RemittanceLayout : _Layout
     {
@@ -270,7 +267,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Invoice subtype with its own ClassID. It adds no members and is stored in the parent table.
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "6611")]
     public class SalaryInvoice : Invoice
     {
@@ -280,7 +277,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
  /// Zahlungsbedingungen
  /// </summary>
-	[MapInheritance(MapInheritanceType.Parent)]
+	[MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "633")]
     public class Terms : _Preferences
 	{
@@ -965,7 +962,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
     /// <summary>
     /// Layout für Beleg
     /// </summary>
-    [MapInheritance(MapInheritanceType.Parent)]
+    [MapInheritance(MapInheritanceType.ParentTable)]
     [DBObjectType(ClassID = "632")]
     public abstract class _Layout : _Preferences
     {

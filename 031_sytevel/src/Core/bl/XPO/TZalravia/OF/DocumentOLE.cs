@@ -10,8 +10,6 @@ using System.IO;
 using OpenMcdf;
 using sytevel.Common.Core;
 using sytevel.Common.Extensions;
-using DevExpress.RichEdit;
-using sytevel.Core.bl.XPO.TZalravia.Documents;
 
 namespace sytevel.Core.bl.XPO.TZalravia.OF
 {
@@ -71,7 +69,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
                     string filePath = StorageObject.SaveToFile(UOID + ".OLE", IsReadOnly, LastModified);
                     bool saveToPRBATCH = false;
 
-                    using(CompoundFile cf = new CompoundFile(filePath))
+                    using(RootStorage cf = RootStorage.OpenRead(filePath))
                     {
                         string destinationPath = Path.Combine(Path.GetDirectoryName(filePath), UOID + Extension);
                         streamData = null;
@@ -81,30 +79,27 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
                     
                         // All storages are visited recursively; when several matching streams
                         // exist, the last one visited wins.
-                        cf.RootStorage.VisitEntries((item) =>
+                        VisitStreams(cf, (name, stream) =>
                             {
-                               if (item.IsStream && item.Name == "package_stream")
+                               if (name == "package_stream")
                                {
-                                   var stream = item as CFStream;
-                                   streamData = stream.GetData();
+                                   streamData = ReadAll(stream);
                                    isPackageStream = true;
                                    Logging.Write(string.Format("open document '{0}', found 'package_stream'", Caption), LoggingSeverity.Information);
                                } 
-                               else if (item.IsStream && item.Name == "\x001Ole10Native")
+                               else if (name == "\x001Ole10Native")
                                {
-                                   var stream = item as CFStream;
-                                   streamData = stream.GetData();
+                                   streamData = ReadAll(stream);
                                    isOle10NativeStream = true;
                                    Logging.Write(string.Format("open document '{0}', found 'Ole10Native' Stream", Caption), LoggingSeverity.Information);
                                }
-                               else if (item.IsStream && item.Name.ToUpper() == "CONTENTS")
+                               else if (name.ToUpper() == "CONTENTS")
                                {
-                                   var stream = item as CFStream;
-                                   streamData = stream.GetData();
+                                   streamData = ReadAll(stream);
                                    isContentsStream = true;
                                    Logging.Write(string.Format("open document '{0}', found 'Contents' Stream", Caption), LoggingSeverity.Information);
                                }
-                            }, true);
+                            });
 
                             // A compound file without any known stream cannot be shown and is
                             // rejected here.
@@ -159,6 +154,33 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
             catch (Exception)
             {
                 throw;
+            }
+        }
+        /// <summary>
+        /// Hands every stream of the compound file, in all storages, to visit.
+        /// </summary>
+        private static void VisitStreams(OpenMcdf.Storage storage, Action<string, CfbStream> visit)
+        {
+            foreach (EntryInfo entry in storage.EnumerateEntries())
+            {
+                if (entry.Type == EntryType.Stream)
+                {
+                    using (CfbStream stream = storage.OpenStream(entry.Name))
+                        visit(entry.Name, stream);
+                }
+                else if (entry.Type == EntryType.Storage)
+                {
+                    VisitStreams(storage.OpenStorage(entry.Name), visit);
+                }
+            }
+        }
+
+        private static byte[] ReadAll(Stream stream)
+        {
+            using (var memory = new MemoryStream())
+            {
+                stream.CopyTo(memory);
+                return memory.ToArray();
             }
         }
         #endregion

@@ -54,7 +54,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
     }
 
     [Association]
-    [DBSet("MEMBERSET", MemberType._DataMemberAttribute)]
+    [DBSet("MEMBERSET", 0)]
     public XPCollection<_Document> Members
     {
       get { return GetCollection<_Document>(nameof(this.Members)); }

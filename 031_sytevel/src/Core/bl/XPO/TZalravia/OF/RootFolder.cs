@@ -8,6 +8,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
   using sytevel.Common.Core.Xpo.Attributes;
   using sytevel.Core.bl.XPO.TZalravia.DI;
   using Attributes;
+  using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 
   /// <summary>
   /// Wurzelordner
@@ -72,7 +73,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
       }
     }
 
-    [DBSet("MEMBERSET", MemberType._DataMemberAttribute)]
+    [DBSet("MEMBERSET", 0)]
     [Association()]
     public XPCollection<Folder> Members
     {

@@ -14,7 +14,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
     /// <summary>
     /// Persisted placeholder field, so that SystemFolder rows carry a MEMBERSET column.
     /// </summary>
-    [DBSet("MEMBERSET", MemberType._DataMemberAttribute)]
+    [DBSet("MEMBERSET", 0)]
     protected string memberSetDummy = string.Empty;
 
     public SystemFolder(Session session) : base(session)

@@ -3,6 +3,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
   using System.Security;
   using sytevel.Common.Core.Xpo.Attributes;
   using Attributes;
+  using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
   using DB;
   using DevExpress.Xpo;
 

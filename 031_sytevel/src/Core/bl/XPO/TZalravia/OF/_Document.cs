@@ -4,6 +4,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
   using System.IO;
   using sytevel.Common.Core.Xpo.Attributes;
   using Attributes;
+  using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
   using DB;
   using DevExpress.Xpo;
   using IC;
@@ -27,7 +28,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OF
     private DateTime? lastModified;
     private Folder parent;
     private Storage storageObject;
-    [DBSet("SHORTCUTSET", MemberType._DataMemberAttribute)]
+    [DBSet("SHORTCUTSET", 0)]
     protected string shortCutSetDummy = string.Empty;
 
     #region dbfields

@@ -2,7 +2,6 @@ using sytevel.Common.Core;
 using sytevel.Common.Core.OpenDocument;
 using sytevel.Common.Core.OpenDocument.Model;
 using sytevel.Common.Extensions;
-using sytevel.Common.SYREVAN.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.OpenDocument.Database;
 using System;
 using System.Collections.Generic;

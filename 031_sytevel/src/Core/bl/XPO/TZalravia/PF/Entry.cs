@@ -1,14 +1,13 @@
-using sytevel.Common.Core.String;
 using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.SYREVAN.Daten.Kartei;
 using sytevel.Common.SYREVAN.TZalravia.Enumerations;
 using sytevel.Common.SYREVAN.TZalravia.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 using sytevel.Core.bl.XPO.TZalravia.Enumerations;
 using DevExpress.Xpo;
 using DevExpress.XtraRichEdit;
 using System;
-using System.ComponentModel.DataAnnotations;
 
 namespace sytevel.Core.bl.XPO.TZalravia.PF
 {
@@ -523,7 +522,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.PF
             {
                 // When the long lock can't be taken, the document still opens but in read-only
                 // mode.
-                if (this.LockRecord(isLongLockRequested: true))
+                if (this.LockRecord(true))
                 {
                     this.IsReadOnly = false;
                 }
@@ -647,7 +646,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.PF
                 if (prevParent != null && ((object)prevParent.FileFolder) == (object)this)
                     prevParent.FileFolder = null;
                 if (parent != null)
-                    parent.FileFolder = (XPBaseObject)this;
+                    parent.FileFolder = this;
                 OnChanged(nameof(Parent));
             }
         }

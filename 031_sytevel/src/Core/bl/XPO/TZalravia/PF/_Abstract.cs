@@ -1,6 +1,7 @@
 using sytevel.Common.Core;
 using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 using DevExpress.Xpo;
 
 namespace sytevel.Core.bl.XPO.TZalravia.PF

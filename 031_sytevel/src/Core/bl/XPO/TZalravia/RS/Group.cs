@@ -17,8 +17,8 @@ using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.RS;
 using sytevel.Core.bl.XPO.TZalravia.DI.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.BE.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 
 
 namespace sytevel.Core.bl.XPO.TZalravia.RS
@@ -258,7 +258,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 
             // Candidates are the active price lists of this group in the requested currency, owned
             // by the given company or by no company.
-            var queryResult = this.GetUnitOfWork().Query<PriceList>().Where(pl => pl.Group == this && pl.Currency == currency);
+            var queryResult = this.GetXPUnitOfWork().Query<PriceList>().Where(pl => pl.Group == this && pl.Currency == currency);
 
             queryResult = queryResult.Where(pl => pl.IsInactive == false && (pl.Company == company || pl.Company == null));
 
@@ -399,7 +399,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 
             // The collection is reloaded so the in-memory filtering sees the current database
             // state.
-            this.PriceLists.ReloadObjects();
+            this.PriceLists.Reload();
 
             var queryResult = this.PriceLists.Where(pl => pl.Currency == currency);
 

@@ -10,8 +10,8 @@ using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.RS;
 using sytevel.Core.bl.XPO.TZalravia.DI.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
-using sytevel.Core.bl.XPO.TZalravia.BE.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
 
 
 namespace sytevel.Core.bl.XPO.TZalravia.RS

@@ -11,7 +11,6 @@ using sytevel.Core.bl.XPO.TZalravia.PF;
 using sytevel.Core.bl.XPO.TZalravia.PR;
 using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
 using sytevel.Service.SYREVAN.Abstractions;
-using sytevel.Service.SYREVAN.Entities.Extensions;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using System;
@@ -24,7 +23,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 	[DBObjectType(ClassID = "43")]
 	public class Item : _Item
 	{
-		[DBSet("LOCATIONMAPPINGSET", DB_LOCATIONMAPPINGSET.REQUIRED)]
+		[DBSet("LOCATIONMAPPINGSET", 0)]
 		protected string locationMappingSetDummy = string.Empty;
 
 		public Item(Session session) : base(session)
@@ -208,8 +207,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 
 			// Deletion is refused while service templates or single-case records still reference
 			// the item; those associations exist only for these checks.
-			AddDeletionRule(() => Leistungsvorlagen.Any(), () => $"Die Leistung '{Caption}' kann nicht gelöscht werden, da für diese Leistung Leistungvorlagen existieren.");
-			AddDeletionRule(() => Einzelfallnachweise.Any(), () => $"Die Leistung '{Caption}' kann nicht gelöscht werden, da für diese Leistung Einzelfallnachweise erfasst wurden.");
+			this.AddDeletionRule(() => Leistungsvorlagen.Any(), () => $"Die Leistung '{Caption}' kann nicht gelöscht werden, da für diese Leistung Leistungvorlagen existieren.");
+			this.AddDeletionRule(() => Einzelfallnachweise.Any(), () => $"Die Leistung '{Caption}' kann nicht gelöscht werden, da für diese Leistung Einzelfallnachweise erfasst wurden.");
 		}
 
 		#endregion
@@ -298,7 +297,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 			// Blocks removal from a location while appointments there still carry this item's
 			// UserKey. The match is on UserKey, so appointments stored under an older key do not
 			// block.
-			AddLocatioDeletionRule(locationIdentiy, () => GetLocationUnitOfWork(locationIdentiy).Query<sytevel.Core.bl.XPO.TZalravia.Scheduler.Model.Scheduling>().Any(planung => planung.ServiceUserKey == UserKey),
+			this.AddLocatioDeletionRule(locationIdentiy, () => this.GetLocationUnitOfWork(locationIdentiy).Query<sytevel.Core.bl.XPO.TZalravia.Scheduler.Model.Scheduling>().Any(planung => planung.ServiceUserKey == UserKey),
 																							  () => $"Die Leistung '{Caption}' kann nicht gelöscht werden, da bereits Termine für diese Leistung verplant wurden.");
 		}
 
@@ -386,7 +385,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 				// A missing prescription date falls back to today, and the same date is used for
 				// all four date arguments of GetPriceList.
 				var date = heilmittelverordnung.Datum ?? DateTime.Today;
-				var pl = heilmittelverordnung.Preisgruppe?.GetPriceList(date, date, date, date, betrieb: heilmittelverordnung.Betrieb);
+				var pl = heilmittelverordnung.Preisgruppe?.GetPriceList(date, date, date, date, heilmittelverordnung.Betrieb, Enumerations.Currency.EUR, throwOnError: false);
 				if (pl != null)
 				{
 					var uoids = pl.Rates.Where(r => r.Item != null && r.Item.ItemType == ItemType.Prior).Select(r => r.Item.UOID).ToList();
@@ -421,7 +420,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 			{
 				var heilmittelverordnung = (ContextSourceEntity as IHeilmittelverordnungPosition).Heilmittelverordnung;
 				var date = heilmittelverordnung.Datum ?? DateTime.Today;
-				var pl = heilmittelverordnung.Preisgruppe?.GetPriceList(date, date, date, date, betrieb: heilmittelverordnung.Betrieb);
+				var pl = heilmittelverordnung.Preisgruppe?.GetPriceList(date, date, date, date, heilmittelverordnung.Betrieb, Enumerations.Currency.EUR, throwOnError: false);
 				if (pl != null)
 				{
 					var uoids = pl.Rates.Where(r => r.Item != null && r.Item.ItemType == ItemType.Additional).Select(r => r.Item.UOID).ToList();

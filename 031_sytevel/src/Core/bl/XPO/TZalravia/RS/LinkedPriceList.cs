@@ -60,7 +60,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 				{
 					return Destination.Separation;
 				}
-				return Separation.No;
+				return default(Separation);
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 				{
 					return Destination.DayCalculator;
 				}
-				return DayCalculator.None;
+				return default(DayCalculator);
 			}
 		}
 

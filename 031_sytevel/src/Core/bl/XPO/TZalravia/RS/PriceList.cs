@@ -5,6 +5,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS {
     using sytevel.Common.Core.Xpo.Attributes;
     using sytevel.Common.Core.Xpo.Converters;
     using sytevel.Core.bl.XPO.TZalravia.Attributes;
+    using DBObjectTypeAttribute = sytevel.Core.bl.XPO.TZalravia.Attributes.DBObjectTypeAttribute;
     using sytevel.Core.bl.XPO.TZalravia.DI;
     using sytevel.Core.bl.XPO.TZalravia.IC;
     using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;

@@ -4,7 +4,6 @@ using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DB;
 using sytevel.Core.bl.XPO.TZalravia.PF;
 using sytevel.Service.SYREVAN.Abstractions;
-using sytevel.Service.SYREVAN.Entities.Extensions;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 

@@ -1,6 +1,5 @@
 using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
-using sytevel.Core.bl.XPO.TZalravia.RS.ADS;
 
 namespace sytevel.Core.bl.XPO.TZalravia.RS
 {

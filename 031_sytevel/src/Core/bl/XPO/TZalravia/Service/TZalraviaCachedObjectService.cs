@@ -8,7 +8,6 @@ using DevExpress.Data.Filtering;
 
 using sytevel.Common.Core;
 using sytevel.Common.Core.Extensions;
-using sytevel.Common.Core.CloudService.State;
 using sytevel.Common.Core.Xpo.Service;
 using sytevel.Common.Core.Xpo.Service.Contract;
 using sytevel.Service.Core.CloudService;

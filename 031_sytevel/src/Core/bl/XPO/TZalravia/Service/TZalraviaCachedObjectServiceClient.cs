@@ -8,7 +8,6 @@ using DevExpress.Xpo.Metadata;
 using DevExpress.Data.Filtering;
 
 using sytevel.Common.Core;
-using sytevel.Common.Core.Xpo.Metadata;
 using sytevel.Common.Core.Xpo.Service;
 using sytevel.Client.Core.Xpo.Service;
 using sytevel.Core.bl.XPO.TZalravia.Database;

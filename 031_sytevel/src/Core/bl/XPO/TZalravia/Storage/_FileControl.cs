@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using DevExpress.Xpo;
-using DevExpress.Xpo.Exceptions;
 
 namespace sytevel.Core.bl.XPO.TZalravia.Storage
 {

@@ -1,5 +1,4 @@
 using DevExpress.Xpo;
-using sytevel.Common.Core.Xpo.Model.Views;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.DB;
 using sytevel.Core.bl.XPO.TZalravia.Scheduler.Model;

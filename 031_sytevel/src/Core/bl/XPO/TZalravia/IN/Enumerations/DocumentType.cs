@@ -8,6 +8,12 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN.Enumerations {
     public enum DocumentType {
 
         /// <summary>
+        /// Keine Belegart (leere Spalte)
+        /// </summary>
+        [ValueAndCaption("", "keine Angabe")]
+        NONE = -1,
+
+        /// <summary>
         /// Kassenrechnung für Papiereinreichung
         /// </summary>
         [ValueAndCaption("00", "Kassenrechnung Papier")]

@@ -122,7 +122,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS.Enumerations
                 return Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.Ergotherapie;
 
             // Groups without a therapy field here yield NichtDefiniert instead of throwing.
-            return Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.NichtDefiniert;
+            return Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich.keiner;
         }
     }
 }

@@ -1,7 +1,6 @@
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.DB;
-using sytevel.Core.bl.XPO.TZalravia.Lib;
 using DevExpress.Xpo;
 
 namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Database

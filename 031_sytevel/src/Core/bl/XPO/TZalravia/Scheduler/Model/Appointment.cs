@@ -149,7 +149,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
 
         IDokumentation ITermin.Dokumentation => Dokumentation;
         
-        Terminart ITermin.Terminart => this.AppointmentType;
+        Terminart ITermin.Terminart => (Terminart)this.AppointmentType;
 
         string ITermin.Absagegrund => CancelReason;
 

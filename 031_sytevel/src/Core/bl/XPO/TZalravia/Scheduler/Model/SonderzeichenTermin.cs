@@ -162,10 +162,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
       set => SetPropertyValue(nameof(MitarbeiterUOID), ref mitarbeiterUOID, value);
     }
 
-    private Provider mitarbeiter;
+    private DI.Provider mitarbeiter;
 
     [NonPersistent]
-    public Provider Mitarbeiter
+    public DI.Provider Mitarbeiter
     {
       get
       {
@@ -173,7 +173,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         // the old provider.
         if (mitarbeiter == null)
         {
-          mitarbeiter = TZalraviaUnitOfWork.Query<Provider>().Where(p => p.UOID == MitarbeiterUOID).FirstOrDefault();
+          mitarbeiter = TZalraviaUnitOfWork.Query<DI.Provider>().Where(p => p.UOID == MitarbeiterUOID).FirstOrDefault();
         }
 
         return mitarbeiter;
@@ -207,7 +207,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
 
     IDokumentation ITermin.Dokumentation => null;
 
-    Terminart ITermin.Terminart => Terminart.Dokumentation;
+    Terminart ITermin.Terminart => Terminart.Sonderzeichentermin;
 
     string ITermin.Absagegrund => string.Empty;
 
