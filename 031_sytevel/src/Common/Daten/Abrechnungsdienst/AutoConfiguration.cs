@@ -15,6 +15,8 @@ using sytevel.Service.Core;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using CloudService = sytevel.Service.Core.CloudService;
+using Preferences = sytevel.Core.bl.XPO.TZalravia.IC.Preferences;
 
 namespace sytevel.Common.Daten.Abrechnungsdienst
 {
@@ -160,7 +162,9 @@ namespace sytevel.Common.Daten.Abrechnungsdienst
                     while (pocketCreation < numberOfPockets)
                     {
                         explorePockets.FirstPocketNo = pocketNo;
-                        explorePockets.NumberOfPockets = MAX_POCKETS;
+                        explorePockets.Company = compareCompany;
+                        // NumberOfPockets is the last number of the batch, not a count.
+                        explorePockets.NumberOfPockets = pocketNo + MAX_POCKETS - 1;
                         explorePockets.Execute();
 
                         pocketCreation += MAX_POCKETS;

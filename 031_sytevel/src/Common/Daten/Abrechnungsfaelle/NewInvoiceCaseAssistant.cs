@@ -27,6 +27,7 @@ using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 using sytevel.Core.bl.XPO.TZalravia.RS;
 using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
+using DocumentType = sytevel.Core.bl.XPO.TZalravia.IC.Enumerations.DocumentType;
 
 namespace sytevel.Common.Daten.Abrechnungsfaelle
 {

@@ -7,10 +7,8 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DevExpress.Xpo;
-using sytevel.Client.Core.Extensions;
 using sytevel.Common.Core.Exceptions;
 using sytevel.Common.Core.Extensions;
-using sytevel.Common.Core.Logging.Extensions;
 using sytevel.Common.Core.Validation;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Attributes;
@@ -40,6 +38,8 @@ using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
 using sytevel.Service.SYREVAN.Abrechnungsfaelle;
 using sytevel.Service.SYREVAN.Abstractions;
 using sytevel.Service.SYREVAN.Extensions;
+using DocumentType = sytevel.Core.bl.XPO.TZalravia.IC.Enumerations.DocumentType;
+using Group = sytevel.Core.bl.XPO.TZalravia.RS.Group;
 
 namespace sytevel.Common.Daten.Abrechnungsfaelle
 {
@@ -255,7 +255,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
 
                         return string.Empty;
                     },
-                    rule: (p, x) => p.IsValidVersichertenstatus(allowNull: false, throwExceptions: false));
+                    rule: (p, x) => p.IsValidVersichertenstatus(checkInsuranceStatusExistence: true));
 
             builder.Property(x => x.Company)
                 .Required(message: (p, x) => "Bitte wählen Sie den Leistungserbringer aus.");
@@ -1831,7 +1831,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                         var priceGroup = prescription.PriceGroup;
                         // The price list is chosen by today's date and the prescription's issue
                         // date. CreationDate is required, so .Value is set here.
-                        var priceList = priceGroup.GetPriceList(DateTime.Now, DateTime.Now, DateTime.Now, prescription.CreationDate.Value, prescription.Company);
+                        var priceList = priceGroup.GetPriceList(DateTime.Now, DateTime.Now, DateTime.Now, prescription.CreationDate.Value, prescription.Company, Currency.EUR);
 
                         if (this.IsHomeVisit == true)
                         {
@@ -2049,30 +2049,30 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
             List<Leitsymptomatik> leitsymptomatiken = new List<Leitsymptomatik>();
             if (HasLeitsymptomatikFlagA == true)
             {
-                leitsymptomatiken.Add(Leitsymptomatik.UNPLAUSIBEL);
+                leitsymptomatiken.Add(Leitsymptomatik.a);
             }
 
             if (HasLeitsymptomatikFlagB == true)
             {
-                leitsymptomatiken.Add(Leitsymptomatik.INKONSISTENT);
+                leitsymptomatiken.Add(Leitsymptomatik.b);
             }
 
             if (HasLeitsymptomatikFlagC == true)
             {
-                leitsymptomatiken.Add(Leitsymptomatik.NICHT_SCHLUESSIG);
+                leitsymptomatiken.Add(Leitsymptomatik.c);
             }
 
             if (HasLeitsymptomatikFlagX == true)
             {
-                leitsymptomatiken.Add(Leitsymptomatik.INDIVIDUELL);
+                leitsymptomatiken.Add(Leitsymptomatik.x);
             }
 
             return leitsymptomatiken;
         }
 
         /// <summary>
-        /// Sends the prescription to the remedy-rule service. Messages of level KEINE_LEISTUNG, the
-        /// hints and the protocol are cached for the Get methods. The cache is null before the
+        /// Sends the prescription to the remedy-rule service. Messages of level Fehler, the
+        /// warnings and the protocol are cached for the Get methods. The cache is null before the
         /// first call.
         /// </summary>
         public async Task<bool> CheckHMR2020Async()
@@ -2080,8 +2080,8 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
             _logger.Debug("CheckHMR2020: use GraphQL Service");
 
             IPruefergebnis pruefErgebnis = await this.PruefeVerordnungByHMR2020ClientAsync();
-            this._meldungen = string.Join(Environment.NewLine, pruefErgebnis.Meldungen.Where(m => m.Meldungsstufe == Common.Enumerations.Meldungsstufe.KEINE_LEISTUNG).Select(m => m.Text));
-            this._warnungen = string.Join(Environment.NewLine, pruefErgebnis.Meldungen.Where(m => m.Meldungsstufe == Common.Enumerations.Meldungsstufe.HINWEIS).Select(m => m.Text));
+            this._meldungen = string.Join(Environment.NewLine, pruefErgebnis.Meldungen.Where(m => m.Meldungsstufe == Common.Enumerations.Meldungsstufe.Fehler).Select(m => m.Text));
+            this._warnungen = string.Join(Environment.NewLine, pruefErgebnis.Meldungen.Where(m => m.Meldungsstufe == Common.Enumerations.Meldungsstufe.Warnung).Select(m => m.Text));
             this._protokoll = string.Join(Environment.NewLine, pruefErgebnis.Protokoll);
 
             if (pruefErgebnis.IsGueltig)

@@ -209,7 +209,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                     logger.Debug("SelectPriceItemByCaption - SucheHPN from StammdatendienstService begin");
                     // Blocks on the async result of the service call, so this runs synchronously
                     // on the caller's thread.
-                    string[] resultHPNs = svc.GetChannel<IStammdatendienstService>().SucheHPN(resultCaption, Muster.HMR13).Result;
+                    string[] resultHPNs = svc.GetChannel<IStammdatendienstService>().SucheHPN(resultCaption, Muster.Muster13).Result;
                     logger.Debug("SelectPriceItemByCaption - SucheHPN from StammdatendienstService finished");
                     if (resultHPNs != null && resultHPNs.Length == 1)
                     {

@@ -2,7 +2,6 @@ using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.PF.Enumerations;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
-using sytevel.Common.Core.Xpo.Validation;
 using sytevel.Core.bl.XPO.TZalravia.Database;
 using sytevel.Core.bl.XPO.TZalravia.Extensions;
 using NLog;

@@ -120,13 +120,13 @@ namespace sytevel.Common.SYREVAN.Contexts
 
                 // Dental prescriptions for massage or speech therapy are checked before the
                 // general dental case, which would otherwise catch them.
-                if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.MASSAGETHERAPIE && hmrKennzeichen.Verordnungsbesonderheit == CareSpecifics.DentalPrescription)
+                if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Physiotherapie && hmrKennzeichen.Verordnungsbesonderheit == CareSpecifics.DentalPrescription)
                 {
                     // Each filter also accepts an empty Buch, so the "Keine Angabe" entry created
                     // on load is always listed.
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "ZP", String.Empty);
                 }
-                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.LOGOPHAEIE && hmrKennzeichen.Verordnungsbesonderheit == CareSpecifics.DentalPrescription)
+                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Logopaedie && hmrKennzeichen.Verordnungsbesonderheit == CareSpecifics.DentalPrescription)
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "ZL", String.Empty);
                 }
@@ -134,23 +134,23 @@ namespace sytevel.Common.SYREVAN.Contexts
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "KEINES", String.Empty);
                 }
-                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.MASSAGETHERAPIE)
+                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Physiotherapie)
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "P", String.Empty);
                 }
-                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.ERGOTHERAPIE)
+                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Ergotherapie)
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "E", String.Empty);
                 }
-                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.LOGOPHAEIE)
+                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Logopaedie)
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "L", String.Empty);
                 }
-                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.KRANKENGYMNASTIK)
+                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Podologie)
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "PO", String.Empty);
                 }
-                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.PODOLOGIE)
+                else if (hmrKennzeichen.HeilmittelBereich == Heilmittelbereich.Ernaehrungstherapie)
                 {
                     this.FilterCriteria = CriteriaOperator.Parse("Buch = ? OR Buch = ?", "ET", String.Empty);
                 }

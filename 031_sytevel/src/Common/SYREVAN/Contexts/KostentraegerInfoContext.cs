@@ -11,6 +11,7 @@ using sytevel.Core.bl.XPO.TZalravia.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.PF;
 using sytevel.Core.bl.XPO.TZalravia.PF.Enumerations;
 using sytevel.Common.Core.Xpo;
+using sytevel.Common.Core.Xpo.Attributes;
 using sytevel.Common.Core.Xpo.Collections;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 using sytevel.Service.Core.Xpo.Ads;

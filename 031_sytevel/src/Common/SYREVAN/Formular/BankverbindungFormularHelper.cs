@@ -26,6 +26,7 @@ using sytevel.Core.bl.XPO.TZalravia.DI.Enumerations;
 
 using sytevel.Core.bl.XPO.TZalravia.IN;
 using sytevel.Core.bl.XPO.TZalravia.IN.Enumerations;
+using DocumentType = sytevel.Core.bl.XPO.TZalravia.IN.Enumerations.DocumentType;
 
 namespace sytevel.Common.SYREVAN.Formular
 {

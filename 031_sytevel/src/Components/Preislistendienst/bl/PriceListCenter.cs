@@ -96,7 +96,7 @@ namespace sytevel.Components.Preislistendienst.bl
               unitOfWork.BeginTransaction();
               foreach (string sourceItemUOID in sourceItemUOIDsAll)
               {
-                Item sourceItem = sourceItems.Where(sourceitem => sourceitem.UOID == sourceItemUOID).First();
+                Item sourceItem = sourceItems.Where(sourceitem => sourceitem.UOID == sourceItemUOID).FirstOrDefault();
                 if (sourceItem != null)
                 {
                   // Items are matched by UserKey, not by identity. An existing item with the same
@@ -455,7 +455,7 @@ namespace sytevel.Components.Preislistendienst.bl
       {
         DataSource = string.Format("\\\\{0}\\TPBCL.ADD", configSourceAds.SourceDefaultServer),
         ServerSideAlias = configSourceAds.SourceRegisterNo,
-        ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.Remote,
+        ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.REMOTE,
         UserID = "EAAAAMbtDOUF68qIoQJeYviuYOEcPI3teMPBYSjNdWe8dVCj0",
         AutoDiscovery = true,
         IsReadOnly = true

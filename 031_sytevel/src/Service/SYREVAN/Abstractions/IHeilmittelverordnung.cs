@@ -9,6 +9,7 @@ using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using IEntity = sytevel.Common.Core.Xpo.IEntity;
 
 namespace sytevel.Service.SYREVAN.Abstractions
 {

@@ -21,7 +21,7 @@ using sytevel.Service.SYREVAN.Abstractions;
 
 using sytevel.HMR2020.GraphQL.Client;
 using sytevel.HMR2020.GraphQL.Client.Abstractions;
-using sytevel.HMR2020.GraphQL.Client.GraphTypes;
+using static sytevel.HMR2020.GraphQL.Client.GraphTypes;
 
 namespace sytevel.Service.SYREVAN.Extensions
 {
@@ -159,7 +159,7 @@ namespace sytevel.Service.SYREVAN.Extensions
             {
                 datum = heilmittelverordnung.Datum ?? DateTime.MinValue,
                 geburtsdatum = heilmittelverordnung.Geburtsdatum ?? DateTime.MinValue,
-                genehmigungsart = heilmittelverordnung.Genehmigungsart,
+                genehmigungsart = (Genehmigungsart)heilmittelverordnung.Genehmigungsart,
                 genehmigungsdatum = heilmittelverordnung.Genehmigungsdatum,
                 genehmigungsnummer = heilmittelverordnung.Genehmigungsnummer,
                 iCD10 = heilmittelverordnung.GetICDCodes().ToList(),
@@ -236,12 +236,12 @@ namespace sytevel.Service.SYREVAN.Extensions
                 }
 
                 // Special positions become treatment records only and never appear in the position
-                // list. Any kind other than Vorrangig is sent as Standard.
+                // list. Any kind other than Vorrangig is sent as ERGAENZEND.
                 if (position.Heilmittelart != Service.SYREVAN.Enumerations.Heilmittelart.Sonderposition)
                 {
                     Heilmittelart heilmittelart = position.Heilmittelart == Service.SYREVAN.Enumerations.Heilmittelart.Vorrangig ?
-                                                                            Heilmittelart.Vorrangig :
-                                                                            Heilmittelart.Standard;
+                                                                            Heilmittelart.VORRANGIG :
+                                                                            Heilmittelart.ERGAENZEND;
 
                     _logger.Trace("convert '{0}' to InputType: Id: '{1}', Heilmittelart: '{2}'",
                                   heilmittelverordnung, heilmittelVerordnungInputType.id, heilmittelart);
@@ -272,15 +272,15 @@ namespace sytevel.Service.SYREVAN.Extensions
             // specific is sent as Keine.
             if (heilmittelverordnung.Verordnungsbesonderheit == CareSpecifics.DischargeManagement)
             {
-                heilmittelVerordnungInputType.verordnungsbesonderheit = Verordnungsbesonderheit.Entlassmanagement;
+                heilmittelVerordnungInputType.verordnungsbesonderheit = Verordnungsbesonderheit.ENTLASSMANAGEMENT;
             }
             else if (heilmittelverordnung.Verordnungsbesonderheit == CareSpecifics.DentalPrescription)
             {
-                heilmittelVerordnungInputType.verordnungsbesonderheit = Verordnungsbesonderheit.Zahnersatz;
+                heilmittelVerordnungInputType.verordnungsbesonderheit = Verordnungsbesonderheit.ZAHNARZT;
             }
             else
             {
-                heilmittelVerordnungInputType.verordnungsbesonderheit = Verordnungsbesonderheit.Keine;
+                heilmittelVerordnungInputType.verordnungsbesonderheit = Verordnungsbesonderheit.KEINE;
             }
 
             _logger.Trace("convert '{0}' to InputType: Id: '{1}', Verordnungsbesonderheit: '{2}'",
@@ -290,24 +290,24 @@ namespace sytevel.Service.SYREVAN.Extensions
 
             // Only these four symptom values are passed on, and any others on the prescription are
             // dropped.
-            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.ParalyseZentralBasaleGanglien))
+            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.a))
             {
-                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.ParalyseZentralBasaleGanglien);
+                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.A);
             }
 
-            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.ParalyseZentralMotorischeHirnnerven))
+            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.b))
             {
-                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.ParalyseZentralMotorischeHirnnerven);
+                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.B);
             }
 
-            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.SchluckstoerungenHoehergradig))
+            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.c))
             {
-                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.SchluckstoerungenHoehergradig);
+                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.C);
             }
 
-            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.Johne))
+            if (leitsysmptomatiken.Contains(Model.Data.Abstractions.HMR.Enumerations.Leitsymptomatik.x))
             {
-                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.Johne);
+                heilmittelVerordnungInputType.leitsymptomatiken.Add(Leitsymptomatik.X);
             }
             _logger.Trace("convert '{0}' to InputType: Id: '{1}', Leistsymptomatiken: '{2}'",
                           heilmittelverordnung, heilmittelVerordnungInputType.id, string.Join(",", heilmittelVerordnungInputType.leitsymptomatiken.Select((l) => l.ToString())));

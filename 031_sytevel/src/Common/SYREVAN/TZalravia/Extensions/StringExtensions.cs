@@ -32,7 +32,7 @@ namespace sytevel.Common.SYREVAN.TZalravia.Extensions
                 Document doc = server.Document;
                 // Position 0 puts the text ahead of all existing content; any other mode value
                 // leaves the document unchanged but still returns it re-exported as RTF.
-                if (appendMode == AppendMode.InsertBefore)
+                if (appendMode == AppendMode.AppendBefore)
                 {
                     doc.InsertText(doc.CreatePosition(0), textToAppend);
                 }

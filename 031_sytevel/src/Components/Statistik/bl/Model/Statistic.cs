@@ -603,7 +603,7 @@ namespace sytevel.Components.Statistik.bl.Model
                         }
                     }
                 }
-                else if (this.DatabaseType==DatabaseType.Current)
+                else if (this.DatabaseType==DatabaseType.TPBCL)
                 {
                     resultTable=new DataTable();
                     var accountInfo=CurrentDatabase.GetDefaultDataLayer<TZalraviaDataLayer>().AccountInfo;

@@ -18,13 +18,12 @@ using sytevel.Common.Core.RemoteDesktopServices;
 using sytevel.Common.Core.Xml;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.DB;
-using sytevel.Common.Enumerations.RDS;
 using sytevel.Common.Extensions;
 using sytevel.Config.Service.SYREVAN.Reporting;
 using sytevel.Core.bl.Reporting.Model.Enumerations;
 using sytevel.Service.Core;
-using sytevel.Service.Core.RDS;
 using sytevel.Service.Core.Xpo.Ads;
+using CloudService = sytevel.Service.Core.CloudService;
 
 namespace sytevel.Core.bl.Reporting.Model
 {
@@ -588,9 +587,13 @@ namespace sytevel.Core.bl.Reporting.Model
 
                     Logging.Write(string.Format("report '{0}' in file '{1}': set orientation to: '{2}'", Caption, Identity, reportDocument.PrintOptions.PaperOrientation), LoggingSeverity.Info);
 
-                    PaperSize paperSize = GetPaperSizeFromInt(ReportClientSettings.PaperSize);
-                    Logging.Write(string.Format("report '{0}' in file '{1}': set papersize to: '{2}'", Caption, Identity, paperSize), LoggingSeverity.Info);
-                    reportDocument.PrintOptions.PaperSize = paperSize;
+                    // YOUCASH reports have no client settings; they keep the report's paper size.
+                    if (ReportClientSettings != null)
+                    {
+                        PaperSize paperSize = GetPaperSizeFromInt(ReportClientSettings.PaperSize);
+                        Logging.Write(string.Format("report '{0}' in file '{1}': set papersize to: '{2}'", Caption, Identity, paperSize), LoggingSeverity.Info);
+                        reportDocument.PrintOptions.PaperSize = paperSize;
+                    }
 
                     if ((LeftMargin != 0 && LeftMargin != LMOriginal) || (TopMargin != 0 && TopMargin != TMOriginal))
                     {
