@@ -224,7 +224,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
         {
             // Reuses the item already carried from this one on the same case, so carrying again
             // adds to it instead of creating a duplicate.
-            var child = InvoiceCase.TransitItemSet.Where(t => t.CarriedFrom == this).FirstOrDefault();
+            var child = transitCase.TransitItemSet.Where(t => t.CarriedFrom == this).FirstOrDefault();
 
             if (child == null)
             {

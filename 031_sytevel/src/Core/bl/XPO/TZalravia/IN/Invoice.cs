@@ -500,6 +500,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
             }
           }
         }
+        else
+        {
+          throw new InvalidOperationException("Der Beleg konnte im Asello Kassen-System nicht gebucht werden.");
+        }
 
         var openAselloSuccessResult = Task.Run(async () => await AselloClient.OpenAselloGUI(apiKey, aselloGeraet.Id, belegResult.BelegId.ToString()).ConfigureAwait(false)).GetAwaiter().GetResult();
 

@@ -203,8 +203,13 @@ namespace sytevel.Core.bl.XPO.TZalravia.Storage
                 {
                     this.lastModified = File.GetLastWriteTime(this.workFile);
 
-                    File.SetAttributes(this.workFile, FileAttributes.Normal);
-                    File.Delete(this.workFile);
+                    // Only a work copy made by this control is removed; a file opened with
+                    // CreateFromFile is the caller's own.
+                    if (this.tempWorkFile)
+                    {
+                        File.SetAttributes(this.workFile, FileAttributes.Normal);
+                        File.Delete(this.workFile);
+                    }
                 }
 
                 result = true;

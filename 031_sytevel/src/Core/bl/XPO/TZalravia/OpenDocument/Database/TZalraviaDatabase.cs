@@ -20,7 +20,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OpenDocument.Database {
         // With an empty uoid the result has only the column names and types, without values or
         // special fields.
         if (uoid != string.Empty) {
-          using (var session = new UnitOfWork()) {
+          using (var session = CurrentDatabase.GetDefaultDataLayer<TZalraviaDataLayer>().CreateUnitOfWork()) {
             string command = $"SELECT * FROM \"{QuoteIdentifier(viewInfo.Name)}\" WHERE \"{QuoteIdentifier(viewInfo.UOIDColumn)}\" = :UOID;";
             SelectedData selectStatementResults = session.ExecuteQueryWithMetadata(command, new string[] {"UOID"}, new object[] {uoid});
             var cols = selectStatementResults.GetColumnNames();
@@ -72,7 +72,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.OpenDocument.Database {
     private Dictionary<string, FieldInfo> GetColumns(string viewName) {
       var fieldInfos = new Dictionary<string, FieldInfo>();
       try {
-        using (var session = new UnitOfWork()) {
+        using (var session = CurrentDatabase.GetDefaultDataLayer<TZalraviaDataLayer>().CreateUnitOfWork()) {
           // TOP 1 keeps this query small; the column types come from the metadata even when the
           // view is empty.
           string command = $"SELECT TOP 1 * FROM \"{QuoteIdentifier(viewName)}\";";

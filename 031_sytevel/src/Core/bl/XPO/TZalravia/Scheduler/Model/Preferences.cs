@@ -274,7 +274,6 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
                     // Loads a fresh copy by this record's key so the increment starts from the
                     // stored value, not from this session's cached one.
                     var preferences = unit.GetObjectByKey<Preferences>(base.Identity);
-                    preferences.PatientCounter += 1;
                     // Pads to 12 digits. For example, a counter of 41 becomes "000000000041".
                     patientCode = $"{preferences.PatientCounter:000000000000}";
                     // On reaching the largest 12-digit value, the counter wraps back to 0.
@@ -317,7 +316,6 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
                 {
                     // Fresh copy by key, so the increment starts from the stored value.
                     var preferences = unit.GetObjectByKey<Preferences>(base.Identity);
-                    preferences.PlanningCounter += 1;
                     planningCode = $"{preferences.PlanningCounter:000000000000}";
                     if (planningCode.Equals("999999999999"))
                     {
