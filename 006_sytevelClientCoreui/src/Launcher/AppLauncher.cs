@@ -14,7 +14,6 @@ using sytevel.Common.Core;
 using sytevel.Common.Core.Xml;
 using sytevel.Client.Core.ui.MessageBox;
 using sytevel.Client.Core.ui.MessageBox.ViewModel;
-using sytevel.Client.Core.ui.Properties;
 using sytevel.Client.Core.ui.Services;
 using sytevel.Client.Core.Win32;
 
@@ -31,6 +30,8 @@ namespace sytevel.Client.Core.ui.Launcher
         public virtual ISplashScreenService SplashScreenService { get; private set; }
 
         public string Caption { get; private set; }
+
+        public abstract void Start(string[] args);
 
         public AppLauncher(string caption, IUIMessageBoxService messageBoxService, ISplashScreenService splashScreenService, string updateInfoUrl)
         {
@@ -85,7 +86,7 @@ namespace sytevel.Client.Core.ui.Launcher
                 #region String in Objekt deserialisieren.
                 if (!string.IsNullOrEmpty(updateInfoAsString))
                 {
-                    using (MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(updateInfoAsString)))
+                    using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(updateInfoAsString)))
                     {
                         result = XmlHelper.XmlUnSerialize<UpdateInfo>(stream);
                         stream.Close();
@@ -106,7 +107,6 @@ namespace sytevel.Client.Core.ui.Launcher
             try
             {
                 this.SplashScreenService.SetSplashScreenState("Auf Updates prüfen ...");
-                Settings settings = new Settings();
                 //Update Infos Holen
                 UpdateInfo updateInfo = await this.GetOnlineUpdateInfoAsync();
                 //Update vorhanden
@@ -178,7 +178,7 @@ namespace sytevel.Client.Core.ui.Launcher
                         downloadFile = Path.GetFileName(downloadUrl.AbsolutePath);
                         downloadFile = Path.Combine(Path.GetTempPath(), downloadFile);
 
-                        Logging.Write(String.Format("prepare download File '{0}' to '{1}' ...", downloadUrl, downloadFile), LoggingSeverity.debug);
+                        Logging.Write(String.Format("prepare download File '{0}' to '{1}' ...", downloadUrl, downloadFile), LoggingSeverity.Debug);
                         using (WebClient download = new WebClient())
                         {
                             try
@@ -190,9 +190,9 @@ namespace sytevel.Client.Core.ui.Launcher
                                 this.SplashScreenService.SetSplashScreenProgress(0, 100);
                                 this.SplashScreenService.SetSplashScreenState("Das Update wird heruntergeladen ...");
                                 Thread.Sleep(TimeSpan.FromSeconds(0.1)); //Warten bis der Splashscreen ordenlich angezeigt wird.
-                                Logging.Write(String.Format("download File '{0}' to '{1}' ...", downloadUrl, downloadFile), LoggingSeverity.debug);
+                                Logging.Write(String.Format("download File '{0}' to '{1}' ...", downloadUrl, downloadFile), LoggingSeverity.Debug);
                                 await download.DownloadFileTaskAsync(downloadUrl, downloadFile);
-                                Logging.Write(String.Format("download File '{0}' to '{1}' finished", downloadUrl, downloadFile), LoggingSeverity.debug);
+                                Logging.Write(String.Format("download File '{0}' to '{1}' finished", downloadUrl, downloadFile), LoggingSeverity.Debug);
                             }
                             catch
                             {

@@ -27,7 +27,7 @@ namespace sytevel.Client.Core.ui.Launcher
         {
             List<Message> result = new List<Message>();
             DateTime compareDate = DateTime.Today;
-            if (environmentType == EnvironmentType.test)
+            if (environmentType == EnvironmentType.Testing)
             {
                 result = this.Messages.Where(m => (this.IsMemberOfAny(userGroups, m.DomainGroups.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries))) && (
                     ((compareDate >= m.StartDate || m.StartDate == null) && (compareDate <= m.EndDate || m.EndDate == null)))).ToList();

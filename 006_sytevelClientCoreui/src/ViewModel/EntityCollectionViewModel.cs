@@ -21,7 +21,6 @@ namespace sytevel.Client.Core.ui.ViewModel
     using NLog;
     using Interfaces;
     using Common.Core.Collections;
-    using Common.Core.Properties;
     using Common.Core.Xpo;
     using Common.Core.Xpo.Collections;
     using Common.Core.Extensions;
@@ -140,7 +139,7 @@ namespace sytevel.Client.Core.ui.ViewModel
         }
     }
 
-    public abstract class EntityCollectionViewModel<TCollectionEntity> : UIViewModel, IXPSessionProvider, ISupportEntityCollectionViewModel<TCollectionEntity>, ISupportCollectionViewModel
+    public abstract class EntityCollectionViewModel<TCollectionEntity> : UIViewModel, IXPSessionProvider, ISupportEntityCollectionViewModel<TCollectionEntity>, ISupportCollectionViewModel, ISupportUnitOfWorkViewModel
         where TCollectionEntity : class, IEntity
     {
         private static readonly NLog.Logger logger = LogManager.GetCurrentClassLogger();
@@ -343,8 +342,8 @@ namespace sytevel.Client.Core.ui.ViewModel
                 // and refilled with new instances; the finally block looks the row up again by
                 // identity.
                 selectedIdentity = this.SelectedEntity?.Identity;
-                this.SelectedEntities?.Clear();
-                this.Collection?.Clear();
+                (this.SelectedEntities as ICollection<TCollectionEntity>)?.Clear();
+                (this.Collection as ICollection<TCollectionEntity>)?.Clear();
 
                 if (scheduler == null)
                 {

@@ -16,7 +16,7 @@ namespace sytevel.Client.Core.ui.ViewModel
     /// Base view model that edits one XPO entity in its own unit of work, with save and confirmed
     /// delete; subclasses supply the unit of work.
     /// </summary>
-    public abstract class EntityViewModel<TEntity> : UIViewModel, ISupportEntityViewModel where TEntity : class, IEntity
+    public abstract class EntityViewModel<TEntity> : UIViewModel, ISupportEntityViewModel, IXPSessionProvider where TEntity : class, IEntity
     {
         public EntityViewModel()
         {

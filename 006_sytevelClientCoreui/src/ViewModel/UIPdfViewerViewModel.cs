@@ -126,7 +126,6 @@ namespace sytevel.Client.Core.ui.ViewModel
             if (Parameter != null && Parameter.IsInstanceOf(typeof(Stream)))
             {
                 PdfStream = await (Parameter as Stream).CopyAsync();
-                PdfStream = Parameter as Stream;
             }
             else if (Parameter != null && Parameter.IsInstanceOf(typeof(String)) && File.Exists(Parameter as String))
             {

@@ -13,7 +13,6 @@ using DevExpress.Mvvm.POCO;
 using DevExpress.Xpf.Docking;
 using sytevel.Client.Core.ui.Extensions;
 using sytevel.Client.Core.ui.Services;
-using sytevel.Client.Core.ui.Services.Enumerations;
 using sytevel.Client.Core.ui.ViewModel.Interfaces;
 using sytevel.Common.Core;
 using sytevel.Common.Core.Validation;
@@ -59,9 +58,9 @@ namespace sytevel.Client.Core.ui.ViewModel
             {
                 ((INotifyPropertyChanged)this).PropertyChanged += (s, e) =>
                 {
-                    this.Validate(e.PropertyName);
+                    this.Validate(e.PropertyName, true);
                 };
-                this.Validate();
+                this.Validate(true);
             }
         }
 
@@ -125,9 +124,9 @@ namespace sytevel.Client.Core.ui.ViewModel
         protected virtual void OnParentViewModelChanged(object parentViewModel)
         {
             // UnRegister old Parent Container
-            if (parentViewModel != null)
+            if (parentViewModel is IUIViewModel oldParentViewModel)
             {
-                this.UnRegisterChildViewModelAtParentViewModel();
+                oldParentViewModel.RemoveChildViewModel(this);
             }
 
             // Register new Parent Container
@@ -282,7 +281,7 @@ namespace sytevel.Client.Core.ui.ViewModel
         public virtual void Dispose()
         {
             // Remove innerself from Parents Children List.
-            UnRegisterChildViewModelAtParentViewModel();
+            this.UnRegisterChildViewModelAtParentViewModel();
         }
 
         #endregion

@@ -6,9 +6,7 @@ using System.Windows.Data;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
 using sytevel.Client.Core.CardTerminal.Model;
-using sytevel.Client.Core.ui.Controls.Model;
 using sytevel.Client.Core.ui.Extensions;
-using sytevel.Common.Core.XAF.Behaviors;
 
 namespace sytevel.Client.Core.ui.MessageBox.ViewModel
 {

@@ -5,10 +5,8 @@ using System.Windows;
 using System.Windows.Threading;
 using DevExpress.Mvvm.DataAnnotations;
 using DevExpress.Mvvm.POCO;
-using sytevel.Client.Core.UI.Dialogs;
 using sytevel.Client.Core.ui.Extensions;
 using sytevel.Common.Core.Exceptions;
-using sytevel.Common.Core.XAF.Behaviors;
 using sytevel.Common.Core.Xpo.DataAnnotations.MetadataBuilders;
 using sytevel.Common.Extensions;
 

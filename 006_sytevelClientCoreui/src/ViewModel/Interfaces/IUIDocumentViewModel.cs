@@ -34,7 +34,7 @@ namespace sytevel.Client.Core.ui.ViewModel.Interfaces {
         /// Returns whether the document closed; force asks to close even when it would otherwise be
         /// refused.
         /// </summary>
-        bool Close(bool force = false);
+        bool Close(bool force = true);
 
         /// <summary>
         /// Key under which this document's docking layout is stored and restored.

@@ -212,10 +212,10 @@ namespace sytevel.Client.Core.ui.Wizard.ViewModel
                 string selectedIdentity = SelectedEntity?.Identity;
 
                 // Bereits vorhandene Collelction/SelectedEntities bereinigen
-                SelectedEntities?.Clear();
+                (SelectedEntities as ICollection<TCollectionEntity>)?.Clear();
                 // Both lists are cleared before the action runs, so during loading the view shows
                 // an empty list rather than stale rows.
-                Collection?.Clear();
+                (Collection as ICollection<TCollectionEntity>)?.Clear();
 
                 try
                 {
