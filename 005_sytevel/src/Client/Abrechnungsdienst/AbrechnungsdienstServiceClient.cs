@@ -53,13 +53,13 @@ namespace sytevel.Client.Abrechnungsdienst
         }
 
         /// <summary>
-        /// The role is resolved once and cached; Undefiniert means it has not been resolved yet.
+        /// The role is resolved once and cached; Unbekannt means it has not been resolved yet.
         /// Operator group membership is checked second and overrides Mitarbeiter. A user in neither
-        /// group stays Undefiniert, so the directory is queried again on every call.
+        /// group stays Unbekannt, so the directory is queried again on every call.
         /// </summary>
         public BenutzerTyp GetBenutzerTyp()
         {
-            if (benutzerTyp == BenutzerTyp.Undefiniert)
+            if (benutzerTyp == BenutzerTyp.Unbekannt)
             {
                 var tmpSettings = new Settings();
                 string principle = $"{Environment.UserDomainName}\\{Environment.UserName}";

@@ -574,7 +574,8 @@ namespace sytevel.Common.Abrechnungsdienst.Model
         }
 
         /// <summary>
-        /// Looks for a booking value date after this invoice's due date, among all bookings of
+        /// Looks for the earliest booking value date on a working day (Monday to Friday) after this
+        /// invoice's due date, among all bookings of
         /// companies that share this company's debit account. Returns null when there is no due
         /// date or no matching booking. The query goes to the database through the session's
         /// XPQuery.
@@ -590,7 +591,8 @@ namespace sytevel.Common.Abrechnungsdienst.Model
                 auszahlungsdatum = query.Where(t => t.Abrechnungsbeleg.Company.DebitAccount == this.Company.DebitAccount &&
                                                     t.Valutadatum > faelligkeitsdatum &&
                                                     t.Valutadatum != null &&
-                                                    t.Valutadatum.Value.DayOfWeek > DayOfWeek.Friday).Select(t => t.Valutadatum).FirstOrDefault();
+                                                    t.Valutadatum.Value.DayOfWeek >= DayOfWeek.Monday &&
+                                                    t.Valutadatum.Value.DayOfWeek <= DayOfWeek.Friday).OrderBy(t => t.Valutadatum).Select(t => t.Valutadatum).FirstOrDefault();
             }
             return auszahlungsdatum;
         }
@@ -633,7 +635,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             // Example: created on a Tuesday with a term of 10 days gives the Wednesday of that
             // week plus 10, a Saturday. The next step then moves it to a working day.
             maxDueDate =  maxDueDate?.AddDays(paymentTerm);
-            var kalender = new Feiertagskalender(Bundesland.NW);
+            var kalender = new Feiertagskalender(Bundesland.Nordrhein_Westfalen);
             // The result is shifted to a working day in North Rhine-Westphalia, as the
             // Feiertagskalender determines, so the due date never lands on a day that calendar
             // treats as non-working.

@@ -121,7 +121,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
         /// Betrag, Eigenanteil and BetragOhneEigenanteil are validated as one group, so a change to
         /// any of them rechecks the sum rule.
         /// </summary>
-        [ValidationGroup(useGroupProperties: new[] { nameof(Eigenanteil), nameof(BetragOhneEigenanteil) })]
+        [ValidationGroup(propertyNames: new[] { nameof(Eigenanteil), nameof(BetragOhneEigenanteil) })]
         [FibuExport("Betrag")]
         [Persistent("Betrag")]
         public decimal Betrag
@@ -144,7 +144,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             }
         }
 
-        [ValidationGroup(useGroupProperties: new[] { nameof(Betrag), nameof(Eigenanteil) })]
+        [ValidationGroup(propertyNames: new[] { nameof(Betrag), nameof(Eigenanteil) })]
         [FibuExport("BetragOhneEigenanteil")]
         [Persistent("BetragOhneEigenanteil")]
         public decimal BetragOhneEigenanteil
@@ -153,7 +153,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             set { SetPropertyValue("BetragOhneEigenanteil", ref betragOhneEigenanteil, value); }
         }
 
-        [ValidationGroup(useGroupProperties: new[] { nameof(Betrag), nameof(BetragOhneEigenanteil) })]
+        [ValidationGroup(propertyNames: new[] { nameof(Betrag), nameof(BetragOhneEigenanteil) })]
         [FibuExport("Eigenanteil")]
         [Persistent("Eigenanteil")]
         public decimal Eigenanteil
@@ -361,10 +361,8 @@ namespace sytevel.Common.Abrechnungsdienst.Model
                     {
                         if (auszahlungsDatum == null)
                         {
-                            // BeginOfWeek plus (int)Thursday, which is 4 days, gives Thursday only
-                            // if the week begins on Sunday. If it begins on Monday, this lands on
-                            // Friday.
-                            var tmpDate2 = DateTimeExtensions.BeginOfWeek(DateTime.Today).AddDays((int)DayOfWeek.Thursday);
+                            // Thursday of the current week (BeginOfWeek gives its Monday).
+                            var tmpDate2 = DateTimeExtensions.BeginOfWeek(DateTime.Today).AddDays(DayOfWeek.Thursday - DayOfWeek.Monday);
 
                             var feiertagskalender = new Feiertagskalender(Bundesland.Schleswig_Holstein);
                             Valutadatum = feiertagskalender.GetNaechsterArbeitstag(tmpDate2);
@@ -419,7 +417,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             var tmpQuery = new XPQuery<Transaktion>(this.Session).Where(t => t.Korrekturbeleg != null);
             // If there are no correction entries, Max returns null. The comparison below is then
             // false, and the query falls back to all entries.
-            DateTime? maxDate = tmpQuery.Max(t => t.Buchungsdatum);
+            DateTime? maxDate = tmpQuery.Max(t => (DateTime?)t.Buchungsdatum);
 
             if (maxDate > DateTime.MinValue)
             {
@@ -447,15 +445,13 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             : base(session)
         {
             var tmpQuery = new XPQuery<Transaktion>(this.Session).Where(t => t.Korrekturbeleg != null);
-            // The non-nullable Max may throw when no rows match, unlike the nullable form used for
-            // Buchungstext.
-            var maxDate = tmpQuery.Max(t => t.Buchungsdatum);
+            DateTime? maxDate = tmpQuery.Max(t => (DateTime?)t.Buchungsdatum);
 
             if (maxDate > DateTime.MinValue)
             {
                 this.Query =
                     new XPQuery<Transaktion>(this.Session, false)
-                    .Where(t => t.Korrekturbeleg != null && t.Buchungsdatum >= maxDate.AddMonths(-3))
+                    .Where(t => t.Korrekturbeleg != null && t.Buchungsdatum >= maxDate.Value.AddMonths(-3))
                     .Select(t => t.Hinweis);
                 return;
             }
