@@ -43,6 +43,12 @@ namespace sytevel.Tests.CommonCore
 
             [Option('p', "port", Required = false, HelpText = "Port")]
             public int Port { get; set; }
+
+            [Option('k', "kind", Required = false)]
+            public DayOfWeek Kind { get; set; }
+
+            [Option('d', "date", Required = false, HelpText = "Datum (dd.MM.yyyy)")]
+            public DateTime? Date { get; set; }
         }
 
         [Fact]
@@ -82,6 +88,23 @@ namespace sytevel.Tests.CommonCore
             Assert.Equal(8080, parsed.Port);
             Assert.Contains("  [-p, --port  (Port)]", options.GetUsage());
             Assert.False(options.ParseArguments(new[] { "-?" }, out parsed));
+        }
+
+        [Fact]
+        public void Enum_values_ignore_case_and_dates_follow_the_current_culture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.True(new SimpleOptions().ParseArguments(new[] { "-k", "FRIDAY", "-d", "31.12.2023" }, out SimpleOptions parsed));
+                Assert.Equal(DayOfWeek.Friday, parsed.Kind);
+                Assert.Equal(new DateTime(2023, 12, 31), parsed.Date);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

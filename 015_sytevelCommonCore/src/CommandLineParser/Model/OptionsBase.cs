@@ -27,7 +27,8 @@ namespace sytevel.Common.Core.CommandLineParser.Model
         }
 
         /// <summary>
-        /// Parses the arguments as type T, matching option names without regard to case. Returns
+        /// Parses the arguments as type T, matching option names and enum values without regard to
+        /// case and reading values in the current culture (dates as dd.MM.yyyy on German machines). Returns
         /// true only when parsing succeeds and the help switch is not set. On a parse error the out
         /// value stays default (null for a class T). When help is requested, the parsed options are
         /// still handed out so the caller can print usage.
@@ -39,7 +40,7 @@ namespace sytevel.Common.Core.CommandLineParser.Model
 
             // Without the case-insensitive setting, "-X" and "-x" would be treated as different
             // options.
-            Parser parser = new Parser(config => { config.CaseSensitive = false; });
+            Parser parser = new Parser(config => { config.CaseSensitive = false; config.CaseInsensitiveEnumValues = true; config.ParsingCulture = System.Globalization.CultureInfo.CurrentCulture; });
             ParserResult<T> parserResult = parser.ParseArguments<T>(arguments);
             parserResult.WithParsed(opts =>
             {

@@ -38,7 +38,7 @@ namespace sytevel.Common.Core.CommandLineParser.Model
             Boolean result = false;
             CommandOptions resultOptions = null;
 
-            Parser parser = new Parser(config => { config.CaseSensitive = false; });
+            Parser parser = new Parser(config => { config.CaseSensitive = false; config.CaseInsensitiveEnumValues = true; config.ParsingCulture = System.Globalization.CultureInfo.CurrentCulture; });
             ParserResult<object> parserResult = parser.ParseArguments(arguments, this.CommandOptionTypes);
             parserResult.WithParsed(opts =>
             {
@@ -62,7 +62,7 @@ namespace sytevel.Common.Core.CommandLineParser.Model
             Boolean result = false;
             TCommandOptions resultOptions = null;
 
-            Parser parser = new Parser(config => { config.CaseSensitive = false; });
+            Parser parser = new Parser(config => { config.CaseSensitive = false; config.CaseInsensitiveEnumValues = true; config.ParsingCulture = System.Globalization.CultureInfo.CurrentCulture; });
             ParserResult<object> parserResult = parser.ParseArguments(arguments, this.CommandOptionTypes);
             parserResult.WithParsed(opts =>
             {
