@@ -143,7 +143,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                         schemaDatabase.Add(schema);
                     }
                 }
-                else if ((tZalraviaSimpleDataLayer.DDVersionMajor > TPBCL_DDVersionMajor || (tZalraviaSimpleDataLayer.DDVersionMajor == TPBCL_DDVersionMajor && tZalraviaSimpleDataLayer.DDVersionMinor > TPBCL_DDVersionMinor)) && (Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
+                else if ((tZalraviaSimpleDataLayer.DDVersionMajor > TPBCL_DDVersionMajor || (tZalraviaSimpleDataLayer.DDVersionMajor == TPBCL_DDVersionMajor && tZalraviaSimpleDataLayer.DDVersionMinor > TPBCL_DDVersionMinor)) && (global::sytevel.Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
                 {
                     // Datenbank hat eine höhere Version als die Anwendung ausweißt
                     throw new InvalidOperationException(String.Format(
@@ -234,7 +234,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                 using (var connectionInfo = new AdsConnectionInfo()
                 {
                     DataSource = currentDatabaseDataSource,
-                    ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.LOCAL,
+                    ServerType = global::sytevel.Service.Core.Xpo.Ads.Enumerations.AdsServerType.LOCAL,
                     UserID = "EAAAAKw57d9OGGexNxrNJXG6rBdqosjuej_u7hxlXEeazDpw0"
                 })
                 {
@@ -253,7 +253,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
 								using (var connectionInfoEx = new AdsConnectionInfo()
 								{
 									DataSource = currentDatabaseDataSource,
-									ServerType = Service.Core.Xpo.Ads.Enumerations.AdsServerType.LOCAL,
+									ServerType = global::sytevel.Service.Core.Xpo.Ads.Enumerations.AdsServerType.LOCAL,
 									UserID = "EAAAAO7_J28-eVi_MjN37BGlZdPVLjDK9gZ9HOrK6jhHWGDa0"
 								})
 								{
@@ -271,7 +271,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                                     }
 								}
 							}
-							else if ((connection.DDVersionMajor > XMIG_DDVersionMajor || (connection.DDVersionMajor == XMIG_DDVersionMajor && connection.DDVersionMinor > XMIG_DDVersionMinor)) && (Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
+							else if ((connection.DDVersionMajor > XMIG_DDVersionMajor || (connection.DDVersionMajor == XMIG_DDVersionMajor && connection.DDVersionMinor > XMIG_DDVersionMinor)) && (global::sytevel.Service.Core.CloudService.CurrentEnvironment.EnvironmentType != EnvironmentType.Mobile))
 							{
 								// Datenbank hat eine höhere Version als die Anwendung ausweißt
 								throw new InvalidOperationException(String.Format(

@@ -13,6 +13,11 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database {
     public interface ITZalraviaDataLayer : IAdsDataLayer, IDBAccountDataLayer, IServiceAccountDataLayer {
 
         /// <summary>
+        /// The registration of the account (named by both account layers).
+        /// </summary>
+        new string Registration { get; }
+
+        /// <summary>
         /// FK-Feldinformationen
         /// <br>Key = Entität + Name des Link-Felds, wie im Datafield XMLELEMENT angegeben (z.B. Patient/CID oder PATXID)</br>
         /// </summary>

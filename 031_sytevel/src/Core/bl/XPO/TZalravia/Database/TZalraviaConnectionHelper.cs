@@ -46,7 +46,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
             {
                 DataSource = $"{folder}\\{"TPBCL.ADD"}",
                 ServerSideAlias = registration,
-                ServerType = (Service.Core.Xpo.Ads.Enumerations.AdsServerType)serverType,
+                ServerType = (global::sytevel.Service.Core.Xpo.Ads.Enumerations.AdsServerType)serverType,
                 UserID = userID,
                 IsReadOnly = isReadyOnly,
                 AutoDiscovery = true
