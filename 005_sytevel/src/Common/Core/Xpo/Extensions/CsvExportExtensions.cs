@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using sytevel.Common.Core.Xpo.Attributes;
@@ -7,11 +8,18 @@ namespace sytevel.Common.Core.Xpo.Extensions
 {
     /// <summary>
     /// One CSV line (separated by ';') of an object's properties that carry an export attribute, in the
-    /// order of their declaration.
+    /// order of their declaration; values as German readers expect them (dates dd.MM.yyyy, decimal comma).
     /// </summary>
     public static class CsvExportExtensions
     {
         public const string Separator = ";";
+
+        private static readonly CultureInfo culture = CultureInfo.GetCultureInfo("de-DE");
+
+        private static string Format(object value)
+        {
+            return value is DateTime date ? date.ToString("dd.MM.yyyy") : Convert.ToString(value, culture);
+        }
 
         private static PropertyInfo[] GetExportProperties<TAttribute>(Type type) where TAttribute : ExportAttribute
         {
@@ -26,7 +34,7 @@ namespace sytevel.Common.Core.Xpo.Extensions
         /// </summary>
         public static string ToCSV<TAttribute>(this object value) where TAttribute : ExportAttribute
         {
-            return string.Join(Separator, GetExportProperties<TAttribute>(value.GetType()).Select(p => Convert.ToString(p.GetValue(value))));
+            return string.Join(Separator, GetExportProperties<TAttribute>(value.GetType()).Select(p => Format(p.GetValue(value))));
         }
 
         /// <summary>
