@@ -52,10 +52,15 @@ namespace DevExpress.Xpo
 
         public IQueryable<TElement> CreateQuery<TElement>(Expression expression) => new XPQuery<TElement>(Session, expression);
 
+        /// <summary>Counts and other aggregates run on objects made only for them (Session.Peek).</summary>
         public TResult Execute<TResult>(Expression expression)
         {
-            var rewritten = new Rewriter().Visit(expression);
-            return ((IQueryProvider)new EnumerableQuery<TResult>(rewritten)).Execute<TResult>(rewritten);
+            TResult Run()
+            {
+                var rewritten = new Rewriter().Visit(expression);
+                return ((IQueryProvider)new EnumerableQuery<TResult>(rewritten)).Execute<TResult>(rewritten);
+            }
+            return typeof(TResult).IsValueType || typeof(TResult) == typeof(string) ? Session.Peek(Run) : Run();
         }
 
         public object Execute(Expression expression)

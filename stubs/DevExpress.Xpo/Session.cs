@@ -292,7 +292,7 @@ namespace DevExpress.Xpo
             var keyMember = classInfo?.KeyProperty;
             if (id == null || keyMember == null) return null;
             var key = StorageValues.ChangeType(id, keyMember.MemberType);
-            if (identityMap.TryGetValue(MapKey(classInfo, key), out var found))
+            if (identityMap.TryGetValue(MapKey(classInfo, key), out var found) || (peekMap?.TryGetValue(MapKey(classInfo, key), out found) ?? false))
                 return !found.isDeleted && classInfo.ClassType.IsInstanceOfType(found) ? found : null;
             found = toSave.FirstOrDefault(o => o.isNew && !o.isDeleted && classInfo.ClassType.IsInstanceOfType(o) && Equals(GetKeyValue(o), key))
                 ?? identityMap.Values.FirstOrDefault(o => !o.isDeleted && classInfo.ClassType.IsInstanceOfType(o) && Equals(GetKeyValue(o), key));
@@ -364,19 +364,51 @@ namespace DevExpress.Xpo
         /// <summary>The object for a row: the one in the identity map, or a new one filled while loading.</summary>
         private XPBaseObject Materialize(XPClassInfo ci, Dictionary<string, object> values, bool refresh)
         {
-            var keyMember = ci.KeyProperty;
-            var key = ReadMember(keyMember, values);
-            if (identityMap.TryGetValue(MapKey(ci, key), out var obj) && !refresh) return obj;
-            if (obj == null)
-            {
-                obj = CreateForLoad(ci);
-                identityMap[MapKey(ci, key)] = obj;
-            }
-            Fill(obj, () =>
+            var key = ReadMember(ci.KeyProperty, values);
+            void SetValues(XPBaseObject o)
             {
                 foreach (XPMemberInfo m in ci.PersistentProperties)
-                    if (m.IsStruct || values.ContainsKey(m.MappingField)) m.SetValue(obj, ReadMember(m, values));
-            });
+                    if (m.IsStruct || values.ContainsKey(m.MappingField)) m.SetValue(o, ReadMember(m, values));
+            }
+            if (refresh && identityMap.TryGetValue(MapKey(ci, key), out var obj))
+            {
+                Fill(obj, () => SetValues(obj));
+                return obj;
+            }
+            return Place(ci, key, SetValues);
+        }
+
+        private int peekDepth;
+        internal Dictionary<(Type, object), XPBaseObject> peekMap;
+
+        /// <summary>
+        /// Runs a query that only counts or aggregates: objects not yet in the session are made only
+        /// for it (no OnLoaded, not kept), so validation rules that query again do not recurse.
+        /// </summary>
+        internal T Peek<T>(Func<T> query)
+        {
+            if (peekDepth++ == 0) peekMap = new Dictionary<(Type, object), XPBaseObject>();
+            try { return query(); }
+            finally { if (--peekDepth == 0) peekMap = null; }
+        }
+
+        /// <summary>The session's object for a key: found in the identity map, or made and filled (kept aside while peeking).</summary>
+        internal XPBaseObject Place(XPClassInfo ci, object key, Action<XPBaseObject> setValues, Action<XPBaseObject> init = null)
+        {
+            var mapKey = MapKey(ci, key);
+            if (key != null && (identityMap.TryGetValue(mapKey, out var obj) || (peekMap?.TryGetValue(mapKey, out obj) ?? false))) return obj;
+            obj = CreateForLoad(ci);
+            init?.Invoke(obj);
+            if (peekMap != null)
+            {
+                if (key != null) peekMap[mapKey] = obj;
+                obj.isLoading = true;
+                try { setValues(obj); }
+                finally { obj.isLoading = false; }
+                return obj;
+            }
+            if (key != null) identityMap[mapKey] = obj;
+            Fill(obj, () => setValues(obj));
             return obj;
         }
 
@@ -516,13 +548,7 @@ namespace DevExpress.Xpo
         {
             if (!(obj is XPBaseObject p) || p.Session == this) return obj;
             var ci = GetClassInfo(p);
-            var key = Parent.GetKeyValue(p);
-            if (key != null && identityMap.TryGetValue((ci.IdentityRoot.ClassType, key), out var copy)) return copy;
-            copy = CreateForLoad(ci);
-            copy.isNew = p.isNew;
-            if (key != null) identityMap[(ci.IdentityRoot.ClassType, key)] = copy;
-            Fill(copy, () => CopyValues(ci, p, copy, x => (XPBaseObject)GetNestedObject(x)));
-            return copy;
+            return Place(ci, Parent.GetKeyValue(p), copy => CopyValues(ci, p, copy, x => (XPBaseObject)GetNestedObject(x)), copy => copy.isNew = p.isNew);
         }
 
         public T GetParentObject<T>(T obj) => (T)GetParentObject((object)obj);
@@ -557,11 +583,13 @@ namespace DevExpress.Xpo
             }
         }
 
+        private T FromParent<T>(Func<T> read) => peekMap != null ? Parent.Peek(read) : read();
+
         internal override IEnumerable<XPBaseObject> LoadFromSource(XPClassInfo ci, CriteriaOperator storeCondition) =>
-            Parent.GetAllObjects(ci, storeCondition).Select(p => (XPBaseObject)GetNestedObject(p)).ToList();
+            FromParent(() => Parent.GetAllObjects(ci, storeCondition)).Select(p => (XPBaseObject)GetNestedObject(p)).ToList();
 
         internal override XPBaseObject LoadByKeyFromSource(XPClassInfo ci, object key) =>
-            (XPBaseObject)GetNestedObject(Parent.GetObjectByKey(ci, key));
+            (XPBaseObject)GetNestedObject(FromParent(() => Parent.GetObjectByKey(ci, key)));
 
         internal override void WriteChanges(List<XPBaseObject> saving, List<XPBaseObject> deleting)
         {
