@@ -400,7 +400,7 @@ namespace sytevel.Applications.CloudService.Launcher.app.ViewModel
 										File.Delete(requestInfoFile);
 										returnValue = RequestCertficate(requestInfoFile, isLegacyMode, username, password);
 									}
-									else if (certificationRequest.Status == RequestStatus.pending)
+									else if (certificationRequest.Status == RequestStatus.Pending)
 									{
 										// hide splashscreen
 										if (SplashScreenService.IsSplashScreenActive)
@@ -418,7 +418,7 @@ namespace sytevel.Applications.CloudService.Launcher.app.ViewModel
 												MessageBoxImage.Information, MessageBoxResult.OK);
 										}
 									}
-									else if (certificationRequest.Status == RequestStatus.canceled)
+									else if (certificationRequest.Status == RequestStatus.Denied)
 									{
 										// hide splashscreen
 										if (SplashScreenService.IsSplashScreenActive)
@@ -429,7 +429,7 @@ namespace sytevel.Applications.CloudService.Launcher.app.ViewModel
 											MessageBoxImage.Information, MessageBoxResult.OK);
 										File.Delete(requestInfoFile);
 									}
-									else if (certificationRequest.Status == RequestStatus.accepted)
+									else if (certificationRequest.Status == RequestStatus.Issued)
 									{
 										SplashScreenService.SetSplashScreenState("Zertifikat wird installiert ...");
 										SplashScreenService.SetSplashScreenProgress(8, 10);
@@ -441,7 +441,7 @@ namespace sytevel.Applications.CloudService.Launcher.app.ViewModel
 										// so the next start tries again.
 										certificationRequest.InstallRespone();
 
-										certificationRequest.Status = RequestStatus.installed;
+										certificationRequest.Status = RequestStatus.Installed;
 										certificationRequest.InstallDate = DateTime.Now;
 										File.Delete(requestInfoFile);
 
@@ -578,7 +578,7 @@ namespace sytevel.Applications.CloudService.Launcher.app.ViewModel
 							File.Delete(requestInfoFile);
 							RenewCertificate(certificate, requestInfoFile);
 						}
-						else if (certificationRequest.Status == RequestStatus.accepted)
+						else if (certificationRequest.Status == RequestStatus.Issued)
 						{
 							SplashScreenService.SetSplashScreenState("Zertifikat wird installiert ...");
 							SplashScreenService.SetSplashScreenProgress(8, 10);
@@ -586,7 +586,7 @@ namespace sytevel.Applications.CloudService.Launcher.app.ViewModel
 
 							certificationRequest.InstallRespone();
 
-							certificationRequest.Status = RequestStatus.installed;
+							certificationRequest.Status = RequestStatus.Installed;
 							certificationRequest.InstallDate = DateTime.Now;
 							File.Delete(requestInfoFile);
 

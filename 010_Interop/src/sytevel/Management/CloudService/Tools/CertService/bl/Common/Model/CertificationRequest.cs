@@ -456,17 +456,17 @@ namespace sytevel.Management.CloudService.Tools.CertService.bl.Common.Model
                 {
                     Register = certificate.GetDistinguishedNameInfo(X509NameType.CommonName);
                 }
-                if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.GivenName)))
+                if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.FirstName)))
                 {
-                    FirstName = certificate.GetDistinguishedNameInfo(X509NameType.GivenName);
+                    FirstName = certificate.GetDistinguishedNameInfo(X509NameType.FirstName);
                 }
-                if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.SurName)))
+                if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.LastName)))
                 {
-                    LastName = certificate.GetDistinguishedNameInfo(X509NameType.SurName);
+                    LastName = certificate.GetDistinguishedNameInfo(X509NameType.LastName);
                 }
-                if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.Organization)))
+                if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.Organisation)))
                 {
-                    Organisation = certificate.GetDistinguishedNameInfo(X509NameType.Organization);
+                    Organisation = certificate.GetDistinguishedNameInfo(X509NameType.Organisation);
                 }
                 if (!string.IsNullOrEmpty(certificate.GetDistinguishedNameInfo(X509NameType.Locality)))
                 {
