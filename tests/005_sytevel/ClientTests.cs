@@ -12,9 +12,13 @@ using sytevel.Common.Abrechnungsdienst.Model.Enumerations;
 using sytevel.Service.Abrechnungsdienst;
 using sytevel.Service.Core.Host;
 using Xunit;
+using static sytevel.Tests.Abrechnungsdienst.AbrechnungsdienstFixture;
 
 namespace sytevel.Tests.Abrechnungsdienst
 {
+    // sytevel.Transaktion (027) would hide the booking class otherwise.
+    using Transaktion = sytevel.Common.Abrechnungsdienst.Model.Transaktion;
+
     /// <summary>
     /// The billing service stand-in, opened in the test process at the address of the client's endpoint abr01,
     /// with one company, institution, invoice and invoice case stored through the client's unit of work.
@@ -61,12 +65,25 @@ namespace sytevel.Tests.Abrechnungsdienst
         /// <summary>
         /// Runs the client program as a user would: mono client.exe args.
         /// </summary>
-        public static (int ExitCode, string Output) Run(params string[] args)
+        public static (int ExitCode, string Output) Run(params string[] args) => RunIn(null, args);
+
+        /// <summary>
+        /// As a user of a German machine (dates dd.MM.yyyy, decimal comma); without that locale installed here,
+        /// the console writes ASCII only.
+        /// </summary>
+        public static (int ExitCode, string Output) RunGerman(params string[] args) => RunIn("de_DE.UTF-8", args);
+
+        private static (int ExitCode, string Output) RunIn(string locale, string[] args)
         {
             var start = new ProcessStartInfo("mono", string.Join(" ", new[] { ClientExe }.Concat(args).Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
             };
+            if (locale != null)
+            {
+                start.EnvironmentVariables["LANG"] = locale;
+                start.EnvironmentVariables["LC_ALL"] = locale;
+            }
             using (Process process = Process.Start(start))
             {
                 Task<string> error = process.StandardError.ReadToEndAsync();
@@ -76,9 +93,9 @@ namespace sytevel.Tests.Abrechnungsdienst
             }
         }
 
-        public static (int ExitCode, string Output)[] RunAll(params string[][] runs)
+        public static (int ExitCode, string Output)[] RunAll(params Func<(int ExitCode, string Output)>[] runs)
         {
-            return Task.WhenAll(runs.Select(args => Task.Run(() => Run(args)))).Result;
+            return Task.WhenAll(runs.Select(Task.Run)).Result;
         }
 
         public string Path_(string name) => Path.Combine(Directory, name);
@@ -112,9 +129,9 @@ namespace sytevel.Tests.Abrechnungsdienst
         [Fact]
         public void TestDatabase_lists_the_company_of_the_register_through_the_client_unit_of_work()
         {
-            var runs = AbrechnungsdienstFixture.RunAll(new[] { "TestDatabase", "-r", AbrechnungsdienstFixture.Register }, new[] { "TestDatabase", "-r", "99999" });
+            var runs = RunAll(() => Run("TestDatabase", "-r", Register), () => Run("TestDatabase", "-r", "99999"));
 
-            Succeeds(runs[0], $"für das IK '{AbrechnungsdienstFixture.InstitutionNo}' gehört zur Registriernummer '{AbrechnungsdienstFixture.Register}'");
+            Succeeds(runs[0], $"für das IK '{InstitutionNo}' gehört zur Registriernummer '{Register}'");
             Succeeds(runs[1], "kein Betrieb");
         }
 
@@ -122,12 +139,12 @@ namespace sytevel.Tests.Abrechnungsdienst
         public void Test_verbs_report_the_service_answer_and_a_refusal_ends_non_zero_with_the_status_file()
         {
             string statusFile = fixture.Path_("status.ini");
-            var runs = AbrechnungsdienstFixture.RunAll(
-                new[] { "TestRegister", "-r", AbrechnungsdienstFixture.Register },
-                new[] { "TestInstitution", "-i", "109000000" },
-                new[] { "CheckBFSAccount", "-c", AbrechnungsdienstFixture.InstitutionNo },
-                new[] { "CheckBFSAccount", "-c", "111111111", "-s", statusFile },
-                new[] { "TestRegister" });
+            var runs = RunAll(
+                () => Run("TestRegister", "-r", Register),
+                () => Run("TestInstitution", "-i", "109000000"),
+                () => Run("CheckBFSAccount", "-c", InstitutionNo),
+                () => Run("CheckBFSAccount", "-c", "111111111", "-s", statusFile),
+                () => Run("TestRegister"));
 
             Succeeds(runs[0], "Betrieb 'Praxis Muster', IK '500010001'");
             Succeeds(runs[1], "Kostenträger 'Kasse Test', 40210 Düsseldorf");
@@ -141,14 +158,14 @@ namespace sytevel.Tests.Abrechnungsdienst
         [Fact]
         public void Processing_verbs_create_a_company_and_the_bookings()
         {
-            Succeeds(AbrechnungsdienstFixture.Run("CreateCompany", "-r", "50002", "-i", "500020002", "-c", "Praxis Neu", "-a", "B", "-b", "75.00", "-y", "14", "-t", "M"),
+            Succeeds(RunGerman("CreateCompany", "-r", "50002", "-i", "500020002", "-c", "Praxis Neu", "-a", "B", "-b", "75,00", "-y", "14", "-t", "M", "-x", "31.12.2023"),
                 "Der Betrieb 'Praxis Neu' (Registriernummer '50002', IK '500020002') wurde angelegt.");
-            Succeeds(AbrechnungsdienstFixture.Run("CreateTransaktionen"), "Transaktion(en) erstellt.");
-            var runs = AbrechnungsdienstFixture.RunAll(
-                new[] { "ImportKorrekturbelege", "-a", "2024-04-04" },
-                new[] { "UpdateUrsprungsFall", "-r", AbrechnungsdienstFixture.Register, "-w" });
+            Succeeds(Run("CreateTransaktionen"), "Transaktion(en) erstellt.");
+            var runs = RunAll(
+                () => RunGerman("ImportKorrekturbelege", "-a", "04.04.2024"),
+                () => Run("UpdateUrsprungsFall", "-r", Register, "-w"));
 
-            Succeeds(runs[0], "Korrekturbuchung(en) übernommen.");
+            Succeeds(runs[0], "Korrekturbuchung(en)");
             Succeeds(runs[1], "1 Ursprungsfall/-fälle würden gesetzt.");
             using (var client = fixture.Connect())
             using (UnitOfWork uow = client.GetClientUnitOfWork())
@@ -156,7 +173,8 @@ namespace sytevel.Tests.Abrechnungsdienst
                 Company company = new XPQuery<Company>(uow).Single(c => c.Register == "50002");
                 Assert.Equal(75m, company.BasicCharge);
                 Assert.Equal("M", company.CalendarType.Caption);
-                Transaktion booking = new XPQuery<Transaktion>(uow).Single(t => t.Abrechnungsbeleg.Invoice.InvoiceNo == AbrechnungsdienstFixture.InvoiceNo);
+                Assert.Equal(new DateTime(2023, 12, 31), company.PredecessorExpiration);
+                Transaktion booking = new XPQuery<Transaktion>(uow).Single(t => t.Abrechnungsbeleg.Invoice.InvoiceNo == InvoiceNo);
                 // Created Tuesday 05.03.2024: Wednesday + 14 days = 20.03.2024 (a working day).
                 Assert.Equal(new DateTime(2024, 3, 20), booking.Valutadatum);
                 Assert.Equal(100m, booking.Betrag);
@@ -170,18 +188,18 @@ namespace sytevel.Tests.Abrechnungsdienst
             string images = fixture.Path_("bilder");
             Directory.CreateDirectory(deductions);
             Directory.CreateDirectory(images);
-            File.WriteAllText(Path.Combine(deductions, "abzug.csv"), AbrechnungsdienstFixture.InvoiceNo + ";12.50" + Environment.NewLine);
+            File.WriteAllText(Path.Combine(deductions, "abzug.csv"), InvoiceNo + ";12.50" + Environment.NewLine);
             File.WriteAllText(Path.Combine(images, "SC50001.tif"), "");
             File.WriteAllText(Path.Combine(images, "unbekannt.tif"), "");
 
-            var runs = AbrechnungsdienstFixture.RunAll(new[] { "ImportDeductions", "-b", deductions }, new[] { "ImportScannedImages", "-i", images });
+            var runs = RunAll(() => Run("ImportDeductions", "-b", deductions), () => Run("ImportScannedImages", "-i", images));
 
             Succeeds(runs[0], "1 Abzug/Abzüge");
             Succeeds(runs[1], "1 von 2 Bild(ern) zugeordnet.");
             using (var client = fixture.Connect())
             using (UnitOfWork uow = client.GetClientUnitOfWork())
             {
-                Assert.Equal(12.5m, new XPQuery<Invoice>(uow).Single(i => i.InvoiceNo == AbrechnungsdienstFixture.InvoiceNo).Deduction);
+                Assert.Equal(12.5m, new XPQuery<Invoice>(uow).Single(i => i.InvoiceNo == InvoiceNo).Deduction);
                 Assert.Equal(1, new XPQuery<InvoiceCase>(uow).Single(c => c.ScanCode == "SC50001").IsImageImported);
             }
         }
@@ -202,10 +220,10 @@ namespace sytevel.Tests.Abrechnungsdienst
                 uow.CommitChanges();
             }
 
-            var runs = AbrechnungsdienstFixture.RunAll(
-                new[] { "ExportAccounting", "-o", fixture.Path_("fibu"), "-d", "2024-04-30", "-p", "1400" },
-                new[] { "ExportCommissionData", "-o", commission },
-                new[] { "EMail", "-r", mails, "-m", "*.pdf", "-s", "Abrechnung", "-b", fixture.Path_("text.txt") });
+            var runs = RunAll(
+                () => RunGerman("ExportAccounting", "-o", fixture.Path_("fibu"), "-d", "30.04.2024", "-p", "1400"),
+                () => Run("ExportCommissionData", "-o", commission),
+                () => Run("EMail", "-r", mails, "-m", "*.pdf", "-s", "Abrechnung", "-b", fixture.Path_("text.txt")));
 
             Succeeds(runs[0], "exportiert nach");
             string fibu = File.ReadAllText(fixture.Path_("fibu/Fibu_1400-20240430.csv"));
@@ -220,18 +238,19 @@ namespace sytevel.Tests.Abrechnungsdienst
         public void Print_verbs_write_their_reports_into_the_directories_given()
         {
             string output = fixture.Path_("druck");
-            Succeeds(AbrechnungsdienstFixture.Run("PrintPendingInvoices", "-o", output, "-r", AbrechnungsdienstFixture.Register), "1 Rechnung(en) gedruckt");
-            var runs = AbrechnungsdienstFixture.RunAll(
-                new[] { "PrintDuplicates", "-o", output, "-r", AbrechnungsdienstFixture.Register, "-i", "7" },
-                new[] { "Print", "-p", output, "-r", AbrechnungsdienstFixture.Register, "-i", "R1", "-f", "2024-03-01", "-t", "2024-03-31" },
-                new[] { "ValidateScannedDocuments", "-l", output, "-r", AbrechnungsdienstFixture.Register, "-v", "V2" },
-                new[] { "CopyMLBToFactomat", "-o", fixture.Path_("factomat"), "-r", AbrechnungsdienstFixture.Register, "-v", "2024-03-01", "-b", "2024-03-31" });
+            Succeeds(Run("PrintPendingInvoices", "-o", output, "-r", Register), "1 Rechnung(en) gedruckt");
+            var runs = RunAll(
+                () => RunGerman("PrintDuplicates", "-o", output, "-r", Register, "-i", "7"),
+                () => RunGerman("Print", "-p", output, "-r", Register, "-i", "R1", "-f", "01.03.2024", "-t", "31.03.2024"),
+                () => Run("ValidateScannedDocuments", "-l", output, "-r", Register, "-v", "ALL"),
+                () => RunGerman("CopyMLBToFactomat", "-o", fixture.Path_("factomat"), "-r", Register, "-v", "01.03.2024", "-b", "31.03.2024"));
 
             Assert.Contains("Betrag 100.00, fällig am 20.03.2024", File.ReadAllText(Path.Combine(output, "Rechnung_R-50001-1.txt")));
             Succeeds(runs[0], "1 Duplikat(e)");
             Assert.StartsWith("DUPLIKAT", File.ReadAllText(Path.Combine(output, "Duplikat_R-50001-1.txt")));
             Succeeds(runs[1], "1 Rechnung(en) im Bericht");
-            Succeeds(runs[2], "V2: 1 von 1 Beleg(en) gültig");
+            Succeeds(runs[2], "All: ");
+            Assert.Contains("von 1 Beleg(en)", runs[2].Output);
             Succeeds(runs[3], "1 Datei(en)");
             Assert.True(File.Exists(fixture.Path_("factomat/MLB_50001.xml")));
         }

@@ -15,6 +15,9 @@ using Xunit;
 
 namespace sytevel.Tests.Abrechnungsdienst
 {
+    // sytevel.Transaktion (027) would hide the booking class otherwise.
+    using Transaktion = sytevel.Common.Abrechnungsdienst.Model.Transaktion;
+
     public class ModelTests
     {
         private static UnitOfWork NewUnitOfWork() =>
