@@ -8,7 +8,9 @@ namespace sytevel.Client.Core.Xpo.Service
     /// <summary>
     /// Sends the user name and password set in the client's ClientCredentials.UserName with every request, for
     /// hosts whose binding carries no credentials (Mono's WCF has no message security); the host checks them
-    /// before the service is created (028 UserNameCredentialsInspector). Nothing is sent without a user name.
+    /// before the service is created (028 UserNameCredentialsInspector). A client that signs in with Windows
+    /// credentials (ClientCredentials.Windows.ClientCredential) sends those the same way, and the host checks them
+    /// like a user-name sign-in. Nothing is sent without a user name.
     /// </summary>
     public sealed class UserNameCredentialsHeader : IEndpointBehavior, IClientMessageInspector
     {
@@ -26,9 +28,16 @@ namespace sytevel.Client.Core.Xpo.Service
         public object BeforeSendRequest(ref Message request, IClientChannel channel)
         {
             string userName = credentials.UserName.UserName;
+            string password = credentials.UserName.Password;
+            if (string.IsNullOrEmpty(userName))
+            {
+                userName = credentials.Windows.ClientCredential?.UserName;
+                password = credentials.Windows.ClientCredential?.Password;
+            }
+
             if (!string.IsNullOrEmpty(userName))
             {
-                request.Headers.Add(MessageHeader.CreateHeader(Name, Namespace, new[] { userName, credentials.UserName.Password ?? string.Empty }));
+                request.Headers.Add(MessageHeader.CreateHeader(Name, Namespace, new[] { userName, password ?? string.Empty }));
             }
 
             return null;
