@@ -222,7 +222,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
 
         public void Carry(SimpleTransitCase transitCase)
         {
-            // Reuses the item already carried from this one on the same case, so carrying again
+            // Reuses the item already carried from this one to the follow-up case, so carrying again
             // adds to it instead of creating a duplicate.
             var child = transitCase.TransitItemSet.Where(t => t.CarriedFrom == this).FirstOrDefault();
 

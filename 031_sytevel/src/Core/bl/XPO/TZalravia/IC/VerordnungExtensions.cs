@@ -86,7 +86,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
 
         /// <summary>
         /// Splits a prescription at stichtag, or duplicates it entirely when isDuplikat is true.
-        /// Billed prescriptions (Flowstate at or above In_Invoice) are rejected, and stichtag may
+        /// Billed prescriptions (Flowstate at or above Invoiced) are rejected, and stichtag may
         /// be null only for a duplicate.
         /// </summary>
         public static TEntity Aufteilen<TEntity>(this TEntity sourceVerordnung, DateTime? stichtag, bool isDuplikat)
