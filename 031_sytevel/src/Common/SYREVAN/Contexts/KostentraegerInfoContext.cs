@@ -363,7 +363,8 @@ namespace sytevel.Common.SYREVAN.Contexts
                     {
                         // First source. There is no inactive filter here; inactive rows are left
                         // out only for the second source.
-                        var ktrEntryCollection = await new XPQuery<KtrEntry>(ktr302Session).Where(ktr => ktr.Abrechnungscode == Abrechnungscode.TI && ktr.KV_Bezirk == KV_Bezirk.BE18 && ktr.IsVKRP == true && ktr.Bundesland == Bundesland.BE).ToListAsync();
+                        // Berlin for BE/BE18; billing code 22 stands for "TI", which has no counterpart in the KTR302 codes (a guess).
+                        var ktrEntryCollection = await new XPQuery<KtrEntry>(ktr302Session).Where(ktr => ktr.Abrechnungscode == Abrechnungscode.Krankengymnast_Physiotherapeut && ktr.KV_Bezirk == KV_Bezirk.Berlin && ktr.IsVKRP == true && ktr.Bundesland == Bundesland.Berlin).ToListAsync();
                         foreach (var ktrEntry in ktrEntryCollection)
                         {
                             // The new object belongs to the in-memory unit of work and is not
@@ -391,7 +392,7 @@ namespace sytevel.Common.SYREVAN.Contexts
                         // Second source with the same filter plus IsInactive == false. Rows are
                         // not checked against the first source, so an IK found in both appears
                         // twice.
-                        var ktrReadOnlyEntryCollection = await new XPQuery<KtrReadOnlyEntry>(ktr302Session).Where(ktr => ktr.Abrechnungscode == Abrechnungscode.TI && ktr.KV_Bezirk == KV_Bezirk.BE18 && ktr.IsVKRP == true && ktr.Bundesland == Bundesland.BE && ktr.IsInactive == false).ToListAsync();
+                        var ktrReadOnlyEntryCollection = await new XPQuery<KtrReadOnlyEntry>(ktr302Session).Where(ktr => ktr.Abrechnungscode == Abrechnungscode.Krankengymnast_Physiotherapeut && ktr.KV_Bezirk == KV_Bezirk.Berlin && ktr.IsVKRP == true && ktr.Bundesland == Bundesland.Berlin && ktr.IsInactive == false).ToListAsync();
                         foreach (var ktrEntry in ktrReadOnlyEntryCollection)
                         {
                             var kITinfo = new KostentraegerInfo(unitOfWork);

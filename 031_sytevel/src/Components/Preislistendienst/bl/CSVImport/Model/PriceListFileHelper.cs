@@ -185,7 +185,22 @@ namespace sytevel.Components.Preislistendienst.bl.CSVImport.Model
                                         }
                                         else
                                         {
-                                            destinationRate.Price = Convert.ToDecimal(csvPriceRate.Price);
+                                            // Existing rates get price and volume from the interval
+                                            // as new rates do.
+                                            csvPriceRate.Description = csvPriceRate.Description.Replace("Zeitinervalle:", "Zeitintervalle:").Replace("Zeitintervall:", "Zeitintervalle:");
+                                            string[] timeIntervallASStrings = csvPriceRate.Description.Split(new string[] { "Zeitintervalle:" }, StringSplitOptions.RemoveEmptyEntries);
+                                            if (csvPriceRate.Description.Contains("Zeitintervalle:") && timeIntervallASStrings.Length >= 2)
+                                            {
+                                                int timeIntervallAsInt = int.Parse(timeIntervallASStrings[1].Contains("(") ? timeIntervallASStrings[1].SubstringBefore("(", StringComparison.OrdinalIgnoreCase).Trim() : timeIntervallASStrings[1].Trim());
+                                                destinationRate.Price = Convert.ToDecimal(csvPriceRate.Price) / timeIntervallAsInt;
+                                                destinationRate.Volume = timeIntervallAsInt;
+                                            }
+                                            else
+                                            {
+                                                destinationRate.Price = Convert.ToDecimal(csvPriceRate.Price);
+                                                if (csvPriceRate.Description.Contains("Zeitintervalle:"))
+                                                    destinationRate.Volume = 1;
+                                            }
                                         }
                                     }
                                 }
