@@ -18,6 +18,11 @@ namespace sytevel.Common.Core.Enumerations
         ControlBreak,
         Percent,
         Expression,
-        Hidden
+        Hidden,
+
+        // Areas of a pivot field (031 Statistik DataField): data row, data column, otherwise data.
+        Row,
+        Column,
+        Data
     }
 }
