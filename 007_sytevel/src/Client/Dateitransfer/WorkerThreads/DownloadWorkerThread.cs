@@ -115,7 +115,7 @@ namespace sytevel.Client.Dateitransfer.WorkerThreads
             finally
             {
                 // close connection to service
-                if (CachedObjectServiceClient<sytevel.Common.Dateitransfer.Contract.IDateitransferCachedService>.Client.ClientChannel.State == CommunicationState.Opened)
+                if (CachedObjectServiceClient<sytevel.Common.Dateitransfer.Contract.IDateitransferCachedService>.Client?.ClientChannel.State == CommunicationState.Opened)
                 {
                     ((ICommunicationObject)CachedObjectServiceClient<sytevel.Common.Dateitransfer.Contract.IDateitransferCachedService>.Client.ClientChannel).Close();
                 }
@@ -153,7 +153,7 @@ namespace sytevel.Client.Dateitransfer.WorkerThreads
             finally
             {
                 // close connection to service
-                if (CachedObjectServiceClient<sytevel.Common.Dateitransfer.Contract.IDateitransferCachedService>.Client.ClientChannel.State == CommunicationState.Opened)
+                if (CachedObjectServiceClient<sytevel.Common.Dateitransfer.Contract.IDateitransferCachedService>.Client?.ClientChannel.State == CommunicationState.Opened)
                 {
                     ((ICommunicationObject)CachedObjectServiceClient<sytevel.Common.Dateitransfer.Contract.IDateitransferCachedService>.Client.ClientChannel).Close();
                 }

@@ -34,9 +34,9 @@ namespace sytevel.Common.Dateitransfer.Helpers
                 result = result.SubstringAfter(@"\", StringComparison.OrdinalIgnoreCase);
             }
              
-            // Cuts at the file name, leaving the trailing separator; a path with only a file name
+            // Cuts off the file name, leaving the trailing separator; a path with only a file name
             // gives an empty string.
-            result = result.SubstringBefore(Path.GetFileName(result), StringComparison.OrdinalIgnoreCase);
+            result = result.Substring(0, result.Length - Path.GetFileName(result).Length);
 
             logger.Debug("fromPath: '{0}', toPath: '{1}', relativePath: '{2}'", fromPath, toPath, result);
 

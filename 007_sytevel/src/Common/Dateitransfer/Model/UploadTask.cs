@@ -48,9 +48,9 @@ namespace sytevel.Common.Dateitransfer.Model
                 {
                     string fileName = Path.GetFileName(this.SelectedFileNames[i]);
                     string extension = Path.GetExtension(this.SelectedFileNames[i]);
-                    // The ";" suffix forces a whole-extension match, so ".doc" does not pass
-                    // through ".docx;". A file with no extension yields ";" and is rejected.
-                    if (!FileTypeHelper.GetAllowedFileTypes().ToLower().Contains(extension.ToLower() + ";"))
+                    // The ";" on both sides forces a whole-extension match, so ".doc" does not pass
+                    // through ".docx;". A file with no extension yields ";;" and is rejected.
+                    if (!(";" + FileTypeHelper.GetAllowedFileTypes()).ToLower().Contains(";" + extension.ToLower() + ";"))
                     {
                         filesNotAllowed.Add(fileName);
                     }

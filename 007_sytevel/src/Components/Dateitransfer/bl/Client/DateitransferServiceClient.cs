@@ -308,7 +308,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client
             if (this.State== CommunicationState.Opened)
             {
                 if (IsLegacyMode()) throw new NotSupportedException(string.Format("Die Ausgabe abgeschlossen (Legacy Mode) wird nicht mehr unterstüzt."));
-                return TZalraviaDataLayer.GetDictionary(typeof(DBEntity).Assembly);
+                return TZalraviaDataLayer.GetDictionary(new[] { typeof(DBEntity).Assembly });
             }
             return new ReflectionDictionary();
         }

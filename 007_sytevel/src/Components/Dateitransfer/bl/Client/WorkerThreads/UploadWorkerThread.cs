@@ -183,7 +183,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
                             using (File.Open(fileToProcess.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                             {
                                 // File is not locked
-                                if (!FileTypeHelper.GetAllowedFileTypes().Contains(fileToProcess.Extension, StringComparison.OrdinalIgnoreCase))
+                                if (!(";" + FileTypeHelper.GetAllowedFileTypes()).Contains(";" + fileToProcess.Extension + ";", StringComparison.OrdinalIgnoreCase))
                                 {
                                     logger.Info("Die Datei: '{0}', Typ: '{1}' wurde abgelehnt.", fileToProcess.Name, fileToProcess.Extension);
                                     filesToMove.Add(fileToProcess);
@@ -271,7 +271,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
                             using (File.Open(fileToProcess.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                             {
                                 // File is not locked
-                                if (!FileTypeHelper.GetAllowedFileTypes().Contains(fileToProcess.Extension, StringComparison.OrdinalIgnoreCase))
+                                if (!(";" + FileTypeHelper.GetAllowedFileTypes()).Contains(";" + fileToProcess.Extension + ";", StringComparison.OrdinalIgnoreCase))
                                 {
                                     logger.Info("Die Datei: '{0}', Typ: '{1}' wurde abgelehnt.", fileToProcess.Name, fileToProcess.Extension);
                                     filesToMove.Add(fileToProcess);
@@ -349,7 +349,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
             {
                 // The finally clause closes only an open channel, so that each later helper can
                 // create its own connection.
-                if (CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
+                if (CachedObjectServiceClient<IDateitransferCachedService>.Client?.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
                 {
                     CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.Close();
                 }
@@ -379,7 +379,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
             }
             finally
             {
-                if (CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
+                if (CachedObjectServiceClient<IDateitransferCachedService>.Client?.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
                 {
                     CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.Close();
                 }
@@ -439,7 +439,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
             }
             finally
             {
-                if (CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
+                if (CachedObjectServiceClient<IDateitransferCachedService>.Client?.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
                 {
                     CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.Close();
                 }
@@ -501,7 +501,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
             }
             finally
             {
-                if (CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
+                if (CachedObjectServiceClient<IDateitransferCachedService>.Client?.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
                 {
                     CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.Close();
                 }
@@ -561,7 +561,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
             }
             finally
             {
-                if (CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
+                if (CachedObjectServiceClient<IDateitransferCachedService>.Client?.ClientChannel.State == System.ServiceModel.CommunicationState.Opened)
                 {
                     CachedObjectServiceClient<IDateitransferCachedService>.Client.ClientChannel.Close();
                 }
