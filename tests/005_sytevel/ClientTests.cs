@@ -161,8 +161,15 @@ namespace sytevel.Tests.Abrechnungsdienst
             Succeeds(RunGerman("CreateCompany", "-r", "50002", "-i", "500020002", "-c", "Praxis Neu", "-a", "B", "-b", "75,00", "-y", "14", "-t", "M", "-x", "31.12.2023"),
                 "Der Betrieb 'Praxis Neu' (Registriernummer '50002', IK '500020002') wurde angelegt.");
             Succeeds(Run("CreateTransaktionen"), "Transaktion(en) erstellt.");
+            using (var client = fixture.Connect())
+            using (UnitOfWork uow = client.GetClientUnitOfWork())
+            {
+                var beleg = new InvoiceCase(uow) { Register = "50002", RecordNo = "K1", CreationDate = new DateTime(2024, 9, 2) };
+                new Transaktion(uow) { Abrechnungsbeleg = beleg, Buchungstext = "Korrektur K1", Buchungsdatum = beleg.CreationDate, Belegdatum = beleg.CreationDate, Betrag = -3m };
+                uow.CommitChanges();
+            }
             var runs = RunAll(
-                () => RunGerman("ImportKorrekturbelege", "-a", "04.04.2024"),
+                () => RunGerman("ImportKorrekturbelege", "-a", "03.10.2024"),
                 () => Run("UpdateUrsprungsFall", "-r", Register, "-w"));
 
             Succeeds(runs[0], "Korrekturbuchung(en)");
@@ -178,6 +185,8 @@ namespace sytevel.Tests.Abrechnungsdienst
                 // Created Tuesday 05.03.2024: Wednesday + 14 days = 20.03.2024 (a working day).
                 Assert.Equal(new DateTime(2024, 3, 20), booking.Valutadatum);
                 Assert.Equal(100m, booking.Betrag);
+                // Payout date 03.10.2024 is a holiday: the next working day.
+                Assert.Equal(new DateTime(2024, 10, 4), new XPQuery<Transaktion>(uow).Single(t => t.Buchungstext == "Korrektur K1").Valutadatum);
             }
         }
 
