@@ -574,9 +574,9 @@ namespace sytevel.Common.Abrechnungsdienst.Model
         }
 
         /// <summary>
-        /// Looks for the earliest booking value date on a working day (Monday to Friday) after this
-        /// invoice's due date, among all bookings of
-        /// companies that share this company's debit account. Returns null when there is no due
+        /// Looks for the earliest booking value date on a weekday (Monday to Friday) after this
+        /// invoice's due date, among all bookings of companies that share this company's debit
+        /// account. Returns null when there is no due
         /// date or no matching booking. The query goes to the database through the session's
         /// XPQuery.
         /// </summary>
