@@ -38,6 +38,28 @@ namespace sytevel.Client.Core.Win32
         [DllImport("user32.dll")]
         private static extern bool ShowWindow(IntPtr hWnd, int command);
 
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern IntPtr FindWindow(string className, string windowName);
+
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        /// <summary>The top-level window with exactly this title, IntPtr.Zero when there is none.</summary>
+        public static IntPtr FindWindow(string windowTitle)
+        {
+            return FindWindow(null, windowTitle);
+        }
+
+        /// <summary>Brings the window to the front, restored first when it is minimised.</summary>
+        public static void ActivateWindow(IntPtr hWnd)
+        {
+            if (IsIconic(hWnd))
+            {
+                ShowWindow(hWnd, SW_SHOWNORMAL);
+            }
+            SetForegroundWindow(hWnd);
+        }
+
         public static RECT GetWindowPosition(IntPtr hWnd)
         {
             GetWindowRect(hWnd, out RECT rect);
