@@ -98,7 +98,7 @@ namespace sytevel.Client.Dateitransfer.WorkerThreads
                 string clientUserName = settings.ClientUserName;
                 string clientPassword = settings.ClientPassword;
                 logger.Debug("create DateitransferServiceClient: '{0}'", "wsHttpDateitransfer");
-                // Registers the client for the current thread; the cached client read below must
+                // Registers the client for the process; the cached client read below must
                 // be the one created by this call.
                 await DateitransferServiceClient.CreateServiceClientAsync("wsHttpDateitransfer", clientCertificate, clientUserName, clientPassword, CancellationTokenSource.Token);
                 // access the service if possible

@@ -27,7 +27,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client
     using System.Security.Cryptography.X509Certificates;
 
     /// <summary>
-    /// WCF client for the file-transfer service; instances are kept per thread by the cached base
+    /// WCF client for the file-transfer service; the client created last is kept by the cached base
     /// class and reached through the static Client and GetClient accessors.
     /// </summary>
     public class DateitransferServiceClient : CachedObjectServiceClient<IDateitransferCachedService>
@@ -60,7 +60,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client
             #endregion
             // access client channel
             client.GetChannel().Hello();
-            // set client for ThreadStatic
+            // register the client for the process
             RegisterClient(client);
         }
         #endregion
