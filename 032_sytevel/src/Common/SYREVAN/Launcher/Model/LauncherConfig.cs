@@ -4,6 +4,7 @@ using sytevel.Common.Core.CloudService.Interfaces;
 using sytevel.Common.Core.CloudService.Enumerations;
 using sytevel.Common.Extensions;
 using System.IO;
+using CloudService = sytevel.Service.Core.CloudService;
 
 namespace sytevel.Common.SYREVAN.Launcher.Model
 {

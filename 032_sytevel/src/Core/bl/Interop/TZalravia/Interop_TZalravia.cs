@@ -81,7 +81,7 @@ namespace sytevel.Core.bl.Interop.TZalravia
 		{
 			get
 			{
-				return this.Type.GetProperty("Owner").GetValue(this.Instance, BindingFlags.GetProperty, null, null, null);
+				return this.Type.InvokeMember("Owner", BindingFlags.GetProperty, null, this.Instance, null);
 			}
 		}
 

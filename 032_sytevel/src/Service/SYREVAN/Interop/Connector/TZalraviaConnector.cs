@@ -2,7 +2,6 @@ namespace sytevel.Service.SYREVAN.Interop.Connector
 {
     using sytevel.Common.Core;
 	using sytevel.Common.Core.CloudService.Enumerations;
-    using sytevel.Common.SYREVAN.Interfaces.Model.COM.IOP;
     using sytevel.Common.SYREVAN.Launcher.Model;
     using sytevel.Config.Service.SYREVAN.Interop;
     using sytevel.Core.bl.Interop.TZalravia;
