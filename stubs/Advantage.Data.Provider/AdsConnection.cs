@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using Mono.Data.Sqlite;
@@ -176,16 +177,11 @@ namespace Advantage.Data.Provider
             {
                 return schema;
             }
-            string file = null;
-            foreach (string candidate in new[] { tableName, tableName + ".adt", tableName + ".dbf" })
-            {
-                string full = Path.Combine(DatabasePath, candidate);
-                if (File.Exists(full))
-                {
-                    file = full;
-                    break;
-                }
-            }
+            // File names compare without regard to case, as on the Windows server.
+            string[] files = Directory.GetFiles(DatabasePath);
+            string file = new[] { tableName, tableName + ".adt", tableName + ".dbf" }
+                .Select(candidate => files.FirstOrDefault(f => string.Equals(Path.GetFileName(f), candidate, StringComparison.OrdinalIgnoreCase)))
+                .FirstOrDefault(f => f != null);
             if (file == null)
             {
                 return null;
@@ -202,6 +198,72 @@ namespace Advantage.Data.Provider
             }
             attachedFiles[tableName] = schema;
             return schema;
+        }
+
+        /// <summary>
+        /// For a free-table directory: fills temp.ads_free_columns (Name, Parent, Field_Num,
+        /// Field_Type, Field_Default_Value) with the columns of every table file (.adt, .dbf) in it,
+        /// Parent being the file name without extension. Files not attached yet are read on a
+        /// connection of their own, as SQLite attaches no more than ten databases.
+        /// </summary>
+        internal void FillFreeTableCatalog()
+        {
+            using (var command = new SqliteCommand("CREATE TEMP TABLE IF NOT EXISTS ads_free_columns (Name TEXT COLLATE NOCASE, Parent TEXT COLLATE NOCASE, "
+                + "Field_Num INTEGER, Field_Type TEXT, Field_Default_Value TEXT); DELETE FROM temp.ads_free_columns;", Inner))
+            {
+                command.ExecuteNonQuery();
+            }
+            foreach (string file in Directory.GetFiles(DatabasePath).Where(f => new[] { ".adt", ".dbf" }.Contains(Path.GetExtension(f).ToLowerInvariant())))
+            {
+                string parent = Path.GetFileNameWithoutExtension(file);
+                attachedFiles.TryGetValue(parent, out string attached);
+                SqliteConnection source = Inner;
+                try
+                {
+                    if (attached == null)
+                    {
+                        var builder = new SqliteConnectionStringBuilder { DataSource = file, Version = 3, FailIfMissing = true };
+                        builder["Read Only"] = true;
+                        source = new SqliteConnection(builder.ConnectionString);
+                        source.Open();
+                    }
+                    string schema = attached == null ? "main" : attached.Substring(0, attached.IndexOf('.'));
+                    var columns = new List<object[]>();
+                    using (var command = new SqliteCommand("SELECT p.name, p.cid + 1, p.type, p.dflt_value FROM pragma_table_info((SELECT name FROM " + schema
+                        + ".sqlite_master WHERE type = 'table' LIMIT 1), :schema) p;", source))
+                    {
+                        command.Parameters.Add(new SqliteParameter(":schema", schema));
+                        using (var reader = command.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                var values = new object[4];
+                                reader.GetValues(values);
+                                columns.Add(values);
+                            }
+                        }
+                    }
+                    foreach (object[] column in columns)
+                    {
+                        using (var command = new SqliteCommand("INSERT INTO temp.ads_free_columns VALUES (:name, :parent, :num, :type, :default);", Inner))
+                        {
+                            command.Parameters.Add(new SqliteParameter(":name", column[0]));
+                            command.Parameters.Add(new SqliteParameter(":parent", parent));
+                            command.Parameters.Add(new SqliteParameter(":num", column[1]));
+                            command.Parameters.Add(new SqliteParameter(":type", column[2]));
+                            command.Parameters.Add(new SqliteParameter(":default", column[3]));
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                }
+                finally
+                {
+                    if (attached == null)
+                    {
+                        source.Dispose();
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the Advantage SQL engine's dialect: translates the ADS SQL the suite sends that
 // SQLite does not speak (SELECT TOP n, the SYSTEM.TABLES/VIEWS/COLUMNS catalog, LEFT(s, n),
-// sp_ModifyDatabase for the dictionary version, free tables named by file in a directory) into
+// LOCATE(search, s), sp_ModifyDatabase for the dictionary version, free tables named by file in a
+// directory, CREATE INDEX on such a table) into
 // SQLite statements; everything else is handed on unchanged.
 using System;
 using System.Collections.Generic;
@@ -24,6 +25,8 @@ namespace Advantage.Data.Provider
         private static readonly Regex CatalogName = new Regex(@"\bSYSTEM\.(TABLES|VIEWS|COLUMNS)\b", RegexOptions.IgnoreCase);
         private static readonly Regex Top = new Regex(@"^(\s*SELECT\s+)TOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
         private static readonly Regex Left = new Regex(@"\bLEFT\s*\(", RegexOptions.IgnoreCase);
+        private static readonly Regex Locate = new Regex(@"\bLOCATE\s*\(", RegexOptions.IgnoreCase);
+        private static readonly Regex CreateIndex = new Regex(@"^\s*CREATE\s+INDEX\s+(""[^""]+""|\[[^\]]+\]|\w+)\s+ON\s+(""[^""]+""|\[[^\]]+\]|\w+)\s*(\(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ModifyVersion = new Regex(@"^\s*EXECUTE\s+PROCEDURE\s+sp_ModifyDatabase\s*\(\s*'VERSION_(MAJOR|MINOR)'\s*,\s*'(\d+)'\s*\)\s*$", RegexOptions.IgnoreCase);
         private static readonly Regex TableReference = new Regex(@"\b(FROM|JOIN|INTO|UPDATE)\s+(""[^""]+""|\[[^\]]+\]|[\w.$]+)", RegexOptions.IgnoreCase);
         private static bool functionsRegistered;
@@ -33,6 +36,7 @@ namespace Advantage.Data.Provider
             if (!functionsRegistered)
             {
                 SqliteFunction.RegisterFunction(typeof(LeftFunction));
+                SqliteFunction.RegisterFunction(typeof(LocateFunction));
                 functionsRegistered = true;
             }
         }
@@ -59,8 +63,16 @@ namespace Advantage.Data.Provider
                     version = modify.Groups[1].Value.ToUpperInvariant() == "MAJOR" ? (value << 16) | (version & 0xFFFF) : (version & ~0xFFFF) | value;
                     text = "PRAGMA user_version = " + version;
                 }
-                text = CatalogName.Replace(text, m => Catalog[m.Groups[1].Value]);
+                text = CatalogName.Replace(text, m => connection.IsFreeTableDirectory ? FreeTableCatalog(m.Groups[1].Value, connection) : Catalog[m.Groups[1].Value]);
+                Match index = CreateIndex.Match(text);
+                if (connection.IsFreeTableDirectory && index.Success && connection.AttachFreeTable(index.Groups[2].Value.Trim('"', '[', ']')) is string table)
+                {
+                    // The index goes into the table's own file; one of the same name is replaced (the suite reruns its index script after each import).
+                    string schema = table.Substring(0, table.IndexOf('.')), name = schema + ".\"" + index.Groups[1].Value.Trim('"', '[', ']') + "\"";
+                    text = "DROP INDEX IF EXISTS " + name + ";\nCREATE INDEX " + name + " ON " + table.Substring(schema.Length + 1) + " " + index.Groups[3].Value;
+                }
                 text = Left.Replace(text, "ads_left(");
+                text = Locate.Replace(text, "ads_locate(");
                 Match top = Top.Match(text);
                 if (top.Success)
                 {
@@ -77,6 +89,22 @@ namespace Advantage.Data.Provider
                 result.Append(text).Append(";\n");
             }
             return result.ToString();
+        }
+
+        /// <summary>The catalog of a free-table folder: the tables in its files and their columns.</summary>
+        private static string FreeTableCatalog(string view, AdsConnection connection)
+        {
+            switch (view.ToUpperInvariant())
+            {
+                case "VIEWS":
+                    return Catalog[view];
+                case "TABLES":
+                    connection.FillFreeTableCatalog();
+                    return "(SELECT DISTINCT Parent AS Name, NULL AS Table_Primary_Key FROM temp.ads_free_columns)";
+                default:
+                    connection.FillFreeTableCatalog();
+                    return "(SELECT * FROM temp.ads_free_columns)";
+            }
         }
 
         /// <summary>Splits a script at ';' outside quotes and brackets.</summary>
@@ -126,6 +154,20 @@ namespace Advantage.Data.Provider
                 }
                 string text = Convert.ToString(args[0]);
                 return text.Substring(0, Math.Max(0, Math.Min(Convert.ToInt32(args[1]), text.Length)));
+            }
+        }
+
+        /// <summary>LOCATE(search, s) of ADS SQL: the 1-based position of search in s, 0 when absent.</summary>
+        [SqliteFunction(Name = "ads_locate", Arguments = 2, FuncType = FunctionType.Scalar)]
+        private class LocateFunction : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (args[0] == null || args[0] is DBNull || args[1] == null || args[1] is DBNull)
+                {
+                    return DBNull.Value;
+                }
+                return Convert.ToString(args[1]).IndexOf(Convert.ToString(args[0]), StringComparison.Ordinal) + 1;
             }
         }
     }
