@@ -28,7 +28,6 @@ using System.Windows.Media;
 using System.Windows;
 using System.Threading;
 using System.Diagnostics;
-using sytevel.Common.Dateitransfer.Extensions;
 using sytevel.Common.Extensions;
 using sytevel.Common.Dateitransfer.Model.FileTypes;
 
@@ -315,11 +314,11 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
                 // The service receives the file path, not the opened stream. The streams only
                 // supply lengths for the progress totals. The token only stops a Task.Run that has
                 // not yet started, so a file already being sent is not interrupted.
-                var result = await Task.Run(() => { return CachedObjectServiceClient<IDateitransferCachedService>.GetClient<DateitransferServiceClient>().UploadV3(currentFile, Entity.UOID, DestinationTypeV3.OF_Document, ProgressChangedCallBack); }, cancellationToken);
+                var result = await Task.Run(() => { return CachedObjectServiceClient<IDateitransferCachedService>.GetClient<DateitransferServiceClient>().UploadV3(currentFile, Entity.UOID, DestinationTypeV3.Ablage, ProgressChangedCallBack); }, cancellationToken);
 
-                // Any status other than Success stops the remaining files. Files already uploaded
+                // Any status other than Imported stops the remaining files. Files already uploaded
                 // stay stored, and the exception reaches the message box in AddFileAsync.
-                if (result.FileTransferStatus != FileTransferStatus.Success)
+                if (result.FileTransferStatus != FileTransferStatus.Imported)
                 {
                     throw new InvalidOperationException(String.Format("Das Dokument '{0}' wurde nicht korrent übertragen.", currentFileName));
                 }

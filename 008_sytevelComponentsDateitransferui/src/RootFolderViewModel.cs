@@ -13,7 +13,6 @@ using NLog;
 using System.Windows;
 using System.Windows.Controls;
 using System.ServiceModel.Dispatcher;
-using DevExpress.Xpf.Editors.ConditionalFormatting;
 using sytevel.Client.Core.ui.Extensions;
 using sytevel.Client.Core.ui.Messages;
 

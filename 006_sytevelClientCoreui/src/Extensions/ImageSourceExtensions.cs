@@ -19,6 +19,32 @@ namespace sytevel.Client.Core.ui.Extensions
             return Application.Current?.TryFindResource(key) as ImageSource;
         }
 
+        /// <summary>
+        /// The image file (.png) or XAML image (.xaml) under the base pack URI, e.g.
+        /// "pack://application:,,,/Assembly;component/Resources/" + "Images/FileTypes/PDF.png";
+        /// the fallback path when the first cannot be loaded; null when neither can.
+        /// </summary>
+        public static ImageSource GetImage(this string baseUri, string path, string fallbackPath)
+        {
+            foreach (string candidate in new[] { path, fallbackPath })
+            {
+                try
+                {
+                    var uri = new Uri(baseUri + candidate, UriKind.Absolute);
+                    if (candidate.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase))
+                    {
+                        return (ImageSource)Application.LoadComponent(new Uri(uri.AbsolutePath, UriKind.Relative));
+                    }
+                    return new BitmapImage(uri);
+                }
+                catch (Exception)
+                {
+                    // missing resource: try the fallback
+                }
+            }
+            return null;
+        }
+
         public static ImageSource GetUACShieldIcon()
         {
             return Imaging.CreateBitmapSourceFromHIcon(SystemIcons.Shield.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());

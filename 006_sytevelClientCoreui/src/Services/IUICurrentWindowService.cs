@@ -23,11 +23,6 @@ namespace sytevel.Client.Core.ui.Services
         void EndUpdate();
     }
 
-    public interface ISupportAsyncProcessingService
-    {
-        IUIAsyncProcessingService AsyncProcessingService { get; }
-    }
-
     /// <summary>
     /// The service through which a view model opens a wizard.
     /// </summary>

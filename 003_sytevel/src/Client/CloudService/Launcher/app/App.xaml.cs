@@ -36,7 +36,7 @@ namespace sytevel.Client.CloudService.Launcher.app
         resourceDict.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("/sytevel.Client.Core.ui.Images;component/Images.xaml", UriKind.RelativeOrAbsolute)));
         resourceDict.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("/sytevel.Client.Core.ui;component/Styles/UIStyles.xaml", UriKind.RelativeOrAbsolute)));
         resourceDict.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("/sytevel.Client.Core.ui;component/Styles/UIDockingStyles.xaml", UriKind.RelativeOrAbsolute)));
-        resourceDict.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("/sytevel.Client.Dateitransfer.ui;;component/Resources/Images.xaml", UriKind.RelativeOrAbsolute)));
+        resourceDict.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("/sytevel.Client.Dateitransfer.ui;component/Resources/Images.xaml", UriKind.RelativeOrAbsolute)));
         resourceDict.MergedDictionaries.Add((ResourceDictionary)Application.LoadComponent(new Uri("Resources/Icons.xaml", UriKind.RelativeOrAbsolute)));
         this.Resources = resourceDict;
         ApplicationThemeHelper.UpdateApplicationThemeName();

@@ -1,8 +1,6 @@
 using DevExpress.Xpf.Core;
 using System.Windows;
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Navigation;
-using DevExpress.Utils.Controls;
 using System.ComponentModel.DataAnnotations;
 
 namespace sytevel.Applications.CloudService.Launcher.app.View
