@@ -51,7 +51,7 @@ namespace AdvantageClientEngine
             {
                 return AE_INVALID_HANDLE;
             }
-            using (var connection = new SqliteConnection("Data Source=" + file + ";Version=3"))
+            using (var connection = new SqliteConnection("Data Source=" + file + ";Version=3;Enlist=False"))
             {
                 connection.Open();
                 var command = new SqliteCommand(string.Format("CREATE TABLE \"{0}\" (\"IP Addr\" VARCHAR(50), \"Port\" INT, \"Multicast Addr\" VARCHAR(50), \"Server Name\" VARCHAR(100));", Path.GetFileName(file).Replace("\"", "\"\"")), connection);

@@ -3,7 +3,9 @@
 // table is a database file of its own, attached when a statement names it). UNC names are served
 // only for this machine ("\\host\rest" is the local path "/rest"), as no other server exists here.
 // User ID and Password are taken as given. The dictionary version lives in the database's
-// user_version (major * 65536 + minor).
+// user_version (major * 65536 + minor). Connections take no part in an ambient System.Transactions
+// transaction (the suite opens none; under Mono an opened WCF host leaves one on the thread, and
+// SQLite connections would join it and keep their writes uncommitted).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -90,7 +92,7 @@ namespace Advantage.Data.Provider
             }
             var builder = new AdsConnectionStringBuilder(connectionString);
             string path = ResolvePath(builder.DataSource);
-            var sqlite = new SqliteConnectionStringBuilder { Version = 3, FailIfMissing = true };
+            var sqlite = new SqliteConnectionStringBuilder { Version = 3, FailIfMissing = true, Enlist = false };
             if (Directory.Exists(path))
             {
                 IsFreeTableDirectory = true;
@@ -222,7 +224,7 @@ namespace Advantage.Data.Provider
                 {
                     if (attached == null)
                     {
-                        var builder = new SqliteConnectionStringBuilder { DataSource = file, Version = 3, FailIfMissing = true };
+                        var builder = new SqliteConnectionStringBuilder { DataSource = file, Version = 3, FailIfMissing = true, Enlist = false };
                         builder["Read Only"] = true;
                         source = new SqliteConnection(builder.ConnectionString);
                         source.Open();
