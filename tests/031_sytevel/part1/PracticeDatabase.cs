@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security;
+using System.Transactions;
 using Advantage.Data.Provider;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
@@ -47,7 +48,20 @@ namespace sytevel.Tests.TZalravia.Part1
         /// <summary>
         /// Opened on first use, after the rows are written.
         /// </summary>
-        public IDataLayer DataLayer => dataLayer ?? (dataLayer = AdsConnectionHelper.GetAdsDataLayer(ConnectionString, typeof(DBEntity).Assembly, AutoCreateOption.DatabaseAndSchema));
+        public IDataLayer DataLayer
+        {
+            get
+            {
+                if (dataLayer == null)
+                {
+                    using (new TransactionScope(TransactionScopeOption.Suppress))
+                    {
+                        dataLayer = AdsConnectionHelper.GetAdsDataLayer(ConnectionString, typeof(DBEntity).Assembly, AutoCreateOption.DatabaseAndSchema);
+                    }
+                }
+                return dataLayer;
+            }
+        }
 
         public SecureString Connect(bool readOnly)
         {
@@ -70,6 +84,9 @@ namespace sytevel.Tests.TZalravia.Part1
                 .Distinct(StringComparer.OrdinalIgnoreCase);
             var row = new[] { ("UOID", (object)uoid), ("@ObjectType", typeof(T).FullName) }
                 .Concat(cells.Select(c => (classInfo.FindMember(c.Member).MappingField, c.Value))).ToList();
+            // A service host opened earlier on this thread may leave an ambient transaction, which
+            // the SQLite connections would join and never commit.
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             using (var connection = new AdsConnection(ConnectionString.ToUnsecureString()))
             {
                 connection.Open();
