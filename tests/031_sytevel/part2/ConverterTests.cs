@@ -1,3 +1,4 @@
+using sytevel.Common.SYREVAN.TZalravia.Scheduler.Converters;
 using sytevel.Core.bl.XPO.TZalravia.Scheduler.Converters;
 using Xunit;
 
@@ -5,7 +6,8 @@ namespace sytevel.Tests.TZalravia.Part2
 {
     /// <summary>
     /// Value converters of the scheduler tables: colour keys RRGGBB stored as 0x1BBGGRR (int or
-    /// decimal text), durations in minutes stored in units of five.
+    /// decimal text), durations in minutes stored in units of five, numbers and confirmations of
+    /// the qualification table as text.
     /// </summary>
     public class ConverterTests
     {
@@ -48,6 +50,27 @@ namespace sytevel.Tests.TZalravia.Part2
 
             Assert.Equal(9, converter.ConvertToStorageType(45));
             Assert.Equal(45, converter.ConvertFromStorageType(9));
+        }
+
+        [Fact]
+        public void Number_round_trips_through_the_text_column_and_other_text_reads_as_none()
+        {
+            var converter = new IntStringValueConverter();
+
+            Assert.Equal("42", converter.ConvertToStorageType(42));
+            Assert.Equal(42, converter.ConvertFromStorageType("42"));
+            Assert.Null(converter.ConvertFromStorageType("4a"));
+        }
+
+        [Theory]
+        [InlineData(true, "Ja")]
+        [InlineData(false, "Nein")]
+        public void Confirmation_round_trips_as_ja_or_nein(bool confirmed, string stored)
+        {
+            var converter = new IsBestaetigtBoolStringValueConverter();
+
+            Assert.Equal(stored, converter.ConvertToStorageType(confirmed));
+            Assert.Equal(confirmed, converter.ConvertFromStorageType(stored));
         }
     }
 }

@@ -1,16 +1,18 @@
 using System;
+using System.Linq;
 using Advantage.Data.Provider;
 using DevExpress.Xpo;
 using sytevel.Common.Extensions;
 using sytevel.Tests.TZalravia.Part1;
 using Xunit;
 using Provider = sytevel.Core.bl.XPO.TZalravia.Scheduler.Model.Provider;
+using SchedulerService = sytevel.Core.bl.XPO.TZalravia.Scheduler.Model.Service;
 
 namespace sytevel.Tests.TZalravia.Part2
 {
     /// <summary>
-    /// A therapist's short key is stored by value in the appointment tables of the location
-    /// database; renaming the therapist rewrites them.
+    /// Therapist and service short keys are stored by value in the appointment and planning
+    /// tables of the location database; renaming the therapist or service rewrites them.
     /// </summary>
     [Collection("PracticeDatabase")]
     public class SchedulerKeyRenameTests
@@ -23,22 +25,45 @@ namespace sytevel.Tests.TZalravia.Part2
 
         private static object Scalar(AdsConnection connection, string sql) => new AdsCommand(sql, connection).ExecuteScalar();
 
+        /// <summary>Tables given as "TABLE:COLUMN[:COLUMN]", each with one row holding the key in every column.</summary>
+        private static void CreateTables(PracticeDatabase database, string[] tables, string key)
+        {
+            using (var connection = new AdsConnection(database.ConnectionString.ToUnsecureString()))
+            {
+                connection.Open();
+                foreach (var table in tables)
+                {
+                    var parts = table.Split(':');
+                    var columns = parts.Skip(1).Select(c => $"\"{c}\"").ToList();
+                    string extra = parts[0] == "TERMINE" && parts[1] == "HERKUNFT" ? ", \"RESOURCES\"" : string.Empty;
+                    new AdsCommand($"CREATE TABLE \"{parts[0]}\" ({string.Join(", ", columns)}{extra});", connection).ExecuteNonQuery();
+                    new AdsCommand($"INSERT INTO \"{parts[0]}\" ({string.Join(", ", columns)}{extra}) VALUES ({string.Join(", ", columns.Select(c => $"'{key}'"))}{(extra.Length > 0 ? $", 'XXX;{key};YYY'" : "")});", connection).ExecuteNonQuery();
+                }
+            }
+        }
+
+        private static void AssertKey(PracticeDatabase database, string[] tables, string key)
+        {
+            using (var connection = new AdsConnection(database.ConnectionString.ToUnsecureString()))
+            {
+                connection.Open();
+                foreach (var table in tables)
+                {
+                    var parts = table.Split(':');
+                    foreach (var column in parts.Skip(1))
+                    {
+                        Assert.Equal(key, Scalar(connection, $"SELECT \"{column}\" FROM \"{parts[0]}\";"));
+                    }
+                }
+            }
+        }
+
         [Fact]
         public void Renaming_a_therapist_rewrites_the_key_in_the_appointment_tables()
         {
             using (var database = new PracticeDatabase())
             {
-                using (var connection = new AdsConnection(database.ConnectionString.ToUnsecureString()))
-                {
-                    connection.Open();
-                    foreach (var table in Tables)
-                    {
-                        var parts = table.Split(':');
-                        string extra = parts[0] == "TERMINE" ? ", \"RESOURCES\"" : string.Empty;
-                        new AdsCommand($"CREATE TABLE \"{parts[0]}\" (\"{parts[1]}\"{extra});", connection).ExecuteNonQuery();
-                        new AdsCommand($"INSERT INTO \"{parts[0]}\" (\"{parts[1]}\"{extra}) VALUES ('ABC'{(extra.Length > 0 ? ", 'XXX;ABC;YYY'" : "")});", connection).ExecuteNonQuery();
-                    }
-                }
+                CreateTables(database, Tables, "ABC");
 
                 using (var unitOfWork = new UnitOfWork(database.DataLayer))
                 {
@@ -49,16 +74,41 @@ namespace sytevel.Tests.TZalravia.Part2
                     unitOfWork.CommitChanges();
                 }
 
+                AssertKey(database, Tables, "XYZ");
                 using (var connection = new AdsConnection(database.ConnectionString.ToUnsecureString()))
                 {
                     connection.Open();
-                    foreach (var table in Tables)
-                    {
-                        var parts = table.Split(':');
-                        Assert.Equal("XYZ", Scalar(connection, $"SELECT \"{parts[1]}\" FROM \"{parts[0]}\";"));
-                    }
                     Assert.Equal("XXX;XYZ;YYY", Scalar(connection, "SELECT \"RESOURCES\" FROM \"TERMINE\";"));
                 }
+            }
+        }
+
+        /// <summary>
+        /// A service key is also the key of a service package (KETTEN.KETTE) and of its members
+        /// (KETTEN.LEISTUNG); both follow the rename.
+        /// </summary>
+        [Fact]
+        public void Renaming_a_service_rewrites_the_key_in_the_planning_tables_and_packages()
+        {
+            string[] tables =
+            {
+                "TERMINE:LEISTUNG", "PLANUNG:LEISTUNG", "PLANPROG:LEISTUNG", "RPSTAPEL:LEISTUNG", "LSTGPLAN:LEISTUNG",
+                "LSTGPROG:LEISTUNG", "LSTGAUSL:LEISTUNG", "KETTEN:LEISTUNG:KETTE"
+            };
+            using (var database = new PracticeDatabase())
+            {
+                CreateTables(database, tables, "KG");
+
+                using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                {
+                    var service = new SchedulerService(unitOfWork) { UserKey = "KG" };
+                    unitOfWork.CommitChanges();
+
+                    service.UserKey = "KGG";
+                    unitOfWork.CommitChanges();
+                }
+
+                AssertKey(database, tables, "KGG");
             }
         }
     }
