@@ -92,6 +92,9 @@ namespace sytevel.Tests.TZalravia.Components
             }
 
             Assert.Equal("Umsatzliste", CrystalReport.Load(file).Caption);
+            ClientSettings.InitClientSettings(folder);
+            ReportClientSettings printer = ClientSettings.Default.Reports.Single();
+            Assert.Equal(("UMSATZ.rpt", "Umsatzliste", "Standarddrucker", 1), (printer.FileName, printer.Caption, printer.Printer, printer.Copies));
         }
 
         [Fact]
