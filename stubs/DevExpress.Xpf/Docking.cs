@@ -71,8 +71,23 @@ namespace DevExpress.Xpf.Docking
 
         public event ActiveDocumentChangedEventHandler ActiveDocumentChanged;
 
-        /// <summary>Where the panels are shown.</summary>
-        public TabControl DocumentGroup { get; set; }
+        private TabControl documentGroup;
+
+        /// <summary>Where the panels are shown; the tab the user selects makes its document the active one.</summary>
+        public TabControl DocumentGroup
+        {
+            get { return documentGroup; }
+            set
+            {
+                documentGroup = value;
+                if (documentGroup == null) return;
+                documentGroup.SelectionChanged += (s, e) =>
+                {
+                    if (e.OriginalSource == documentGroup && documentGroup.SelectedItem is TabItem tab)
+                        ActiveDocument = documents.FirstOrDefault(d => d.DocumentPanel == tab.Content) ?? ActiveDocument;
+                };
+            }
+        }
 
         public IEnumerable<IDocument> Documents => documents.ToList();
 
