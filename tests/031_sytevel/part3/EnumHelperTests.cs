@@ -1,4 +1,9 @@
+using System;
+using DevExpress.Xpo;
+using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.RS.Enumerations;
+using sytevel.Tests.HMR;
+using sytevel.Tests.TZalravia.Part1;
 using Xunit;
 using Heilmittelbereich = sytevel.Model.Data.Abstractions.Kartei.Enumerations.Heilmittelbereich;
 
@@ -32,6 +37,36 @@ namespace sytevel.Tests.TZalravia.Components
         public void North_rhine_westphalian_regions_share_one_state_scope(RegionKey regionKey)
         {
             Assert.Equal(ScopeKey.Nordrhein_Westfalen, regionKey.GetStateScope());
+        }
+
+        [Theory]
+        [InlineData("DE02", 4)]
+        [InlineData("DE05", 5)]
+        public void Working_days_leave_out_weekends_and_the_holidays_of_the_company_region(string feiertagsgebiet, int expected)
+            => HmrClientDomain.Create<DayCount>().Run(feiertagsgebiet, expected);
+
+        /// <summary>Runs in the domain of <see cref="HmrClientDomain"/>: the holiday calendar comes from the service container.</summary>
+        public class DayCount : MarshalByRefObject
+        {
+            public void Run(string feiertagsgebiet, int expected)
+            {
+                using (var database = new PracticeDatabase())
+                {
+                    database.Insert<Company>("000100000401", ("UserKey", "B1"));
+                    database.Insert<Preferences>("000100000402", ("Company", "000100000401"), ("Feiertagsgebiet", feiertagsgebiet));
+
+                    using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                    {
+                        var company = unitOfWork.GetObjectByKey<Company>("000100000401");
+                        // Monday 27 May to Sunday 2 June 2024; Thursday 30 May is Corpus Christi in Bavaria only.
+                        var von = new DateTime(2024, 5, 27);
+                        var bis = new DateTime(2024, 6, 2);
+
+                        Assert.Equal(6, DayCalculator.WeekDays.Calculate(company, von, bis));
+                        Assert.Equal(expected, DayCalculator.WorkDays.Calculate(company, von, bis));
+                    }
+                }
+            }
         }
     }
 }

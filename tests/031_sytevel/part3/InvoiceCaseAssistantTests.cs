@@ -2,9 +2,12 @@ using System.IO;
 using DevExpress.Xpo.DB;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Daten.Abrechnungsfaelle;
+using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
+using sytevel.Service.SYREVAN.Abrechnungsfaelle;
 using sytevel.Service.SYREVAN.Extensions;
+using sytevel.Tests.TZalravia.Part1;
 using G = sytevel.HMR2020.GraphQL.Client.GraphTypes;
 using Xunit;
 
@@ -59,6 +62,31 @@ namespace sytevel.Tests.TZalravia.Components
                 Assert.Equal(G.Verordnungsbesonderheit.KEINE, input.verordnungsbesonderheit);
                 Assert.Equal(new[] { "M54.12" }, input.iCD10);
                 Assert.Empty(input.positionen);
+            }
+        }
+
+        [Fact]
+        public void Parameter_string_chooses_patient_and_company_and_the_company_gives_the_therapy_field()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                database.Insert<Company>("000100000401", ("UserKey", "B1"), ("IsDefaultCompany", true));
+                database.Insert<Company>("000100000402", ("UserKey", "B2"));
+                database.Insert<sytevel.Core.bl.XPO.TZalravia.DI.Preferences>("000100000403", ("Company", "000100000402"), ("SupplierKey", "26"));
+                database.Insert<Patient>("000100000070", ("Lastname", "Muster"));
+
+                using (var unitOfWork = new XPUnitOfWork(database.DataLayer))
+                {
+                    var assistant = new NewInvoiceCaseAssistant2020(unitOfWork);
+                    Assert.Equal("B1", assistant.Company.UserKey);
+                    Assert.Equal(Heilmittelbereich.keiner, assistant.HeilmittelBereich);
+
+                    assistant.Create(new NewInvoiceCaseParameter("0;000100000070;000100000402;;;false;false"));
+
+                    Assert.Equal("Muster", assistant.Patient.Lastname);
+                    Assert.Equal("B2", assistant.Company.UserKey);
+                    Assert.Equal(Heilmittelbereich.Ergotherapie, assistant.HeilmittelBereich);
+                }
             }
         }
     }
