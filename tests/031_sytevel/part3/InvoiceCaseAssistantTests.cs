@@ -4,6 +4,7 @@ using sytevel.Common.Core.Xpo;
 using sytevel.Common.Daten.Abrechnungsfaelle;
 using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC;
+using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
 using sytevel.Service.SYREVAN.Abrechnungsfaelle;
 using sytevel.Service.SYREVAN.Extensions;
@@ -31,6 +32,7 @@ namespace sytevel.Tests.TZalravia.Components
                 assistant.Import();
 
                 Assert.Equal(typeof(InsurancePrescription2020), assistant.CaseType);
+                Assert.Equal(DocumentType.Muster13_2020, assistant.DocumentType);
                 Assert.True(assistant.IsHomeVisit);
                 Assert.True(assistant.IsMDReportNecessary);
                 Assert.Equal("Lumbago akut", assistant.Diagnosis);

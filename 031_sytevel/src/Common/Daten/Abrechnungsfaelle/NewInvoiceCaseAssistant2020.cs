@@ -1438,7 +1438,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
 
             if (Dokument.Klassifikation == Klassifikation.Muster_13)
             {
-                DocumentType = DocumentType.Muster13;
+                DocumentType = DocumentType.Muster13_2020;
                 CaseType = typeof(InsurancePrescription2020);
             }
             else
