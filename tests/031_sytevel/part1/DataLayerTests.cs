@@ -1,4 +1,10 @@
+using System;
+using DevExpress.Xpo.DB;
+using Moq;
+using sytevel.Common.Core.CloudService.Interfaces;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
+using sytevel.Core.bl.XPO.TZalravia.Database;
+using sytevel.Service.Core.Xpo.Ads;
 using Xunit;
 
 namespace sytevel.Tests.TZalravia.Part1
@@ -17,6 +23,37 @@ namespace sytevel.Tests.TZalravia.Part1
         {
             Assert.Equal(objectType, DBObjectTypeAttribute.GetObjectTypeByClassID(classID));
             Assert.Equal(classID.PadLeft(8, '0'), DBObjectTypeAttribute.GetClassIDByObjectType(objectType));
+        }
+
+        /// <summary>
+        /// The connection string for an account's TPBCL dictionary and the public data layer over the
+        /// practice database: the provider is made and the class registry is built (a class ID given
+        /// twice would fail there), then the location databases are opened with the hidden ADS
+        /// accounts, which stay undecoded (SecurityHelper refuses). So does the licence table's count
+        /// of seats held by other stations.
+        /// </summary>
+        [Fact]
+        public void The_practice_data_layer_opens_up_to_the_hidden_ADS_accounts()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                var settings = Mock.Of<IConfigurationSettings>(s => s.GetDatabaseDirectory() == database.Folder && s.GetDatabaseServerType() == 1);
+
+                Assert.Throws<NotSupportedException>(() => TZalraviaConnectionHelper.GetConnectionString("12345", settings, AdsUserInfo.ADS_TPBCL_USERID));
+                Assert.Throws<NotSupportedException>(() => TZalraviaConnectionHelper.GetTZalraviaPublicDataLayer("12345", settings, database.ConnectionString, AutoCreateOption.SchemaAlreadyExists));
+                Assert.Throws<NotSupportedException>(() => AdsLicenceTable.GetAllocatedLicences(Mock.Of<IAccountInfo>(a => a.Registration == "12345" && a.ConfigurationSettings == settings)));
+            }
+        }
+
+        [Theory]
+        [InlineData("1234", "praxis", "folder", typeof(ArgumentException))]
+        [InlineData("12345", "", "folder", typeof(ArgumentNullException))]
+        [InlineData("12345", "praxis", "", typeof(ApplicationException))]
+        public void A_connection_string_needs_a_registration_of_five_digits_a_user_and_a_database_folder(string registration, string userID, string folder, Type refusal)
+        {
+            var settings = Mock.Of<IConfigurationSettings>(s => s.GetDatabaseDirectory() == folder);
+
+            Assert.IsType(refusal, Record.Exception(() => TZalraviaConnectionHelper.GetConnectionString(registration, settings, userID)));
         }
     }
 }
