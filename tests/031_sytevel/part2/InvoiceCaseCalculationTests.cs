@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
@@ -36,6 +38,40 @@ namespace sytevel.Tests.TZalravia.Part2
                     Assert.Equal(20m, transitCase.Payments);
                     Assert.Equal(0m, transitCase.Total);
                     Assert.Equal(0m, transitCase.Tax);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A service template of a private case: tax is taken out of each unit and rounded there,
+        /// then multiplied (10.00 at 19 % gives 1.60 a unit, 4.80 for three, not 4.79). With
+        /// treatment records the template sums them, pricing units not yet recorded like the
+        /// latest record.
+        /// </summary>
+        [Theory]
+        [InlineData(false, "30.00", "4.80")]
+        [InlineData(true, "36.00", "5.76")]
+        public void Service_template_amount_and_tax(bool withRecord, string amount, string tax)
+        {
+            using (var database = new PracticeDatabase())
+            {
+                database.Insert<SimpleTransitCase>("000100000201", ("CreationDate", new DateTime(2024, 3, 1)));
+                database.Insert<Leistungsvorlage>("000100000221", ("Verordnung", "000100000201"), ("Menge", 3d), ("Einheiten", 1d), ("Faktor", 1d),
+                    ("Einzelpreis", 10m), ("Steuersatz", 19d), ("IsEinzelpreisGeaendert", true));
+                if (withRecord)
+                {
+                    database.Insert<Einzelfallnachweis>("000100000222", ("Verordnung", "000100000201"), ("Leistungsvorlage", "000100000221"),
+                        ("Datum", new DateTime(2024, 3, 5)), ("Betrag", 12m), ("Steuer", 1.92m));
+                }
+
+                using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                {
+                    var template = unitOfWork.GetObjectByKey<Leistungsvorlage>("000100000221");
+
+                    template.Calculate(true, "Menge");
+
+                    Assert.Equal(decimal.Parse(amount, CultureInfo.InvariantCulture), template.Betrag);
+                    Assert.Equal(decimal.Parse(tax, CultureInfo.InvariantCulture), template.Steuer);
                 }
             }
         }

@@ -4,6 +4,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using DevExpress.Xpo;
 using DevExpress.Xpo.Metadata;
+using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.RS;
 using sytevel.Core.bl.XPO.TZalravia.Service;
 using sytevel.Service.Core.Host;
@@ -58,6 +59,12 @@ namespace sytevel.Tests.TZalravia.Part2
                     {
                         Assert.Empty(unitOfWork.Query<PriceList>().ToList());
                     }
+
+                    // The legacy program reaches a case's methods by type name, identity and method name.
+                    // This service keeps no practice database for the account, only its own store,
+                    // which holds no such case: nothing is run.
+                    Assert.Null(client.GetChannel().ExecuteAtServer(typeof(SimpleTransitCase).FullName, "000100000601",
+                        nameof(SimpleTransitCase.CalculateFromTZalravia), new object[0]));
                 }
             }
             finally
