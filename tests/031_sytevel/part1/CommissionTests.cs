@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.CS;
 using sytevel.Core.bl.XPO.TZalravia.CS.Enumerations;
@@ -33,9 +34,18 @@ namespace sytevel.Tests.TZalravia.Part1
             {
                 database.Insert<Einzelfallnachweis>($"00010000005{i}", ("Betrag", 238m), ("Steuer", 38m));
                 database.Insert<Provisionsabrechnungsposition>($"00010000006{i}", ("Provisionsabrechnung", "000100000048"), ("Behandler", "000100000046"), ("Verordnung", "000100000047"),
-                    ("Leistung", $"00010000004{i}"), ("Einzelfallnachweis", $"00010000005{i}"), ("Vorzeichenfaktor", -1));
+                    ("Leistung", $"00010000004{i}"), ("Einzelfallnachweis", $"00010000005{i}"), ("Vorzeichenfaktor", -1),
+                    ("ErstelltAm", new DateTime(2024, 2, i == 1 ? 2 : 1)), ("Datum", new DateTime(2024, 1, 31 - 10 * i)));
             }
+            // Another statement with a reversed line and its reversal line.
+            database.Insert<Salary>("000100000050");
+            Position("000100000065", "000100000050", ("IsStorniert", true));
+            Position("000100000066", "000100000050", ("UrsprungsPosition", "000100000065"), ("Provisionstyp", (int)Provisionstyp.Storno));
         }
+
+        private void Position(string uoid, string statement, params (string, object)[] cells) =>
+            database.Insert<Provisionsabrechnungsposition>(uoid, new[] { ("Provisionsabrechnung", (object)statement), ("Behandler", "000100000046"),
+                ("Verordnung", "000100000047"), ("Leistung", "000100000041") }.Concat(cells).ToArray());
 
         public void Dispose() => database.Dispose();
 
@@ -73,6 +83,36 @@ namespace sytevel.Tests.TZalravia.Part1
                 salary.Propagate(1);
                 Assert.Equal(Flowstate.Invoiced, salary.Flowstate);
                 Assert.True(salary.IsReadOnly);
+            }
+        }
+
+        /// <summary>
+        /// The legacy program reads a statement's lines as link references (character 255, class
+        /// ID "CS1" padded to eight, UOID), in the order they were made, then by service date.
+        /// </summary>
+        [Fact]
+        public void A_statement_hands_the_legacy_program_its_lines_in_order_of_making()
+        {
+            using (var unitOfWork = new UnitOfWork(database.DataLayer))
+            {
+                var salary = unitOfWork.GetObjectByKey<Salary>("000100000048");
+                Assert.Equal("\u00ffCS1     000100000063;\u00ffCS1     000100000062;\u00ffCS1     000100000061", salary.GetProvisionsabrechnungspositionenFromTZalravia());
+            }
+        }
+
+        /// <summary>
+        /// A line that may be cancelled gets its reversal on an open cancellation statement; that
+        /// reversal line is a new entity, which draws its UOID from the licence seat.
+        /// </summary>
+        [Theory]
+        [InlineData("000100000065", "Eine stornierte Provisionsabrechnungsposition kann nicht erneut storniert werden.")]
+        [InlineData("000100000066", "Eine Stornoposition kann nicht storniert werden.")]
+        public void A_reversed_line_and_a_reversal_line_are_not_cancelled(string uoid, string message)
+        {
+            using (var unitOfWork = new UnitOfWork(database.DataLayer))
+            {
+                var position = unitOfWork.GetObjectByKey<Provisionsabrechnungsposition>(uoid);
+                Assert.Equal(message, Assert.ThrowsAny<Exception>(() => position.StorniereProvisionsabrechnung()).Message);
             }
         }
     }
