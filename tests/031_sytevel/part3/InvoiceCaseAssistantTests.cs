@@ -8,6 +8,7 @@ using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
 using sytevel.Model.Data.Abstractions.Kartei.Enumerations;
 using sytevel.Service.SYREVAN.Abrechnungsfaelle;
 using sytevel.Service.SYREVAN.Extensions;
+using sytevel.Tests.HMR;
 using sytevel.Tests.TZalravia.Part1;
 using G = sytevel.HMR2020.GraphQL.Client.GraphTypes;
 using Xunit;
@@ -88,6 +89,38 @@ namespace sytevel.Tests.TZalravia.Components
                     Assert.Equal("Muster", assistant.Patient.Lastname);
                     Assert.Equal("B2", assistant.Company.UserKey);
                     Assert.Equal(Heilmittelbereich.Ergotherapie, assistant.HeilmittelBereich);
+                }
+            }
+        }
+
+        [Fact]
+        public void Scanned_form_header_finds_the_active_patient_by_name_and_the_doctor_by_number() => HmrClientDomain.Create<HeaderImport>().Run();
+
+        /// <summary>Runs in the domain of <see cref="HmrClientDomain"/>: the form date is checked against the HMR 2020 start.</summary>
+        public class HeaderImport : System.MarshalByRefObject
+        {
+            public void Run()
+            {
+                using (var database = new PracticeDatabase())
+                {
+                    database.Insert<Patient>("000100000070", ("Lastname", "Muster"), ("Firstname", "Anna Lena"), ("NormalizedLastname", "MUSTER"), ("NormalizedFirstname", "ANNALENA"), ("IsInactive", false));
+                    database.Insert<Patient>("000100000071", ("Lastname", "Muster"), ("Firstname", "Anna Lena"), ("NormalizedLastname", "MUSTER"), ("NormalizedFirstname", "ANNALENA"), ("IsInactive", true));
+                    database.Insert<MedicalDoctor>("000100000080", ("Lastname", "Arzt"), ("DoctorsNo", "123456789"), ("IsInactive", false));
+                    string file = Path.Combine(database.Folder, "scan.xml");
+                    File.WriteAllText(file, "<Dokument><Klassifikation>13</Klassifikation><RezeptKopf><Name>Muster</Name><Vorname>anna lena</Vorname>" +
+                        "<Arztnummer>123456789</Arztnummer><Datum>2021-03-01</Datum></RezeptKopf></Dokument>");
+
+                    using (var unitOfWork = new XPUnitOfWork(database.DataLayer))
+                    {
+                        var assistant = new NewInvoiceCaseAssistant2020(unitOfWork);
+                        assistant.LoadFromFile(new FileInfo(file));
+                        assistant.Import();
+
+                        Assert.Equal("000100000070", assistant.Patient.UOID);
+                        Assert.Equal("Anna Lena", assistant.Firstname);
+                        Assert.Equal("000100000080", assistant.MedicalDoctor.UOID);
+                        Assert.Equal(new System.DateTime(2021, 3, 1), assistant.CreationDate);
+                    }
                 }
             }
         }
