@@ -291,8 +291,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                                 string seekAccount = item.AccountNo;
                                 string seekTax = string.Empty;
 
-                                // Items with their own account number skip this whole block, so
-                                // they are never grouped or posted here.
+                                // Only items without their own account number take one from the
+                                // settings.
                                 if (string.IsNullOrEmpty(seekAccount))
                                 {
                                     // A positive item prefers the revenue account and falls back
@@ -310,6 +310,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                                         if (string.IsNullOrEmpty(seekAccount))
                                             seekAccount = preferences.CRRevenueAccountNo;
                                     }
+                                }
 
                                     // A setting such as "4966@8" is split into account "4966" and
                                     // tax key "8", so the same account with different tax keys
@@ -350,7 +351,6 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                                         record.TotalExclusiveTax = record.TotalExclusiveTax + item.TotalExclusiveTax;
                                         record.Tax = record.Tax + item.Tax;
                                     }
-                                }
 
                             }
                         }
