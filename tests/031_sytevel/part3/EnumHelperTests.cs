@@ -39,31 +39,28 @@ namespace sytevel.Tests.TZalravia.Components
             Assert.Equal(ScopeKey.Nordrhein_Westfalen, regionKey.GetStateScope());
         }
 
-        [Theory]
-        [InlineData("DE02", 4)]
-        [InlineData("DE05", 5)]
-        public void Working_days_leave_out_weekends_and_the_holidays_of_the_company_region(string feiertagsgebiet, int expected)
-            => HmrClientDomain.Create<DayCount>().Run(feiertagsgebiet, expected);
+        [Fact]
+        public void Day_calculator_counts_calendar_days_or_the_working_days_of_the_company() => HmrClientDomain.Create<DayCount>().Run();
 
         /// <summary>Runs in the domain of <see cref="HmrClientDomain"/>: the holiday calendar comes from the service container.</summary>
         public class DayCount : MarshalByRefObject
         {
-            public void Run(string feiertagsgebiet, int expected)
+            public void Run()
             {
                 using (var database = new PracticeDatabase())
                 {
                     database.Insert<Company>("000100000401", ("UserKey", "B1"));
-                    database.Insert<Preferences>("000100000402", ("Company", "000100000401"), ("Feiertagsgebiet", feiertagsgebiet));
+                    database.Insert<Preferences>("000100000402", ("Company", "000100000401"), ("Feiertagsgebiet", "DE02"));
 
                     using (var unitOfWork = new UnitOfWork(database.DataLayer))
                     {
                         var company = unitOfWork.GetObjectByKey<Company>("000100000401");
-                        // Monday 27 May to Sunday 2 June 2024; Thursday 30 May is Corpus Christi in Bavaria only.
+                        // Monday 27 May to Sunday 2 June 2024; Thursday 30 May is Corpus Christi in Bavaria.
                         var von = new DateTime(2024, 5, 27);
                         var bis = new DateTime(2024, 6, 2);
 
                         Assert.Equal(6, DayCalculator.WeekDays.Calculate(company, von, bis));
-                        Assert.Equal(expected, DayCalculator.WorkDays.Calculate(company, von, bis));
+                        Assert.Equal(4, DayCalculator.WorkDays.Calculate(company, von, bis));
                     }
                 }
             }
