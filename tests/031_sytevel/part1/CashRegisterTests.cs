@@ -12,7 +12,9 @@ namespace sytevel.Tests.TZalravia.Part1
     /// <summary>
     /// An open cash closing with three booked receipts as the cash register leaves them (a sale
     /// paid in cash with change, a sale paid by card, a cash deposit), and paid receipts waiting
-    /// to be booked. Sales lines count -1, payments +1, change -1.
+    /// to be booked. Sales lines count -1, payments +1, change -1. New lines (AddItem: subtotal,
+    /// payment, change) are practice entities that draw their UOID from the licence seat of the
+    /// practice data layer, which cannot be opened here, so the receipts already hold theirs.
     /// </summary>
     public class CashRegisterTests : IDisposable
     {
@@ -21,7 +23,7 @@ namespace sytevel.Tests.TZalravia.Part1
         public CashRegisterTests()
         {
             database.Insert<Preferences>("000100000001", ("NextReceiptNo", 41), ("NextClosingNo", 7));
-            database.Insert<Company>("000100000002", ("IsDefaultCompany", true));
+            database.Insert<Company>("000100000002");
             database.Insert<Closing>("000100000010", ("Flowstate", 0), ("ClosingNo", 0), ("Total", 179.7m), ("TotalExclusiveTax", 160m), ("Balance", 279.7m));
             Receipt("000100000020", ReceiptFlowstate.Booked, 40, "000100000010", 129.7m, 19.7m);
             Line<Item>("000100000021", "000100000020", "01", 119m, 19m, -1);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using DevExpress.Xpo;
 using sytevel.Core.bl.XPO.TZalravia.CS;
 using sytevel.Core.bl.XPO.TZalravia.CS.Enumerations;
@@ -13,7 +12,10 @@ namespace sytevel.Tests.TZalravia.Part1
 {
     /// <summary>
     /// A therapist with a commission profile (12.5 % on one service, a fixed 3.00 on another, 10 %
-    /// otherwise) and the commission lines of one cleared prescription.
+    /// otherwise) and the commission lines of one cleared prescription. Making the statements
+    /// (ProvisionsabrechnungsAssistent.ExecuteAsync) opens its unit of work on the practice data
+    /// layer, and deleting a line builds its deletion rules per site of that data layer; it cannot
+    /// be opened here.
     /// </summary>
     public class CommissionTests : IDisposable
     {
@@ -39,13 +41,10 @@ namespace sytevel.Tests.TZalravia.Part1
             }
             // Another statement with a reversed line and its reversal line.
             database.Insert<Salary>("000100000050");
-            Position("000100000065", "000100000050", ("IsStorniert", true));
-            Position("000100000066", "000100000050", ("UrsprungsPosition", "000100000065"), ("Provisionstyp", (int)Provisionstyp.Storno));
+            database.Insert<Provisionsabrechnungsposition>("000100000065", ("Provisionsabrechnung", "000100000050"), ("IsStorniert", true));
+            database.Insert<Provisionsabrechnungsposition>("000100000066", ("Provisionsabrechnung", "000100000050"), ("UrsprungsPosition", "000100000065"),
+                ("Provisionstyp", (int)Provisionstyp.Storno));
         }
-
-        private void Position(string uoid, string statement, params (string, object)[] cells) =>
-            database.Insert<Provisionsabrechnungsposition>(uoid, new[] { ("Provisionsabrechnung", (object)statement), ("Behandler", "000100000046"),
-                ("Verordnung", "000100000047"), ("Leistung", "000100000041") }.Concat(cells).ToArray());
 
         public void Dispose() => database.Dispose();
 
