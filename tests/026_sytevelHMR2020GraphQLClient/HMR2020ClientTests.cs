@@ -62,7 +62,7 @@ namespace sytevel.Tests.HMR
                 Assert.Contains("mehr als 14 Tage", luecke.Meldungen.Single().Text);
 
                 var gruppen = await HMR2020Client.GetDiagnosegruppenAsync(account);
-                Assert.Equal("Physiotherapie", gruppen.Single(g => g.Kennung == "WS").Buch);
+                Assert.Equal("P", gruppen.Single(g => g.Kennung == "WS").Buch);
             }
         }
     }
