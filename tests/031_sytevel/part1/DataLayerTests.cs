@@ -1,9 +1,13 @@
 using System;
+using Advantage.Data.Provider;
+using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using Moq;
 using sytevel.Common.Core.CloudService.Interfaces;
+using sytevel.Common.Extensions;
 using sytevel.Core.bl.XPO.TZalravia.Attributes;
 using sytevel.Core.bl.XPO.TZalravia.Database;
+using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Service.Core.Xpo.Ads;
 using Xunit;
 
@@ -54,6 +58,37 @@ namespace sytevel.Tests.TZalravia.Part1
             var settings = Mock.Of<IConfigurationSettings>(s => s.GetDatabaseDirectory() == folder);
 
             Assert.IsType(refusal, Record.Exception(() => TZalraviaConnectionHelper.GetConnectionString(registration, settings, userID)));
+        }
+
+        /// <summary>
+        /// Saving an entity keeps the columns the legacy program reads: for each reference the class
+        /// ID of the referenced entity in "_&lt;name&gt;" (resolved back through the class registry)
+        /// and for each set the entity's UOID with the set number in two hex digits.
+        /// </summary>
+        [Fact]
+        public void Saving_writes_the_legacy_link_and_set_columns()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                database.Insert<Company>("000100000010", ("UserKey", "PHY"));
+                database.Insert<Patient>("000100000020", ("Lastname", "Muster"), ("Company", "000100000010"));
+
+                using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                {
+                    unitOfWork.GetObjectByKey<Patient>("000100000020").Firstname = "Anna";
+                    unitOfWork.CommitChanges();
+                }
+
+                using (var connection = new AdsConnection(database.ConnectionString.ToUnsecureString()))
+                {
+                    connection.Open();
+                    using (AdsDataReader row = new AdsCommand("SELECT \"_Company\", \"_PriceGroup\", GROUPMEMBERSET, FOREIGNSYSTEMKEYSET, CHILDRENSET FROM DIMAIN WHERE UOID = '000100000020';", connection).ExecuteReader())
+                    {
+                        Assert.True(row.Read());
+                        Assert.Equal(new object[] { "124", DBNull.Value, "00010000002000", "00010000002001", "00010000002002" }, new[] { row[0], row[1], row[2], row[3], row[4] });
+                    }
+                }
+            }
         }
     }
 }
