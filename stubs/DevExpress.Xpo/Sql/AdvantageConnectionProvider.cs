@@ -24,6 +24,7 @@ namespace DevExpress.Xpo.DB
         {
             Connection = connection;
             this.autoCreateOption = autoCreateOption;
+            if (Connection.State != ConnectionState.Open) Connection.Open();
         }
 
         public override AutoCreateOption AutoCreateOption => autoCreateOption;

@@ -90,5 +90,47 @@ namespace sytevel.Tests.TZalravia.Part1
                 }
             }
         }
+
+        /// <summary>
+        /// Opening the practice data layer takes a workstation seat in _STATION before anything else:
+        /// with every seat held by other stations it is refused; a free seat is claimed for the seat
+        /// kind and the entries a crashed session left under its station code are removed. The
+        /// account's licence gives no seat count here, so the licence table's own floor of one
+        /// workstation applies. Then the opening stops at the hidden ADS accounts, so no UOID can
+        /// be drawn from the seat.
+        /// </summary>
+        [Fact]
+        public void Opening_takes_a_free_station_seat_clears_its_dirty_entries_and_is_refused_when_all_are_held()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                database.Insert<Patient>("000101000001", ("Lastname", "Halb"), ("Station", "01"));
+                database.Insert<Patient>("000100000002", ("Lastname", "Fertig"));
+                var account = Mock.Of<IAccountInfo>(a => a.Registration == "12345" && a.LicenceInfo == Mock.Of<ILicenceInfo>());
+                using (var connection = new AdsConnection(database.ConnectionString.ToUnsecureString()))
+                {
+                    connection.Open();
+                    new AdsCommand("CREATE TABLE _STATION (COUNTER INTEGER, LICENCE INTEGER, DIRTY INTEGER, DIRTYLINK INTEGER);", connection).ExecuteNonQuery();
+                    new AdsCommand("INSERT INTO _STATION VALUES (5, 0, 1, 0);", connection).ExecuteNonQuery();
+
+                    using (AdsExtendedReader otherStation = new AdsCommand("SELECT * FROM _STATION;", connection).ExecuteExtendedReader())
+                    {
+                        otherStation.Read();
+                        otherStation.LockRecord();
+                        var refused = Assert.ThrowsAny<Exception>(() => TZalraviaConnectionHelper.GetTZalraviaDataLayer(account, database.ConnectionString, AutoCreateOption.SchemaAlreadyExists));
+                        Assert.Contains("maximal 1 Benutzer", refused.Message);
+                    }
+
+                    Assert.Throws<NotSupportedException>(() => TZalraviaConnectionHelper.GetTZalraviaDataLayer(account, database.ConnectionString, AutoCreateOption.SchemaAlreadyExists));
+
+                    using (AdsDataReader station = new AdsCommand("SELECT COUNTER, LICENCE, DIRTY FROM _STATION;", connection).ExecuteReader())
+                    {
+                        Assert.True(station.Read());
+                        Assert.Equal(new[] { 5, (int)LicenceType.Concurrent, 0 }, new[] { station.GetInt32(0), station.GetInt32(1), station.GetInt32(2) });
+                    }
+                    Assert.Equal("000100000002", new AdsCommand("SELECT UOID FROM DIMAIN;", connection).ExecuteScalar());
+                }
+            }
+        }
     }
 }

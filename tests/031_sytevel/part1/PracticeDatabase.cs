@@ -90,7 +90,7 @@ namespace sytevel.Tests.TZalravia.Part1
             using (var connection = new AdsConnection(ConnectionString.ToUnsecureString()))
             {
                 connection.Open();
-                new AdsCommand($"CREATE TABLE IF NOT EXISTS {classInfo.TableName} ({string.Join(", ", columns.Select(c => "\"" + c + "\""))});", connection).ExecuteNonQuery();
+                new AdsCommand($"CREATE TABLE IF NOT EXISTS {classInfo.TableName} ({string.Join(", ", columns.Select(c => "\"" + c + "\""))}, PRIMARY KEY (\"UOID\"));", connection).ExecuteNonQuery();
                 var command = new AdsCommand($"INSERT INTO {classInfo.TableName} ({string.Join(", ", row.Select(c => "\"" + c.Item1 + "\""))}) VALUES ({string.Join(", ", row.Select((c, i) => ":p" + i))});", connection);
                 for (int i = 0; i < row.Count; i++)
                 {
