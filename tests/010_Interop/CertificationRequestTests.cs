@@ -52,8 +52,14 @@ namespace sytevel.Tests.CertService
             var certificate = new X509Certificate2(Convert.FromBase64String(Certificate));
             var request = new CertificationRequest(new Session());
 
-            // The certificate is not in this user's store, so building the renewal request itself fails.
+            // The certificate is not in this user's store, so building the renewal request itself fails. The store is
+            // opened by its Windows name "MY", which Mono keeps as a folder beside "My" (and MONO_IOMAP then mixes the
+            // two up): the folder is removed again if this made it.
+            string store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certs", "MY");
+            bool existed = Directory.Exists(store);
             Assert.ThrowsAny<Exception>(() => request.CreateRenewRequest(certificate));
+            if (!existed && Directory.Exists(store) && !Directory.EnumerateFileSystemEntries(store).Any())
+                Directory.Delete(store);
 
             Assert.Equal(new[] { "12345", "Erika", "Muster", "Praxis Muster", "Berlin" },
                 new[] { request.Register, request.FirstName, request.LastName, request.Organisation, request.Locality });
@@ -78,7 +84,7 @@ namespace sytevel.Tests.CertService
         }
 
         [Fact]
-        public void Request_client_signs_in_and_stores_the_request_on_the_object_service()
+        public void Request_and_renew_clients_reach_the_object_service()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -112,6 +118,14 @@ namespace sytevel.Tests.CertService
                         Assert.Equal("Praxis Muster", stored?.Organisation);
                     }
                 }
+
+                // The renewal client signs in with its certificate alone; Mono's WCF does not send it, so the host finds no
+                // caller ("Der Benutzername für die Identität '' konnte nicht ermittelt werden." in its log) and answers
+                // with a fault instead of a session.
+                var renewClient = new CertRenewServiceClient(ObjectServiceHost.CreateBinding(), address);
+                renewClient.ClientCredentials.ClientCertificate.Certificate = new X509Certificate2(Convert.FromBase64String(Certificate));
+                Assert.IsType<FaultException>(Record.Exception(() => renewClient.GetChannel().Hello()));
+                renewClient.Abort();
             }
             finally
             {
