@@ -110,7 +110,7 @@ namespace DevExpress.Xpo
             if (args.Reason == ObjectChangeReason.PropertyChanged && !obj.isDeleted)
             {
                 var member = GetClassInfo(obj).FindMember(args.PropertyName);
-                if (member != null && member.IsPersistent && InTransaction) AddToSave(obj);
+                if (member != null && (member.IsPersistent || member.IsAliased) && InTransaction) AddToSave(obj);
                 if (member != null && member.IsAssociation && member.ReferenceType != null
                     && member.GetAssociatedMember() is XPMemberInfo list && list.IsCollection)
                 {

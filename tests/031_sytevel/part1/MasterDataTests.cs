@@ -75,5 +75,26 @@ namespace sytevel.Tests.TZalravia.Part1
                 Assert.Equal(errors, string.Join(" ", results.SelectMany(r => r.MemberNames)));
             }
         }
+
+        /// <summary>
+        /// A key card belongs to one person: given to another, it is taken from its former holder
+        /// at once, in the database.
+        /// </summary>
+        [Fact]
+        public void A_key_card_given_to_another_person_is_taken_from_its_former_holder()
+        {
+            database.Insert<Patient>("000100000030", ("Lastname", "Alt"), ("PersistentKeyCard", "K-17"));
+            database.Insert<Patient>("000100000031", ("Lastname", "Neu"));
+
+            using (var unitOfWork = new UnitOfWork(database.DataLayer))
+            {
+                unitOfWork.GetObjectByKey<Patient>("000100000031").KeyCard = "K-17";
+            }
+
+            using (var unitOfWork = new UnitOfWork(database.DataLayer))
+            {
+                Assert.Equal("", unitOfWork.GetObjectByKey<Patient>("000100000030").KeyCard);
+            }
+        }
     }
 }
