@@ -1,16 +1,13 @@
-using System.Configuration;
-
 namespace sytevel.Config.Client.Core.Reporting
 {
     /// <summary>
-    /// Settings of the report centre, from the program's appSettings.
+    /// Settings of the report centre (appSettings key "Client.Core.Reporting.&lt;property&gt;").
     /// </summary>
-    public class Settings
+    public class Settings : SettingsBase
     {
         /// <summary>
-        /// Paths of the assemblies holding the reports, separated by ';'
-        /// (appSettings key "Client.Core.Reporting.ReportAssemblies").
+        /// Paths of the assemblies holding the reports, separated by ';'.
         /// </summary>
-        public string ReportAssemblies { get; set; } = ConfigurationManager.AppSettings["Client.Core.Reporting.ReportAssemblies"] ?? "";
+        public string ReportAssemblies { get; set; } = "";
     }
 }
