@@ -8,9 +8,7 @@ using sytevel.Asello.Client.Requests;
 
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 
 using Xunit;
@@ -24,10 +22,7 @@ namespace sytevel.Tests.Asello
 
         public AselloClientTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = FreePort.Get();
 
             server = new AselloServer.AselloApiServer(port);
             server.Start();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using sytevel.Client.Core.ui.Launcher;
@@ -23,10 +22,7 @@ namespace sytevel.Tests.ClientCoreUi
         [Fact]
         public async Task Update_info_is_read_from_the_update_address()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort.Get();
             using (var server = new HttpListener())
             {
                 server.Prefixes.Add($"http://127.0.0.1:{port}/");

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
@@ -188,10 +186,7 @@ namespace sytevel.Tests.Dateitransfer
                 File.WriteAllText(trusted, "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(root.RawData, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
                 store.Add(client);
 
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                int port = FreePort.Get();
 
                 string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 var config = XDocument.Load(Path.Combine(baseDirectory, "sytevel.Dateitransfer.exe.config"));

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
@@ -83,10 +81,7 @@ namespace sytevel.Tests.Stammdatendienst
         [Fact]
         public void A_search_term_returns_the_best_positions_of_the_form_and_is_logged()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort.Get();
 
             // The client routes XPO's default sessions through itself; they are given back afterwards.
             IDataLayer defaultDataLayer = XpoDefault.DataLayer;

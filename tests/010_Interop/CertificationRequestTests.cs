@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using DevExpress.Xpo;
@@ -86,10 +84,7 @@ namespace sytevel.Tests.CertService
         [Fact]
         public void Request_and_renew_clients_reach_the_object_service()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort.Get();
 
             ServiceHost host = ObjectServiceHost.Open(typeof(HostObjectService), port, null);
             try

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading.Tasks;
 using GraphQL;
@@ -21,10 +19,7 @@ namespace sytevel.Tests.GraphQLClient
         [InlineData(30, true)]
         public async Task Sends_a_query_with_a_bearer_token_renewed_near_expiry(int tokenLifetime, bool renewed)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort.Get();
             var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["GraphQLClientSettings:Endpoint"] = $"http://127.0.0.1:{port}/hmr2020/graphql",
