@@ -43,11 +43,6 @@ namespace sytevel.Client.Core.Xpo.Service
             Client = client;
         }
 
-        public static TClient GetClient<TClient>() where TClient : class, IObjectServiceClient
-        {
-            return Client as TClient;
-        }
-
         /// <summary>
         /// The failed sign-in in the exception's chain (credentials or certificate refused), or null when the
         /// error has another cause. Fault 1001 is the refusal of the service's user-name validator.
