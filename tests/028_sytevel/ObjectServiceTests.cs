@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.ServiceModel;
-using System.Threading;
 using DevExpress.Xpo;
 using sytevel.Client.Core.Xpo.Service;
 using sytevel.Common.Core.Xpo;
@@ -42,8 +41,7 @@ namespace sytevel.Tests.ServiceCore
     [Collection("Console")]
     public class ObjectServiceTests : IDisposable
     {
-        private static int lastPort = 18730;
-        private readonly int port = Interlocked.Increment(ref lastPort);
+        private readonly int port = FreePort.Get();
         private readonly ServiceHost host;
 
         public ObjectServiceTests()
@@ -155,7 +153,7 @@ namespace sytevel.Tests.ServiceCore
         [Fact]
         public void Cached_client_stores_and_reads_objects_through_the_service_store()
         {
-            const int port = 18750;
+            int port = FreePort.Get();
             ServiceHost host = ObjectServiceHost.Open(typeof(HostCachedObjectService), port, null);
             try
             {

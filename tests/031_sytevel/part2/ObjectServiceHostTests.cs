@@ -36,7 +36,7 @@ namespace sytevel.Tests.TZalravia.Part2
         [Fact]
         public void Client_greets_the_hosted_service_and_queries_through_it()
         {
-            const int port = 18790;
+            int port = FreePort.Get();
             ServiceHost host = ObjectServiceHost.Open(typeof(TZalraviaObjectService), port, null);
             ClearAmbientTransaction();
             // The client installs itself as the process's default XPO layer; the defaults are
