@@ -181,16 +181,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
         /// Age in completed years today; null without a birthday.
         /// </summary>
         [NonPersistent]
-        public int? Age
-        {
-            get
-            {
-                if (Birthday == null) return null;
-                var age = DateTime.Today.Year - Birthday.Value.Year;
-                if (Birthday.Value.Date > DateTime.Today.AddYears(-age)) age--;
-                return age;
-            }
-        }
+        public int? Age => Birthday == null ? (int?)null : _InsuranceInvoiceCase.GetAlter(Birthday);
 
         /// <summary>
         /// The invoice cases of the patient.
