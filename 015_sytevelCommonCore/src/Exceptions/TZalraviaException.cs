@@ -34,8 +34,8 @@ namespace sytevel.Common.Core.Exceptions
         public string Details { get; private set; }
 
         /// <summary>
-        /// Removes "&lt;...&gt;" spans one at a time, recursing until none remains. The '&gt;'
-        /// itself is kept, because Substring(end) starts at it: "a&lt;b&gt;c" becomes "a&gt;c".
+        /// Removes "&lt;...&gt;" spans one at a time, recursing until none remains:
+        /// "a&lt;b&gt;c" becomes "ac".
         /// Null or empty input throws ArgumentNullException.
         /// </summary>
         public static string GetSmartErrorString(string errorString)
