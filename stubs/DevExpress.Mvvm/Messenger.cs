@@ -12,7 +12,6 @@ namespace DevExpress.Mvvm
     {
         void Register<TMessage>(object recipient, Action<TMessage> action);
         void Send<TMessage>(TMessage message);
-        void Unregister(object recipient);
     }
 
     public class Messenger : IMessenger
@@ -68,14 +67,6 @@ namespace DevExpress.Mvvm
                 {
                     registration.Action.DynamicInvoke(message);
                 }
-            }
-        }
-
-        public void Unregister(object recipient)
-        {
-            lock (registrations)
-            {
-                registrations.RemoveAll(r => !r.Recipient.IsAlive || ReferenceEquals(r.Recipient.Target, recipient));
             }
         }
     }

@@ -34,7 +34,6 @@ namespace DevExpress.Mvvm
     {
         void RegisterService(object service, bool yieldToParent = false);
         void RegisterService(string key, object service, bool yieldToParent = false);
-        void UnregisterService(object service);
         T GetService<T>(ServiceSearchMode searchMode = ServiceSearchMode.PreferLocal) where T : class;
         T GetService<T>(string key, ServiceSearchMode searchMode = ServiceSearchMode.PreferLocal) where T : class;
         object GetService(Type type, string key, ServiceSearchMode searchMode = ServiceSearchMode.PreferLocal);
@@ -75,14 +74,6 @@ namespace DevExpress.Mvvm
             {
                 entries.RemoveAll(e => e.Service == service || (key != null && e.Key == key));
                 entries.Add(new Entry { Key = key, Service = service, YieldToParent = yieldToParent });
-            }
-        }
-
-        public void UnregisterService(object service)
-        {
-            lock (entries)
-            {
-                entries.RemoveAll(e => e.Service == service);
             }
         }
 

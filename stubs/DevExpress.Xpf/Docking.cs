@@ -199,8 +199,5 @@ namespace DevExpress.Xpf.Bars
     {
         public static readonly DependencyProperty DXContextMenuProperty =
             DependencyProperty.RegisterAttached("DXContextMenu", typeof(PopupMenu), typeof(BarManager));
-
-        public static PopupMenu GetDXContextMenu(DependencyObject d) => (PopupMenu)d.GetValue(DXContextMenuProperty);
-        public static void SetDXContextMenu(DependencyObject d, PopupMenu value) => d.SetValue(DXContextMenuProperty, value);
     }
 }

@@ -98,13 +98,8 @@ namespace DevExpress.Xpf.Editors
             TemplateProperty.OverrideMetadata(typeof(TextEdit), new FrameworkPropertyMetadata(new ControlTemplate(typeof(TextEdit)) { VisualTree = box }));
         }
 
-        public int SelectionStart { get; private set; }
-        public int SelectionLength { get; private set; }
-
         public void Select(int start, int length)
         {
-            SelectionStart = start;
-            SelectionLength = length;
         }
     }
 
@@ -116,21 +111,6 @@ namespace DevExpress.Xpf.Editors
     {
         public event RoutedEventHandler PopupOpened;
         public event CancelEventHandler PopupClosing;
-
-        public bool IsPopupOpen { get; private set; }
-
-        public void ShowPopup()
-        {
-            IsPopupOpen = true;
-            PopupOpened?.Invoke(this, new RoutedEventArgs());
-        }
-
-        public void ClosePopup()
-        {
-            var e = new CancelEventArgs();
-            PopupClosing?.Invoke(this, e);
-            if (!e.Cancel) IsPopupOpen = false;
-        }
     }
 
     public class DateEdit : PopupBaseEdit
@@ -156,29 +136,17 @@ namespace DevExpress.Xpf.Editors
     {
     }
 
-    /// <summary>Editor choosing from ItemsSource; text that matches no item is handed to
-    /// ProcessNewValue unless AllowRejectUnknownValues.</summary>
+    /// <summary>Editor choosing from ItemsSource.</summary>
     public class LookUpEditBase : PopupBaseEdit
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(LookUpEditBase));
         public static readonly DependencyProperty ValueMemberProperty = DependencyProperty.Register(nameof(ValueMember), typeof(string), typeof(LookUpEditBase));
-        public static readonly DependencyProperty DisplayMemberProperty = DependencyProperty.Register(nameof(DisplayMember), typeof(string), typeof(LookUpEditBase));
 
         public event ProcessNewValueEventHandler ProcessNewValue;
 
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public string ValueMember { get => (string)GetValue(ValueMemberProperty); set => SetValue(ValueMemberProperty, value); }
-        public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
         public bool AllowRejectUnknownValues { get; set; }
-
-        /// <summary>Called with typed text that is not among the items.</summary>
-        public void RaiseProcessNewValue(string displayText)
-        {
-            if (!AllowRejectUnknownValues)
-            {
-                ProcessNewValue?.Invoke(this, new ProcessNewValueEventArgs(displayText));
-            }
-        }
     }
 
     public class ComboBoxEdit : LookUpEditBase
@@ -269,7 +237,6 @@ namespace DevExpress.Xpf.Editors.Settings
 
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public string ValueMember { get; set; }
-        public string DisplayMember { get; set; }
 
         public override void ApplyToEdit(IBaseEdit edit, bool assignEditorSettings, IDefaultEditorViewInfo defaultViewInfo)
         {
@@ -278,7 +245,6 @@ namespace DevExpress.Xpf.Editors.Settings
             {
                 if (ItemsSource != null) lookUp.ItemsSource = ItemsSource;
                 if (ValueMember != null) lookUp.ValueMember = ValueMember;
-                if (DisplayMember != null) lookUp.DisplayMember = DisplayMember;
             }
         }
     }

@@ -61,12 +61,9 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(DataControlBase),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        private int updateLevel;
-
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
         public GridColumnCollection Columns { get; } = new GridColumnCollection();
-        public bool IsUpdateLocked => updateLevel > 0;
 
         public object GetRow(int rowHandle)
         {
@@ -76,12 +73,10 @@ namespace DevExpress.Xpf.Grid
 
         public void BeginDataUpdate()
         {
-            updateLevel++;
         }
 
         public void EndDataUpdate()
         {
-            if (updateLevel > 0) updateLevel--;
         }
 
         public void SaveLayoutToXml(string path)
@@ -231,47 +226,16 @@ namespace DevExpress.Xpf.Grid
         public GridColumn Column { get; private set; }
     }
 
-    /// <summary>Edits the cells of its grid: ShowingEditor may cancel opening an editor, and
-    /// CellValueChanging reports each change before CommitEditing writes it to the row.</summary>
     public class TableView : FrameworkContentElement
     {
-        private int editingRowHandle = -1;
-        private GridColumn editingColumn;
-
         public event ShowingEditorEventHandler ShowingEditor;
         public event CellValueChangedEventHandler CellValueChanging;
 
         public GridControl Grid { get; internal set; }
         public BaseEdit ActiveEditor { get; private set; }
 
-        /// <summary>Opens the column's editor on the row unless a ShowingEditor handler cancels it.</summary>
-        public bool ShowEditor(int rowHandle, GridColumn column)
-        {
-            var e = new ShowingEditorEventArgs(rowHandle, Grid?.GetRow(rowHandle), column);
-            ShowingEditor?.Invoke(this, e);
-            if (e.Cancel) return false;
-            editingRowHandle = rowHandle;
-            editingColumn = column;
-            ActiveEditor = (column.EditSettings?.CreateEditor(true, null, EditorOptimizationMode.Disabled) as BaseEdit) ?? new TextEdit();
-            ActiveEditor.EditValue = GetCellValue(e.Row, column);
-            ActiveEditor.EditValueChanged += (s, args) => CellValueChanging?.Invoke(this, new CellValueChangedEventArgs(editingRowHandle, editingColumn, args.NewValue));
-            return true;
-        }
-
-        /// <summary>Writes the active editor's value to the row's field.</summary>
         public void CommitEditing()
         {
-            var row = Grid?.GetRow(editingRowHandle);
-            var property = row?.GetType().GetProperty(editingColumn?.FieldName ?? string.Empty);
-            if (ActiveEditor != null && property != null && property.CanWrite)
-            {
-                property.SetValue(row, ActiveEditor.EditValue);
-            }
-        }
-
-        private static object GetCellValue(object row, GridColumn column)
-        {
-            return row?.GetType().GetProperty(column.FieldName ?? string.Empty)?.GetValue(row);
         }
     }
 }
