@@ -103,23 +103,14 @@ namespace CrystalDecisions.Shared
 
         public string DatabaseName { get; set; }
 
-        public string UserID { get; set; }
-
-        public string Password { get; set; }
-
-        public bool IntegratedSecurity { get; set; }
-
         public void SetLogon(string user, string password)
         {
-            UserID = user;
-            Password = password;
         }
 
         public void SetConnection(string server, string database, bool useIntegratedSecurity)
         {
             ServerName = server;
             DatabaseName = database;
-            IntegratedSecurity = useIntegratedSecurity;
         }
     }
 
