@@ -33,8 +33,6 @@ namespace sytevel.Stubs.Dateitransfer
         /// </summary>
         public static double MaxFileSize { get; set; } = 10 * 1024 * 1024;
 
-        public static bool LegacyMode { get; set; }
-
         protected override XPDictionary GetDictionary()
         {
             return new XPReflectionDictionary();
@@ -111,7 +109,7 @@ namespace sytevel.Stubs.Dateitransfer
 
         public bool IsLegacyMode()
         {
-            return LegacyMode;
+            return false;
         }
 
         public double GetMaxFileSize()
