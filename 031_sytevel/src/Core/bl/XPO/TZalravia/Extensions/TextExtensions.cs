@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace sytevel.Common.Extensions
 {
@@ -27,19 +26,14 @@ namespace sytevel.Common.Extensions
         /// </summary>
         public static string Normalize(this string input, StringComparison comparisonType)
         {
-            if (input == null)
-            {
-                return null;
-            }
-
-            string text = new string(input.Where(c => !char.IsWhiteSpace(c)).ToArray());
+            string text = input.RemoveWhiteSpaces();
             switch (comparisonType)
             {
                 case StringComparison.CurrentCultureIgnoreCase:
-                    return text.ToUpper();
+                    return text?.ToUpper();
                 case StringComparison.InvariantCultureIgnoreCase:
                 case StringComparison.OrdinalIgnoreCase:
-                    return text.ToUpperInvariant();
+                    return text?.ToUpperInvariant();
                 default:
                     return text;
             }
