@@ -14,15 +14,6 @@ namespace Advantage.Data.Provider
         private static readonly Regex SingleTable = new Regex(@"^\s*SELECT\s+\*\s+FROM\s+(""[^""]+""|\[[^\]]+\]|[\w.$]+)(\s+WHERE\s+[^;]*)?\s*;?\s*$", RegexOptions.IgnoreCase);
         private readonly AdsParameterCollection parameters = new AdsParameterCollection();
 
-        public AdsCommand()
-        {
-        }
-
-        public AdsCommand(string commandText)
-        {
-            CommandText = commandText;
-        }
-
         public AdsCommand(string commandText, AdsConnection connection)
         {
             CommandText = commandText;
@@ -63,8 +54,6 @@ namespace Advantage.Data.Provider
         }
 
         protected override DbParameter CreateDbParameter() => new AdsParameter();
-
-        public new AdsParameter CreateParameter() => new AdsParameter();
 
         public override int ExecuteNonQuery()
         {

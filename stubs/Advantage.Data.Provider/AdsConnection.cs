@@ -25,10 +25,6 @@ namespace Advantage.Data.Provider
         private SqliteConnection inner;
         private readonly Dictionary<string, string> attachedFiles = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        public AdsConnection()
-        {
-        }
-
         public AdsConnection(string connectionString)
         {
             ConnectionString = connectionString;

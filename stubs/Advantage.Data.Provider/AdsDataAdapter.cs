@@ -6,10 +6,6 @@ namespace Advantage.Data.Provider
 {
     public class AdsDataAdapter : DbDataAdapter
     {
-        public AdsDataAdapter()
-        {
-        }
-
         public AdsDataAdapter(AdsCommand selectCommand)
         {
             SelectCommand = selectCommand;

@@ -111,8 +111,6 @@ namespace Advantage.Data.Provider
 
         public void SetInt32(int ordinal, int value) => SetValue(ordinal, value);
 
-        public void SetString(int ordinal, string value) => SetValue(ordinal, value);
-
         /// <summary>Writes the values set on the current record to the table.</summary>
         public void WriteRecord()
         {
