@@ -51,8 +51,6 @@ namespace DevExpress.Xpo
     {
         OwnTable,
         ParentTable,
-        /// <summary>Same as ParentTable.</summary>
-        Parent = ParentTable,
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]

@@ -64,7 +64,7 @@ namespace DevExpress.Xpo
         private readonly XPBaseObject owner;
         private readonly XPMemberInfo ownerReference;
         private readonly SortProperty[] sorting;
-        private CriteriaOperator criteria;
+        private readonly CriteriaOperator criteria;
         private List<object> items;
 
         protected XPBaseCollection(Session session, Type objectType, bool loadingEnabled, CriteriaOperator criteria, SortProperty[] sorting)
@@ -88,12 +88,6 @@ namespace DevExpress.Xpo
         public XPClassInfo ObjectClassInfo => Session.GetClassInfo(objectType);
         public bool LoadingEnabled { get; set; }
         public bool IsLoaded => items != null;
-
-        public CriteriaOperator Criteria
-        {
-            get => criteria;
-            set { criteria = value; Reload(); }
-        }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
@@ -190,10 +184,7 @@ namespace DevExpress.Xpo
 
     public class XPCollection : XPBaseCollection
     {
-        public XPCollection(Session session, Type objType) : this(session, objType, true) { }
         public XPCollection(Session session, Type objType, bool loadingEnabled) : base(session, objType, loadingEnabled, null, null) { }
-        public XPCollection(Session session, Type objType, CriteriaOperator theCriteria, params SortProperty[] sortProperties)
-            : base(session, objType, true, theCriteria, sortProperties) { }
 
         public object this[int index] => ItemAt(index);
     }

@@ -46,14 +46,12 @@ namespace DevExpress.Data.Filtering
 
     public class OperandProperty : CriteriaOperator
     {
-        public OperandProperty() { }
         public OperandProperty(string propertyName) { PropertyName = propertyName; }
         public string PropertyName { get; set; }
     }
 
     public class OperandValue : CriteriaOperator
     {
-        public OperandValue() { }
         public OperandValue(object value) { Value = value; }
         public object Value { get; set; }
     }
@@ -64,7 +62,6 @@ namespace DevExpress.Data.Filtering
 
     public class BinaryOperator : CriteriaOperator
     {
-        public BinaryOperator() { }
 
         public BinaryOperator(CriteriaOperator leftOperand, CriteriaOperator rightOperand, BinaryOperatorType type)
         {
@@ -102,7 +99,6 @@ namespace DevExpress.Data.Filtering
 
     public class UnaryOperator : CriteriaOperator
     {
-        public UnaryOperator() { }
 
         public UnaryOperator(UnaryOperatorType operatorType, CriteriaOperator operand)
         {
@@ -118,7 +114,6 @@ namespace DevExpress.Data.Filtering
 
     public class InOperator : CriteriaOperator
     {
-        public InOperator() { }
 
         public InOperator(CriteriaOperator leftOperand, params CriteriaOperator[] operands)
         {
@@ -138,7 +133,6 @@ namespace DevExpress.Data.Filtering
     /// <summary>A function call; for Custom the first operand holds the function name.</summary>
     public class FunctionOperator : CriteriaOperator
     {
-        public FunctionOperator() { }
 
         public FunctionOperator(FunctionOperatorType type, params CriteriaOperator[] operands)
         {
@@ -169,7 +163,8 @@ namespace DevExpress.Data.Filtering
     /// <summary>Writes criteria as text that CriteriaParser reads back.</summary>
     internal static class CriteriaWriter
     {
-        private static readonly string[] binaryTokens = { "=", "<>", ">", "<", "<=", ">=", "+", "-", "*", "/", "%" };
+        /// <summary>The symbols of the binary operators, by BinaryOperatorType (also the SQL ones).</summary>
+        internal static readonly string[] BinaryTokens = { "=", "<>", ">", "<", "<=", ">=", "+", "-", "*", "/", "%" };
 
         public static string Write(CriteriaOperator op)
         {
@@ -179,7 +174,7 @@ namespace DevExpress.Data.Filtering
                 case QueryOperand q: return $"{q.NodeAlias}.[{q.ColumnName}]";
                 case OperandProperty p: return $"[{p.PropertyName}]";
                 case OperandValue v: return WriteValue(v.Value);
-                case BinaryOperator b: return $"{Write(b.LeftOperand)} {binaryTokens[(int)b.OperatorType]} {Write(b.RightOperand)}";
+                case BinaryOperator b: return $"{Write(b.LeftOperand)} {BinaryTokens[(int)b.OperatorType]} {Write(b.RightOperand)}";
                 case GroupOperator g:
                     return "(" + string.Join(g.OperatorType == GroupOperatorType.And ? " And " : " Or ", g.Operands.Select(Write)) + ")";
                 case UnaryOperator u:

@@ -26,7 +26,6 @@ namespace DevExpress.Xpo.DB
 
     public class DBTable
     {
-        public DBTable() { }
         public DBTable(string name) { Name = name; }
         public string Name { get; set; }
     }
@@ -34,8 +33,6 @@ namespace DevExpress.Xpo.DB
     /// <summary>A column of the table that a statement names by its alias.</summary>
     public class QueryOperand : CriteriaOperator
     {
-        public QueryOperand() { }
-
         public QueryOperand(string columnName, string nodeAlias)
         {
             ColumnName = columnName;
@@ -69,7 +66,6 @@ namespace DevExpress.Xpo.DB
     /// <summary>Selects the operand columns of the rows that fit the condition.</summary>
     public class SelectStatement : BaseStatement
     {
-        public SelectStatement() : base(null, null) { }
         public SelectStatement(DBTable table, string alias) : base(table, alias) { }
     }
 
@@ -216,20 +212,35 @@ namespace DevExpress.Xpo.DB
         public abstract SelectedData SelectData(params SelectStatement[] selects);
         public abstract ModificationResult ModifyData(params ModificationStatement[] dmlStatements);
 
-        protected virtual IDbCommand CreateCommand(string sql, string[] parameterNames, object[] parameterValues)
+        /// <summary>A command on the open connection.</summary>
+        public virtual IDbCommand CreateCommand()
         {
             if (Connection.State != ConnectionState.Open) Connection.Open();
-            var command = Connection.CreateCommand();
+            return Connection.CreateCommand();
+        }
+
+        protected IDbCommand CreateCommand(string sql, string[] parameterNames, object[] parameterValues)
+        {
+            var command = CreateCommand();
             command.CommandText = sql;
             for (int i = 0; i < (parameterNames?.Length ?? 0); i++)
             {
                 var p = command.CreateParameter();
                 p.ParameterName = parameterNames[i];
-                p.Value = parameterValues[i] ?? DBNull.Value;
+                p.Value = Bindable(parameterValues[i]);
                 command.Parameters.Add(p);
             }
             Trace.WriteLineIf(xpoSwitch.TraceInfo, sql, "XPO");
             return command;
+        }
+
+        /// <summary>Values the database takes as they are; others as text.</summary>
+        private static object Bindable(object value)
+        {
+            if (value == null) return DBNull.Value;
+            if (value is TimeSpan || value is char) return Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (value is uint || value is ulong || value is ushort || value is sbyte) return Convert.ToInt64(value);
+            return value;
         }
 
         public int ExecuteNonQuery(string sql, string[] parameterNames, object[] parameterValues)

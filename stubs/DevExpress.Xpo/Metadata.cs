@@ -108,7 +108,6 @@ namespace DevExpress.Xpo.Metadata
 
         public bool HasAttribute(Type attributeType) => FindAttributeInfo(attributeType) != null;
         public Attribute FindAttributeInfo(Type attributeType) => Attributes.FirstOrDefault(attributeType.IsInstanceOfType);
-        public Attribute GetAttributeInfo(Type attributeType) => FindAttributeInfo(attributeType);
         public void AddAttribute(Attribute attribute) { lock (attributes) attributes.Add(attribute); Dictionary.Changed(); }
         public void RemoveAttribute(Type attributeType) { lock (attributes) attributes.RemoveAll(attributeType.IsInstanceOfType); Dictionary.Changed(); }
 
@@ -174,8 +173,6 @@ namespace DevExpress.Xpo.Metadata
 
         public object CreateNewObject(Session session) =>
             Activator.CreateInstance(ClassType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { session }, null);
-
-        public bool IsAssignableTo(XPClassInfo other) => other.ClassType.IsAssignableFrom(ClassType);
 
         /// <summary>The topmost persistent class of the chain: objects under it share one key space.</summary>
         internal XPClassInfo IdentityRoot

@@ -69,7 +69,6 @@ namespace DevExpress.Xpo
 
         public Session Session { get; }
         public XPClassInfo ClassInfo => Session.GetClassInfo(GetType());
-        public object This => this;
         protected bool IsLoading => isLoading;
         public bool IsDeleted => isDeleted;
 

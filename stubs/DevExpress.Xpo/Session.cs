@@ -302,8 +302,6 @@ namespace DevExpress.Xpo
         public object GetObjectByKey(Type classType, object id) => GetObjectByKey(GetClassInfo(classType), id);
         public T GetObjectByKey<T>(object id) => (T)GetObjectByKey(typeof(T), id);
 
-        public T FindObject<T>(CriteriaOperator criteria) => (T)GetObjects(GetClassInfo(typeof(T)), criteria, null).FirstOrDefault();
-
         /// <summary>Objects of the class that fit the criteria, in the given order.</summary>
         internal List<object> GetObjects(XPClassInfo ci, CriteriaOperator criteria, IList<SortProperty> sorting, CriteriaOperator storeCondition = null)
         {
@@ -470,9 +468,7 @@ namespace DevExpress.Xpo
         public int ExecuteNonQuery(string sql) => ExecuteNonQuery(sql, new string[0], new object[0]);
         public int ExecuteNonQuery(string sql, string[] parameterNames, object[] parameterValues) =>
             SqlStore().ExecuteNonQuery(sql, parameterNames, parameterValues);
-        public SelectedData ExecuteQuery(string sql) => ExecuteQuery(sql, new string[0], new object[0]);
-        public SelectedData ExecuteQuery(string sql, string[] parameterNames, object[] parameterValues) =>
-            SqlStore().ExecuteQuery(sql, parameterNames, parameterValues, false);
+        public SelectedData ExecuteQuery(string sql) => SqlStore().ExecuteQuery(sql, new string[0], new object[0], false);
         public SelectedData ExecuteQueryWithMetadata(string sql) => ExecuteQueryWithMetadata(sql, new string[0], new object[0]);
         public SelectedData ExecuteQueryWithMetadata(string sql, string[] parameterNames, object[] parameterValues) =>
             SqlStore().ExecuteQuery(sql, parameterNames, parameterValues, true);

@@ -34,25 +34,10 @@ namespace DevExpress.Xpo.DB
         private bool CanCreateSchema => autoCreateOption == AutoCreateOption.DatabaseAndSchema || autoCreateOption == AutoCreateOption.SchemaOnly;
 
         /// <summary>A command on the open connection, in the running transaction.</summary>
-        public virtual IDbCommand CreateCommand()
+        public override IDbCommand CreateCommand()
         {
-            if (Connection.State != ConnectionState.Open) Connection.Open();
-            var command = Connection.CreateCommand();
+            var command = base.CreateCommand();
             command.Transaction = transaction;
-            return command;
-        }
-
-        protected override IDbCommand CreateCommand(string sql, string[] parameterNames, object[] parameterValues)
-        {
-            var command = CreateCommand();
-            command.CommandText = sql;
-            for (int i = 0; i < (parameterNames?.Length ?? 0); i++)
-            {
-                var parameter = command.CreateParameter();
-                parameter.ParameterName = parameterNames[i];
-                parameter.Value = Bindable(parameterValues[i]);
-                command.Parameters.Add(parameter);
-            }
             return command;
         }
 
@@ -248,10 +233,9 @@ namespace DevExpress.Xpo.DB
                 case BinaryOperator b:
                     if (!TryWhere(b.LeftOperand, columns, parameters, out string left) || !TryWhere(b.RightOperand, columns, parameters, out string right))
                         return false;
-                    string[] symbols = { "=", "<>", ">", "<", "<=", ">=", "+", "-", "*", "/", "%" };
                     sql = right == "NULL" && b.OperatorType == BinaryOperatorType.Equal ? $"({left} IS NULL)"
                         : right == "NULL" && b.OperatorType == BinaryOperatorType.NotEqual ? $"({left} IS NOT NULL)"
-                        : $"({left} {symbols[(int)b.OperatorType]} {right})";
+                        : $"({left} {CriteriaWriter.BinaryTokens[(int)b.OperatorType]} {right})";
                     return true;
                 case GroupOperator g:
                     var parts = new List<string>();
@@ -283,14 +267,5 @@ namespace DevExpress.Xpo.DB
         }
 
         private static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
-
-        /// <summary>Values the database takes as they are; others as text.</summary>
-        private static object Bindable(object value)
-        {
-            if (value == null) return DBNull.Value;
-            if (value is TimeSpan || value is char) return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
-            if (value is uint || value is ulong || value is ushort || value is sbyte) return Convert.ToInt64(value);
-            return value;
-        }
     }
 }

@@ -1,5 +1,5 @@
 // Stands in for DevExpress XPO: registration of data store providers by key (a creation delegate
-// and a provider factory per key) and the Advantage provider factory.
+// and a provider factory per key) and the base of the Advantage provider factories.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -33,21 +33,6 @@ namespace DevExpress.Xpo.DB
         }
     }
 
-    /// <summary>Creates Advantage providers; the connection class is loaded from the Advantage provider assembly.</summary>
-    public class AdvantageProviderFactory : ProviderFactory
-    {
-        private const string ConnectionTypeName = "Advantage.Data.Provider.AdsConnection, Advantage.Data.Provider";
-
-        public override IDataStore CreateProviderFromConnection(IDbConnection connection, AutoCreateOption autoCreateOption) =>
-            new AdvantageConnectionProvider(connection, autoCreateOption);
-
-        public override IDataStore CreateProviderFromString(string connectionString, AutoCreateOption autoCreateOption, out IDisposable[] objectsToDisposeOnDisconnect)
-        {
-            var connection = (IDbConnection)Activator.CreateInstance(Type.GetType(ConnectionTypeName, true), connectionString);
-            objectsToDisposeOnDisconnect = new IDisposable[] { connection };
-            return CreateProviderFromConnection(connection, autoCreateOption);
-        }
-
-        public override string ProviderKey => "Advantage";
-    }
+    /// <summary>Base of the Advantage provider factories (the suite's own one creates the providers).</summary>
+    public abstract class AdvantageProviderFactory : ProviderFactory { }
 }
