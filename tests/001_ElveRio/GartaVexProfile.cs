@@ -1,14 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using Xunit;
 
 namespace sytevel.Tests.GartaVex
 {
     /// <summary>
     /// A temporary user profile for GartaVex.exe: ApplicationData (the TSScan profile folder),
-    /// the temp folder for scans, and two simulated scanners. The environment is process-wide,
-    /// so the GartaVex tests run one after another.
+    /// the temp folder for scans, and two simulated scanners.
     /// </summary>
     public sealed class GartaVexProfile : IDisposable
     {
@@ -56,10 +54,5 @@ namespace sytevel.Tests.GartaVex
             for (int i = 0; i < Variables.Length; i++) Environment.SetEnvironmentVariable(Variables[i], _saved[i]);
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
-    }
-
-    [CollectionDefinition("GartaVex", DisableParallelization = true)]
-    public class GartaVexCollection
-    {
     }
 }

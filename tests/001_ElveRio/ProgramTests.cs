@@ -8,7 +8,6 @@ using Xunit;
 
 namespace sytevel.Tests.GartaVex
 {
-    [Collection("GartaVex")]
     public class ProgramTests
     {
         [Fact]

@@ -3,7 +3,6 @@ using Xunit;
 
 namespace sytevel.Tests.GartaVex
 {
-    [Collection("GartaVex")]
     public class ScanOptionsTests
     {
         [Theory]

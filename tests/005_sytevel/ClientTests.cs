@@ -107,7 +107,7 @@ namespace sytevel.Tests.Abrechnungsdienst
         }
     }
 
-    [CollectionDefinition("Abrechnungsdienst", DisableParallelization = true)]
+    [CollectionDefinition("Abrechnungsdienst")]
     public class AbrechnungsdienstCollection : ICollectionFixture<AbrechnungsdienstFixture> { }
 
     [Collection("Abrechnungsdienst")]

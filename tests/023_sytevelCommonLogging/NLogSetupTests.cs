@@ -15,13 +15,6 @@ using Xunit;
 
 namespace sytevel.Tests.Logging
 {
-    /// <summary>Not run beside other tests: NLog's configuration is global.</summary>
-    [CollectionDefinition("NLog", DisableParallelization = true)]
-    public class NLogCollection
-    {
-    }
-
-    [Collection("NLog")]
     public class NLogSetupTests
     {
         [Fact]

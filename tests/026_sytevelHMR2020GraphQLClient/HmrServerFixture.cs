@@ -24,8 +24,7 @@ namespace sytevel.Tests.HMR
         public void Dispose() => _server.Dispose();
     }
 
-    /// <summary>Not run beside other tests: the clients set NLog's global configuration.</summary>
-    [CollectionDefinition("HMR server", DisableParallelization = true)]
+    [CollectionDefinition("HMR server")]
     public class HmrServerCollection : ICollectionFixture<HmrServerFixture>
     {
     }

@@ -8,10 +8,6 @@ using Xunit;
 
 namespace sytevel.Tests.ServiceCore
 {
-    /// <summary>
-    /// The cloud model reads process environment variables, so these tests run one after another.
-    /// </summary>
-    [Collection("Environment")]
     public class CloudModelTests : IDisposable
     {
         private readonly string directory = Path.Combine(Path.GetTempPath(), "sytevel-028-" + Guid.NewGuid().ToString("N"));

@@ -38,7 +38,6 @@ namespace sytevel.Tests.ServiceCore
     /// </summary>
     public class TestObjectService : ObjectDuplexService, IObjectDuplexService { }
 
-    [Collection("Console")]
     public class ObjectServiceTests : IDisposable
     {
         private readonly int port = FreePort.Get();

@@ -13,7 +13,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// The legacy program's string calls on a case: services and treatment records added from
     /// ';'-separated arguments, splitting a case.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class CaseCopyTests
     {
         /// <summary>

@@ -15,7 +15,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// only with the hidden ADS accounts: Open stops there (DB/DBEntity.cs:382, also before
     /// DocumentOLE unpacks a compound file).
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class DocumentTests
     {
         [Fact]

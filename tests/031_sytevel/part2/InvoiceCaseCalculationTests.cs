@@ -12,7 +12,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// Case totals: transit items with a positive sign are expenses, with a negative sign payments;
     /// the case amount and tax are the sums of its service templates.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class InvoiceCaseCalculationTests
     {
         [Fact]

@@ -12,7 +12,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// the company's mask (%C company, %Y year, %# counter); employee statements draw their own
     /// document counter.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class InvoiceNumberingTests
     {
         private static void Fill(PracticeDatabase database, int counter, string mask, string documentType = "20", int? number = null, string agent = null)

@@ -12,7 +12,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// <summary>
     /// Checks and report files of an invoice, as the legacy program asks for them before printing.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class InvoiceTests
     {
         /// <summary>

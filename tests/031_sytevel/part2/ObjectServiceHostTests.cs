@@ -15,7 +15,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// <summary>
     /// The practice object service in the service host, reached by its client.
     /// </summary>
-    [Collection("Console")]
     public class ObjectServiceHostTests
     {
         private class PracticeClient : TZalraviaObjectServiceClient

@@ -13,7 +13,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// The price list of a price group for a date and a company: the newest list valid on its
     /// separation date; a company's own list counts for that company only.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class PriceListSelectionTests
     {
         private static void Fill(PracticeDatabase database)

@@ -10,7 +10,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// Patient file entries keep their text as RTF; PlainText reads and writes it as text, AddText
     /// puts text before or after what the entry already holds.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class RtfTextTests
     {
         [Fact]

@@ -20,7 +20,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// told which object it works on through a semaphore row per workstation and program code in
     /// the location database.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class SchedulerControllerTests
     {
         [Fact]

@@ -14,7 +14,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// Therapist and service short keys are stored by value in the appointment and planning
     /// tables of the location database; renaming the therapist or service rewrites them.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class SchedulerKeyRenameTests
     {
         private static readonly string[] Tables =

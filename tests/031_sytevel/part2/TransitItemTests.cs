@@ -9,7 +9,6 @@ namespace sytevel.Tests.TZalravia.Part2
     /// <summary>
     /// Carrying the open balance of a transit item to a follow-up case.
     /// </summary>
-    [Collection("PracticeDatabase")]
     public class TransitItemTests
     {
         [Fact]
