@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -22,22 +21,14 @@ namespace sytevel.Tests.TZalravia.Part2
             public PracticeClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress) { }
         }
 
-        /// <summary>
-        /// Mono's ServiceHost.Open leaves an ambient System.Transactions transaction on the calling
-        /// thread; database connections opened later on this thread would enlist in it.
-        /// </summary>
-        private static void ClearAmbientTransaction()
-        {
-            Type.GetType("System.Transactions.Transaction, System.Transactions, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089")
-                .GetProperty("Current").SetValue(null, null);
-        }
-
         [Fact]
         public void Client_greets_the_hosted_service_and_queries_through_it()
         {
             int port = FreePort.Get();
             ServiceHost host = ObjectServiceHost.Open(typeof(TZalraviaObjectService), port, null);
-            ClearAmbientTransaction();
+            // Mono's ServiceHost.Open leaves an ambient System.Transactions transaction on the calling
+            // thread; database connections opened later on this thread would enlist in it.
+            System.Transactions.Transaction.Current = null;
             // The client installs itself as the process's default XPO layer; the defaults are
             // given back afterwards.
             IObjectLayer objectLayer = XpoDefault.ObjectLayer;
