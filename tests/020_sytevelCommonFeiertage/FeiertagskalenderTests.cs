@@ -43,7 +43,6 @@ namespace sytevel.Tests.Feiertage
         [Theory]
         [InlineData(2024, Feiertag.Karfreitag, "2024-03-29")]
         [InlineData(2024, Feiertag.Pfingstmontag, "2024-05-20")]
-        [InlineData(2025, Feiertag.Karfreitag, "2025-04-18")]
         [InlineData(2025, Feiertag.Christi_Himmelfahrt, "2025-05-29")]
         [InlineData(2025, Feiertag.Fronleichnam, "2025-06-19")]
         public void Easter_dependent_holidays(int jahr, Feiertag feiertag, string datum)

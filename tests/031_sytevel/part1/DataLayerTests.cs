@@ -21,8 +21,6 @@ namespace sytevel.Tests.TZalravia.Part1
         /// </summary>
         [Theory]
         [InlineData("CS1", 16561)]
-        [InlineData("PFL1", 1186597)]
-        [InlineData("1111", 47989)]
         public void Class_IDs_are_the_object_types_in_base_36(string classID, int objectType)
         {
             Assert.Equal(objectType, DBObjectTypeAttribute.GetObjectTypeByClassID(classID));

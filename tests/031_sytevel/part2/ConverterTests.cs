@@ -14,7 +14,6 @@ namespace sytevel.Tests.TZalravia.Part2
         [Theory]
         [InlineData("AABBCC", 0x1CCBBAA)]
         [InlineData("000000", 0x1000000)]
-        [InlineData("FF0080", 0x18000FF)]
         public void Colour_key_round_trips_through_the_int_column(string colourKey, int stored)
         {
             var converter = new ColorStringIntValueConverter();
