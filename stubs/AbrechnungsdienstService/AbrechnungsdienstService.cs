@@ -43,13 +43,10 @@ namespace sytevel.Service.Abrechnungsdienst
         public static ServiceHost Open(int port)
         {
             var host = new ServiceHost(typeof(AbrechnungsdienstService), new Uri($"net.tcp://127.0.0.1:{port}/{nameof(AbrechnungsdienstService)}/"));
-            NetTcpBinding binding = ObjectServiceHost.CreateBinding();
-            foreach (Type contract in new[] { typeof(IAbrechnungsdienstCachedService) })
-            {
-                var endpoint = host.AddServiceEndpoint(contract, binding, contract.Name);
-                endpoint.Behaviors.Add(new UserNameCredentialsInspector(null));
-                endpoint.Behaviors.Add(new WindowsLoginInspector());
-            }
+            // Like ObjectServiceHost.Open, with the Windows login added before the host opens.
+            var endpoint = host.AddServiceEndpoint(typeof(IAbrechnungsdienstCachedService), ObjectServiceHost.CreateBinding(), nameof(IAbrechnungsdienstCachedService));
+            endpoint.Behaviors.Add(new UserNameCredentialsInspector(null));
+            endpoint.Behaviors.Add(new WindowsLoginInspector());
             host.Open();
             return host;
         }

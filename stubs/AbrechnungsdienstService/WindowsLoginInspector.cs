@@ -15,7 +15,7 @@ namespace sytevel.Service.Abrechnungsdienst
         /// <summary>
         /// The login sent for callers without one (a registration prefix of five digits, then the user).
         /// </summary>
-        public static string Login { get; set; } = "00000" + Environment.UserName;
+        private static readonly string Login = "00000" + Environment.UserName;
 
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
         {
