@@ -166,9 +166,6 @@ namespace DevExpress.Xpf.Core.Serialization
         public static readonly DependencyProperty SerializationIDProperty =
             DependencyProperty.RegisterAttached("SerializationID", typeof(string), typeof(DXSerializer), new PropertyMetadata(string.Empty));
 
-        public static string GetSerializationID(DependencyObject d) => (string)d.GetValue(SerializationIDProperty);
-        public static void SetSerializationID(DependencyObject d, string value) => d.SetValue(SerializationIDProperty, value);
-
         public static void Serialize(DependencyObject dObj, string path, string applicationName, object options)
         {
             var element = dObj as FrameworkElement;

@@ -304,15 +304,10 @@ namespace DevExpress.Xpf.Printing
         public ParameterModel ParameterModel { get; private set; }
     }
 
-    /// <summary>The parameter panel of the preview; Validate reports each value entered.</summary>
+    /// <summary>The parameter panel of the preview.</summary>
     public class ReportParametersModel
     {
         public event EventHandler<ParameterValidationEventArgs> Validate;
-
-        public void Submit(string name, object value)
-        {
-            Validate?.Invoke(this, new ParameterValidationEventArgs(new ParameterModel { Name = name, Value = value }));
-        }
     }
 
     public class DocumentPreviewControl : Control
