@@ -217,6 +217,14 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
             return (XPUnitOfWork)Session;
         }
 
+        /// <summary>
+        /// The unit of work this entity lives in, plain or nested.
+        /// </summary>
+        public UnitOfWork GetUnitOfWork()
+        {
+            return (UnitOfWork)Session;
+        }
+
         protected string GetObjectDescriptor()
         {
             return ((ISupportObjectDescriptor)this).GetObjectDescriptor();

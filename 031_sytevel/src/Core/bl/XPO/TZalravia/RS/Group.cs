@@ -258,7 +258,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
 
             // Candidates are the active price lists of this group in the requested currency, owned
             // by the given company or by no company.
-            var queryResult = this.GetXPUnitOfWork().Query<PriceList>().Where(pl => pl.Group == this && pl.Currency == currency);
+            var queryResult = this.GetUnitOfWork().Query<PriceList>().Where(pl => pl.Group == this && pl.Currency == currency);
 
             queryResult = queryResult.Where(pl => pl.IsInactive == false && (pl.Company == company || pl.Company == null));
 
