@@ -51,7 +51,9 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
             {
                 foreach (RootFolder rootFolder in new XPQuery<RootFolder>(unitOfWork).ToList())
                 {
-                    this.DocumentManagerService.CreateDocument("RootFolderView", rootFolder, this).Show();
+                    var document = this.DocumentManagerService.CreateDocument("RootFolderView", rootFolder, this);
+                    document.Id = rootFolder.Identity;
+                    document.Show();
                 }
             }
         }
