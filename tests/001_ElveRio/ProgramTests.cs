@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -60,6 +61,33 @@ namespace sytevel.Tests.GartaVex
                     using (var tiff = Image.FromStream(new MemoryStream(File.ReadAllBytes(last)))) Assert.Equal(3, tiff.GetFrameCount(FrameDimension.Page));
                 if (format == "pdf")
                     Assert.Equal(3, Regex.Matches(Encoding.ASCII.GetString(File.ReadAllBytes(last)), @"/Type /Page ").Count);
+            }
+        }
+
+        [Fact]
+        public void ScanSkippingBlankPagesReportsTheLastPageSaved()
+        {
+            using (var p = new GartaVexProfile())
+            {
+                string pages = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("TWAIN_SIMULATOR")), "pages");
+                Directory.CreateDirectory(pages);
+                for (int i = 1; i <= 4; i++)
+                    using (var page = new Bitmap(40, 40))
+                    using (var g = Graphics.FromImage(page))
+                    {
+                        g.Clear(Color.White);
+                        if (i < 4) g.FillRectangle(Brushes.Black, 0, 0, 20, 40);
+                        page.Save(Path.Combine(pages, i + ".png"), ImageFormat.Png);
+                    }
+                File.WriteAllText(Environment.GetEnvironmentVariable("TWAIN_SIMULATOR"), "[Office Flatbed]\nPages=pages\n");
+                p.Write("ScanOptions.ini", "[scanoptions]\r\nscanner=Office Flatbed\r\ncolor=Color\r\nformat=jpg\r\nskipifblank=skip\r\n");
+
+                p.Run("scan");
+
+                string last = p.Read("ScanStatus.ini", "status", "filename");
+                Assert.Equal("Image03.jpg", Path.GetFileName(last));
+                Assert.True(File.Exists(last));
+                Assert.Equal("3", p.Read("ScanStatus.ini", "status", "copies"));
             }
         }
 

@@ -196,9 +196,6 @@ namespace ElveRio
                                     if (deviceSettings.DataSourceCompression.Equals("JPG"))         // jpeg (jpg)
                                     {
                                         fileFormat = "jpg";
-                                        // The counter goes up before saving, so JPEG files are
-                                        // numbered from 1 and each page gets its own file.
-                                        imageCounter++;
 
                                         TwainJpegEncoderSettings tempSettings = new TwainJpegEncoderSettings();
                                         tempSettings.JpegQuality = deviceSettings.JpegQuality;
@@ -237,8 +234,6 @@ namespace ElveRio
 
                                 if (deviceSettings.Format.Equals("jpg"))                                                // jpeg (jpg)
                                 {
-                                    imageCounter++;
-
                                     TwainJpegEncoderSettings tempSettings = new TwainJpegEncoderSettings();
                                     tempSettings.JpegQuality = deviceSettings.JpegQuality;
 
@@ -311,9 +306,6 @@ namespace ElveRio
                             }
 
 
-                            //encode image in filename (after the JPEG counter went up)
-                            filename = System.IO.Path.Combine(directoryForImages, "Image0" + imageCounter + "." + deviceSettings.Format);
-
                             bool blank = false;
 
                             if (deviceSettings.SkipIfBlank)
@@ -328,6 +320,11 @@ namespace ElveRio
                             if (!blank || (blank && copy == 0))
                             {
                                 copy ++;
+                                // The JPEG counter goes up only for a page that is saved, so JPEG
+                                // files are numbered from 1 and each page gets its own file.
+                                if (fileFormat.Equals("jpg")) imageCounter++;
+                                //encode image in filename
+                                filename = System.IO.Path.Combine(directoryForImages, "Image0" + imageCounter + "." + deviceSettings.Format);
                                 // The extension is replaced, since under "Auto" the name was built
                                 // with "Auto" as its extension.
                                 filename = System.IO.Path.ChangeExtension(filename, fileFormat);
