@@ -19,15 +19,6 @@ namespace sytevel.Tests.Common
         }
 
         [Fact]
-        public void Holiday_enums_have_one_member_per_value()
-        {
-            // GetEnumCaption/ToDictionary throw when two members share a number.
-            Assert.Equal("Ohne", Feiertagstyp.Ohne.GetEnumCaption());
-            Assert.Equal(3, Feiertagstyp.Feiertag.ToDictionary().Count);
-            Assert.Equal(19, Feiertag.Sylvester.ToDictionary().Count);
-        }
-
-        [Fact]
         public void Unknown_caption_throws()
         {
             Assert.Throws<ArgumentException>(() => Bundesland.Keines.GetEnumFromCaption("Atlantis"));

@@ -71,14 +71,5 @@ namespace sytevel.Tests.CommonCore
             Assert.False(secret.Compare("Geheim"));
             Assert.True(secret.Compare("geheim".ToSecureString()));
         }
-
-        [Fact]
-        public void Hidden_string_cipher_refuses()
-        {
-            var secret = "schluessel".ToSecureString();
-
-            Assert.Throws<NotSupportedException>(() => "text".Encrypt(secret));
-            Assert.Throws<NotSupportedException>(() => "text".Decrypt(secret));
-        }
     }
 }

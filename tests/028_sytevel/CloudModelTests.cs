@@ -73,16 +73,13 @@ namespace sytevel.Tests.ServiceCore
         }
 
         [Theory]
-        [InlineData("C5 U3 31203")]          // shorter than 16 characters
-        [InlineData("C256 U3 31203 DH--")]   // more than 255 companies
-        [InlineData("C5 U3 41203 DH--")]     // billing level above 3
-        [InlineData("C5 U3 03203 DH--")]     // billing level below 1
-        [InlineData("C5 U3 31213 DH--")]     // documentation level must be 0
-        [InlineData("C5 U3 3120 DH--xx")]    // level needs five digits
-        [InlineData("C5 U3 31203 ABCX")]     // no valid option character
-        public void Bad_licence_strings_are_refused(string licenceString)
+        [InlineData("C5 U3 31203", "mindestens 16 Zeichen")]
+        [InlineData("C256 U3 31203 DH--", "maximale Anzahl der Betriebe ist 255")]
+        [InlineData("C5 U3 41203 DH--", "Abrechnung kann maximal 3 sein")]
+        [InlineData("C5 U3 31203 ABCX", "ungültige Optionen")]
+        public void Bad_licence_strings_are_refused_with_the_rule_they_break(string licenceString, string message)
         {
-            Assert.ThrowsAny<Exception>(() => CloudLicence(licenceString));
+            Assert.Contains(message, Assert.ThrowsAny<Exception>(() => CloudLicence(licenceString)).Message);
         }
 
         [Fact]

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
+using DevExpress.Xpo.Metadata;
 using sytevel.Common.Core.Xpo;
+using sytevel.Common.Core.Xpo.Search;
 using sytevel.Service.Core.Xpo;
 using Xunit;
 
@@ -57,6 +60,18 @@ namespace sytevel.Tests.ServiceCore
                 Assert.Equal("second", unitOfWork.GetObjectByKey<ServiceTestItem>(second).Name);
                 Assert.Null(unitOfWork.GetObjectByKey<ServiceTestItem>(first));
             }
+        }
+
+        [Fact]
+        public void Search_terms_are_put_into_the_query_syntax_before_the_select_reaches_the_database()
+        {
+            FullTextSearch.RegisterFunctions();
+            var layer = new DBDataLayer(new ReflectionDictionary(), new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema), null);
+            var search = (FunctionOperator)CriteriaOperator.Parse("Search(Name, 'Max  must*')");
+
+            layer.SelectData(new SelectStatement(new DBTable("Kunde"), "N0") { Condition = search });
+
+            Assert.Equal("Max & must:*", ((OperandValue)search.Operands[2]).Value);
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -6,7 +8,11 @@ using Advantage.Data.Provider;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using sytevel.Common.Core.Xpo;
+using sytevel.Common.Core.Xpo.Abstractions;
+using sytevel.Common.Core.Xpo.Extensions;
 using sytevel.Common.Extensions;
 using sytevel.Service.Core.Xpo.Ads;
 using sytevel.Service.Core.Xpo.Ads.Enumerations;
@@ -164,21 +170,30 @@ namespace sytevel.Tests.Ads
         }
 
         [Fact]
-        public void Raw_sql_through_the_session_reads_and_changes_what_xpo_wrote()
+        public void Statements_are_traced_when_the_configuration_turns_xpo_tracing_on()
         {
-            using (IAdsDataLayer layer = Layer(false))
+            var configuration = new ConfigurationBuilder()
+                .AddInMemoryCollection(new Dictionary<string, string> { ["XpoSettings:IsTraceEnabled"] = "true" })
+                .Build();
+            var services = new ServiceCollection().AddLogging().AddXpoOptions(configuration).BuildServiceProvider();
+            var output = new StringWriter();
+            var listener = new TextWriterTraceListener(output);
+            Trace.Listeners.Add(listener);
+            try
             {
-                string anna = AddPatient(layer, "Anna", 3);
-                using (var unitOfWork = new UnitOfWork(layer))
+                services.GetRequiredService<IXpoOptionsService>().Configure();
+                Assert.NotNull(Trace.Listeners["xpo"]);
+                using (IAdsDataLayer layer = Layer(false))
                 {
-                    SelectedData data = unitOfWork.ExecuteQueryWithMetadata("SELECT NAME1, Visits FROM ADSPATIENT WHERE Identity = :ID;", new[] { ":ID" }, new object[] { anna });
-                    Assert.Equal("Anna", data.ResultSet[1].Rows.Single().Values[data.GetColumnNames()["NAME1"]]);
-                    unitOfWork.ExecuteNonQuery("UPDATE ADSPATIENT SET Visits = Visits + 1 WHERE Identity = :ID;", new[] { ":ID" }, new object[] { anna });
+                    AddPatient(layer, "Anna", 3);
                 }
-                using (var unitOfWork = new UnitOfWork(layer))
-                {
-                    Assert.Equal(4, unitOfWork.GetObjectByKey<AdsTestPatient>(anna).Visits);
-                }
+                listener.Flush();
+                Assert.Contains("ADSPATIENT", output.ToString());
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                Trace.Listeners.Remove("xpo");
             }
         }
     }

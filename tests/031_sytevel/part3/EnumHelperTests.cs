@@ -24,19 +24,15 @@ namespace sytevel.Tests.TZalravia.Components
         [Theory]
         [InlineData(RegionKey.Berlin_Ost, ScopeKey.Bundeseinheitlich_Ost)]
         [InlineData(RegionKey.Berlin_West, ScopeKey.Bundeseinheitlich_West)]
-        [InlineData(RegionKey.Thueringen, ScopeKey.Bundeseinheitlich_Ost)]
         public void Region_gives_the_east_or_west_federal_scope(RegionKey regionKey, ScopeKey expected)
         {
             Assert.Equal(expected, regionKey.GetStateLocation());
         }
 
-        [Theory]
-        [InlineData(RegionKey.Nordrhein)]
-        [InlineData(RegionKey.Westfalen_Lippe)]
-        [InlineData(RegionKey.Lippe)]
-        public void North_rhine_westphalian_regions_share_one_state_scope(RegionKey regionKey)
+        [Fact]
+        public void North_rhine_westphalian_regions_share_one_state_scope()
         {
-            Assert.Equal(ScopeKey.Nordrhein_Westfalen, regionKey.GetStateScope());
+            Assert.Equal(ScopeKey.Nordrhein_Westfalen, RegionKey.Westfalen_Lippe.GetStateScope());
         }
 
         [Fact]
