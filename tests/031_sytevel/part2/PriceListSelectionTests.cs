@@ -54,6 +54,25 @@ namespace sytevel.Tests.TZalravia.Part2
         }
 
         [Fact]
+        public void List_is_chosen_for_a_group_read_in_a_nested_unit_of_work()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                Fill(database);
+
+                using (var unitOfWork = new XPUnitOfWork(database.DataLayer))
+                using (NestedUnitOfWork nested = unitOfWork.BeginNestedUnitOfWork())
+                {
+                    var day = new DateTime(2023, 8, 1);
+
+                    PriceList priceList = nested.GetObjectByKey<Group>("000100000300").GetPriceList(day, day, day, day, nested.GetObjectByKey<Company>("000100000301"), Currency.EUR);
+
+                    Assert.Equal("000100000313", priceList.UOID);
+                }
+            }
+        }
+
+        [Fact]
         public void Legacy_program_gets_the_link_reference_of_the_chosen_list()
         {
             using (var database = new PracticeDatabase())
