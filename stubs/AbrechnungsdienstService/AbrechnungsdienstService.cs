@@ -15,8 +15,6 @@ using sytevel.Common.Abrechnungsdienst.Model;
 using sytevel.Common.Abrechnungsdienst.Model.Enumerations;
 using sytevel.Common.Core.Xpo;
 using sytevel.Common.Core.Xpo.Service;
-using sytevel.Service.Core.Host;
-using sytevel.Service.Core.Security;
 using sytevel.Service.Core.Xpo;
 using sytevel.Service.Core.Xpo.Service;
 
@@ -42,13 +40,7 @@ namespace sytevel.Service.Abrechnungsdienst
         /// </summary>
         public static ServiceHost Open(int port)
         {
-            var host = new ServiceHost(typeof(AbrechnungsdienstService), new Uri($"net.tcp://127.0.0.1:{port}/{nameof(AbrechnungsdienstService)}/"));
-            // Like ObjectServiceHost.Open, with the Windows login added before the host opens.
-            var endpoint = host.AddServiceEndpoint(typeof(IAbrechnungsdienstCachedService), ObjectServiceHost.CreateBinding(), nameof(IAbrechnungsdienstCachedService));
-            endpoint.Behaviors.Add(new UserNameCredentialsInspector(null));
-            endpoint.Behaviors.Add(new WindowsLoginInspector());
-            host.Open();
-            return host;
+            return WindowsLoginInspector.Open(typeof(AbrechnungsdienstService), typeof(IAbrechnungsdienstCachedService), port);
         }
 
         protected override XPDictionary GetDictionary()
@@ -354,9 +346,10 @@ namespace sytevel.Service.Abrechnungsdienst
                 uow.CommitChanges();
                 foreach (InvoiceCase invoiceCase in cases)
                 {
+                    // The type before the case: a new booking is a correction, which takes the case's amounts.
                     var booking = new Transaktion(uow)
                     {
-                        Abrechnungsbeleg = invoiceCase, Transaktionstyp = Transaktionstyp.Rechnung, Belegdatum = invoiceCase.CreationDate,
+                        Transaktionstyp = Transaktionstyp.Rechnung, Abrechnungsbeleg = invoiceCase, Belegdatum = invoiceCase.CreationDate,
                         Betrag = invoiceCase.Total, Buchungstext = $"Rechnung {invoiceCase.Invoice.InvoiceNo}",
                         BuchungsId = einstellungen.GetNextBuchungsId(),
                     };

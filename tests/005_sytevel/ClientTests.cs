@@ -50,7 +50,7 @@ namespace sytevel.Tests.Abrechnungsdienst
                 string mlb = Path.Combine(Directory, "MLB_50001.xml");
                 File.WriteAllText(mlb, "<MLB/>");
                 var invoice = new Invoice(uow) { InvoiceNo = InvoiceNo, Company = company, CreationDate = new DateTime(2024, 3, 5), Total = 100m, Userkey = 7, PaymasterInstitutionNo = "109000000", Status = ProcessStatus.New, ExportFileName = mlb };
-                new InvoiceCase(uow) { Company = company, Register = Register, Invoice = invoice, RecordNo = "F1", ScanCode = "SC50001", Total = 100m, CreationDate = new DateTime(2024, 3, 5) };
+                new InvoiceCase(uow) { Company = company, Register = Register, Invoice = invoice, RecordNo = "F1", ScanCode = "SC50001", Total = 100m, CoPayment = 10m, CreationDate = new DateTime(2024, 3, 5) };
                 uow.CommitChanges();
             }
         }
