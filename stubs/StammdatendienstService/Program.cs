@@ -3,7 +3,6 @@
 using System;
 using System.Globalization;
 using System.ServiceModel;
-using sytevel.Service.Core.Host;
 
 namespace sytevel.Stubs.Stammdatendienst
 {
@@ -12,7 +11,7 @@ namespace sytevel.Stubs.Stammdatendienst
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 8750;
-            ServiceHost host = ObjectServiceHost.Open(typeof(StammdatendienstService), port, null);
+            ServiceHost host = StammdatendienstService.Open(port);
             foreach (var endpoint in host.Description.Endpoints)
                 Console.WriteLine("{0} at {1}", endpoint.Contract.Name, endpoint.Address.Uri);
             Console.WriteLine("Press Enter to stop.");

@@ -2,8 +2,8 @@
 // service of 028 over an in-memory store of 009's HPN model, seeded with HPNStammdatenAssistent.Import() while it holds
 // no position. SucheHPN splits the search term into words (letters and digits, as HPNSuchwort allows them) and scores
 // each position by the priorities of its mappings of those words for the form asked for; it answers with the
-// positions of the highest score and logs each search as an HPNSuchanfrage of the caller. Faults carry the
-// exception's message.
+// positions of the highest score and logs each search as an HPNSuchanfrage of the caller (for callers without
+// credentials, as 031's, the login of this machine's user). Faults carry the exception's message.
 using System;
 using System.Linq;
 using System.ServiceModel;
@@ -14,6 +14,7 @@ using sytevel.Common.Core.Xpo;
 using sytevel.Common.Stammdatendienst.Contract;
 using sytevel.Common.Stammdatendienst.Model;
 using sytevel.Common.Stammdatendienst.Model.Enumerations;
+using sytevel.Service.Abrechnungsdienst;
 using sytevel.Service.Core.Xpo.Service;
 
 namespace sytevel.Stubs.Stammdatendienst
@@ -22,6 +23,14 @@ namespace sytevel.Stubs.Stammdatendienst
     public class StammdatendienstService : ObjectDuplexService, IStammdatendienstService
     {
         private static readonly IDataStore store = new InMemoryDataStore(AutoCreateOption.DatabaseAndSchema);
+
+        /// <summary>
+        /// Opens the service at net.tcp://127.0.0.1:port/StammdatendienstService/IStammdatendienstService.
+        /// </summary>
+        public static ServiceHost Open(int port)
+        {
+            return WindowsLoginInspector.Open(typeof(StammdatendienstService), typeof(IStammdatendienstService), port);
+        }
 
         protected override IDBDataLayer CreateServiceDataLayer()
         {

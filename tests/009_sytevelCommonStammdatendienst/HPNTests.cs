@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Linq;
 using System.ServiceModel;
@@ -87,12 +88,12 @@ namespace sytevel.Tests.Stammdatendienst
             IDataLayer defaultDataLayer = XpoDefault.DataLayer;
             Session defaultSession = XpoDefault.Session;
             IObjectLayer defaultObjectLayer = XpoDefault.ObjectLayer;
-            ServiceHost host = ObjectServiceHost.Open(typeof(StammdatendienstService), port, null);
+            ServiceHost host = StammdatendienstService.Open(port);
             var client = new StammdatendienstServiceClient(new InstanceContext(new ConsoleCallbackHandler()), ObjectServiceHost.CreateBinding(),
                 new EndpointAddress($"net.tcp://127.0.0.1:{port}/StammdatendienstService/IStammdatendienstService"));
             try
             {
-                client.ClientCredentials.UserName.UserName = "12345001";
+                // No credentials, as 031 creates the client: the stand-in takes the login of this machine's user.
                 var service = client.GetChannel<IStammdatendienstService>();
 
                 // Seeded words (HPNStammdatenAssistent): KG high for X0501, normal for X0710 and X0711; BOBATH high for X0710.
@@ -103,7 +104,7 @@ namespace sytevel.Tests.Stammdatendienst
                 using (var unitOfWork = client.GetClientUnitOfWork())
                 {
                     var logged = new XPQuery<HPNSuchanfrage>(unitOfWork).Where(request => request.Suchbegriff == "kg Bobath").ToList().Single();
-                    Assert.Equal(("12345", "12345001", "X0710", 1), (logged.RegistrierNummer, logged.BenutzerName, logged.Ergebnis, logged.ErgebnisAnzahl));
+                    Assert.Equal(("00000", "00000" + Environment.UserName, "X0710", 1), (logged.RegistrierNummer, logged.BenutzerName, logged.Ergebnis, logged.ErgebnisAnzahl));
                 }
             }
             finally
