@@ -47,6 +47,7 @@ namespace sytevel.Tests.CoreBl
         [InlineData("008301224")]
         [InlineData("120100224")]
         [InlineData("128301054")]
+        [InlineData("998301224")]
         public void A_localizer_part_without_its_enum_member_is_refused(string localizer)
         {
             Assert.Throws<ArgumentException>(() => TPMLAInterface.CheckKtr302(localizer, Path.Combine(folder, "KTR302.DBF"), out bool imported));

@@ -397,14 +397,14 @@ namespace sytevel.Core.bl.EDI.TPMLA
                 var eBl = (Bundesland)Convert.ToInt32(bl);
                 var eKVBz = (KV_Bezirk)Convert.ToInt32(kvbz);
                 var eAbrechnungscode = (Abrechnungscode)Convert.ToInt32(code);
-                // Converting back to the enum's string value and comparing rejects numbers with no
-                // matching member, and padding or a different digit count, e.g. "1 " instead of
-                // "01".
-                if (((Bundesland)Convert.ToInt32(bl)).GetEnumValue() != bl.Trim())
+                // Numbers with no matching member are refused (an undefined number converts back to
+                // its own digits); converting back to the enum's string value and comparing rejects
+                // padding or a different digit count, e.g. "1 " instead of "01".
+                if (!Enum.IsDefined(typeof(Bundesland), eBl) || ((Bundesland)Convert.ToInt32(bl)).GetEnumValue() != bl.Trim())
                     throw new ArgumentException(string.Format("Der Wert entspricht keinem gültigen Bundesland"), bl);
-                if (((KV_Bezirk)Convert.ToInt32(kvbz)).GetEnumValue() != kvbz.Trim())
+                if (!Enum.IsDefined(typeof(KV_Bezirk), eKVBz) || ((KV_Bezirk)Convert.ToInt32(kvbz)).GetEnumValue() != kvbz.Trim())
                     throw new ArgumentException(string.Format("Der Wert entspricht keinem gültigen KV-Bezirk"), kvbz);
-                if (((Abrechnungscode)Convert.ToInt32(code)).GetEnumValue() != code.Trim())
+                if (!Enum.IsDefined(typeof(Abrechnungscode), eAbrechnungscode) || ((Abrechnungscode)Convert.ToInt32(code)).GetEnumValue() != code.Trim())
                     throw new ArgumentException(string.Format("Der Wert entspricht keinem gültigen Abrechnungscode"), code);
                 IKtr302Controller context = new Ktr302Controller(Path.GetDirectoryName(outputFile), AdsServerType.LOCAL);
                 bool checkFile = true;
