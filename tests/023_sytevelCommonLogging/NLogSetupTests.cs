@@ -41,6 +41,8 @@ namespace sytevel.Tests.Logging
             Assert.Contains($"Caller: 00003 ({TestUserDefaults.SubjectUser00003}) |", text);
             Assert.Contains("Hallo 42", text);
             Assert.Contains("Ablaufverfolgung", text);
+            // LogManager.Shutdown logs through LogManager.CreateLogger, which AddNLog hands to NLog.
+            Assert.Contains("Shutdown LogManager", text);
             Directory.Delete(directory, true);
         }
     }

@@ -22,7 +22,7 @@ namespace sytevel.Common.Logging.Extensions
                 loggingBuilder.AddProvider(NullLoggerProvider.Instance);
             });
             services.AddNullLoggerTraceListener();
-            // Sets the static factory directly, unlike AddNLog and AddConsoleLogger, which leave
+            // Sets the static factory directly, as AddNLog does with NLog's; AddConsoleLogger leaves
             // it untouched.
             LogManager.LoggerFactory = NullLoggerFactory.Instance;
             // The factory runs on first resolution, so ServiceLocator stays uninitialized until
@@ -51,6 +51,7 @@ namespace sytevel.Common.Logging.Extensions
                 builder.AddNLog(config);
             });
             services.AddNLogTraceListener();
+            LogManager.LoggerFactory = new NLogLoggerFactory();
             services.AddSingleton<IServiceProviderProxy>(serviceProvider =>
             {
                 var accessor = serviceProvider.GetRequiredService<IHttpContextAccessor>();
