@@ -3,7 +3,7 @@ using System.Configuration;
 namespace sytevel.Asello.Client.Properties
 {
     /// <summary>
-    /// Where the Asello API and the Asello application are reached (user section of the program's .config).
+    /// Where the Asello API and the Asello application are reached (applicationSettings section of the program's .config).
     /// </summary>
     public sealed class Settings : ApplicationSettingsBase
     {
@@ -14,7 +14,7 @@ namespace sytevel.Asello.Client.Properties
         /// <summary>
         /// Base address of the Asello API, ending in "/".
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("")]
         public string ApiAddress
         {
@@ -25,7 +25,7 @@ namespace sytevel.Asello.Client.Properties
         /// <summary>
         /// Address (URL or program) of the Asello application opened when no API key is stored.
         /// </summary>
-        [UserScopedSetting]
+        [ApplicationScopedSetting]
         [DefaultSettingValue("")]
         public string GuiAddress
         {
