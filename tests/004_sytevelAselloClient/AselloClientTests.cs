@@ -7,8 +7,11 @@ using sytevel.Asello.Client.Properties;
 using sytevel.Asello.Client.Requests;
 
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading.Tasks;
 
 using Xunit;
@@ -53,6 +56,39 @@ namespace sytevel.Tests.Asello
             Assert.Equal(id, geraet.Id);
             Assert.Equal("PC-EMPFANG#2", geraet.ClientName);
             Assert.Equal("Empfang", geraet.Bezeichnung);
+        }
+
+        public class DeviceReader : MarshalByRefObject
+        {
+            public int Count(string apiKey) => AselloClient.GetGeraeteAsync(apiKey).Result.Count();
+        }
+
+        // Mono reads the settings from the .config of the domain's program (Assembly.GetEntryAssembly()); a test
+        // domain has none, so this one first runs an empty program whose .config holds the address.
+        [Fact]
+        public void ApiAddress_IsReadFromTheApplicationSettingsOfTheProgramsConfig()
+        {
+            Post("key-1", "devices", new Device { DeviceId = Guid.NewGuid().ToString(), DeviceName = "Empfang" });
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var program = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Programm"), AssemblyBuilderAccess.Save, folder);
+            var type = program.DefineDynamicModule("Programm", "Programm.exe").DefineType("Programm");
+            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static);
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            type.CreateType();
+            program.SetEntryPoint(main);
+            program.Save("Programm.exe");
+            File.WriteAllText(Path.Combine(folder, "Programm.exe.config"), "<configuration><configSections><sectionGroup name=\"applicationSettings\"><section name=\"sytevel.Asello.Client.Properties.Settings\" "
+                + "type=\"System.Configuration.ClientSettingsSection, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089\" /></sectionGroup></configSections>"
+                + "<applicationSettings><sytevel.Asello.Client.Properties.Settings><setting name=\"ApiAddress\" serializeAs=\"String\"><value>" + Settings.Default.ApiAddress
+                + "</value></setting></sytevel.Asello.Client.Properties.Settings></applicationSettings></configuration>");
+            var domain = AppDomain.CreateDomain("Programm", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            domain.ExecuteAssembly(Path.Combine(folder, "Programm.exe"));
+
+            var reader = (DeviceReader)domain.CreateInstanceAndUnwrap(typeof(DeviceReader).Assembly.FullName, typeof(DeviceReader).FullName);
+
+            Assert.Equal(1, reader.Count("key-1"));
+            AppDomain.Unload(domain);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
