@@ -120,7 +120,10 @@ namespace DevExpress.Xpo.Helpers
 
 namespace DevExpress.Xpo
 {
-    /// <summary>Server side: runs a client's statements on the data layer of the given session.</summary>
+    /// <summary>
+    /// Server side: answers a client's selects from the data layer of the given session and commits its
+    /// changes as that session's objects, so their save and delete hooks run on the server.
+    /// </summary>
     public class SerializableObjectLayer : ISerializableObjectLayer
     {
         private readonly Session session;
@@ -137,7 +140,11 @@ namespace DevExpress.Xpo
         public int ModifyData(string dmlStatements)
         {
             if (!allowModifications) throw new InvalidOperationException("This object layer does not take changes.");
-            return session.ModifyData(Wire.ReadStatements<ModificationStatement>(dmlStatements)).RowsAffected;
+            var statements = Wire.ReadStatements<ModificationStatement>(dmlStatements);
+            session.BeginTransaction();
+            session.ReadChanges(statements);
+            session.CommitTransaction();
+            return statements.Length;
         }
     }
 

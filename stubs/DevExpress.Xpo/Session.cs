@@ -257,6 +257,48 @@ namespace DevExpress.Xpo
             ModifyData(statements.ToArray());
         }
 
+        /// <summary>
+        /// Takes the statements a client session wrote through a serializable object layer as changes
+        /// of this session's objects: new ones are made (without AfterConstruction) and changed ones
+        /// loaded, then filled and saved; deleted ones are deleted. Committing runs their hooks.
+        /// </summary>
+        internal void ReadChanges(ModificationStatement[] statements)
+        {
+            var filled = new List<(XPBaseObject, XPClassInfo, Dictionary<string, object>)>();
+            foreach (var s in statements)
+            {
+                var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                for (int i = 0; i < s.Parameters.Count; i++) values[((QueryOperand)s.Operands[i]).ColumnName] = s.Parameters[i].Value;
+                var ci = ResolveRowClass(values.TryGetValue(ClassColumn, out var name) ? (string)name : null,
+                    Dictionary.Classes.Where(c => c.IsPersistent && string.Equals(c.TableName, s.Table.Name, StringComparison.OrdinalIgnoreCase)).ToList());
+                if (s is InsertStatement)
+                {
+                    var o = CreateForLoad(ci);
+                    o.isLoading = true;
+                    ci.KeyProperty?.SetValue(o, ReadMember(ci.KeyProperty, values));
+                    o.isLoading = false;
+                    RegisterNewObject(o);
+                    filled.Add((o, ci, values));
+                }
+                else
+                    foreach (var o in SelectObjects(ci, s.Condition, false))
+                        if (s is DeleteStatement) Delete(o);
+                        else filled.Add((o, ci, values));
+            }
+            // Filled after all new objects are known, so that references between them resolve.
+            foreach (var (o, ci, values) in filled)
+            {
+                o.isLoading = true;
+                try
+                {
+                    foreach (XPMemberInfo m in ci.PersistentProperties)
+                        if (m.IsStruct || values.ContainsKey(m.MappingField)) m.SetValue(o, ReadMember(m, values));
+                }
+                finally { o.isLoading = false; }
+                Save(o);
+            }
+        }
+
         /// <summary>Key column(s) equal to the key's stored value(s).</summary>
         private static CriteriaOperator KeyCondition(XPClassInfo ci, object key)
         {

@@ -22,11 +22,11 @@ namespace sytevel.Common.Core.Xpo.Extensions
 
         /// <summary>
         /// True for a session that reaches its data through the object service (client data layer
-        /// or client object layer).
+        /// or the serializable client object layer that object service clients set up).
         /// </summary>
         public static bool IsObjectServiceClient(this Session session)
         {
-            return session.DataLayer is IClientDataLayer || session.ObjectLayer is IObjectServiceClient;
+            return session.DataLayer is IClientDataLayer || session.ObjectLayer is SerializableObjectLayerClient;
         }
 
         /// <summary>
