@@ -71,6 +71,16 @@ namespace sytevel.Tests.Dateitransfer
         }
 
         [Fact]
+        public void Upload_and_download_worker_run_together_in_one_process()
+        {
+            WorkerDomain.Run((workers, folder, port) => workers.Both(folder, port), folder =>
+            {
+                Assert.Equal(new[] { "A.pdf", "B.pdf" }, Names(folder, "Verarbeitet"));
+                Assert.Equal(new[] { "A.HL7", "B.HL7" }, Names(folder, Path.Combine("Download", "Befunde")));
+            });
+        }
+
+        [Fact]
         public void Download_refuses_a_file_name_leaving_the_download_folder()
         {
             // The guard runs before the service is asked for the file.
@@ -86,7 +96,7 @@ namespace sytevel.Tests.Dateitransfer
 
         /// <summary>
         /// Runs in an application domain whose config file is the client program's, with the folders of the test:
-        /// opens the stand-in service, starts a worker as the program does and waits for its outcome.
+        /// opens the stand-in service, starts the workers as the program does and waits for their outcome.
         /// </summary>
         public class Workers : MarshalByRefObject
         {
@@ -97,28 +107,44 @@ namespace sytevel.Tests.Dateitransfer
                 Write(folder, Path.Combine("Dateisystem", "Befund.exe"), "MZ");
                 Write(folder, Path.Combine("Dateisystem", "Gross.pdf"), new string('x', 200));
                 Write(folder, Path.Combine("Schnittstelle", "Labor", "4711-Befund.HL7"), "MSH|");
-                Run(folder, port, () => new UploadWorkerThread(),
-                    () => Directory.GetFiles(Path.Combine(folder, "Verarbeitet")).Length + Directory.GetFiles(Path.Combine(folder, "Abgelehnt")).Length == 4);
+                Run(folder, port, () => Directory.GetFiles(Path.Combine(folder, "Verarbeitet")).Length + Directory.GetFiles(Path.Combine(folder, "Abgelehnt")).Length == 4,
+                    () => new UploadWorkerThread());
             }
 
             public void Download(string folder, int port)
             {
                 Write(folder, Path.Combine("Server", "Download", "Befunde", "4711-Brief.HL7"), "ORU");
-                Run(folder, port, () => new DownloadWorkerThread(), () => File.Exists(Path.Combine(folder, "Server", "Downloaded", "Befunde", "4711-Brief.HL7")));
+                Run(folder, port, () => File.Exists(Path.Combine(folder, "Server", "Downloaded", "Befunde", "4711-Brief.HL7")), () => new DownloadWorkerThread());
             }
 
-            private static void Run(string folder, int port, Func<TimerControlledWorker> start, Func<bool> done)
+            public void Both(string folder, int port)
+            {
+                foreach (string name in new[] { "A", "B" })
+                {
+                    Write(folder, Path.Combine("Dateisystem", name + ".pdf"), "%PDF");
+                    Write(folder, Path.Combine("Server", "Download", "Befunde", name + ".HL7"), "ORU");
+                }
+                Run(folder, port, () => Directory.GetFiles(Path.Combine(folder, "Verarbeitet")).Length + Directory.GetFiles(Path.Combine(folder, "Download"), "*", SearchOption.AllDirectories).Length == 4,
+                    () => new UploadWorkerThread(), () => new DownloadWorkerThread());
+            }
+
+            private static void Run(string folder, int port, Func<bool> done, params Func<TimerControlledWorker>[] start)
             {
                 DateitransferService.Folder = Path.Combine(folder, "Server");
                 ServiceHost host = ObjectServiceHost.Open(typeof(DateitransferService), port, null);
                 try
                 {
-                    using (TimerControlledWorker worker = start())
+                    TimerControlledWorker[] workers = start.Select(worker => worker()).ToArray();
+                    try
                     {
-                        Wait(done);
-                        worker.Dispose();
-                        Wait(() => !worker.IsWorking);
+                        // Runs at the same time would close each other's cached client.
+                        Wait(() => workers.Count(worker => worker.IsWorking) < 2 ? done() : throw new InvalidOperationException("Two runs overlap."));
                     }
+                    finally
+                    {
+                        Array.ForEach(workers, worker => worker.Dispose());
+                    }
+                    Wait(() => workers.All(worker => !worker.IsWorking));
                 }
                 finally
                 {

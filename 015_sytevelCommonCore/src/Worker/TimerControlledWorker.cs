@@ -1,15 +1,19 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace sytevel.Common.Core.Worker
 {
     /// <summary>
     /// Base of the background workers: a timer calls <see cref="Work"/> every <see cref="Frequency"/>
     /// seconds. Subclasses do the work and keep <see cref="IsWorking"/> themselves to drop ticks that
-    /// arrive while a run is still going.
+    /// arrive while a run is still going. Runs of all workers in a process take turns: they share the
+    /// process's cached service clients, and each run closes the one it used.
     /// </summary>
     public abstract class TimerControlledWorker : IDisposable
     {
+        private static readonly SemaphoreSlim runs = new SemaphoreSlim(1, 1);
+
         private int frequency;
 
         /// <summary>
@@ -20,7 +24,28 @@ namespace sytevel.Common.Core.Worker
         {
             Caption = caption;
             AutoEvent = new AutoResetEvent(false);
-            TimerDelegate = Work;
+            // A tick waits for the other worker's run without holding a thread; an async Work returns at its
+            // first await, its run lasts until it clears IsWorking.
+            TimerDelegate = async state =>
+            {
+                if (IsWorking)
+                {
+                    return;
+                }
+                await runs.WaitAsync();
+                try
+                {
+                    Work(state);
+                    while (IsWorking)
+                    {
+                        await Task.Delay(100);
+                    }
+                }
+                finally
+                {
+                    runs.Release();
+                }
+            };
             Frequency = frequencySeconds;
         }
 
