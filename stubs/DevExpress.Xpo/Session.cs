@@ -260,7 +260,8 @@ namespace DevExpress.Xpo
         /// <summary>
         /// Takes the statements a client session wrote through a serializable object layer as changes
         /// of this session's objects: new ones are made (without AfterConstruction) and changed ones
-        /// loaded, then filled and saved; deleted ones are deleted. Committing runs their hooks.
+        /// loaded, then filled and saved; deleted ones are deleted. Committing runs their hooks. A statement
+        /// of a class this session cannot find goes to the store as it is.
         /// </summary>
         internal void ReadChanges(ModificationStatement[] statements)
         {
@@ -271,7 +272,8 @@ namespace DevExpress.Xpo
                 for (int i = 0; i < s.Parameters.Count; i++) values[((QueryOperand)s.Operands[i]).ColumnName] = s.Parameters[i].Value;
                 var ci = ResolveRowClass(values.TryGetValue(ClassColumn, out var name) ? (string)name : null,
                     Dictionary.Classes.Where(c => c.IsPersistent && string.Equals(c.TableName, s.Table.Name, StringComparison.OrdinalIgnoreCase)).ToList());
-                if (s is InsertStatement)
+                if (ci == null) ModifyData(s);
+                else if (s is InsertStatement)
                 {
                     var o = CreateForLoad(ci);
                     o.isLoading = true;
@@ -397,7 +399,7 @@ namespace DevExpress.Xpo
         private XPClassInfo ResolveRowClass(string className, List<XPClassInfo> tableClasses)
         {
             if (className == null)
-                return tableClasses.FirstOrDefault(c => c.BaseClass == null || c.BaseClass.TableName != c.TableName) ?? tableClasses[0];
+                return tableClasses.FirstOrDefault(c => c.BaseClass == null || c.BaseClass.TableName != c.TableName) ?? tableClasses.FirstOrDefault();
             return tableClasses.FirstOrDefault(c => c.FullName == className) ?? Dictionary.QueryClassInfo(string.Empty, className);
         }
 

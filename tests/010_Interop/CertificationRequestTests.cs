@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
+using System.Xml.Linq;
 using DevExpress.Xpo;
 using sytevel.Management.CloudService.Tools.CertService.bl.Client;
 using sytevel.Management.CloudService.Tools.CertService.bl.Common.Model;
@@ -86,9 +88,22 @@ namespace sytevel.Tests.CertService
         {
             int port = FreePort.Get();
 
-            ServiceHost host = ObjectServiceHost.Open(typeof(HostObjectService), port, null);
+            // The host program as built, in a process of its own: this part's classes are not in its reach.
+            string folder = Path.Combine(Path.GetTempPath(), "host010-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sytevel.Service.Core.exe");
+            File.Copy(exe, Path.Combine(folder, Path.GetFileName(exe)));
+            var config = XDocument.Load(exe + ".config");
+            config.Descendants("add").Single(a => (string)a.Attribute("key") == "Service.Core.Host.Port").SetAttributeValue("value", port);
+            config.Descendants("add").Single(a => (string)a.Attribute("key") == "Service.Core.Host.Services").SetAttributeValue("value", typeof(HostObjectService).AssemblyQualifiedName);
+            config.Save(Path.Combine(folder, Path.GetFileName(exe) + ".config"));
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, Path.GetFileName(exe)) + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.EnvironmentVariables["MONO_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+            Process host = Process.Start(start);
             try
             {
+                while (host.StandardOutput.ReadLine() is string line && line != "Press Enter to stop.") { }
+
                 var address = new EndpointAddress($"net.tcp://127.0.0.1:{port}/HostObjectService/IObjectService");
                 using (var client = new CertRequestServiceClient(ObjectServiceHost.CreateBinding(), address))
                 {
@@ -124,7 +139,9 @@ namespace sytevel.Tests.CertService
             }
             finally
             {
-                host.Abort();
+                host.StandardInput.WriteLine();
+                host.WaitForExit();
+                Directory.Delete(folder, true);
             }
         }
 
