@@ -484,7 +484,7 @@ namespace ElveRio
 
 
                 TWLog.Instance.Debug("GetScanRegion -> left: " + left + ", top: " + top + ", right: " + right + ", bottom: " + bottom, LogLevel.INFO, true);
-                return new RectangleF(left, top, right, bottom);
+                return RectangleF.FromLTRB(left, top, right, bottom);
 
             }
             catch (Exception k) { return new RectangleF(0.0f, 0.0f, 0.0f, 0.0f); }
