@@ -521,11 +521,11 @@ namespace TwainConsoleDemo
             }
             if (pagesize == "A7")
             {
-                return 2;
+                return 22;
             }
             if (pagesize == "A8")
             {
-                return 2;
+                return 23;
             }
             if (pagesize == "BUSINESSCARD")
             {
