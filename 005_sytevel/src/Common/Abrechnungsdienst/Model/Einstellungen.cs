@@ -62,16 +62,14 @@ namespace sytevel.Common.Abrechnungsdienst.Model
                 // da dies einen Fehler produziert bei der Generierung der Ids
 
                 Einstellungen einstellungen = uow.GetObjectByKey<Einstellungen>(Identity);
-                i = einstellungen.NextBuchungsId;
-                einstellungen.NextBuchungsId = i + 1;
+                i = einstellungen.NextBuchungsId + 1;
+                einstellungen.NextBuchungsId = i;
                 uow.CommitChanges();
             }
-            // Reload pulls the committed value into this instance, so the value read next is the
-            // one just written.
+            // Reload pulls the committed value into this instance.
             Reload();
 
 
-            i = NextBuchungsId;
             return i.ToString().Trim();
         }
 
