@@ -39,7 +39,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             }
 
             // Runs after the user type is set, so the lock that depends on transactions applies to
-            // Rechnungsnummer last, overriding the user-type setting for that field.
+            // Rechnungsnummer last, on top of the user-type setting for that field.
             UpdateReadOnlyProperties();
         }
 
@@ -344,7 +344,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
 
         /// <summary>
         /// Once transactions are linked, the invoice link is frozen so it cannot drift away from
-        /// them. With no transactions left, it becomes editable again.
+        /// them. With no transactions left, it becomes editable again as far as the user type allows.
         /// </summary>
         private void UpdateReadOnlyProperties()
         {
@@ -355,7 +355,7 @@ namespace sytevel.Common.Abrechnungsdienst.Model
             }
             else
             {
-                SetPropertyReadOnly("Rechnungsnummer", false);
+                SetPropertyReadOnly("Rechnungsnummer", BenutzerTyp != BenutzerTyp.Operator);
                 SetPropertyReadOnly("Rechnung", false);
             }
         }
