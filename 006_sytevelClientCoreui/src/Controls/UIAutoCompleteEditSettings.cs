@@ -114,9 +114,10 @@ namespace sytevel.Client.Core.ui.Controls
 
                     // BINDING
 
-                    if (BindingOperations.IsDataBound(editor, UIAutoCompleteEdit.AutoCompleteContextSourceProperty) == false) {
-                        // Context is dereferenced here, so reaching this point without a resolved
-                        // context throws.
+                    if (BindingOperations.IsDataBound(editor, UIAutoCompleteEdit.AutoCompleteContextSourceProperty) == false &&
+                        Context != null) {
+                        // Context is dereferenced here, so it is only applied once it has been
+                        // resolved.
                         editor.Context = Context;
                         editor.ItemsSource = Context.ValueCollection;
                     }
