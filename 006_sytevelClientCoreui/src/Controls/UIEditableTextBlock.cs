@@ -66,7 +66,7 @@ namespace sytevel.Client.Core.ui.Controls
         }
 
         public static readonly DependencyProperty TextEditForegroundColorProperty =
-            DependencyProperty.Register("TextEditForegroundColor", typeof(Brush), typeof(UIEditableTextBlock), new UIPropertyMetadata(null));
+            DependencyProperty.Register("TextBoxForegroundColor", typeof(Brush), typeof(UIEditableTextBlock), new UIPropertyMetadata(null));
         public Brush TextBoxForegroundColor
         {
             get { return (Brush)GetValue(TextEditForegroundColorProperty); }
