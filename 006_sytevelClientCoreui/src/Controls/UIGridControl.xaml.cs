@@ -22,6 +22,20 @@ namespace sytevel.Client.Core.ui.Controls
         public static readonly DependencyProperty GroupingProperty
             = DependencyProperty.Register("Grouping", typeof(ObservableCollection<string>), typeof(UIGridControl), null);
 
+        public UIGridControl()
+        {
+            Loaded += OnFirstLoaded;
+        }
+
+        private void OnFirstLoaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= OnFirstLoaded;
+            if (Sorting != null && Sorting.Count > 0)
+                OnSortingCollectionChanged(this, null);
+            if (Grouping != null && Grouping.Count > 0)
+                OnGroupingCollectionChanged(this, null);
+        }
+
         public ObservableCollection<SortingInfo> Sorting
         {
             get { return (ObservableCollection<SortingInfo>)GetValue(SortingProperty); }
@@ -35,8 +49,8 @@ namespace sytevel.Client.Core.ui.Controls
         }
 
         /// <summary>
-        /// Only list changes rebuild SortInfo. Assigning a new list only subscribes to it and does
-        /// not apply its contents until that list changes.
+        /// List changes rebuild SortInfo. A list assigned before loading is applied once the grid
+        /// has loaded.
         /// </summary>
         private void OnSortingCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -94,6 +108,8 @@ namespace sytevel.Client.Core.ui.Controls
                 if (Sorting != null)
                 {
                     Sorting.CollectionChanged += OnSortingCollectionChanged;
+                    if (IsLoaded)
+                        OnSortingCollectionChanged(this, null);
                 }
                 if (Sorting == null && e.OldValue != null && e.OldValue.IsInstanceOf(typeof(INotifyCollectionChanged)))
                 {
@@ -105,6 +121,8 @@ namespace sytevel.Client.Core.ui.Controls
                 if (Grouping != null)
                 {
                     Grouping.CollectionChanged += OnGroupingCollectionChanged;
+                    if (IsLoaded)
+                        OnGroupingCollectionChanged(this, null);
                 }
                 if(Grouping == null && e.OldValue != null && e.OldValue.IsInstanceOf(typeof(INotifyCollectionChanged)))
                 {
