@@ -480,10 +480,10 @@ namespace sytevel.Client.Core.ui.Extensions
             if (editor.GetBindingExpression(UIAutoCompleteEdit.AutoCompleteContextSourceProperty) == null) return;
 
             IEntity entity = editor.GetBindingExpression(UIAutoCompleteEdit.AutoCompleteContextSourceProperty).ResolvedSource as IEntity;
-            // The property info is read through the EntityContextSource binding, while the entity
-            // comes from AutoCompleteContextSource; the auto-complete branch only runs when both
+            // The property info and the entity both come from the AutoCompleteContextSource
+            // binding; the auto-complete branch only runs when both
             // resolve.
-            PropertyInfo pinfo = editor.GetBindingPropertyInfoByBindingExpression(UILookUpEdit.EntityContextSourceProperty);
+            PropertyInfo pinfo = editor.GetBindingPropertyInfoByBindingExpression(UIAutoCompleteEdit.AutoCompleteContextSourceProperty);
             if (entity != null && pinfo != null)
             {
                 AutoCompleteContextAttribute contextProviderAttribute = pinfo.GetCustomAttribute<AutoCompleteContextAttribute>();
