@@ -32,7 +32,7 @@ namespace sytevel.Client.Core.ui.Launcher
             set
             {
                 if (value.HasValue)
-                    this.StartDateAsString = value.Value.ToString("yyyy-MM-dd");
+                    this.StartDateAsString = value.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 else
                     this.StartDateAsString = null;
             }
@@ -55,7 +55,7 @@ namespace sytevel.Client.Core.ui.Launcher
             set
             {
                 if (value.HasValue)
-                    this.EndDateAsString = value.Value.ToString("yyyy-MM-dd");
+                    this.EndDateAsString = value.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 else
                     this.EndDateAsString = null;
             }
