@@ -210,7 +210,7 @@ namespace sytevel.Client.Core.ui.Settings
         {
             // Grids without a SerializationID are skipped, since the ID is part of the file name
             // that keeps grids on the same screen apart.
-            var settingsId = dataControl?.GetValue(DXSerializer.SerializationIDProperty).ToString();
+            var settingsId = dataControl?.GetValue(DXSerializer.SerializationIDProperty)?.ToString();
 
             if (String.IsNullOrEmpty(id) || 
                 String.IsNullOrEmpty(settingsId))
@@ -252,7 +252,7 @@ namespace sytevel.Client.Core.ui.Settings
             String id)
         {
             var settingsId = 
-                dataControl?.GetValue(DXSerializer.SerializationIDProperty).ToString();
+                dataControl?.GetValue(DXSerializer.SerializationIDProperty)?.ToString();
 
             if (String.IsNullOrEmpty(id) ||
                 String.IsNullOrEmpty(settingsId))
