@@ -660,14 +660,14 @@ namespace sytevel.Client.Core.ui.ViewModel
 
         /// <summary>
         /// Sets the tab icon and the active document Id before the base method reloads. The Id is
-        /// written to the active document, which may not be this document.
+        /// written only when the active document holds this view model.
         /// </summary>
         protected override void OnEntityChanged()
         {
             if (this.Entity != null)
             {
                 var main = this.GetParentViewModel<UIMainViewModel>();
-                if (main != null && main.ActiveDocument != null)
+                if (main != null && main.ActiveDocument != null && main.ActiveDocument.Content == this)
                 {
                     main.ActiveDocument.Id = this.Entity.Identity;
                 }
