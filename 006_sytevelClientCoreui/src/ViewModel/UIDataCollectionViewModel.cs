@@ -103,6 +103,11 @@ namespace sytevel.Client.Core.ui.ViewModel
         {
             TCollectionData selectedItem = default(TCollectionData);
 
+            if ((IsRefreshing == true) || (IsProgressVisible == true))
+            {
+                return;
+            }
+
             try
             {
                 // A second refresh, or any refresh while another operation shows progress, is
@@ -157,8 +162,8 @@ namespace sytevel.Client.Core.ui.ViewModel
                     SelectedItem = Collection?.FirstOrDefault();
                 }
 
-                // The finally block resets state even for a skipped refresh, so EndUpdate also
-                // runs without a matching BeginUpdate then.
+                // A skipped refresh returns before the try block, so this reset only follows a
+                // started refresh.
                 CancellationTokenSource = null;
 
                 IsProgressVisible = false;
@@ -174,6 +179,11 @@ namespace sytevel.Client.Core.ui.ViewModel
         protected override async System.Threading.Tasks.Task<TResult> ExecuteAsync<TResult>(System.Func<TResult> function, string progressMessage, System.Threading.Tasks.TaskScheduler scheduler = null)
         {
             TResult result = default(TResult);
+
+            if (IsProgressVisible == true)
+            {
+                return result;
+            }
 
             try
             {
