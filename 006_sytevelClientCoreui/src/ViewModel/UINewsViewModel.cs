@@ -131,9 +131,12 @@ namespace sytevel.Client.Core.ui.ViewModel
 					}
 				}
 
-				// If every message is marked DoNotShowAgain, the counter equals Count and this
-				// index is past the end.
-				this.CurrentMessage = this.messageCenterSettings.RelevantMessageSettings[currentMessageCounter];
+				// If every message is marked DoNotShowAgain, the counter equals Count and no
+				// message is shown.
+				if(this.currentMessageCounter < this.messageCenterSettings.RelevantMessageSettings.Count())
+				{
+					this.CurrentMessage = this.messageCenterSettings.RelevantMessageSettings[currentMessageCounter];
+				}
 
 			}
 		}
