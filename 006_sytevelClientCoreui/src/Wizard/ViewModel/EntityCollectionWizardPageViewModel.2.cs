@@ -274,9 +274,9 @@ namespace sytevel.Client.Core.ui.Wizard.ViewModel
         protected override async Task<TResult> ExecuteAsync<TResult>(Func<TResult> function, string progressMessage, TaskScheduler scheduler = null)
         {
             // If progress is already shown, the function is skipped and default(TResult) is
-            // returned. The finally block still runs EndUpdate and hides the progress, so callers
-            // cannot tell a skipped call from a real default result.
+            // returned, so callers cannot tell a skipped call from a real default result.
             TResult result = default;
+            bool started = false;
 
             try
             {
@@ -290,6 +290,7 @@ namespace sytevel.Client.Core.ui.Wizard.ViewModel
                     ProgressMessage = progressMessage;
                     IsProgressVisible = true;
                     ((ISupportCollectionViewModel)this).BeginUpdate();
+                    started = true;
 
                     // CancellationTokenSource für Task.Run erzeugen
                     CancellationTokenSource = new CancellationTokenSource();
@@ -320,12 +321,14 @@ namespace sytevel.Client.Core.ui.Wizard.ViewModel
             }
             finally
             {
-                ((ISupportCollectionViewModel)this).EndUpdate();
+                if (started)
+                {
+                    ((ISupportCollectionViewModel)this).EndUpdate();
 
-                // Hiding the progress here also ends an outer ExecuteRefreshAsync's progress
-                // display early if this method is called while that refresh is running.
-                CancellationTokenSource = null;
-                IsProgressVisible = false;
+                    // Only the progress shown by this call is hidden here.
+                    CancellationTokenSource = null;
+                    IsProgressVisible = false;
+                }
             }
             return result;
         }
