@@ -155,6 +155,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client
                 Logging.Write(string.Format("receiving document data for {0}", destinationFileName));
                 // CreateNew throws if a temp file with this name is still there from an earlier
                 // run, so leftovers block the download of the same file.
+                using (fileInfo.FileByteStream)
                 using (FileStream outStream = new FileStream(destinationFileName, FileMode.CreateNew, FileAccess.Write))
                 {
                     while (true)
