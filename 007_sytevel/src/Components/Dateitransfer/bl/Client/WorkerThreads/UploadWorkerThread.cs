@@ -168,7 +168,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
             if(filesToProcess.Count() > 0)
             {
                 // Asked for only when there are files, which saves a service round trip on empty
-                // scans. A result of 0.0 (channel not open) rejects every file that is not empty.
+                // scans. A result of 0.0 (channel not open) skips the size check for this run.
                 var maxFileSize = await this.GetMaxFileSizeAsync();
                 #region Load FileTransferFile
                 foreach (var fileToProcess in filesToProcess)
@@ -191,7 +191,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
                                 }
                                 // The size comparison uses the server limit exactly as it is
                                 // returned.
-                                if (fileToProcess.Length > maxFileSize)
+                                if (maxFileSize > 0 && fileToProcess.Length > maxFileSize)
                                 {
                                     logger.Info("Die Datei: '{0}', Dateigröße: '{1}', maximale Dateigröße: '{2}' wurde abgelehnt.", fileToProcess.Name, fileToProcess.Length, maxFileSize);
                                     filesToMove.Add(fileToProcess);
@@ -277,7 +277,7 @@ namespace sytevel.Components.Dateitransfer.bl.Client.WorkerThreads
                                     filesToMove.Add(fileToProcess);
                                     continue;
                                 }
-                                if (fileToProcess.Length > maxFileSize)
+                                if (maxFileSize > 0 && fileToProcess.Length > maxFileSize)
                                 {
                                     logger.Info("Die Datei: '{0}', Dateigröße: '{1}', maximale Dateigröße: '{2}' wurde abgelehnt.", fileToProcess.Name, fileToProcess.Length, maxFileSize);
                                     filesToMove.Add(fileToProcess);
