@@ -136,7 +136,7 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
         {
             // Only an empty folder can be deleted, and not while its unit of work is loading or
             // saving.
-            if (UnitOfWork is not null && !UnitOfWork.IsObjectsLoading && !UnitOfWork.IsObjectsSaving && Entity.Members.Count == 0)
+            if (UnitOfWork is not null && Entity is not null && !UnitOfWork.IsObjectsLoading && !UnitOfWork.IsObjectsSaving && Entity.Members.Count == 0)
             {
                 return true;
             }
@@ -203,6 +203,7 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
 
         private async void AddFileAsync()
         {
+            Stream[] openedStreams = null;
             try
             {
                
@@ -222,7 +223,8 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
                        {
                            double maxFileSize = CachedObjectServiceClient<IDateitransferCachedService>.GetClient<DateitransferServiceClient>().GetMaxFileSize();
 
-                           var UploadTask = new UploadTask(Entity.UOID, dialog.OpenFiles(), dialog.FileNames, maxFileSize);
+                           openedStreams = dialog.OpenFiles();
+                           var UploadTask = new UploadTask(Entity.UOID, openedStreams, dialog.FileNames, maxFileSize);
 
                            string filesToLarge = string.Empty;
                            string filesNotAllowed = string.Empty;
@@ -265,6 +267,7 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
             }
             finally
             {
+                if (openedStreams != null) foreach (Stream s in openedStreams) s?.Dispose();
 
                 IsUploadProgressVisible = false;
             }
