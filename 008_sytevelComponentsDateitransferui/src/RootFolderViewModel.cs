@@ -88,6 +88,7 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
             if (UnitOfWork != null && !UnitOfWork.IsObjectsSaving)
             {
                 UnitOfWork.CommitChanges();
+                this.Entity.Parent.IsModified = false;
                 // After committing, the caption is reset without the "*" marker.
                 Caption = this.Entity.Parent.DisplayCaption;
             }
