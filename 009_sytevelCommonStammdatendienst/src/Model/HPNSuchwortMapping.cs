@@ -131,10 +131,10 @@ namespace sytevel.Common.Stammdatendienst.Model
         }
 
         /// <summary>
-        /// Throws when HPN or Suchwort is null, as on a freshly defaulted mapping; example "X0501
+        /// Leaves a part empty when HPN or Suchwort is null, as on a freshly defaulted mapping; example "X0501
         /// -&gt; KG (Muster 13)".
         /// </summary>
-        protected override string GetCaption() { return string.Format("{0} -> {1} ({2})", this.HPN.PositionsNummer, Suchwort.Suchwort, Muster.GetEnumCaption()); }
+        protected override string GetCaption() { return string.Format("{0} -> {1} ({2})", this.HPN?.PositionsNummer, Suchwort?.Suchwort, Muster.GetEnumCaption()); }
 
         #endregion
     }
