@@ -75,19 +75,14 @@ namespace sytevel.Common.Extensions
                         }
 
                         // Keys are the boxed member values. Two members that share one underlying
-                        // number produce equal keys, so the second TryAdd fails and this throws.
-                        if (!captions.TryAdd(singleEnumeration, newCaption))
-                        {
-                            throw new InvalidOperationException($"Die Bezeichnung '{singleEnumeration}' für den Wert '{newCaption}' kann nicht zur Auflistung hinzugefügt werden.");
-                        }
+                        // number produce equal keys, so the second TryAdd fails and the entry
+                        // already present is kept.
+                        captions.TryAdd(singleEnumeration, newCaption);
                     }
 
-                    // This throws if another caller added the same type between the lookup above
-                    // and this point.
-                    if (!_enumCaptionDictionary.TryAdd(enumeration.GetType(), captions))
-                    {
-                        throw new InvalidOperationException(String.Format("Die Auflistung der Werte und Bezeichnungen für den Typ '{0}' kann nicht zur Auflistung hinzugefügt werden.", enumeration.GetType()));
-                    }
+                    // If another caller added the same type between the lookup above and this
+                    // point, that entry is kept.
+                    _enumCaptionDictionary.TryAdd(enumeration.GetType(), captions);
                 }
             }
 
@@ -166,7 +161,7 @@ namespace sytevel.Common.Extensions
                 return defaultValue;
             }
 
-            TEnum returnValue = default;
+            TEnum returnValue = defaultValue;
 
             foreach (TEnum singleEnumeration in Enum.GetValues(typeof(TEnum)))
             {
@@ -177,8 +172,7 @@ namespace sytevel.Common.Extensions
                 }
             }
 
-            // When no member's value matches, the result is default(TEnum), the zero value, and
-            // not defaultValue.
+            // When no member's value matches, the result is defaultValue.
             return returnValue;
         }
 
@@ -206,9 +200,9 @@ namespace sytevel.Common.Extensions
                 return defaultValue;
             }
 
-            // This stays null when nothing matches, so an unmatched non-empty value returns null
-            // rather than defaultValue.
-            Enum returnValue = default;
+            // This stays defaultValue when nothing matches, so an unmatched non-empty value
+            // returns defaultValue.
+            Enum returnValue = defaultValue;
 
             foreach (Enum singleEnumeration in Enum.GetValues(enumeration.GetType()))
             {
