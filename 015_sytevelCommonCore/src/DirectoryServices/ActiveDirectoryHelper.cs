@@ -62,8 +62,8 @@ namespace sytevel.Common.Core.DirectoryServices
                     {
                         // Enabled is a nullable bool, so an unknown state (null) counts as
                         // enabled; only an explicit false is rejected. If the user is not found,
-                        // user is null and this line throws.
-                        if (user.Enabled != false)
+                        // user is null and the result stays false.
+                        if (user != null && user.Enabled != false)
                         {
                             isDomainUserAndEnabled = true;
                         }
