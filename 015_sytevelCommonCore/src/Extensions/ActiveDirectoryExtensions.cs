@@ -1,4 +1,5 @@
 using sytevel.Common.Core.Collections;
+using System.Collections.Generic;
 using System.DirectoryServices.AccountManagement;
 
 namespace sytevel.Common.Core.Extensions
@@ -12,6 +13,11 @@ namespace sytevel.Common.Core.Extensions
         /// </summary>
         public static DisposableList<Principal> GetGroups(this Principal principal, bool recursive)
         {
+            return GetGroupsCore(principal, recursive, new HashSet<string>());
+        }
+
+        private static DisposableList<Principal> GetGroupsCore(Principal principal, bool recursive, HashSet<string> path)
+        {
             DisposableList<Principal> groups = new DisposableList<Principal>();
 
             try
@@ -22,12 +28,17 @@ namespace sytevel.Common.Core.Extensions
                     {
                         groups.Add(p);
 
-                        if (recursive)
+                        string sid = p.Sid != null ? p.Sid.Value : null;
+                        if (recursive && (sid == null || path.Add(sid)))
                         {
                             // The child list's items are moved into this list and the child list
                             // itself is not disposed here.
-                            DisposableList<Principal> childGroups = p.GetGroups(true);
+                            DisposableList<Principal> childGroups = GetGroupsCore(p, true, path);
                             groups.AddRange(childGroups);
+                            if (sid != null)
+                            {
+                                path.Remove(sid);
+                            }
                         }
                     }
                 }
