@@ -23,7 +23,7 @@ namespace sytevel.Common.Core.Extensions
         /// <summary>
         /// Street uses its full name as key, unlike the abbreviated keys.
         /// </summary>
-        [ValueAndCaption("Street", "Street")]
+        [ValueAndCaption("STREET", "Street")]
         Street = 5,
 
         [ValueAndCaption("G", "FirstName")]
