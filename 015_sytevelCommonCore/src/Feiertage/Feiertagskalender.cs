@@ -85,7 +85,7 @@ namespace sytevel.Common.Core.Feiertage
              new DateTime(jahr, 3, 8);
 
         private bool HasInternationalerFrauentag =>
-            Array.IndexOf(new[] { Bundesland.Berlin }, Bundesland) > -1;
+            Array.IndexOf(new[] { Bundesland.Berlin, Bundesland.Mecklenburg_Vorpommern }, Bundesland) > -1;
 
         private static DateTime Weltkindertag(int jahr) =>
             new DateTime(jahr, 9, 20);
@@ -224,7 +224,7 @@ namespace sytevel.Common.Core.Feiertage
             list.Add(new FeiertagsInfo(Bundesland, TagDerDeutschenEinheit(jahr), Feiertag.Tag_der_Deutschen_Einheit, Feiertagstyp.Feiertag));
             if (HasReformationstag)
                 list.Add(new FeiertagsInfo(Bundesland, Reformationstag(jahr), Feiertag.Reformationstag, Feiertagstyp.Feiertag));
-            if (HasInternationalerFrauentag)
+            if (HasInternationalerFrauentag && jahr >= (Bundesland == Bundesland.Berlin ? 2019 : 2023))
                 list.Add(new FeiertagsInfo(Bundesland, InternationalerFrauentag(jahr), Feiertag.Internationaler_Frauentag, Feiertagstyp.Feiertag));
             if (HasWeltkindertag)
                 list.Add(new FeiertagsInfo(Bundesland, Weltkindertag(jahr), Feiertag.Weltkindertag, Feiertagstyp.Feiertag));
