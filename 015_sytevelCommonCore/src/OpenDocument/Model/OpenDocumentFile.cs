@@ -106,9 +106,10 @@ namespace sytevel.Common.Core.OpenDocument.Model
                 File.Copy(templateFile, tempFileName, true);
                 _TemplateFile = tempFileName;
 
-                // The archive returned by ZipFile.Open is not disposed here, so the temporary copy
-                // stays open as long as it is alive.
-                foreach (ZipArchiveEntry entry in ZipFile.Open(_TemplateFile, ZipArchiveMode.Read, Encoding.UTF8).Entries)
+                // The archive returned by ZipFile.Open is disposed after the loop; the temporary
+                // copy itself is kept until Save has copied it to the target.
+                using (ZipArchive archive = ZipFile.Open(_TemplateFile, ZipArchiveMode.Read, Encoding.UTF8))
+                foreach (ZipArchiveEntry entry in archive.Entries)
                 {
                     // Matches on the entry name only, so an entry called content.xml in a
                     // subfolder would match as well.
@@ -174,7 +175,7 @@ namespace sytevel.Common.Core.OpenDocument.Model
 
         /// <summary>
         /// Copies the template copy to the target and then swaps in the edited content.xml and
-        /// styles.xml entries.
+        /// styles.xml entries. The template copy is deleted once the target is written.
         /// </summary>
         public void Save(string fileName, bool createDirIfNotExist, bool overwrite)
         {
@@ -253,6 +254,7 @@ namespace sytevel.Common.Core.OpenDocument.Model
 
                 File.Delete(contentEntryTempFileName);
                 File.Delete(stylesEntryTempFileName);
+                File.Delete(_TemplateFile);
             }
             catch (Exception ex)
             {
