@@ -75,6 +75,7 @@ namespace sytevel.Common.Core.Validation
                 }
 
                 var validationErrorInfo = new ValidationErrorInfo(objectToValidate, propertyName);
+                var isValid = validationErrorInfo.IsValid;
                 if (!validationErrorInfo.IsValid)
                 {
                     errorMessage += validationErrorInfo.ErrorMessage + Environment.NewLine;
@@ -123,9 +124,8 @@ namespace sytevel.Common.Core.Validation
                     }
                 }
 
-                // Once the group loop has run, validationErrorInfo holds the last group member
-                // checked, so the result can reflect that member rather than propertyName itself.
-                return validationErrorInfo.IsValid;
+                // The result reflects propertyName itself, not the last group member checked.
+                return isValid;
             }
             return true;
         }
