@@ -228,6 +228,7 @@ namespace sytevel.Common.Core.Xpo
 
                 collection.DismissSession += (s, e) =>
                 {
+                    (e.Session as IDisposable)?.Dispose();
                 };
 
                 Collection = collection;
@@ -272,6 +273,7 @@ namespace sytevel.Common.Core.Xpo
                     };
                     source.DismissSession += (s, e) =>
                     {
+                        (e.Session as IDisposable)?.Dispose();
                     };
 
                     collection = source;
