@@ -93,9 +93,12 @@ namespace sytevel.Common.Core.Xpo
 					null,
 					false);
 			}
+			else if (!this.canBeDeleted.HasValue)
+			{
+				this.canBeDeleted = this.QueryDelete(throwOnException: false);
+			}
 
-			// Throws InvalidOperationException when the session is neither an object service nor a
-			// service client and nothing has been cached yet.
+			// Any other session runs the check locally without throwing.
 			return this.canBeDeleted.Value;
 		}
 
@@ -391,12 +394,11 @@ namespace sytevel.Common.Core.Xpo
 		/// <returns>true if the specified object is equal to the current object, false if not.</returns>
 		public override bool Equals(object obj)
 		{
-			// Equality compares ToString text, so two entities with the same caption are equal
-			// even if they are different records. GetIdentity returns string.Empty rather than
-			// null by default, so this branch nearly always runs.
-			if (((IEntity)this).Identity != null && obj != null)
+			// Entities of the same type with a non-empty identity are equal when their identities
+			// match; otherwise reference equality applies.
+			if (!string.IsNullOrEmpty(((IEntity)this).Identity) && obj != null && obj.GetType() == this.GetType())
 			{
-				return this.ToString() == obj.ToString();
+				return ((IEntity)this).Identity == ((IEntity)obj).Identity;
 			}
 
 			return base.Equals(obj);
@@ -406,15 +408,14 @@ namespace sytevel.Common.Core.Xpo
 		/// <returns>A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.</returns>
 		public override int GetHashCode()
 		{
-			if (((IEntity)this).Identity != null)
+			if (!string.IsNullOrEmpty(((IEntity)this).Identity))
 			{
-				// With the default empty identity, every entity has the hash of the empty string,
-				// so hashed collections degrade to linear scans.
+				// Entities without an identity use the reference-based hash below.
 				return ((IEntity)this).Identity.GetHashCode();
 			}
 			else
 			{
-				return 0;
+				return base.GetHashCode();
 			}
 		}
 
