@@ -60,9 +60,8 @@ namespace sytevel.Common.Core.Xpo
 
 		public override bool Equals(object obj)
 		{
-			// Equality ignores case on ToString text, while GetHashCode uses the base hash. Equal
-			// instances can therefore have different hashes.
-			if (obj != null && this.ToString().Equals(obj.ToString(), StringComparison.OrdinalIgnoreCase))
+			// Equality is by reference, matching the base hash used by GetHashCode.
+			if (obj != null && ReferenceEquals(this, obj))
 			{
 				return true;
 			}
