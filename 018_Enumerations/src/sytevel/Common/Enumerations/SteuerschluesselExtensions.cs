@@ -17,13 +17,13 @@ namespace sytevel.Common.Enumerations
             // Für Sonstiges (Getränke, Begrüßungsgeschenke, etc.) : (regulärer Steuersatz 19 %) 16 % vom 1. Juli 2020 bis zum 31. Dezember 2020
 
             DateTime sd = DateTime.ParseExact("01.07.2020", "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            // Both bounds are inclusive and parse to midnight, so any time later than 00:00 on
-            // 31.12.2020 falls outside the reduced period.
+            // Both bounds are inclusive and parse to midnight, so the upper bound is compared
+            // against the start of the following day to cover all of 31.12.2020.
             DateTime ed = DateTime.ParseExact("31.12.2020", "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
             if (
                     datum >= sd
                     &&
-                    datum <= ed
+                    datum < ed.AddDays(1)
                 )
             {
                 if (steuerschluessel == Steuerschluessel.ermaessigt)
