@@ -44,6 +44,9 @@ public static class ServiceCollectionExtensions
 		services.AddHttpContextAccessor();
 		services.AddClientAuthorization(configuration);
 
+		HttpMessageHandler sharedHandler = null;
+		object handlerLock = new();
+
 		// Transient, so each resolution builds a new HttpClient and holds its own token; TryAdd
 		// keeps an earlier registration.
 		services.TryAddTransient<IGraphQLHttpClient>(serviceProvider =>
@@ -55,16 +58,23 @@ public static class ServiceCollectionExtensions
 			jsonConfiguration.Converters.Add(new JsonStringEnumConverter(new GraphQLJsonNamingPolicy(), false));
 
 			HttpClient httpClient;
-			// An empty ProxyAddress means a plain HttpClient with default handler settings.
-			if (!string.IsNullOrEmpty(settings.Value.ProxyAddress))
+			lock (handlerLock)
 			{
-				var logger = serviceProvider.GetService<ILoggerFactory>()?.CreateLogger("ServiceCollectionServiceExtensions");
-				WebProxy webProxy = new WebProxy(settings.Value.ProxyAddress, settings.Value.ProxyBypassOnLocal, settings.Value.ProxyBypassList.ToArray());
-				httpClient = new HttpClient(new HttpClientHandler { Proxy = webProxy });
-				logger?.LogDebug("use WebProxy: '{0}', BypassOnLocal: '{1}', BypassList: '{2}'", webProxy.Address, webProxy.BypassProxyOnLocal, string.Join(", ", webProxy.BypassList));
+				if (sharedHandler is null)
+				{
+					// An empty ProxyAddress means a plain HttpClient with default handler settings.
+					if (!string.IsNullOrEmpty(settings.Value.ProxyAddress))
+					{
+						var logger = serviceProvider.GetService<ILoggerFactory>()?.CreateLogger("ServiceCollectionServiceExtensions");
+						WebProxy webProxy = new WebProxy(settings.Value.ProxyAddress, settings.Value.ProxyBypassOnLocal, settings.Value.ProxyBypassList.ToArray());
+						sharedHandler = new HttpClientHandler { Proxy = webProxy };
+						logger?.LogDebug("use WebProxy: '{0}', BypassOnLocal: '{1}', BypassList: '{2}'", webProxy.Address, webProxy.BypassProxyOnLocal, string.Join(", ", webProxy.BypassList));
+					}
+					else 
+						sharedHandler = new HttpClientHandler();
+				}
 			}
-			else 
-				httpClient = new HttpClient();
+			httpClient = new HttpClient(sharedHandler, false);
 
             // Endpoint must be an absolute URI; the empty default makes the Uri constructor throw
             // at resolution time.
