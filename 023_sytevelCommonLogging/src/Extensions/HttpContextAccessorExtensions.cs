@@ -25,7 +25,11 @@ namespace sytevel.Common.Logging.Extensions
                 var output = values.ToString();
                 if (!string.IsNullOrEmpty(output))
                 {
-                    return new JwtSecurityToken(output.Replace("Bearer", string.Empty).Trim());
+                    var token = output.Replace("Bearer", string.Empty).Trim();
+                    if (new JwtSecurityTokenHandler().CanReadToken(token))
+                    {
+                        return new JwtSecurityToken(token);
+                    }
                 }
             }
 
