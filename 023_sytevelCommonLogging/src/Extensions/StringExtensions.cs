@@ -10,8 +10,8 @@ namespace sytevel.Common.Logging.Extensions
         /// </summary>
         public static string Replace(this string input, string oldValue, string newValue, StringComparison comparisonType)
         {
-            // Null or empty input, oldValue or newValue all throw, so the length check below never
-            // returns early.
+            // Null or empty input or oldValue, and null newValue, all throw, so the length check below
+            // never returns early.
             if (string.IsNullOrEmpty(input))
             {
                 throw new ArgumentNullException(nameof(input));
@@ -22,7 +22,7 @@ namespace sytevel.Common.Logging.Extensions
                 throw new ArgumentNullException(nameof(oldValue));
             }
 
-            if (string.IsNullOrEmpty(newValue))
+            if (newValue == null)
             {
                 throw new ArgumentNullException(nameof(newValue));
             }
