@@ -162,7 +162,7 @@ namespace sytevel.Model.Data.Abstractions.Abstract.Extensions
 			{
 				// Either all nines, a nine-digit number whose two-digit prefix is in the list, or
 				// "35"/"75" plus a listed prefix plus five digits (also nine digits).
-				return @"(\b(999999999)|((01|02|03|06|07|08|09|10|11|12|13|14|15|16|17|18|19|20|21|24|25|27|28|31|37|38|39|40|41|42|43|44|45|46|47|48|49|50|51|52|53|54|55|56|57|58|59|60|61|62|63|64|65|66|67|68|69|70|71|72|73|78|79|80|81|83|85|86|87|88|89|90|91|93|94|95|96|98)(\d{7}))|((35|75)(01|02|03|06|07|08|09|10|11|12|13|14|15|16|17|18|19|20|21|24|25|27|28|31|37|38|39|40|41|42|43|44|45|46|47|48|49|50|51|52|53|54|55|56|57|58|59|60|61|62|63|64|65|66|67|68|69|70|71|72|73|78|79|80|81|83|85|86|87|88|89|90|91|93|94|95|96|98)(\d{5}))\b)";
+				return @"(\b(?:(999999999)|((01|02|03|06|07|08|09|10|11|12|13|14|15|16|17|18|19|20|21|24|25|27|28|31|37|38|39|40|41|42|43|44|45|46|47|48|49|50|51|52|53|54|55|56|57|58|59|60|61|62|63|64|65|66|67|68|69|70|71|72|73|78|79|80|81|83|85|86|87|88|89|90|91|93|94|95|96|98)(\d{7}))|((35|75)(01|02|03|06|07|08|09|10|11|12|13|14|15|16|17|18|19|20|21|24|25|27|28|31|37|38|39|40|41|42|43|44|45|46|47|48|49|50|51|52|53|54|55|56|57|58|59|60|61|62|63|64|65|66|67|68|69|70|71|72|73|78|79|80|81|83|85|86|87|88|89|90|91|93|94|95|96|98)(\d{5})))\b)";
 			}
 		}
 
@@ -366,9 +366,9 @@ namespace sytevel.Model.Data.Abstractions.Abstract.Extensions
 		{
 			if (lanr is null) throw new ArgumentNullException(nameof(lanr));
 
-			// The regex ensures there is a nine-digit run, but the digit loop reads the string
-			// from index 0. If the string has a leading prefix, int.Parse can throw.
-			if (Regex.Matches(lanr, REGEX_LANR).Count == 0) return false;
+			// The digit loop reads from index 0, so the nine-digit run must start the string; a
+			// number behind a space or label text is not a valid LANR.
+			if (!Regex.IsMatch(lanr, "^" + REGEX_LANR)) return false;
 
 			int sum = 0;
 			int mod = 4;
