@@ -83,9 +83,9 @@ namespace sytevel.Common.Core.Xpo.DB
                if (persistentClassAttributes != null && persistentClassAttributes.Length > 0)
                {
                   var attribute = (DBObjectTypeAttribute) attributes[0];
-                  // A row only counts as found when both the Oid and the full type name match, so
-                  // a changed name produces a new row with the same Oid rather than an update.
-                  var objectType = objectTypes.FirstOrDefault(objType => objType.Oid == attribute.ObjectType && objType.TypeName == type.FullName);
+                  // A row counts as found when its Oid matches, so a changed name updates the
+                  // existing row rather than producing a new row with the same Oid.
+                  var objectType = objectTypes.FirstOrDefault(objType => objType.Oid == attribute.ObjectType);
                   if (objectType == null)
                   {
                      objectType = new XPObjectType(unitOfWork);
