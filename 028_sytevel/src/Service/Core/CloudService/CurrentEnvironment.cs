@@ -80,6 +80,7 @@ namespace sytevel.Service.Core.CloudService
                 CurrentUserInfo.Current.VerifyAccountPermissions(registration, true);
             }
 
+            lock (accountInfos)
             if (!accountInfos.TryGetValue(registration, out result))
             {
                 // The cache key is result.Registration, not the argument, so a caller passing a
@@ -89,8 +90,7 @@ namespace sytevel.Service.Core.CloudService
                 // Nur neu erzeugte Meta-Informationen in den Cache eintragen
                 if (!accountInfos.ContainsKey(result.Registration))
                 {
-                    // ContainsKey is checked outside the lock; a concurrent Add between the check
-                    // and the lock makes Add throw ArgumentException on a duplicate key.
+                    // ContainsKey and Add both run under the lock held for the lookup.
                     lock (accountInfos)
                     {
                         accountInfos.Add(result.Registration, result);
@@ -307,10 +307,11 @@ namespace sytevel.Service.Core.CloudService
             // leaves None.
             if (model.Equals("FLAT", StringComparison.Ordinal))
             {
-                // GetCurrentDomain throws when the machine is not joined to a domain, rather than
-                // returning null, so this check does not prevent an exception off-domain.
-                if ((Domain.GetCurrentDomain() != null) &&
-                    string.Equals(Domain.GetCurrentDomain().Name, domainName, StringComparison.OrdinalIgnoreCase))
+                // GetCurrentDomain throws when the machine is not joined to a domain; the helper
+                // returns null in that case.
+                var currentDomainName = GetCurrentDomainName();
+                if ((currentDomainName != null) &&
+                    string.Equals(currentDomainName, domainName, StringComparison.OrdinalIgnoreCase))
                 {
                     result = EnvironmentType.CloudService;
                 }
@@ -331,6 +332,25 @@ namespace sytevel.Service.Core.CloudService
             logger.Trace("CurrentEnvironment: {0}", result);
 
             return result;
+        }
+
+        private static string GetCurrentDomainName()
+        {
+            try
+            {
+                using (var domain = Domain.GetCurrentDomain())
+                {
+                    return domain.Name;
+                }
+            }
+            catch (System.DirectoryServices.ActiveDirectory.ActiveDirectoryObjectNotFoundException)
+            {
+                return null;
+            }
+            catch (System.DirectoryServices.ActiveDirectory.ActiveDirectoryOperationException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
