@@ -66,7 +66,7 @@ namespace sytevel.Service.Core.CloudService.Model
             // restarting.
             var builder = new ConfigurationBuilder()
              .SetBasePath(dir)
-            .AddJsonFile(fileName, optional: false, reloadOnChange: true);
+            .AddJsonFile(fileName, optional: false, reloadOnChange: false);
             IConfigurationRoot configuration = builder.Build();
             
             return new CloudServiceMailSettings(configuration.GetSection("CloudServiceMailSettings"));
