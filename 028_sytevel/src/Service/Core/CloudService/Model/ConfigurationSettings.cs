@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -123,9 +124,9 @@ namespace sytevel.Service.Core.CloudService.Model
                 sectionValue = registryKey.GetValue(entry);
 
             if (sectionValue != null) {
-                // The registry has no boolean type, so an existing registry value of any kind
-                // fails this cast with InvalidCastException.
-                value = (bool)registryKey.GetValue(entry, defaultValue);
+                // The registry has no boolean type, so the value is converted from a DWORD or a
+                // string such as "True".
+                value = Convert.ToBoolean(sectionValue, CultureInfo.InvariantCulture);
             }
             else if (iniSection != null) {
                 value = iniSection.GetValue(entry, defaultValue);
@@ -175,9 +176,9 @@ namespace sytevel.Service.Core.CloudService.Model
                 sectionValue = registryKey.GetValue(entry);
 
             if (sectionValue != null) {
-                // The registry has no floating-point type, so an existing registry value fails
-                // this cast; only the INI branch can deliver a double.
-                value = (double)registryKey.GetValue(entry, defaultValue);
+                // The registry has no floating-point type, so the value is converted from a DWORD
+                // or from a string in the current culture, as the INI branch reads it.
+                value = Convert.ToDouble(sectionValue);
             }
             else if (iniSection != null) {
                 value = iniSection.GetValue(entry, defaultValue);
