@@ -377,17 +377,17 @@ namespace sytevel.Service.Core.CloudService.Model
                 if (!string.IsNullOrEmpty(value)) {
                     this.value = value;
 
-                    // Empty parts are removed before counting, so "Patient,,Form" gives "Form" as
-                    // the image and int.Parse fails.
-                    string[] tokens = this.value.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                    // Empty parts keep their position, so "Patient,,Form" leaves the image as it
+                    // is and gives "Form" as the class name.
+                    string[] tokens = this.value.Split(new string[] { "," }, StringSplitOptions.None);
 
-                    if (tokens.Length >= 1)
+                    if (tokens.Length >= 1 && !string.IsNullOrEmpty(tokens[0]))
                         Caption = tokens[0];
 
-                    if (tokens.Length >= 2)
+                    if (tokens.Length >= 2 && !string.IsNullOrEmpty(tokens[1]))
                         Image = int.Parse(tokens[1]);
 
-                    if (tokens.Length >= 3)
+                    if (tokens.Length >= 3 && !string.IsNullOrEmpty(tokens[2]))
                         ClassName = tokens[2];
                 }
             }
