@@ -39,7 +39,9 @@ namespace sytevel.Service.Core.Xpo.Service {
 			this.sessionData = ServiceSecurityContext.Current.Authenticate();
 
 			if ((sessionID = OperationContext.Current.SessionId) != null) {
-				sessionDictionary.Add(sessionID, this.sessionData);
+				lock (sessionDictionary) {
+					sessionDictionary.Add(sessionID, this.sessionData);
+				}
 				OperationContext.Current.Channel.Closed += Channel_Closed;
 				OperationContext.Current.Channel.Faulted += Channel_Faulted;
 			}
@@ -52,6 +54,7 @@ namespace sytevel.Service.Core.Xpo.Service {
 
 		protected static IDBAccountDataLayer GetAccountDataLayer() {
 			IDBAccountDataLayer resultDataLayer = null;
+			string currentSerial = Serial;
 
 			lock (accountDataLayerDictionary) {
 				if (new Settings().UseImpersonationWhenAvailable 
@@ -68,8 +71,8 @@ namespace sytevel.Service.Core.Xpo.Service {
 					}
 				}
 				else {
-				    logger.Debug("use DataService Rights for serial='{0}'", Serial);
-				    string serial = Serial;
+				    logger.Debug("use DataService Rights for serial='{0}'", currentSerial);
+				    string serial = currentSerial;
 				    if (accountDataLayerDictionary.TryGetValue(serial, out resultDataLayer)) {
 				        ExceptionFactory.ThrowIf(!resultDataLayer.Registration.Equals(serial),
 				          "Der Zugriff auf den Datenbanklayer vom Typ '{0}' für den Account '{1}' wurde verweigert.",
@@ -164,8 +167,10 @@ namespace sytevel.Service.Core.Xpo.Service {
 				string result = string.Empty;
 
 				string sessionID = OperationContext.Current.SessionId;
-				if (!string.IsNullOrEmpty(sessionID) && sessionDictionary.ContainsKey(sessionID)) {
-					result = sessionDictionary[sessionID].Registration;
+				lock (sessionDictionary) {
+					if (!string.IsNullOrEmpty(sessionID) && sessionDictionary.ContainsKey(sessionID)) {
+						result = sessionDictionary[sessionID].Registration;
+					}
 				}
 
 				return result;
@@ -177,8 +182,10 @@ namespace sytevel.Service.Core.Xpo.Service {
 				string result = string.Empty;
 
 				string sessionID = OperationContext.Current.SessionId;
-				if (!string.IsNullOrEmpty(sessionID) && sessionDictionary.ContainsKey(sessionID)) {
-					result = sessionDictionary[sessionID].Login;
+				lock (sessionDictionary) {
+					if (!string.IsNullOrEmpty(sessionID) && sessionDictionary.ContainsKey(sessionID)) {
+						result = sessionDictionary[sessionID].Login;
+					}
 				}
 
 				return result;
@@ -190,8 +197,10 @@ namespace sytevel.Service.Core.Xpo.Service {
 				string result = string.Empty;
 
 				string sessionID = OperationContext.Current.SessionId;
-				if (!string.IsNullOrEmpty(sessionID) && sessionDictionary.ContainsKey(sessionID)) {
-					result = sessionDictionary[sessionID].FullName;
+				lock (sessionDictionary) {
+					if (!string.IsNullOrEmpty(sessionID) && sessionDictionary.ContainsKey(sessionID)) {
+						result = sessionDictionary[sessionID].FullName;
+					}
 				}
 
 				return result;
