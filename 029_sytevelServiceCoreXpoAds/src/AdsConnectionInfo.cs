@@ -260,7 +260,7 @@ namespace sytevel.Service.Core.Xpo.Ads
                             // On error 7078 the same server is tried once more, using the user's
                             // ExtraInfo as the password.
                             if (adsException != null && adsException.Number == 7078
-                                && UserInfo.ExtraInfo != null)
+                                && UserInfo != null && UserInfo.ExtraInfo != null)
                             {
                                 connectionString = BuildConnectionString(defaultServer, serverSideAlias, UserInfo.ExtraInfo);
                                 if (TryConnect(connectionString, out adsException))
@@ -288,7 +288,7 @@ namespace sytevel.Service.Core.Xpo.Ads
                                 if (!TryConnect(connectionString, out adsException))
                                 {
                                     if (adsException != null && adsException.Number == 7078
-                                        && UserInfo.ExtraInfo != null)
+                                        && UserInfo != null && UserInfo.ExtraInfo != null)
                                     {
                                         connectionString = BuildConnectionString(adsServerInfo.Server_Name, serverSideAlias, UserInfo.ExtraInfo);
                                         if (TryConnect(connectionString, out adsException))
@@ -316,7 +316,7 @@ namespace sytevel.Service.Core.Xpo.Ads
                     if (!TryConnect(connectionString, out adsException))
                     {
                         if (adsException != null && adsException.Number == 7078
-                            && UserInfo.ExtraInfo != null)
+                            && UserInfo != null && UserInfo.ExtraInfo != null)
                         {
                             connectionString = BuildConnectionString(null, null, UserInfo.ExtraInfo);
                             if (TryConnect(connectionString, out adsException))
