@@ -333,7 +333,8 @@ namespace sytevel.Core.bl.EDI.TPMLA
                 if (File.Exists(statusFile))
                     File.Delete(statusFile);
             }
-            // Returns false even on success; failure is signalled only by an exception.
+            // Returns true on success; failure is signalled by an exception.
+            retValue = true;
             return retValue;
         }
 
@@ -374,6 +375,7 @@ namespace sytevel.Core.bl.EDI.TPMLA
             }
             // Same flow as TPMLA but runs TPMLA13Executable, which only the static constructor
             // sets; Init leaves it unchanged.
+            retValue = true;
             return retValue;
         }
 
