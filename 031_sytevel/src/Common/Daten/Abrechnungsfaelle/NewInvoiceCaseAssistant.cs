@@ -593,9 +593,10 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
             {
                 this.AddAlternativePropertyValue(nameof(Lastname), GetValueFromPDF417(nameof(Lastname)));
                 this.AddAlternativePropertyValue(nameof(Firstname), GetValueFromPDF417(nameof(Firstname)));
-                // ParseExact needs an eight-digit yyyyMMdd value. An empty or badly formed
-                // birthday field in the 2D code throws here and aborts the whole patient change.
-                this.AddAlternativePropertyValue(nameof(Birthday), DateTime.ParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture));
+                // Only an eight-digit yyyyMMdd birthday in the 2D code is offered; an empty or badly
+                // formed field is left out, and the form header birthday follows below.
+                if (DateTime.TryParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime pdfBirthday))
+                    this.AddAlternativePropertyValue(nameof(Birthday), pdfBirthday);
             }
             this.AddAlternativePropertyValue(nameof(Lastname), this.Dokument.RezeptKopf.Name);
             this.AddAlternativePropertyValue(nameof(Firstname), this.Dokument.RezeptKopf.Vorname);
@@ -619,7 +620,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 {
                     this.Lastname = GetValueFromPDF417(nameof(Lastname));
                     this.Firstname = GetValueFromPDF417(nameof(Firstname));
-                    this.Birthday = DateTime.ParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture);
+                    this.Birthday = DateTime.TryParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime pdfBirthday) ? pdfBirthday : this.Dokument.RezeptKopf.Geburtsdatum;
                 }
                 else
                 {
@@ -793,24 +794,23 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 // numbers are added afterwards only as alternatives the user can switch to.
                 this.MDInstitutionNo = this.MedicalDoctor.MDInstitutionNo;
                 this.AddAlternativePropertyValue(nameof(MDInstitutionNo), this.MDInstitutionNo);
-                // This dereferences Dokument without a null check, so a doctor can only be picked
-                // after a document has been loaded.
-                if (!String.IsNullOrEmpty(this.Dokument.PDF417))
+                // The document's numbers are offered only when a document has been loaded.
+                if (this.Dokument != null && !String.IsNullOrEmpty(this.Dokument.PDF417))
                 {
                     this.AddAlternativePropertyValue(nameof(MDInstitutionNo), GetValueFromPDF417(nameof(MDInstitutionNo)));
                 }
-                if (!String.IsNullOrEmpty(this.Dokument.RezeptKopf.Betriebsstaettennummer))
+                if (this.Dokument != null && !String.IsNullOrEmpty(this.Dokument.RezeptKopf.Betriebsstaettennummer))
                 {
                     this.AddAlternativePropertyValue(nameof(MDInstitutionNo), this.Dokument.RezeptKopf.Betriebsstaettennummer);
                 }
 
                 this.MedicalDoctorNo = this.MedicalDoctor.DoctorsNo;
                 this.AddAlternativePropertyValue(nameof(MedicalDoctorNo), this.MedicalDoctorNo);
-                if (!String.IsNullOrEmpty(this.Dokument.PDF417))
+                if (this.Dokument != null && !String.IsNullOrEmpty(this.Dokument.PDF417))
                 {
                     this.AddAlternativePropertyValue(nameof(MedicalDoctorNo), GetValueFromPDF417(nameof(MedicalDoctorNo)));
                 }
-                if (!String.IsNullOrEmpty(this.Dokument.RezeptKopf.Arztnummer))
+                if (this.Dokument != null && !String.IsNullOrEmpty(this.Dokument.RezeptKopf.Arztnummer))
                 {
                     this.AddAlternativePropertyValue(nameof(MedicalDoctorNo), this.Dokument.RezeptKopf.Arztnummer);
                 }
@@ -919,7 +919,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 }
             }
             // Callers receive String.Empty, never null, when the code is absent or the layout does
-            // not match. The ParseExact callers throw a FormatException on that empty value.
+            // not match. The date callers then fall back to the form header.
             return value;
         }
 
@@ -1086,9 +1086,8 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
 
                 if (!String.IsNullOrEmpty(this.Dokument.PDF417))
                 {
-                    // The 2D code date must be yyyyMMdd. Otherwise ParseExact throws and the rest
-                    // of the import is skipped.
-                    this.CreationDate = DateTime.ParseExact(GetValueFromPDF417(nameof(CreationDate)), "yyyyMMdd", CultureInfo.InvariantCulture);
+                    // The 2D code date must be yyyyMMdd. Otherwise the form header date is used.
+                    this.CreationDate = DateTime.TryParseExact(GetValueFromPDF417(nameof(CreationDate)), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime pdfCreationDate) ? pdfCreationDate : this.Dokument.RezeptKopf.Datum;
                 }
                 else
                 {
@@ -1224,7 +1223,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
         {
             base.Validate();
             this.FirstItem.Validate();
-            if (String.IsNullOrEmpty(this.SecondaryItem.Caption))
+            if (!String.IsNullOrEmpty(this.SecondaryItem.Caption))
                 this.SecondaryItem.Validate();
         }
 
