@@ -270,7 +270,7 @@ namespace sytevel.Components.Preislistendienst.bl
                         {
                           LinkedPriceList linkedpricelist = (pricelist as LinkedPriceList);
                           bool present = false;
-                          foreach (SourcePriceList sourcePL in sourcePriceLists.Where(sourcePL => sourcePL.DestinationGroup.UOID == sourcePriceList.DestinationGroup.UOID))
+                          foreach (SourcePriceList sourcePL in sourcePriceLists.Where(sourcePL => sourcePL.DestinationGroup?.UOID == sourcePriceList.DestinationGroup?.UOID))
                           {
                             PriceList foundPriceList = sourcePriceListQuery.FirstOrDefault(pl => pl.UOID == sourcePL.SourceUOID);
                             if (foundPriceList != null && foundPriceList.GetType() == typeof(LinkedPriceList))
