@@ -241,9 +241,9 @@ namespace sytevel.Components.Statistik.bl.Model
                 FileInfo fileInfo=new FileInfo(StatisticFile);
                 string cubeFile=fileInfo.FullName.Substring(0, ((fileInfo.FullName.Length)-(fileInfo.Extension.Length)))+".cube";
 
-                // OpenOrCreate does not truncate, so a shorter cube written over a longer one
-                // leaves old trailing bytes in the file.
-                fileStream=new FileStream(cubeFile, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                // Create truncates an existing file, so a shorter cube written over a longer one
+                // leaves no old trailing bytes in the file.
+                fileStream=new FileStream(cubeFile, FileMode.Create, FileAccess.ReadWrite);
                 cubeStream.WriteTo(fileStream);
                 fileStream.Flush();
             }
@@ -301,7 +301,10 @@ namespace sytevel.Components.Statistik.bl.Model
             if (FromDate>ThroughDate)
                 throw new ArgumentException(String.Format("Das Von Datum '{0}' darf nicht größer als das Bis Datum '{1}' sein.", FromDate, ThroughDate));
 
-            Data=RunScript(FromDate, ThroughDate);
+            var data=RunScript(FromDate, ThroughDate);
+            if (data==null)
+                throw new InvalidOperationException(String.Format("Die Daten der Statistik '{0}' konnten nicht geladen werden.", Caption));
+            Data=data;
             LastRefresh=DateTime.Now;
 
             RefreshDataFields();
@@ -321,7 +324,7 @@ namespace sytevel.Components.Statistik.bl.Model
                 // With no columns loaded, a one-day refresh for today is run only to obtain the
                 // column schema; Refresh calls back into this method, which then takes the else
                 // branch, and the original range is restored afterwards. The today-only result
-                // stays in Data and is serialized.
+                // stays in Data; the file is saved again with the restored range.
                 if (Data.Columns.Count==0)
                 {
                     // Daten wurden noch nicht geladen, Felder im Cube sind nicht eindeutig!
@@ -332,6 +335,7 @@ namespace sytevel.Components.Statistik.bl.Model
                     Refresh();
                     this.FromDate=currentFromDate;
                     this.ThroughDate=currentThroughDate;
+                    XmlHelper.XmlSerialize(this, StatisticFile);
                 }
                 else
                 {
@@ -522,6 +526,8 @@ namespace sytevel.Components.Statistik.bl.Model
                             }
                         }
 
+                        if (String.IsNullOrEmpty(SqlCommand2))
+                            continue;
                         script=SqlCommand2;
                         script=script.Replace("%FROMDATE%", fromDate.ToString("yyyy-MM-dd"));
                         script=script.Replace("%THROUGHDATE%", throughDate.ToString("yyyy-MM-dd"));
