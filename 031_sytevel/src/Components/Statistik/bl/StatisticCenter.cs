@@ -55,8 +55,8 @@ namespace sytevel.Components.Statistik.bl
         #region Method
 
         /// <summary>
-        /// Copies bundled definitions to the user folder, then loads every user definition; calling
-        /// it twice adds the definitions to the list again, as it is never cleared.
+        /// Copies bundled definitions to the user folder, then loads every user definition; the
+        /// list is cleared before each load.
         /// </summary>
         public async Task RefreshAsync()
         {
@@ -119,6 +119,7 @@ namespace sytevel.Components.Statistik.bl
                     }
 
                     DirectoryInfo directory = new DirectoryInfo(Path.Combine(this.UserDataDirectory, STATISTIC_DIRECTORY));
+                    this.statistics.Clear();
                     foreach (FileInfo file in directory.GetFiles("*.xml", SearchOption.TopDirectoryOnly))
                     {
                         Statistic statistic = XmlHelper.XmlUnSerialize<Statistic>(file.FullName);
@@ -133,8 +134,8 @@ namespace sytevel.Components.Statistik.bl
 
                     // remove statistic files
                     List<Statistic> statisticsfilestoremove = new List<Statistic>();
-                    // A file deleted after listing drops its entry, but only entries added by this
-                    // run or earlier runs are checked here.
+                    // A file deleted after listing drops its entry; only entries added by this
+                    // run are checked here.
                     foreach (Statistic statistic in this.statistics)
                     {
                         if (!File.Exists(statistic.StatisticFile))
