@@ -80,7 +80,7 @@ namespace sytevel.Core.bl.Reporting.Model
                     }
                 }
 
-                if (!printerAvailable && string.Equals(Printer, "Standarddrucker", StringComparison.OrdinalIgnoreCase))
+                if (!printerAvailable && (string.IsNullOrEmpty(Printer) || string.Equals(Printer, "Standarddrucker", StringComparison.OrdinalIgnoreCase)))
                 {
                     var printerSettings = new PrinterSettings();
 
