@@ -114,13 +114,13 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
             }
 
             // This instance still holds the value loaded before the separate UnitOfWork ran, so it
-            // must be reloaded before the number is read.
+            // is reloaded; the number itself is taken from the committed object.
             this.Reload();
 
-            ExceptionFactory.ThrowIf(!NextClosingNo.HasValue, "Der Zähler für die Abschlussnummer hat keinen gültigen Wert.");
+            ExceptionFactory.ThrowIf(!preferences.NextClosingNo.HasValue, "Der Zähler für die Abschlussnummer hat keinen gültigen Wert.");
 
             // Copied before logging so the returned number is the one checked above.
-            int tmp = (int)NextClosingNo;
+            int tmp = (int)preferences.NextClosingNo;
 
             logger.Info("GetNextClosingNo() : '{0}', NextClosingNo: '{1}'", this.UOID, this.NextClosingNo);
 
@@ -129,7 +129,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
 
         /// <summary>
         /// Same scheme as GetNextClosingNo for receipt numbers: separate committed UnitOfWork,
-        /// 1..999999 with wrap to 1, reload before reading.
+        /// 1..999999 with wrap to 1, number taken from the committed value.
         /// </summary>
         public int GetNextReceiptNo()
         {
@@ -156,9 +156,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
 
             this.Reload();
 
-            ExceptionFactory.ThrowIf(!NextReceiptNo.HasValue, "Der Zähler für die Bonnummer hat keinen gültigen Wert.");
+            ExceptionFactory.ThrowIf(!preferences.NextReceiptNo.HasValue, "Der Zähler für die Bonnummer hat keinen gültigen Wert.");
 
-            int tmp = (int)NextReceiptNo;
+            int tmp = (int)preferences.NextReceiptNo;
 
             logger.Info("GetNextReceiptNo() : '{0}', NextReceiptNo: '{1}'", this.UOID, this.NextReceiptNo);
 
