@@ -103,9 +103,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
             get
             {
                 var providerUOIDList = new List<string>();
-                // Staff are taken from the location database by Identity and limited to providers
+                // Staff are taken from the location database by Kurzbezeichnung and limited to providers
                 // with UseDienstplan set, then matched against active providers of this session.
-                using (var unitOfWork = this.GetDataLayer<TZalraviaDataLayer>().GetLocationUnitOfWorkById(Identity))
+                using (var unitOfWork = this.GetDataLayer<TZalraviaDataLayer>().GetLocationUnitOfWorkById(Kurzbezeichnung))
                 {
                     providerUOIDList = unitOfWork.Query<Scheduler.Model.Provider>().Where(m => m.QualifikationInfo.UseDienstplan == true).Select(m => m.UOID).ToList();
                 }
@@ -116,7 +116,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.DB
         public int GetArbeitsBeginn()
         {
             int result = 0;
-            // Unlike Mitarbeiter, the hours and working days look up the location by
+            // Like Mitarbeiter, the hours and working days look up the location by
             // Kurzbezeichnung, so that value must be set first.
             using (var unitOfWork = this.GetDataLayer<TZalraviaDataLayer>().GetLocationUnitOfWorkById(Kurzbezeichnung))
             {
