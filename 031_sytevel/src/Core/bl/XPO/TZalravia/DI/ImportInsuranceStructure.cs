@@ -475,9 +475,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
                             }
 
                             // For an inactive entry with no existing record, readOnlyInsurance
-                            // stays null and nothing is written. An existing record is updated and
-                            // marked inactive.
-                            if (readOnlyInsurance != null)
+                            // stays null and nothing is written. An existing read-only record is
+                            // updated and marked inactive.
+                            if (readOnlyInsurance != null && readOnlyInsurance.IsReadOnly == true)
                             {
                                 UpdateReadOnlyInsurance(readOnlyInsurance, entry, priceGroup, lastImport, entry.IsInactive);
                             }
@@ -486,12 +486,12 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
                             // Ist diese IK noch von einem Import gültig, dann müssen alle anderen deaktiviert werden.
                             if (result.Count() > 1)
                             {
-                                // Every other active match with the same institution number is
-                                // overwritten with this entry and set inactive. After this pass
+                                // Every other active read-only match with the same institution number
+                                // is overwritten with this entry and set inactive. After this pass
                                 // only one active read-only record per number should remain.
                                 foreach (Insurance duplicateInsurance in result)
                                 {
-                                    if (!duplicateInsurance.Equals(readOnlyInsurance))
+                                    if (!duplicateInsurance.Equals(readOnlyInsurance) && duplicateInsurance.IsReadOnly == true)
                                     {
                                         UpdateReadOnlyInsurance(duplicateInsurance, entry, priceGroup, lastImport, true);
                                         logger.Debug("ImportReadOnlyEntries Insurance: '{0}' set to inactive", duplicateInsurance.DisplayCaption);
