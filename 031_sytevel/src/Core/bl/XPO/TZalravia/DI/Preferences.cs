@@ -140,7 +140,11 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
 			//
 
 			// NW aufsplitten...
-			if (this.Company.ProvinceKey == ProvinceKey.Nordrhein_Westfalen)
+			if (this.Company == null)
+			{
+				// Without a company there is no state to compare the tariff region with.
+			}
+			else if (this.Company.ProvinceKey == ProvinceKey.Nordrhein_Westfalen)
 			{
 				// North Rhine-Westphalia accepts its sub-regions as well as the whole state as
 				// tariff region.
