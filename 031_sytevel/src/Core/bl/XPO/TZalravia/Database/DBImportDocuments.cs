@@ -126,6 +126,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
 			using (var uow = new UnitOfWork(dataLayer))
 			{
 				logger.Info("Patienten in Dictionary einlesen ...");
+				this.patientDictionary.Clear();
 				// Loads every patient once, keyed by UOID. Each value is the last name followed by
 				// the first name with no separator, so "Muster" and "Anna" give "MusterAnna".
 				// Dictionary.Add throws if the same UOID is added twice.
