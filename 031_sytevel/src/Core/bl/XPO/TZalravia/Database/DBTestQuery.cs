@@ -162,8 +162,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database {
 
                     // Loads the listed references together with the result. Reading Invoice.Pocket
                     // and Invoice.Company later then needs no further query per case.
-                    uow.PreFetch(invoicCases_Result, "Pocket", "Company", "Invoice", "Patient", "Invoice.Pocket", "Invoice.Company");
-                    invoicCases_Result.ToList();
+                    if (invoicCases_Result != null) {
+                        uow.PreFetch(invoicCases_Result, "Pocket", "Company", "Invoice", "Patient", "Invoice.Pocket", "Invoice.Company");
+                        invoicCases_Result.ToList();
+                    }
 
 
 
