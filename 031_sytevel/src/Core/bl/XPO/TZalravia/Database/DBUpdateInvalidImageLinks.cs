@@ -195,7 +195,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Database
                             // deduction pass before any commit.
                             string[] bits = deduction.Caption.Split('-');
                             string receiptNumber;
-                            if (bits[0].Length == 8) { receiptNumber = bits[0]; _ = bits[1]; } else { _ = bits[0]; receiptNumber = bits[1]; }
+                            if (bits[0].Length == 8) { receiptNumber = bits[0]; } else { _ = bits[0]; receiptNumber = bits[1]; }
 
                             // Moving, renaming and rekeying happen together, so after commit the
                             // document no longer matches the "1302" query and a second run leaves
