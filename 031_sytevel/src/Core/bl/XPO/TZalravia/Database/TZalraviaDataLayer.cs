@@ -288,6 +288,11 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
             // The query runs in a nested unit, and GetParentObject returns the matching object
             // from the shared unit of work. The stored user therefore stays usable after the
             // nested unit is disposed.
+            if (unitOfWork == null)
+            {
+                unitOfWork = new XPUnitOfWork(this);
+            }
+
             using (NestedUnitOfWork nestedUnitOfWork = unitOfWork.BeginNestedUnitOfWork())
             {
                 _User foundUser = (from user in new XPQuery<_User>(nestedUnitOfWork)
