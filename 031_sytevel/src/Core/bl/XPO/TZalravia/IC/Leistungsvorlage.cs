@@ -832,8 +832,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                         Einzelpreis = rate.Price.GetValueOrDefault();
                         // Verordnung is dereferenced here without a null check.
                         HPN = rate.GetInsuranceItemKey(Verordnung.Company);
-                        // Volume is read with .Value, so a rate without a volume throws here.
-                        Einheiten = rate.Volume.Value;
+                        // A rate without a volume falls back to one unit.
+                        Einheiten = rate.Volume ?? 1;
                         IsEinzelpreisGeaendert = false;
                         if (Preisliste.TaxRate.HasValue)
                         {
