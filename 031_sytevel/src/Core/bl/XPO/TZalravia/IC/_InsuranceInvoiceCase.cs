@@ -129,7 +129,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
                         }
 
                         // A MaxDaysAfterTherapyStart of 0 or less turns this check off.
-                        if (ersterEnf.Preisliste.MaxDaysAfterTherapyStart > 0) {
+                        if (ersterEnf.Preisliste?.MaxDaysAfterTherapyStart > 0) {
                             if ((ersterEnf.Preisliste?.DayCalculator.Calculate(this.Company, beginn, (DateTime)ersterEnf.Datum) ?? 0) > ersterEnf.Preisliste.MaxDaysAfterTherapyStart) {
                                 return $"Der Abstand zwischen Ausstellungsdatum '{beginn.ToShortDateString()}' und dem ersten Einzelfallnachweis '{ersterEnf.DisplayCaption}' ist größer als '{ersterEnf.Preisliste.MaxDaysAfterTherapyStart}' Tage.";
                             }
@@ -158,7 +158,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
                             // The limit comes from the first proof on the current day that has a
                             // price list. Each proof is still only checked if its own price list
                             // has a positive limit.
-                            var preisliste = enfs.FirstOrDefault(e => e.Datum == leistungstag && e.Preisliste != null).Preisliste;
+                            var preisliste = enfs.FirstOrDefault(e => e.Datum == leistungstag && e.Preisliste != null)?.Preisliste;
 
                             var outOfWindowENFs = Einzelfallnachweise.Where(e => {
                                 return e.Datum == leistungstag
