@@ -824,7 +824,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
                 }
                 else {
                     // activate location mapping / Invoicecase owned by current location
-                    foreach (var mapping in LocationMappings) {
+                    foreach (var mapping in LocationMappings.Where(mapping => mapping.Location != null)) {
                         if (mapping.Location.UOID == this.Location.UOID) {
                             mapping.IsActive = true;
                         }
