@@ -83,12 +83,13 @@ namespace sytevel.Tests.TZalravia.Part2
 
         /// <summary>
         /// A closed health-insurance invoice of a practice with a billing agent is numbered by the
-        /// billing service: "Q", the last 4 characters of the debit account, the last 5 digits.
+        /// billing service: "Q", the last 4 characters of the debit account, the last 5 digits; the
+        /// appendix ":0" follows a number only.
         /// </summary>
         [Theory]
-        [InlineData("01", 1234567, "Q012334567")]
-        [InlineData("20", 1234567, "1234567")]
-        [InlineData("20", null, ":0")]
+        [InlineData("01", 1234567, "Q012334567:0")]
+        [InlineData("20", 1234567, "1234567:0")]
+        [InlineData("20", null, "")]
         public void Invoice_number_as_tax_field(string documentType, int? number, string expected)
         {
             using (var database = new PracticeDatabase())

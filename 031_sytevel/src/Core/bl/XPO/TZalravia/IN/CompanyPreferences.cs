@@ -977,8 +977,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
                 result = String.Format("{0}", invoice.UserKey);
             }
 
-            // The appendix is only added when no number was produced. The result is then ":0".
-            if (String.IsNullOrEmpty(result) && useAppendix)
+            // The appendix is only added when a number was produced. The result then ends in ":0".
+            if (!String.IsNullOrEmpty(result) && useAppendix)
             {
                 result = String.Format("{0}:{1}", result, "0");
             }
