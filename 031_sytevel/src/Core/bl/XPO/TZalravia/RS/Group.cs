@@ -95,7 +95,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.RS
                                                 , creationDate
                                                 , company
                                                 , currency
-                                                , true
+                                                , throwOnError
                                                 );
 
             if (priceList != null)
