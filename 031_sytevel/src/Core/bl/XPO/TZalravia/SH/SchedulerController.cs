@@ -270,6 +270,11 @@ namespace sytevel.Core.bl.XPO.TZalravia.SH
                             {
                                 throw new InvalidOperationException(string.Format("Es wurde kein Patient für den Fall mit der ID '{0}' gefunden.", objectUOID));
                             }
+                            if (schedulerCases.Where<SchedulingCase>(scase => (scase.UOID == patient.UOID)).FirstOrDefault<SchedulingCase>() != null)
+                            {
+                                locationUOW.CommitTransaction();
+                                return;
+                            }
                         }
                         
                         // The new case is created before its predecessor is looked up, so the
