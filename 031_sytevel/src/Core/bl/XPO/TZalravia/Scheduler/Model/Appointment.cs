@@ -115,7 +115,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         {
             get
             {
-                if (EndDateTime.Value.DayOfWeek != StartDateTime.Value.DayOfWeek 
+                if (StartDateTime.HasValue && EndDateTime.HasValue
+                    && EndDateTime.Value.DayOfWeek != StartDateTime.Value.DayOfWeek 
                     && StartDateTime.Value.TimeOfDay.Hours == 0 
                     && StartDateTime.Value.TimeOfDay.Minutes == 0 
                     && EndDateTime.Value.TimeOfDay.Hours == 0 
@@ -568,7 +569,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         /// </summary>
         public bool HasTeilnehmer()
         {
-            if (this.AppointmentType == AppointmentType.GroupContainer)
+            if (this.AppointmentType == AppointmentType.GroupContainer && GruppenInfo != null)
             {
                 return new XPQuery<Appointment>(Session).Any(t => t.StartDateTime >= StartDateTime && t.EndDateTime <= EndDateTime && t.GroupCode == GruppenInfo.GruppenCode);
             }
@@ -582,7 +583,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         /// </summary>
         public IEnumerable<Appointment> GetTeilnehmerTermine()
         {
-            if (this.AppointmentType == AppointmentType.GroupContainer)
+            if (this.AppointmentType == AppointmentType.GroupContainer && GruppenInfo != null)
             {
                 return new XPQuery<Appointment>(Session).Where(t => t.StartDateTime >= StartDateTime && t.EndDateTime <= EndDateTime && t.GroupCode == GruppenInfo.GruppenCode);
             }
@@ -596,7 +597,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         /// </summary>
         public IEnumerable<TZalravia.DI.Patient> GetTeilnehmer()
         {
-            if (this.AppointmentType == AppointmentType.GroupContainer)
+            if (this.AppointmentType == AppointmentType.GroupContainer && GruppenInfo != null)
             {
                 return new XPQuery<Appointment>(Session).Where(t => t.StartDateTime >= StartDateTime && t.EndDateTime <= EndDateTime && t.GroupCode == GruppenInfo.GruppenCode).Select(t => t.Patient);
             }
@@ -610,7 +611,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         /// </summary>
         public int? GetTeilnehmerAnzahl()
         {
-            if (this.AppointmentType == AppointmentType.GroupContainer)
+            if (this.AppointmentType == AppointmentType.GroupContainer && GruppenInfo != null)
             {
                 return new XPQuery<Appointment>(Session).Where(t => t.StartDateTime >= StartDateTime && t.EndDateTime <= EndDateTime && t.GroupCode == GruppenInfo.GruppenCode).Count();
             }
