@@ -179,17 +179,17 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
     protected void OnDurationChanged()
     {
       // Revalidates the owning appointment only when the new duration passes its own rule;
-      // Appointment must then be set.
+      // nothing is revalidated while no Appointment is set.
       if (this.IsPropertyValid(nameof(Duration)))
       {
-        this.Appointment.Validate(true);
+        this.Appointment?.Validate(true);
       }
     }
 
     protected override string GetCaption()
     {
-      // Throws when no classification resolves.
-      return $"{Classification.UserKey}";
+      // Empty when no classification resolves.
+      return $"{Classification?.UserKey}";
     }
   }
 }
