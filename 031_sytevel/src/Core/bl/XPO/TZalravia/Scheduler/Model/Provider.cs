@@ -200,7 +200,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         [NonPersistent]
         public string MitarbeiterDisplayCaption
         {
-            get { return this.Mitarbeiter.DisplayCaption; }
+            get { return this.Mitarbeiter?.DisplayCaption; }
         }
 
         /// <summary>
