@@ -399,7 +399,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
             {
                 if (betrieb == null)
                 {
-                    if (Abrechnungsfall != null)
+                    if (Abrechnungsfall?.Company != null)
                     {
                         // The company is looked up again by UOID in the same unit of work, rather
                         // than using Abrechnungsfall.Company directly.
@@ -622,11 +622,13 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
         {
             try
             {
-                // Each non-empty slot is padded to 5 characters, and empty slots are skipped
-                // rather than padded. For example, slots "08:00", "" and "14" pack to "08:0014
-                // ", so on reload "14   " sits in slot 2. Values longer than 5 characters are not
-                // cut and shift every later slot.
-                string blockingValue = $"{(string.IsNullOrEmpty(BlockingTime1) ? null : BlockingTime1.PadRight(5))}{(string.IsNullOrEmpty(BlockingTime2) ? null : BlockingTime2.PadRight(5))}{(string.IsNullOrEmpty(BlockingTime3) ? null : BlockingTime3.PadRight(5))}{(string.IsNullOrEmpty(BlockingTime4) ? null : BlockingTime4.PadRight(5))}{(string.IsNullOrEmpty(BlockingTime5) ? null : BlockingTime5.PadRight(5))}{(string.IsNullOrEmpty(BlockingTime6) ? null : BlockingTime6.PadRight(5))}";
+                // Each slot up to the last non-empty one is padded to 5 characters; trailing empty
+                // slots are dropped. For example, slots "08:00", "" and "14" pack to
+                // "08:00     14   ", so on reload "14   " sits in slot 3. Values longer than 5
+                // characters are not cut and shift every later slot.
+                string[] slots = { BlockingTime1, BlockingTime2, BlockingTime3, BlockingTime4, BlockingTime5, BlockingTime6 };
+                int used = Array.FindLastIndex(slots, slot => !string.IsNullOrEmpty(slot)) + 1;
+                string blockingValue = string.Concat(slots.Take(used).Select(slot => (slot ?? string.Empty).PadRight(5)));
                 Blocking = blockingValue;
             }
             catch (Exception)
