@@ -29,6 +29,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
 		private string color;
 		private bool? isNotPackage;
 		private CoPaymentRequired coPaymentRequired;
+		private string originalUserKey;
 
 		public Service(Session session)
 			: base(session)
@@ -133,9 +134,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
 		#region Overrides
 
 		/// <summary>
-		/// The base implementation runs first. The key rename then reacts to every change of
-		/// UserKey, including changes made while loading, provided the old value is a non-empty
-		/// string.
+		/// The base implementation runs first. The first non-empty old value of UserKey is then
+		/// remembered, and the key rename runs for it when the service is saved.
 		/// </summary>
 		protected override void OnPropertyChanged(string propertyName, object oldValue, object newValue)
 		{
@@ -144,12 +144,21 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
 			switch (propertyName)
 			{
 				case nameof(UserKey):
-					OnUserKeyChanged(oldValue);
+					if (string.IsNullOrEmpty(originalUserKey))
+						originalUserKey = oldValue as string;
 					break;
 
 				default:
 					break;
 			}
+		}
+
+		protected override void OnSaving()
+		{
+			base.OnSaving();
+
+			OnUserKeyChanged(originalUserKey);
+			originalUserKey = null;
 		}
 
 		/// <summary>
