@@ -38,9 +38,9 @@ namespace sytevel.Service.SYREVAN.Extensions
                         new String[] { String.Empty, String.Empty, String.Empty, String.Empty, String.Empty, String.Empty },
                         StringComparison.OrdinalIgnoreCase);
                 // Repeats while the code still ends in one of these characters, so several
-                // trailing pairs can be removed; a code reduced to empty stops the loop because
-                // Right(1) then yields nothing to match.
-                while (ICD_NEXT_TO_LAST_AND_LAST_CHAR.Contains(icdNormalized.Right(1), StringComparison.OrdinalIgnoreCase))
+                // trailing pairs can be removed; the loop stops once fewer than two characters
+                // remain.
+                while (icdNormalized.Length >= 2 && ICD_NEXT_TO_LAST_AND_LAST_CHAR.Contains(icdNormalized.Right(1), StringComparison.OrdinalIgnoreCase))
                 {
                     icdNormalized = icdNormalized.Substring(0, icdNormalized.Length - 2);
                 }
