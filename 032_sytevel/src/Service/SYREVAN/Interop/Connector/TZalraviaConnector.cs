@@ -132,8 +132,8 @@ namespace sytevel.Service.SYREVAN.Interop.Connector
                 appProcess = StartProcess(interopSettings.tpbclExecutable, interopSettings.tpbclExecutableArguments, false);
 
                 System.Threading.Mutex returnValue = null;
-                // Loops until a mutex named "TZalravia.Application.1" can be opened. There is no upper
-                // limit, so Start blocks for as long as that mutex never appears.
+                // Loops until a mutex named "TZalravia.Application.1" can be opened, or throws once
+                // the main program has exited without creating it.
                 do
                 {
                     try
@@ -142,6 +142,10 @@ namespace sytevel.Service.SYREVAN.Interop.Connector
                     }
                     catch
                     {
+                        if (appProcess.HasExited)
+                        {
+                            throw new InvalidOperationException($"Der Prozess '{appProcess.StartInfo.FileName}' wurde beendet, bevor die Automatisierungsschnittstelle verfügbar war.");
+                        }
                         Logging.Write($"waiting 0.5 seconds for automation interface of {appProcess.StartInfo.FileName} to come up", LoggingSeverity.Debug);
                         System.Threading.Thread.Sleep(500);
                     }
@@ -296,7 +300,7 @@ namespace sytevel.Service.SYREVAN.Interop.Connector
 
                     if (!p.HasExited)
                     {
-                        Logging.Write($"trying to close main window of {p.MainModule.FileName}", LoggingSeverity.Debug);
+                        Logging.Write($"trying to close main window of {p.ProcessName}", LoggingSeverity.Debug);
                         // if still not exited by its own, request to close and
                         // allow the user to save data
                         p.CloseMainWindow();
@@ -308,7 +312,7 @@ namespace sytevel.Service.SYREVAN.Interop.Connector
 
                 if (!returnValue)
                 {
-                    Logging.Write($"killing process {p.MainModule.FileName}", LoggingSeverity.Debug);
+                    Logging.Write($"killing process {p.ProcessName}", LoggingSeverity.Debug);
                     // if still not exited by its own and the user was unable
                     // to save anything the only thing to do is to kill it
                     p.Kill();
@@ -319,7 +323,7 @@ namespace sytevel.Service.SYREVAN.Interop.Connector
                     int rc = p.ExitCode;
                     bool responding = p.Responding;
 
-                    Logging.Write($"exitcode {rc} after killing process {p.MainModule.FileName}, responding: {responding}", LoggingSeverity.Debug);
+                    Logging.Write($"exitcode {rc} after killing process {p.ProcessName}, responding: {responding}", LoggingSeverity.Debug);
                     // Reports success even when HasExited was still false after the kill wait, so
                     // Shutdown clears its references either way.
                     returnValue = true;
