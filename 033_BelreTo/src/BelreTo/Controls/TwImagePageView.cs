@@ -336,7 +336,7 @@ namespace BelreTo.Controls {
 			// The greedy first group takes everything up to the last ".pdf" that is followed by
 			// "_Page" and digits, so folder names containing ".pdf" stay part of the path.
 			string regex = @"(.+\.pdf)_Page(\d+)"; 
-			Match match = Regex.Match(filePath, regex);
+			Match match = Regex.Match(filePath, regex, RegexOptions.IgnoreCase);
 			if (match.Success){
 				PdfImageInfo pdfImInfo = new PdfImageInfo(IPdfPrint);
 				pdfImInfo.FilePath = match.Groups[1].Value;
@@ -673,11 +673,17 @@ namespace BelreTo.Controls {
 		private void AddImage (object files) {			
 			foreach (string file in (string[])files) {
 				// A file chosen more than once fills every placeholder that maps to it.
-				foreach (string key in imageFiles.Keys) {
-					if (imageFiles[key].Equals(file)) {
-						Image image = Image.FromFile(file);
-						Image thumbnailImage = TwUtil.ResizeImageWithAspect(image,ButtonSize.Width,ButtonSize.Height);
-						UpdateControlImage (key, thumbnailImage);
+				foreach (string key in new List<string>(imageFiles.Keys)) {
+					string value;
+					if (imageFiles.TryGetValue(key, out value) && value.Equals(file)) {
+						try {
+							using (Image image = Image.FromFile(file)) {
+								Image thumbnailImage = TwUtil.ResizeImageWithAspect(image,ButtonSize.Width,ButtonSize.Height);
+								UpdateControlImage (key, thumbnailImage);
+							}
+						} catch (Exception ex) {
+							Console.WriteLine("Could not load image: " + ex.Message);
+						}
 					}
 				}
 			}
