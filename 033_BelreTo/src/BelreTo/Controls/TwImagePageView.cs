@@ -188,7 +188,7 @@ namespace BelreTo.Controls {
 			// an in-memory image from then on, so "Add selected" passes on what the tile shows.
 			string file;
 			if (imageFiles.TryGetValue(imageBox.Name, out file)) {
-				Match match = Regex.Match(file, @"(.+\.pdf)_Page(\d+)");
+				Match match = Regex.Match(file, @"(.+\.pdf)_Page(\d+)", RegexOptions.IgnoreCase);
 				Bitmap original;
 				if (match.Success) {
 					original = IPdfPrint.GetBitmapFromPdfPage(match.Groups[1].Value, int.Parse(match.Groups[2].Value) + 1, PDFResolution, PDFResolution);
