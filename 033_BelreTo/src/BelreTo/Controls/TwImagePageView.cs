@@ -638,8 +638,9 @@ namespace BelreTo.Controls {
 
 		private string FindImageControl (string filePageName) {
 			
-			foreach (string key in imageFiles.Keys) {
-				if (imageFiles[key].Equals(filePageName)) {
+			foreach (string key in new List<string>(imageFiles.Keys)) {
+				string value;
+				if (imageFiles.TryGetValue(key, out value) && value.Equals(filePageName)) {
 					return key;
 				}
 			}
