@@ -684,7 +684,7 @@ namespace TwainConsoleDemo
                 Top = float.Parse(top, new CultureInfo("nl-NL").NumberFormat) / width;
                 Right = float.Parse(right, new CultureInfo("nl-NL").NumberFormat) / height;
                 Bottom = float.Parse(bottom, new CultureInfo("nl-NL").NumberFormat) / width;
-                return new RectangleF(Left, Top, Right, Bottom);
+                return RectangleF.FromLTRB(Left, Top, Right, Bottom);
             }
             catch (Exception e)
             {
