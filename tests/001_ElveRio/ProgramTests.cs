@@ -92,6 +92,22 @@ namespace sytevel.Tests.GartaVex
         }
 
         [Fact]
+        public void ScanWithARegionCutsThePageBetweenItsEdges()
+        {
+            using (var p = new GartaVexProfile())
+            {
+                // An A6 page at 50 dpi; the region edges 20..60 across and 20..80 down scale to
+                // 0.38..1.15 and 0.42..1.67 inches, so the page cut is about 38 x 63 pixels.
+                p.Write("ScanOptions.ini", "[scanoptions]\r\nscanner=Office Flatbed\r\ncolor=Color\r\nformat=jpg\r\nregion=true\r\nleft=20\r\ntop=20\r\nright=60\r\nbottom=80\r\n");
+
+                p.Run("scan");
+
+                using (var page = Image.FromStream(new MemoryStream(File.ReadAllBytes(p.Read("ScanStatus.ini", "status", "filename")))))
+                    Assert.Equal(new Size(38, 63), page.Size);
+            }
+        }
+
+        [Fact]
         public void ScanFromAnUnknownScannerEndsAsFailed()
         {
             using (var p = new GartaVexProfile())
