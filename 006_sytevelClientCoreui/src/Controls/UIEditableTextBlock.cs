@@ -73,7 +73,7 @@ namespace sytevel.Client.Core.ui.Controls
             set { SetValue(TextEditForegroundColorProperty, value); }
         }
         public static readonly DependencyProperty TextEditBackgroundColorProperty =
-            DependencyProperty.Register("TextEditBackgroundColor", typeof(Brush), typeof(UIEditableTextBlock), new UIPropertyMetadata(null));
+            DependencyProperty.Register("TextBoxBackgroundColor", typeof(Brush), typeof(UIEditableTextBlock), new UIPropertyMetadata(null));
         public Brush TextBoxBackgroundColor
         {
             get { return (Brush)GetValue(TextEditBackgroundColorProperty); }
