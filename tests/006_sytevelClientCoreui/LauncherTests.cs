@@ -68,5 +68,23 @@ namespace sytevel.Tests.ClientCoreUi
             Assert.Equal(new[] { "current.html", "open.html" }, all.ConvertAll(m => m.File));
             Assert.Equal(new[] { "current.html" }, forGroup.ConvertAll(m => m.File));
         }
+
+        [Fact]
+        public void Message_dates_keep_their_year_under_a_thai_culture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                var message = new Message { StartDate = new DateTime(2024, 5, 6), EndDate = new DateTime(2024, 6, 30) };
+
+                Assert.Equal("2024-05-06", message.StartDateAsString);
+                Assert.Equal(new DateTime(2024, 6, 30), message.EndDate);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
