@@ -193,6 +193,16 @@ namespace sytevel.Client.Core.ui.ViewModel
                 AllowClose = true;
             if (AllowClose && TryClose())
             {
+                if (force)
+                {
+                    if (!String.IsNullOrEmpty(LayoutSettingsId))
+                    {
+                        IDocument doc = DocumentManagerService.FindDocumentByViewModel(this);
+                        if (ClientWindowSettings.Default != null)
+                            ClientWindowSettings.Default.SaveLayoutSettings(doc, LayoutSettingsId);
+                    }
+                    this.GetParentViewModel<IMainViewModel>().OnDocumentClosed(this);
+                }
                 DocumentOwner.Close(this, force);
                 result = true;
             }
