@@ -177,12 +177,12 @@ namespace sytevel.Client.Core.ui.ViewModel
         {
             var result = default(TResult);
 
+            // Only one operation at a time per view model; a second call while busy is dropped
+            // rather than queued, and leaves the running operation's state alone.
+            if (IsProgressVisible) return result;
+
             try
             {
-                // Only one operation at a time per view model; a second call while busy is dropped
-                // rather than queued.
-                if (IsProgressVisible) return result;
-
                 if (String.IsNullOrEmpty(progressMessage))
                 {
                     progressMessage = "Bitte warten ...";
