@@ -6,7 +6,10 @@ using System.Threading;
 using DevExpress.Mvvm;
 using DevExpress.XtraPrinting;
 using DevExpress.XtraReports.UI;
+using sytevel.Client.Core.ui.Launcher;
 using sytevel.Client.Core.ui.ViewModel;
+using sytevel.Common.Core.CloudService.Enumerations;
+using sytevel.Common.Core.Xml;
 using Xunit;
 
 namespace sytevel.Tests.ClientCoreUi
@@ -61,6 +64,32 @@ namespace sytevel.Tests.ClientCoreUi
             var shown = Assert.IsAssignableFrom<MemoryStream>(pdfViewer.DocumentSource);
             Assert.NotSame(stream, shown);
             Assert.Equal(stream.ToArray(), shown.ToArray());
+        }
+
+        [Fact]
+        public void News_open_without_a_message_when_every_message_is_marked_do_not_show_again()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string messageCenterFile = Path.Combine(folder, "MessageCenter.xml");
+                File.WriteAllText(Path.Combine(folder, "news.html"), "<p>Neu</p>");
+                XmlHelper.XmlSerialize(new MessageCenter { Messages = new List<Message> { new Message { File = "news.html", DomainGroups = "" } } }, messageCenterFile);
+                var settings = new MessageCenterSettings();
+                settings.MessageSettings.Add(new MessageSettings { File = "news.html", DoNotShowAgain = true });
+                settings.LoadMessages(EnvironmentType.CloudService, new List<string>(), messageCenterFile);
+                var news = UINewsViewModel.Create();
+
+                news.Parameter = settings;
+
+                Assert.Null(news.CurrentMessage);
+                Assert.False(news.CanNext());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
