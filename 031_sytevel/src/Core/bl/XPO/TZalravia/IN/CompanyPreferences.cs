@@ -833,15 +833,15 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
                 }
             }
 
-            // Reload pulls the committed value into this instance. Without it, the cached counter
-            // from before the increment would be returned.
+            // Reload pulls the committed value into this instance. The number itself is taken
+            // from the committed object, as a reload can already hold another caller's increment.
             this.Reload();
 
-            ExceptionFactory.ThrowIf(!this.InvoiceNoCounter.HasValue, "Der Zähler für die Rechnungsnummer hat keinen gültigen Wert.");
+            ExceptionFactory.ThrowIf(!preferences.InvoiceNoCounter.HasValue, "Der Zähler für die Rechnungsnummer hat keinen gültigen Wert.");
 
             // The value returned is the counter after the increment, so the number issued is the
             // new stored value. A stored 5, for example, yields 6.
-            int result = this.InvoiceNoCounter.Value;
+            int result = preferences.InvoiceNoCounter.Value;
             logger.Info("GetNextInvoiceNo() : '{0}', InvoiceNoCounter: '{1}'", this.UOID, this.InvoiceNoCounter);
             return result;
         }
@@ -903,13 +903,12 @@ namespace sytevel.Core.bl.XPO.TZalravia.IN
                 }
             }
 
-            // Reloaded for the same reason as in GetNextInvoiceNo: the returned value must be the
-            // committed one.
+            // Reloaded, and the number taken from the committed object, as in GetNextInvoiceNo.
             this.Reload();
 
-            ExceptionFactory.ThrowIf(!this.DocumentNoCounter.HasValue, "Der Zähler für die Dokumentenbelegnummer hat keinen gültigen Wert.");
+            ExceptionFactory.ThrowIf(!preferences.DocumentNoCounter.HasValue, "Der Zähler für die Dokumentenbelegnummer hat keinen gültigen Wert.");
 
-            int result = this.DocumentNoCounter.Value;
+            int result = preferences.DocumentNoCounter.Value;
             logger.Info("GetNextDocumentNo() : '{0}', DocumentNoCounter: '{1}'", this.UOID, this.DocumentNoCounter);
             return result;
         }
