@@ -50,12 +50,14 @@ namespace sytevel.Core.bl.XPO.TZalravia.DI
                 preferences.NextRegisterNo = ((nextRegisterNo != null) ? nextRegisterNo + 1 : null);
 
                 unitOfWork.CommitChanges();
+                // Taken from the committed object, as a reload can already hold another caller's
+                // increment.
+                registerNo = preferences.NextRegisterNo.ToString().Trim();
             }
             
             // Reload is needed because the change was committed outside this object's session and
             // the cached value is still the old one.
             Reload();
-            registerNo = NextRegisterNo.ToString().Trim();
             logger.Info("GetNextRegisterNo() : '{0}', NextRegisterNo: '{1}'", UOID, NextRegisterNo);
 
             return (registerNo);
