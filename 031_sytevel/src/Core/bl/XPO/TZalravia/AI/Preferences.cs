@@ -516,13 +516,14 @@ namespace sytevel.Core.bl.XPO.TZalravia.AI
                         preference.NextImportHeaderNo = preference.NextImportHeaderNo + 1;
                     }
                     unitOfWork.CommitChanges();
+                    // Taken from the committed object, as a reload can already hold another
+                    // caller's increment.
+                    headerNoOut = preference.NextImportHeaderNo;
                 }
 
                 // Reload pulls the committed value into this instance; without it
                 // NextImportHeaderNo would still show the old number.
                 this.Reload();
-
-                headerNoOut = NextImportHeaderNo;
 			}
 			catch (Exception)
 			{
@@ -554,12 +555,12 @@ namespace sytevel.Core.bl.XPO.TZalravia.AI
                         preference.NextExportHeaderNo = preference.NextExportHeaderNo + 1;
                     }
                     unitOfWork.CommitChanges();
+                    headerNoOut = preference.NextExportHeaderNo;
                 }
 
-                // Reload is needed so that this instance returns the number just committed.
+                // Reload pulls the committed value into this instance; the number returned is the
+                // one just committed.
                 this.Reload();
-
-                headerNoOut = NextExportHeaderNo;
             }
             catch (Exception)
             {
@@ -583,11 +584,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.AI
                     var preference = unitOfWork.GetObjectByKey<Preferences>(UOID);
                     preference.NextTransactionNo = preference.NextTransactionNo + 1;
                     unitOfWork.CommitChanges();
+                    headerNoOut = preference.NextTransactionNo;
                 }
 
                 this.Reload();
-
-                headerNoOut = NextTransactionNo;
 			}
 			catch (Exception)
 			{
