@@ -89,11 +89,12 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                 }
 
                 uow.CommitChanges();
+                // Taken from the committed object, as a reload can already hold another caller's
+                // increment.
+                nextCaseNoAsString = string.Format("{0:000000}", pPrefs.CaseNoCounter);
             }
 
             this.Reload();
-
-            nextCaseNoAsString = string.Format("{0:000000}", this.CaseNoCounter);
 
             logger.Info("GetNextCaseNo() : '{0}', CaseNoCounter: '{1}'", UOID, CaseNoCounter);
 
@@ -136,11 +137,9 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
                 uow.CommitChanges();
             }
 
-            // Reloads so the returned number is the committed counter, not this instance's stale
-            // copy.
+            // Reloads so this instance holds the committed counter, not a stale copy. The number
+            // returned is the one committed above.
             this.Reload();
-
-            recordNoAsString = string.Format("{0:000000}", this.RecordNoCounter);
 
             logger.Info("GetNextRecordNo() : '{0}', RecordNoCounter: '{1}'", UOID, RecordNoCounter);
 
