@@ -288,12 +288,13 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
                     // If the commit fails, the exception propagates and the stored counter stays
                     // unchanged.
                     unit.CommitChanges();
+                    // The returned code is built from the committed counter, as a reload can
+                    // already hold another caller's increment.
+                    patientCode = $"{preferences.PatientCounter:000000000000}";
                 }
                 // Reloads this instance so its PatientCounter reflects the value just committed
                 // through the separate unit.
                 base.Reload();
-                // The returned code is built from the reloaded counter.
-                patientCode = $"{this.PatientCounter:000000000000}";
             }
             catch (Exception)
             {
@@ -326,11 +327,10 @@ namespace sytevel.Core.bl.XPO.TZalravia.Scheduler.Model
                         preferences.PlanningCounter += 1;
                     }
                     unit.CommitChanges();
+                    planningCode = $"{preferences.PlanningCounter:000000000000}";
                 }
-                // Reloads this instance so PlanningCounter matches the committed value before
-                // formatting.
+                // Reloads this instance so PlanningCounter matches the committed value.
                 base.Reload();
-                planningCode = $"{this.PlanningCounter:000000000000}";
             }
             catch (Exception)
             {
