@@ -11,6 +11,7 @@ namespace sytevel.Tests.Enumerations
         [InlineData(Steuerschluessel.voll, "2020-07-01", 16)]
         [InlineData(Steuerschluessel.ermaessigt, "2020-07-01", 5)]
         [InlineData(Steuerschluessel.ermaessigt, "2020-12-31", 5)]
+        [InlineData(Steuerschluessel.voll, "2020-12-31T15:30:00", 16)]
         [InlineData(Steuerschluessel.ermaessigt, "2021-01-01", 7)]
         [InlineData(Steuerschluessel.voll, "2021-01-01", 19)]
         [InlineData(Steuerschluessel.keine, "2020-08-01", 0)]
