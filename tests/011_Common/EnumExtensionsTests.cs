@@ -19,6 +19,13 @@ namespace sytevel.Tests.Common
         }
 
         [Fact]
+        public void Unknown_value_returns_the_given_default()
+        {
+            Assert.Equal(Bundesland.Hessen, Bundesland.Keines.GetEnumFromValue("99", Bundesland.Hessen));
+            Assert.Equal((Enum)Bundesland.Hessen, ((Enum)Bundesland.Keines).GetEnumFromValue("99", Bundesland.Hessen));
+        }
+
+        [Fact]
         public void Unknown_caption_throws()
         {
             Assert.Throws<ArgumentException>(() => Bundesland.Keines.GetEnumFromCaption("Atlantis"));
