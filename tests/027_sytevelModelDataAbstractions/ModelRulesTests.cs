@@ -109,6 +109,13 @@ namespace sytevel.Tests.Model
         }
 
         [Fact]
+        public void Doctor_and_site_numbers_with_extra_characters_are_invalid()
+        {
+            Assert.False(" 123456601".IsValidLANR());
+            Assert.False("1012345678".IsValidBSNR());
+        }
+
+        [Fact]
         public void Prescription_type_and_kind_helpers()
         {
             Assert.True(Verordnungstyp.RehasportGRV.IsGRV());
