@@ -42,7 +42,7 @@ namespace sytevel.Common.Feiertage.Model
         private static DateTime TagDerDeutschenEinheit(int jahr) => new DateTime(jahr, 10, 3);
         private static DateTime Reformationstag(int jahr) => new DateTime(jahr, 10, 31);
         private static DateTime InternationalerFrauentag(int jahr) => new DateTime(jahr, 3, 8);
-        private bool HasInternationalerFrauentag => Array.IndexOf(new Bundesland[] { Bundesland.Berlin }, Bundesland) > -1;
+        private bool HasInternationalerFrauentag => Array.IndexOf(new Bundesland[] { Bundesland.Berlin, Bundesland.Mecklenburg_Vorpommern }, Bundesland) > -1;
         private static DateTime Weltkindertag(int jahr) => new DateTime(jahr, 9, 20);
         private bool HasWeltkindertag => Array.IndexOf(new Bundesland[] { Bundesland.Thueringen }, Bundesland) > -1;
         private static DateTime Allerheiligen(int jahr) => new DateTime(jahr, 11, 1);
@@ -161,7 +161,7 @@ namespace sytevel.Common.Feiertage.Model
             if (HasMariaeHimmelfahrt) returnValue.Add(new FeiertagsInfo(Bundesland, MariaeHimmelfahrt(jahr), Feiertag.Mariae_Himmelfahrt, Feiertagstyp.Feiertag));
             returnValue.Add(new FeiertagsInfo(Bundesland, TagDerDeutschenEinheit(jahr), Feiertag.Tag_der_Deutschen_Einheit, Feiertagstyp.Feiertag));
             if (HasReformationstag) returnValue.Add(new FeiertagsInfo(Bundesland, Reformationstag(jahr), Feiertag.Reformationstag, Feiertagstyp.Feiertag));
-            if (HasInternationalerFrauentag) returnValue.Add(new FeiertagsInfo(Bundesland, InternationalerFrauentag(jahr), Feiertag.Internationaler_Frauentag, Feiertagstyp.Feiertag));
+            if (HasInternationalerFrauentag && jahr >= (Bundesland == Bundesland.Berlin ? 2019 : 2023)) returnValue.Add(new FeiertagsInfo(Bundesland, InternationalerFrauentag(jahr), Feiertag.Internationaler_Frauentag, Feiertagstyp.Feiertag));
             if (HasWeltkindertag) returnValue.Add(new FeiertagsInfo(Bundesland, Weltkindertag(jahr), Feiertag.Weltkindertag, Feiertagstyp.Feiertag));
             if (HasAllerheiligen) returnValue.Add(new FeiertagsInfo(Bundesland, Allerheiligen(jahr), Feiertag.Allerheiligen, Feiertagstyp.Feiertag));
             if (HasBussUndBettag) returnValue.Add(new FeiertagsInfo(Bundesland, BussUndBettag(jahr), Feiertag.Buss_und_Bettag, Feiertagstyp.Feiertag));
