@@ -289,6 +289,12 @@ namespace sytevel.Common.Core.DirectoryServices
                 {
                     using (var user = UserPrincipal.FindByIdentity(context, IdentityType.SamAccountName, userName))
                     {
+                        // A user that is not found has no groups.
+                        if (user == null)
+                        {
+                            return groupNames;
+                        }
+
                         using (DisposableList<Principal> list = user.GetGroups(true))
                         {
                             foreach (var group in list)
