@@ -24,6 +24,15 @@ namespace sytevel.Tests.CommonCore
         }
 
         [Theory]
+        [InlineData(Bundesland.Mecklenburg_Vorpommern, 2024, false)]
+        [InlineData(Bundesland.Berlin, 2018, true)]
+        [InlineData(Bundesland.Berlin, 2024, false)]
+        public void Womens_day_is_a_holiday_where_and_since_the_state_made_it_one(Bundesland bundesland, int year, bool isWorkday)
+        {
+            Assert.Equal(isWorkday, new Feiertagskalender(bundesland).IsArbeitstag(new DateTime(year, 3, 8)));
+        }
+
+        [Theory]
         [InlineData(2024, 3, 31, 11, 20)]
         [InlineData(2025, 4, 20, 11, 19)]
         public void Easter_and_day_of_prayer_move_with_the_year(int year, int easterMonth, int easterDay, int prayerMonth, int prayerDay)
