@@ -6,11 +6,13 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.Xml.Linq;
 using DevExpress.Xpo;
+using sytevel.Common.Core.Extensions;
 using sytevel.Management.CloudService.Tools.CertService.bl.Client;
 using sytevel.Management.CloudService.Tools.CertService.bl.Common.Model;
 using sytevel.Management.CloudService.Tools.CertService.bl.Common.Model.Enumerations;
 using sytevel.Service.Core.Host;
 using Xunit;
+using X509NameType = sytevel.Common.Core.Extensions.X509NameType;
 
 namespace sytevel.Tests.CertService
 {
@@ -64,6 +66,14 @@ namespace sytevel.Tests.CertService
             Assert.Equal(new[] { "12345", "Erika", "Muster", "Praxis Muster", "Berlin" },
                 new[] { request.Register, request.FirstName, request.LastName, request.Organisation, request.Locality });
             Assert.Equal(RequestStatus.None, request.Status);
+        }
+
+        [Fact]
+        public void Street_is_read_from_the_certificate_subject()
+        {
+            var certificate = new X509Certificate2(Convert.FromBase64String(Certificate));
+
+            Assert.Equal("Hauptstr 1", certificate.GetDistinguishedNameInfo(X509NameType.Street));
         }
 
         [Fact]
