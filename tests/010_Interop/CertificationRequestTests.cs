@@ -77,6 +77,12 @@ namespace sytevel.Tests.CertService
         }
 
         [Fact]
+        public void A_request_in_a_plain_session_can_be_deleted()
+        {
+            Assert.True(NewRequest(new Session()).CanBeDeleted());
+        }
+
+        [Fact]
         public void Request_info_file_round_trip_keeps_the_identity()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml");
