@@ -883,10 +883,10 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 {
                     AddAlternativePropertyValue(nameof(Lastname), GetValueFromPDF417(nameof(Lastname)));
                     AddAlternativePropertyValue(nameof(Firstname), GetValueFromPDF417(nameof(Firstname)));
-                    // ParseExact throws FormatException when the barcode has no birthday, because
-                    // an unknown layout returns an empty string. The whole patient change then
-                    // fails.
-                    AddAlternativePropertyValue(nameof(Birthday), DateTime.ParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture));
+                    // A barcode without a yyyyMMdd birthday (an unknown layout returns an empty
+                    // string) offers none; the form header birthday follows below.
+                    if (DateTime.TryParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime pdfBirthday))
+                        AddAlternativePropertyValue(nameof(Birthday), pdfBirthday);
                 }
 
                 AddAlternativePropertyValue(nameof(Lastname), Dokument.RezeptKopf.Name);
@@ -926,7 +926,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
             {
                 Lastname = GetValueFromPDF417(nameof(Lastname));
                 Firstname = GetValueFromPDF417(nameof(Firstname));
-                Birthday = DateTime.ParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture);
+                Birthday = DateTime.TryParseExact(GetValueFromPDF417(nameof(Birthday)), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime pdfBirthday) ? pdfBirthday : Dokument.RezeptKopf.Geburtsdatum;
             }
             else
             {
@@ -1571,9 +1571,9 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
 
                 if (!string.IsNullOrEmpty(Dokument.PDF417))
                 {
-                    // Throws FormatException if the barcode has no parseable yyyyMMdd date at the
-                    // expected position.
-                    CreationDate = DateTime.ParseExact(GetValueFromPDF417(nameof(CreationDate)), "yyyyMMdd", CultureInfo.InvariantCulture);
+                    // Without a parseable yyyyMMdd date at the expected position the form header
+                    // date is used.
+                    CreationDate = DateTime.TryParseExact(GetValueFromPDF417(nameof(CreationDate)), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime pdfCreationDate) ? pdfCreationDate : Dokument.RezeptKopf.Datum;
                 }
                 else
                 {
@@ -1675,7 +1675,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
             base.ValidateLegacy();
 
             Heilmittel1.Validate();
-            if (string.IsNullOrEmpty(Heilmittel2.Caption))
+            if (!string.IsNullOrEmpty(Heilmittel2.Caption))
             {
                 Heilmittel2.Validate();
             }
