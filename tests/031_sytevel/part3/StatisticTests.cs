@@ -72,6 +72,18 @@ namespace sytevel.Tests.TZalravia.Components
         }
 
         [Fact]
+        public void Saved_cube_shorter_than_the_one_before_replaces_it_whole()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tz031-" + Guid.NewGuid().ToString("N"))).FullName;
+            var statistic = new Statistic { Caption = "Umsatz", StatisticFile = Path.Combine(folder, "Umsatz.xml") };
+
+            statistic.SaveCubeStream(new MemoryStream(new byte[] { 1, 2, 3, 4, 5, 6 }));
+            statistic.SaveCubeStream(new MemoryStream(new byte[] { 7, 8 }));
+
+            Assert.Equal(new byte[] { 7, 8 }, statistic.LoadCubeStream().ToArray());
+        }
+
+        [Fact]
         public async Task Layouts_of_a_statistic_come_from_its_template_folder_and_its_user_folder()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tz031-" + Guid.NewGuid().ToString("N"))).FullName;
