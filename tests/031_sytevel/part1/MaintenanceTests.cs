@@ -138,6 +138,23 @@ namespace sytevel.Tests.TZalravia.Part1
             }
         }
 
+        [Fact]
+        public void Deduction_caption_of_eight_characters_without_a_dash_is_repaired_too()
+        {
+            database.Insert<ReadOnlyInstitution>("000100000010", ("UserKey", "YOUCASH%"), ("Cabinet", "000100000011"));
+            database.Insert<RootFolder>("000100000011", ("Parent", "000100000010"));
+            database.Insert<Folder>("000100000012", ("Caption", "Import"), ("Parent", "000100000011"));
+            database.Insert<DocumentFile>("000100000020", ("Caption", "13028110"));
+
+            OnDefaultDataLayer(() => new DBUpdateInvalidImageLinks().Execute());
+
+            using (var unitOfWork = new UnitOfWork(database.DataLayer))
+            {
+                var deduction = unitOfWork.GetObjectByKey<DocumentFile>("000100000020");
+                Assert.Equal(("000100000012", "Korrekturmitteilung", "13028110"), (deduction.Parent?.UOID, deduction.Caption, deduction.UserKey));
+            }
+        }
+
         /// <summary>
         /// A scanned file named "&lt;last name&gt; &lt;first name&gt; &lt;date&gt;" is matched to its
         /// patient (names compared without blanks and case) and filed as a new document in the
@@ -160,6 +177,22 @@ namespace sytevel.Tests.TZalravia.Part1
             Assert.True(File.Exists(file));
         }
 
+        [Fact]
+        public void Document_import_run_a_second_time_reads_the_patients_again()
+        {
+            database.Insert<Patient>("000100000010", ("Lastname", "Muster"), ("Firstname", "Anna"), ("Cabinet", "000100000011"));
+            database.Insert<RootFolder>("000100000011", ("Parent", "000100000010"));
+            database.Insert<Folder>("000100000012", ("Caption", "Verordnungen"), ("Parent", "000100000011"));
+            string scans = Directory.CreateDirectory(Path.Combine(database.Folder, "SCAN")).FullName;
+            File.WriteAllText(Path.Combine(scans, "muster anna 03.05.2021.pdf"), "%PDF-1.4");
+            var import = new DBImportDocuments();
+            Assert.ThrowsAny<Exception>(() => import.Execute(database.DataLayer, Path.Combine(scans, "*.pdf")));
+
+            var exception = Assert.ThrowsAny<Exception>(() => import.Execute(database.DataLayer, Path.Combine(scans, "*.pdf")));
+
+            Assert.Contains("ungültiger DataLayer", exception.GetBaseException().Message);
+        }
+
         /// <summary>
         /// The probe queries of cash-payment cases of the test institution run on the practice
         /// database (they need one booked case to order and prefetch).
@@ -170,6 +203,17 @@ namespace sytevel.Tests.TZalravia.Part1
             database.Insert<Company>("000100000010", ("UserKey", "PHY"), ("IsDefaultCompany", true), ("InstitutionNo", "991234561"));
             database.Insert<Invoice>("000100000020", ("Company", "000100000010"), ("ClearingDate", DateTime.Today));
             database.Insert<SimpleTransitCase>("000100000030", ("Company", "000100000010"), ("Invoice", "000100000020"), ("IsYouCASH", true), ("Flowstate", (int)Flowstate.Invoiced), ("RecordNo", "000001"));
+            var query = new DBTestQuery();
+
+            OnDefaultDataLayer(query.Execute);
+
+            Assert.Equal(DateTime.Today, query.DeadlineDate);
+        }
+
+        [Fact]
+        public void The_test_queries_run_on_a_practice_database_without_booked_cases()
+        {
+            database.Insert<Company>("000100000010", ("UserKey", "PHY"), ("IsDefaultCompany", true), ("InstitutionNo", "991234561"));
             var query = new DBTestQuery();
 
             OnDefaultDataLayer(query.Execute);
