@@ -46,6 +46,34 @@ namespace sytevel.Tests.TZalravia.Part2
             }
         }
 
+        /// <summary>
+        /// The six blocking times of a patient are stored as 5-character slots in one column; an
+        /// empty slot before a filled one keeps its place.
+        /// </summary>
+        [Fact]
+        public void A_patient_keeps_an_empty_blocking_slot_in_the_location_database()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                IDataStore provider = AdsConnectionHelper.GetAdsProvider(database.ConnectionString, AutoCreateOption.DatabaseAndSchema, out IDisposable[] disposables);
+                using (var location = new LocationDataLayer(null, "XMIG", "XMIG", database.Folder, provider, disposables))
+                {
+                    using (var unitOfWork = new UnitOfWork(location))
+                    {
+                        new Preferences(unitOfWork) { PatientCounter = 41 };
+                        unitOfWork.CommitChanges();
+                        new SchedulingCase(unitOfWork) { UOID = "000100000821", BlockingTime1 = "08:00", BlockingTime3 = "14:00" };
+                        unitOfWork.CommitChanges();
+                    }
+                    using (var unitOfWork = new UnitOfWork(location))
+                    {
+                        var patient = new XPQuery<SchedulingCase>(unitOfWork).Single(c => c.UOID == "000100000821");
+                        Assert.Equal(new[] { "08:00", "     ", "14:00", "" }, new[] { patient.BlockingTime1, patient.BlockingTime2, patient.BlockingTime3, patient.BlockingTime4 });
+                    }
+                }
+            }
+        }
+
         [Fact]
         public void A_case_change_reaches_only_a_running_scheduler_program()
         {
