@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
 using DevExpress.Xpo;
+using sytevel.Core.bl.XPO.TZalravia.DI;
 using sytevel.Core.bl.XPO.TZalravia.IC;
 using sytevel.Core.bl.XPO.TZalravia.IC.Enumerations;
+using sytevel.Core.bl.XPO.TZalravia.RS;
 using sytevel.Tests.TZalravia.Part1;
 using Xunit;
 
@@ -71,6 +73,34 @@ namespace sytevel.Tests.TZalravia.Part2
 
                     Assert.Equal(decimal.Parse(amount, CultureInfo.InvariantCulture), template.Betrag);
                     Assert.Equal(decimal.Parse(tax, CultureInfo.InvariantCulture), template.Steuer);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Choosing the service of a template takes price and units from the price list's rate; a
+        /// rate without a volume gives one unit.
+        /// </summary>
+        [Fact]
+        public void Service_chosen_from_a_rate_without_volume_gives_one_unit()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                database.Insert<Company>("000100000231", ("UserKey", "B1"));
+                database.Insert<SimpleTransitCase>("000100000201", ("Company", "000100000231"), ("CreationDate", new DateTime(2024, 3, 1)));
+                database.Insert<PriceList>("000100000232", ("Currency", "EUR"), ("TaxRate", 19d));
+                database.Insert<Item>("000100000233", ("UserKey", "KG"));
+                database.Insert<Rate>("000100000234", ("PriceList", "000100000232"), ("Item", "000100000233"), ("Price", 24m), ("InsuranceItemKey", "20501"));
+                database.Insert<Leistungsvorlage>("000100000221", ("Verordnung", "000100000201"), ("Preisliste", "000100000232"), ("Menge", 3d), ("Faktor", 1d));
+
+                using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                {
+                    var template = unitOfWork.GetObjectByKey<Leistungsvorlage>("000100000221");
+
+                    template.Leistung = unitOfWork.GetObjectByKey<Item>("000100000233");
+
+                    Assert.Equal(24m, template.Einzelpreis);
+                    Assert.Equal(1d, template.Einheiten);
                 }
             }
         }
