@@ -22,6 +22,12 @@ namespace sytevel.Tests.TZalravia.Part2
             "BEHJAHR:BEHANDLER", "BEHZEIT:BEHANDLER", "BEHINFO:BEHANDLER", "TAKTSCH:BEHANDLER", "TRMHIST:HERKUNFT"
         };
 
+        private static readonly string[] ServiceTables =
+        {
+            "TERMINE:LEISTUNG", "PLANUNG:LEISTUNG", "PLANPROG:LEISTUNG", "RPSTAPEL:LEISTUNG", "LSTGPLAN:LEISTUNG",
+            "LSTGPROG:LEISTUNG", "LSTGAUSL:LEISTUNG", "KETTEN:LEISTUNG:KETTE"
+        };
+
         private static object Scalar(AdsConnection connection, string sql) => new AdsCommand(sql, connection).ExecuteScalar();
 
         /// <summary>Tables given as "TABLE:COLUMN[:COLUMN]", each with one row holding the key in every column.</summary>
@@ -89,11 +95,7 @@ namespace sytevel.Tests.TZalravia.Part2
         [Fact]
         public void Renaming_a_service_rewrites_the_key_in_the_planning_tables_and_packages()
         {
-            string[] tables =
-            {
-                "TERMINE:LEISTUNG", "PLANUNG:LEISTUNG", "PLANPROG:LEISTUNG", "RPSTAPEL:LEISTUNG", "LSTGPLAN:LEISTUNG",
-                "LSTGPROG:LEISTUNG", "LSTGAUSL:LEISTUNG", "KETTEN:LEISTUNG:KETTE"
-            };
+            string[] tables = ServiceTables;
             using (var database = new PracticeDatabase())
             {
                 CreateTables(database, tables, "KG");
@@ -108,6 +110,26 @@ namespace sytevel.Tests.TZalravia.Part2
                 }
 
                 AssertKey(database, tables, "KGG");
+            }
+        }
+
+        /// <summary>A service key changed and then discarded, not saved, leaves the tables alone.</summary>
+        [Fact]
+        public void A_discarded_service_key_change_rewrites_nothing()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                CreateTables(database, ServiceTables, "KG");
+
+                using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                {
+                    var service = new SchedulerService(unitOfWork) { UserKey = "KG" };
+                    unitOfWork.CommitChanges();
+
+                    service.UserKey = "KGG";
+                }
+
+                AssertKey(database, ServiceTables, "KG");
             }
         }
     }
