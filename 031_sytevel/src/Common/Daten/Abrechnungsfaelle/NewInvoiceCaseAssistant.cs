@@ -1221,7 +1221,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
 
         public override void ValidateLegacy()
         {
-            base.Validate();
+            base.ValidateLegacy();
             this.FirstItem.Validate();
             if (!String.IsNullOrEmpty(this.SecondaryItem.Caption))
                 this.SecondaryItem.Validate();
