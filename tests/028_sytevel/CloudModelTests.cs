@@ -132,5 +132,17 @@ namespace sytevel.Tests.ServiceCore
             Assert.Equal("PatientSearch", directionCenter.GetSectionEntryClassName("Patienten", "Entry1"));
             Assert.Equal("Neu", directionCenter.GetSectionEntryCaption("Patienten", "Entry2"));
         }
+
+        [Fact]
+        public void DirectionCenter_entry_without_image_keeps_its_class_name()
+        {
+            string licenceFile = Write("licence.lic", "[Structure]", "Director=Termine", "[Termine]", "Entry1=Kalender,,CalendarView");
+
+            var directionCenter = new DirectionCenter(licenceFile, null);
+
+            Assert.Equal("Kalender", directionCenter.GetSectionEntryCaption("Termine", "Entry1"));
+            Assert.Equal(0, directionCenter.GetSectionEntryImage("Termine", "Entry1"));
+            Assert.Equal("CalendarView", directionCenter.GetSectionEntryClassName("Termine", "Entry1"));
+        }
     }
 }
