@@ -357,7 +357,7 @@ namespace sytevel.Components.Dateitransfer.ui.Client.ViewModel
                         // to this file, BytesRead 500 gives 600 - 200 + 500 = 900, so
                         // TotalProgress is 90.
                         totalBytesTransferred = totalBytesTransferred - fileBytesTransferred + e.BytesRead;
-                        TotalProgress = Convert.ToDouble(Convert.ToDouble(totalBytesTransferred) * 100 / Convert.ToDouble(totalBytes));
+                        TotalProgress = totalBytesTransferred * 100 / totalBytes;
                     }
 
                     fileBytesTransferred = e.BytesRead;
