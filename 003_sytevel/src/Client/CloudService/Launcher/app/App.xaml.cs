@@ -65,7 +65,7 @@ namespace sytevel.Client.CloudService.Launcher.app
         if (!this.isShutdown)
         {
           // The result of the executed command options is passed into the single-instance check.
-          if (SingleInstanceExtensions.IsOneTimeLaunch((Application)this, executionMessage))
+          if (SingleInstanceExtensions.IsOneTimeLaunch(this, executionMessage))
           {
             // The view locator must be set before the splash screen is requested by view name,
             // because the name is resolved only within these assemblies.
@@ -84,7 +84,7 @@ namespace sytevel.Client.CloudService.Launcher.app
 
             new Properties.Settings();
 
-            IAppLauncher appLauncher = (IAppLauncher)new CloudServiceLauncher(this.messageBoxService, this.splashScreenService);
+            IAppLauncher appLauncher = new CloudServiceLauncher(this.messageBoxService, this.splashScreenService);
             appLauncher.Start(args);
           }
           else
