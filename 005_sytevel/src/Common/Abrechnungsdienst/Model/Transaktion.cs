@@ -312,14 +312,12 @@ namespace sytevel.Common.Abrechnungsdienst.Model
         /// </summary>
         public void Export(string fileName)
         {
-            string tmpData = this.ToCSV<FibuExportAttribute>() + Environment.NewLine;
-            File.AppendAllText(fileName, tmpData, Encoding.Default);
+            File.AppendAllText(fileName, this.ToCSV<FibuExportAttribute>() + Environment.NewLine, Encoding.Default);
         }
 
         public void ExportHeader(string fileName)
         {
-            string tmpData = this.ToCSVHeader<FibuExportAttribute>() + Environment.NewLine;
-            File.WriteAllText(fileName, tmpData, Encoding.Default);
+            File.WriteAllText(fileName, this.ToCSVHeader<FibuExportAttribute>() + Environment.NewLine, Encoding.Default);
         }
 
         /// <summary>
