@@ -648,14 +648,14 @@ namespace TwainConsoleDemo
         {
             try
             {
-                float height;
-                float width;
+                float horizontalScale;
+                float verticalScale;
                 float Left;
                 float Top;
                 float Right;
                 float Bottom;
-                width = 0;
-                height = 0;
+                verticalScale = 0;
+                horizontalScale = 0;
                 Right = 0;
                 Bottom = 0;
                 string left = ini.IniReadValue("scanoptions", "left", "").Replace(".", ",");
@@ -678,12 +678,12 @@ namespace TwainConsoleDemo
                 {
                     bottom = bottom.Substring(0, 5);
                 }
-                height = 216 / layout.Right;
-                width = 279 / layout.Bottom;
-                Left = float.Parse(left, new CultureInfo("nl-NL").NumberFormat) / height;
-                Top = float.Parse(top, new CultureInfo("nl-NL").NumberFormat) / width;
-                Right = float.Parse(right, new CultureInfo("nl-NL").NumberFormat) / height;
-                Bottom = float.Parse(bottom, new CultureInfo("nl-NL").NumberFormat) / width;
+                horizontalScale = 216 / layout.Right;
+                verticalScale = 279 / layout.Bottom;
+                Left = float.Parse(left, new CultureInfo("nl-NL").NumberFormat) / horizontalScale;
+                Top = float.Parse(top, new CultureInfo("nl-NL").NumberFormat) / verticalScale;
+                Right = float.Parse(right, new CultureInfo("nl-NL").NumberFormat) / horizontalScale;
+                Bottom = float.Parse(bottom, new CultureInfo("nl-NL").NumberFormat) / verticalScale;
                 return RectangleF.FromLTRB(Left, Top, Right, Bottom);
             }
             catch (Exception e)
