@@ -103,6 +103,8 @@ namespace sytevel.Client.Core.ui.ViewModel
         {
             TCollectionData selectedItem = default(TCollectionData);
 
+            // A second refresh, or any refresh while another operation shows progress, is
+            // silently skipped.
             if ((IsRefreshing == true) || (IsProgressVisible == true))
             {
                 return;
@@ -110,39 +112,34 @@ namespace sytevel.Client.Core.ui.ViewModel
 
             try
             {
-                // A second refresh, or any refresh while another operation shows progress, is
-                // silently skipped.
-                if ((IsRefreshing == false) && (IsProgressVisible == false))
+                IsRefreshing = true;
+
+                if (string.IsNullOrEmpty(progressMessage))
                 {
-                    IsRefreshing = true;
+                    progressMessage = "Bitte warten ...";
+                }
+                ProgressMessage = progressMessage;
 
-                    if (string.IsNullOrEmpty(progressMessage))
-                    {
-                        progressMessage = "Bitte warten ...";
-                    }
-                    ProgressMessage = progressMessage;
+                IsProgressVisible = true;
+                (this as ISupportCollectionViewModel).BeginUpdate();
+                CancellationTokenSource = new System.Threading.CancellationTokenSource();
 
-                    IsProgressVisible = true;
-                    (this as ISupportCollectionViewModel).BeginUpdate();
-                    CancellationTokenSource = new System.Threading.CancellationTokenSource();
+                // Remembered before the lists are cleared so the same item can be reselected
+                // afterwards.
+                selectedItem = SelectedItem;
 
-                    // Remembered before the lists are cleared so the same item can be reselected
-                    // afterwards.
-                    selectedItem = SelectedItem;
+                (this.SelectedItems as System.Collections.Generic.ICollection<TCollectionData>)?.Clear();
+                (this.Collection as System.Collections.Generic.ICollection<TCollectionData>)?.Clear();
 
-                    (this.SelectedItems as System.Collections.Generic.ICollection<TCollectionData>)?.Clear();
-                    (this.Collection as System.Collections.Generic.ICollection<TCollectionData>)?.Clear();
-
-                    if (scheduler == null)
-                    {
-                        // The action runs off the UI thread unless a scheduler is given, for
-                        // example the UI one.
-                        await System.Threading.Tasks.Task.Run(() => { action.Invoke(); }, CancellationTokenSource.Token);
-                    }
-                    else
-                    {
-                        await System.Threading.Tasks.Task.Factory.StartNew(() => { action.Invoke(); }, CancellationTokenSource.Token, System.Threading.Tasks.TaskCreationOptions.None, scheduler);
-                    }
+                if (scheduler == null)
+                {
+                    // The action runs off the UI thread unless a scheduler is given, for
+                    // example the UI one.
+                    await System.Threading.Tasks.Task.Run(() => { action.Invoke(); }, CancellationTokenSource.Token);
+                }
+                else
+                {
+                    await System.Threading.Tasks.Task.Factory.StartNew(() => { action.Invoke(); }, CancellationTokenSource.Token, System.Threading.Tasks.TaskCreationOptions.None, scheduler);
                 }
             }
             catch (Exception exception)
@@ -187,26 +184,23 @@ namespace sytevel.Client.Core.ui.ViewModel
 
             try
             {
-                if (IsProgressVisible == false)
+                if (string.IsNullOrEmpty(progressMessage))
                 {
-                    if (string.IsNullOrEmpty(progressMessage))
-                    {
-                        progressMessage = "Bitte warten ...";
-                    }
-                    ProgressMessage = progressMessage;
+                    progressMessage = "Bitte warten ...";
+                }
+                ProgressMessage = progressMessage;
 
-                    IsProgressVisible = true;
-                    (this as ISupportCollectionViewModel).BeginUpdate();
-                    CancellationTokenSource = new System.Threading.CancellationTokenSource();
+                IsProgressVisible = true;
+                (this as ISupportCollectionViewModel).BeginUpdate();
+                CancellationTokenSource = new System.Threading.CancellationTokenSource();
 
-                    if (scheduler == null)
-                    {
-                        result = await System.Threading.Tasks.Task.Run(() => { return function.Invoke(); }, CancellationTokenSource.Token);
-                    }
-                    else
-                    {
-                        result = await System.Threading.Tasks.Task.Factory.StartNew(() => { return function.Invoke(); }, CancellationTokenSource.Token, System.Threading.Tasks.TaskCreationOptions.None, scheduler);
-                    }
+                if (scheduler == null)
+                {
+                    result = await System.Threading.Tasks.Task.Run(() => { return function.Invoke(); }, CancellationTokenSource.Token);
+                }
+                else
+                {
+                    result = await System.Threading.Tasks.Task.Factory.StartNew(() => { return function.Invoke(); }, CancellationTokenSource.Token, System.Threading.Tasks.TaskCreationOptions.None, scheduler);
                 }
             }
             catch (Exception exception)
