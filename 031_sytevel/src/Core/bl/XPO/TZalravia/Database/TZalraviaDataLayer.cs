@@ -372,21 +372,21 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
     {
         if (ktr302Controller == null)
         {
-            string text = ConfigurationSettings.GetKTR302DatabaseDirectory();
-            if (string.IsNullOrEmpty(text))
+            string ktr302Directory = ConfigurationSettings.GetKTR302DatabaseDirectory();
+            if (string.IsNullOrEmpty(ktr302Directory))
             {
                 // An empty configured directory falls back to DataDirectory\ETC. The controller is
                 // created once and reused with that directory.
-                text = Path.Combine(DataDirectory, "ETC");
+                ktr302Directory = Path.Combine(DataDirectory, "ETC");
             }
 
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(ktr302Directory))
             {
                 throw new InvalidOperationException(string.Format(
-                    "Das Verzeichnis '{0}' für die Kostenträgertabelle ist ungültig", text));
+                    "Das Verzeichnis '{0}' für die Kostenträgertabelle ist ungültig", ktr302Directory));
             }
 
-            ktr302Controller = new Ktr302Controller(text, base.ServerType);
+            ktr302Controller = new Ktr302Controller(ktr302Directory, base.ServerType);
         }
 
         return ktr302Controller;
@@ -461,24 +461,24 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
             else
             {
                 HasLocations = true;
-                foreach (Location item2 in list)
+                foreach (Location siteLocation in list)
                 {
-                    string text = Path.Combine(item2.ConnectionString, "XMIG.ADD");
-                    string text2 = item2.ConnectionString;
+                    string siteDatabasePath = Path.Combine(siteLocation.ConnectionString, "XMIG.ADD");
+                    string siteDirectory = siteLocation.ConnectionString;
                     // A connection string starting with ".\" is relative. The first two characters
                     // are cut and the rest is rebased: the database path goes under the data
                     // source directory and the site directory under DataDirectory. Example: ".\S1"
                     // gives DataSourceDirectory\S1\XMIG.ADD and DataDirectory\S1.
-                    if (text.StartsWith(".\\"))
+                    if (siteDatabasePath.StartsWith(".\\"))
                     {
-                        text = Path.Combine(this.DataSourceDirectory, text.Substring(2));
-                        text2 = Path.Combine(DataDirectory, text2.Substring(2));
+                        siteDatabasePath = Path.Combine(this.DataSourceDirectory, siteDatabasePath.Substring(2));
+                        siteDirectory = Path.Combine(DataDirectory, siteDirectory.Substring(2));
                     }
 
                     SecureString connectionPassword2 = null;
                     using (AdsConnectionInfo adsConnectionInfo2 = new AdsConnectionInfo
                            {
-                               DataSource = text,
+                               DataSource = siteDatabasePath,
                                ServerType = base.ServerType,
                                UserID = userIDFromLocation,
                                IsReadOnly = base.IsReadOnly
@@ -495,9 +495,9 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
                                 LoggingSeverity.Debug);
                             // Each site keeps the Location's Identity and UserKey. Lookups by
                             // either are case-insensitive.
-                            LocationDataLayer item3 = new LocationDataLayer(this, item2.Identity, item2.UserKey, text2,
+                            LocationDataLayer siteDataLayer = new LocationDataLayer(this, siteLocation.Identity, siteLocation.UserKey, siteDirectory,
                                 locationProvider2, objectsToDisposeOnDisconnect2);
-                            locationDataLayers.Add(item3);
+                            locationDataLayers.Add(siteDataLayer);
                         }
                     }
                 }
@@ -593,17 +593,17 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
             locationUserKey = "XMIG";
         }
 
-        string text = GetLocationDataLayers()?.Where((locationDataLayer) =>
+        string locationIdentity = GetLocationDataLayers()?.Where((locationDataLayer) =>
                 locationDataLayer.UserKey.Equals(locationUserKey, StringComparison.OrdinalIgnoreCase))
             .Select((locationDataLayer) => locationDataLayer.Identity)
             .FirstOrDefault();
-        if (string.IsNullOrEmpty(text))
+        if (string.IsNullOrEmpty(locationIdentity))
         {
             throw new InvalidOperationException(
                 "Es wurde kein Terminplanstandort '" + locationUserKey + "' gefunden.");
         }
 
-        return text;
+        return locationIdentity;
     }
 
     public List<string> GetLocationIdentities(DBEntity entity, bool isActive)
