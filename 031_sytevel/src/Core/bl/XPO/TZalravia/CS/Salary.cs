@@ -459,8 +459,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CS
     /// <returns>Returns boolean IsCaseOfAbrechnungsdienst.</returns>
     public bool IsCaseOfAbrechnungsdienst()
     {
-      bool result = false;
-      return result;
+      return false;
     }
 
     /// <summary>

@@ -784,8 +784,7 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
             return;
         }
 
-        PropertyInfo[] array = properties;
-        foreach (PropertyInfo propertyInfo in array)
+        foreach (PropertyInfo propertyInfo in properties)
         {
             object[] customAttributes = propertyInfo.GetCustomAttributes(typeof(AssociationAttribute), inherit: true);
             object[] customAttributes2 = propertyInfo.GetCustomAttributes(typeof(DBOneToOneAssociationAttribute),

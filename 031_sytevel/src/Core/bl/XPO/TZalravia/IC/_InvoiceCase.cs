@@ -1198,8 +1198,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC {
         }
 
         protected virtual Int32 GetFlowMaxState() {
-            Int32 result = 2;
-            return result;
+            return 2;
         }
 
         public DocumentFile AddImage(String imageFile) {
