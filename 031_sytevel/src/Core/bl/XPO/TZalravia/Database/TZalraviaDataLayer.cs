@@ -786,17 +786,17 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
 
         foreach (PropertyInfo propertyInfo in properties)
         {
-            object[] customAttributes = propertyInfo.GetCustomAttributes(typeof(AssociationAttribute), inherit: true);
-            object[] customAttributes2 = propertyInfo.GetCustomAttributes(typeof(DBOneToOneAssociationAttribute),
+            object[] associationAttributes = propertyInfo.GetCustomAttributes(typeof(AssociationAttribute), inherit: true);
+            object[] oneToOneAttributes = propertyInfo.GetCustomAttributes(typeof(DBOneToOneAssociationAttribute),
                 inherit: true);
             // Only association properties are considered, either XPO Association or
             // DBOneToOneAssociation.
-            if (customAttributes.Length == 0 && customAttributes2.Length == 0)
+            if (associationAttributes.Length == 0 && oneToOneAttributes.Length == 0)
             {
                 continue;
             }
 
-            object[] customAttributes3 = propertyInfo.GetCustomAttributes(typeof(DBSetAttribute), inherit: true);
+            object[] setAttributes = propertyInfo.GetCustomAttributes(typeof(DBSetAttribute), inherit: true);
             // A collection property with DBSet gets a string member named after the attribute's
             // ColumnName. The member is created only if no custom member with that name exists, so
             // repeated runs do not add it twice.
@@ -805,9 +805,9 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
                  (propertyInfo.PropertyType.IsGenericType &&
                   (propertyInfo.PropertyType.GetGenericTypeDefinition() == typeof(XPCollection<>) ||
                    propertyInfo.PropertyType.GetGenericTypeDefinition().IsSubclassOf(typeof(XPCollection<>))))) &&
-                customAttributes3.Length != 0)
+                setAttributes.Length != 0)
             {
-                if (customAttributes3[0] is DBSetAttribute { ColumnName: var columnName } &&
+                if (setAttributes[0] is DBSetAttribute { ColumnName: var columnName } &&
                     columnName != string.Empty &&
                     !(classInfo.FindMember(columnName) is XPCustomMemberInfo))
                 {
@@ -824,11 +824,11 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
                 // A reference to another DBEntity gets two string members for the legacy link
                 // columns. DBLinkClassID_X is stored in "_X" and DBLinkStationID_X in "X_".
                 // Example: property Patient gives columns "_Patient" and "Patient_".
-                XPCustomMemberInfo xPCustomMemberInfo =
+                XPCustomMemberInfo classIdMember =
                     classInfo.FindMember("DBLinkClassID_" + propertyInfo.Name) as XPCustomMemberInfo;
-                if (xPCustomMemberInfo == null)
+                if (classIdMember == null)
                 {
-                    xPCustomMemberInfo = classInfo.CreateMember("DBLinkClassID_" + propertyInfo.Name, typeof(string),
+                    classIdMember = classInfo.CreateMember("DBLinkClassID_" + propertyInfo.Name, typeof(string),
                         new PersistentAttribute("_" + propertyInfo.Name));
                 }
 
@@ -838,32 +838,32 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
                 // follow that mapping instead of the property name. Example: Persistent("PAT")
                 // gives "_PAT" and "PAT_". Any earlier Persistent attribute is removed first so
                 // each member keeps exactly one.
-                if (xPCustomMemberInfo != null && persistentAttribute != null)
+                if (classIdMember != null && persistentAttribute != null)
                 {
-                    if (xPCustomMemberInfo.GetAttributeInfo(typeof(PersistentAttribute)) is PersistentAttribute)
+                    if (classIdMember.GetAttributeInfo(typeof(PersistentAttribute)) is PersistentAttribute)
                     {
-                        xPCustomMemberInfo.RemoveAttribute(typeof(PersistentAttribute));
+                        classIdMember.RemoveAttribute(typeof(PersistentAttribute));
                     }
 
-                    xPCustomMemberInfo.AddAttribute(new PersistentAttribute($"_{persistentAttribute.MapTo}"));
+                    classIdMember.AddAttribute(new PersistentAttribute($"_{persistentAttribute.MapTo}"));
                 }
 
-                XPCustomMemberInfo xPCustomMemberInfo2 =
+                XPCustomMemberInfo stationIdMember =
                     classInfo.FindMember("DBLinkStationID_" + propertyInfo.Name) as XPCustomMemberInfo;
-                if (xPCustomMemberInfo2 == null)
+                if (stationIdMember == null)
                 {
-                    xPCustomMemberInfo2 = classInfo.CreateMember("DBLinkStationID_" + propertyInfo.Name, typeof(string),
+                    stationIdMember = classInfo.CreateMember("DBLinkStationID_" + propertyInfo.Name, typeof(string),
                         new PersistentAttribute(propertyInfo.Name + "_"));
                 }
 
-                if (xPCustomMemberInfo != null && persistentAttribute != null)
+                if (classIdMember != null && persistentAttribute != null)
                 {
-                    if (xPCustomMemberInfo2.GetAttributeInfo(typeof(PersistentAttribute)) is PersistentAttribute)
+                    if (stationIdMember.GetAttributeInfo(typeof(PersistentAttribute)) is PersistentAttribute)
                     {
-                        xPCustomMemberInfo2.RemoveAttribute(typeof(PersistentAttribute));
+                        stationIdMember.RemoveAttribute(typeof(PersistentAttribute));
                     }
 
-                    xPCustomMemberInfo2.AddAttribute(new PersistentAttribute($"{persistentAttribute.MapTo}_"));
+                    stationIdMember.AddAttribute(new PersistentAttribute($"{persistentAttribute.MapTo}_"));
                 }
             }
         }
@@ -873,10 +873,10 @@ public class TZalraviaDataLayer : AdsDataLayer, ITZalraviaDataLayer, ISupportInM
         FieldInfo[] fields = type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (FieldInfo fieldInfo in fields)
         {
-            object[] customAttributes4 =
+            object[] fieldSetAttributes =
                 fieldInfo.GetCustomAttributes(typeof(DBSetAttribute), inherit: true);
-            if (customAttributes4.Length == 0 ||
-                !(customAttributes4[0] is DBSetAttribute { ColumnName: var columnName2 }) ||
+            if (fieldSetAttributes.Length == 0 ||
+                !(fieldSetAttributes[0] is DBSetAttribute { ColumnName: var columnName2 }) ||
                 (!(columnName2 != string.Empty) || classInfo.FindMember(columnName2) is XPCustomMemberInfo))
             {
                 continue;
