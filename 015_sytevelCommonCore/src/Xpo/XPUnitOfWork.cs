@@ -80,7 +80,7 @@ namespace sytevel.Common.Core.Xpo
 		{
 			// Persistent classes are skipped; only non-persistent ones are kept here, keyed by
 			// identity. The first entity with a given identity stays.
-			if (((IXPSessionProvider)entity).Session.GetClassInfo(entity.GetType()).IsPersistent)
+			if (entity.Session.GetClassInfo(entity.GetType()).IsPersistent)
 			{
 				return;
 			}

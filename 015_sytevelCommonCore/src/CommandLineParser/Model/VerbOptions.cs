@@ -43,7 +43,7 @@ namespace sytevel.Common.Core.CommandLineParser.Model
             parserResult.WithParsed(opts =>
             {
                 resultOptions = (CommandOptions)opts;
-                this._invokedVerb = ((ICommandOptions)resultOptions).CommandVerb;
+                this._invokedVerb = resultOptions.CommandVerb;
                 if (!resultOptions.Help)
                     result = true;
             });

@@ -343,8 +343,8 @@ namespace sytevel.Common.Core.Xpo.Extensions
 		public static bool CanBeReloaded( this IEntity entity )
 		{
 			// Entities that are new either way or modified cannot be reloaded without losing
-			// state; the casts throw if the entity lacks ISupportEntityServer.
-			if ( ( ( ISupportEntityServer ) entity ).IsNewTZalraviaEntity || ( ( ISupportEntityServer ) entity ).IsNewObject || entity.IsModified )
+			// state.
+			if ( entity.IsNewTZalraviaEntity || entity.IsNewObject || entity.IsModified )
 			{
 				return false;
 			}
@@ -368,7 +368,7 @@ namespace sytevel.Common.Core.Xpo.Extensions
             sytevel.ExceptionFactory.ThrowIf( coll == null, "Der Kontext vom Typ '{0}' für die Entität '{1}' vom Typ '{2}' kann nicht instanziert werden.", page.Type, entity.Identity, entity.GetType() );
 
             _logger.Trace( "EntityContext - Created: '{0}', '{1}', '{2}'", entity.Identity, entity.GetType(), propertyName );
-			( ( IEntityContext ) coll ).FilterCriteria =
+			coll.FilterCriteria =
 				 CriteriaOperator.Parse( propertyName + " = ?", value );
 			// Only the first match is returned, or null when none matches.
 			return coll.GetEntities().Cast<IEntity>().FirstOrDefault();
