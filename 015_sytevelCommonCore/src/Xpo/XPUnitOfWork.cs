@@ -61,7 +61,7 @@ namespace sytevel.Common.Core.Xpo
 		public override bool Equals(object obj)
 		{
 			// Equality is by reference, matching the base hash used by GetHashCode.
-			if (obj != null && ReferenceEquals(this, obj))
+			if (ReferenceEquals(this, obj))
 			{
 				return true;
 			}
