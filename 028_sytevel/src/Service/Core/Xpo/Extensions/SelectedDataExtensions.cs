@@ -9,7 +9,7 @@ namespace sytevel.Service.Core.Xpo.Extensions {
 			Dictionary<string, int> columnNames = new Dictionary<string, int>();
 
 			for (int i = 0; i < selectedDataWithMetaData.ResultSet[0].Rows.Length; i++) {
-				string name = (string)((object[])selectedDataWithMetaData.ResultSet[0].Rows[i].Values)[0];
+				string name = (string)selectedDataWithMetaData.ResultSet[0].Rows[i].Values[0];
 				columnNames.Add(name, i);
 			}
 
@@ -20,8 +20,8 @@ namespace sytevel.Service.Core.Xpo.Extensions {
 			Dictionary<string, Type> columnTypes = new Dictionary<string, Type>();
 
 			for (int i = 0; i < selectedDataWithMetaData.ResultSet[0].Rows.Length; i++) {
-				string name = (string)((object[])selectedDataWithMetaData.ResultSet[0].Rows[i].Values)[0];
-				Type type = Type.GetType(string.Format("System.{0}", ((object[])selectedDataWithMetaData.ResultSet[0].Rows[i].Values)[2]));
+				string name = (string)selectedDataWithMetaData.ResultSet[0].Rows[i].Values[0];
+				Type type = Type.GetType(string.Format("System.{0}", selectedDataWithMetaData.ResultSet[0].Rows[i].Values[2]));
 				columnTypes.Add(name, type);
 			}
 
@@ -32,8 +32,8 @@ namespace sytevel.Service.Core.Xpo.Extensions {
 			Dictionary<string, DBColumnInfo> columnInfos = new Dictionary<string, DBColumnInfo>();
 
 			for (int i = 0; i < selectedDataWithMetaData.ResultSet[0].Rows.Length; i++) {
-				string name = (string)((object[])selectedDataWithMetaData.ResultSet[0].Rows[i].Values)[0];
-				Type type = Type.GetType(string.Format("System.{0}", ((object[])selectedDataWithMetaData.ResultSet[0].Rows[i].Values)[2]));
+				string name = (string)selectedDataWithMetaData.ResultSet[0].Rows[i].Values[0];
+				Type type = Type.GetType(string.Format("System.{0}", selectedDataWithMetaData.ResultSet[0].Rows[i].Values[2]));
 				DBColumnInfo info = new DBColumnInfo(name, i, type);
 				columnInfos.Add(name, info);
 			}

@@ -103,7 +103,7 @@ namespace sytevel.Service.Core.Xpo.Service
             CachedObjectServiceBase serviceBase = (System.ServiceModel.OperationContext.Current.InstanceContext.GetServiceInstance() as CachedObjectServiceBase);
             if (serviceBase.DataLayer != null)
             {
-                unitOfWork = new XPUnitOfWork((IDataLayer)serviceBase.DataLayer, null);
+                unitOfWork = new XPUnitOfWork(serviceBase.DataLayer, null);
             }
             return unitOfWork;
         }
@@ -140,7 +140,7 @@ namespace sytevel.Service.Core.Xpo.Service
                 if (string.IsNullOrEmpty(command)) throw new ArgumentNullException("command");
 
                 // Session erstellen
-                using (Session session = new XPUnitOfWork((IDataLayer)DataLayer, "ExecuteAtServer"))
+                using (Session session = new XPUnitOfWork(DataLayer, "ExecuteAtServer"))
                 {
                     bool nonPersistent = type.GetCustomAttribute(typeof(NonPersistentAttribute), false) != null;
                     if (nonPersistent)
