@@ -111,7 +111,8 @@ namespace sytevel.Tests.TZalravia.Part1
         /// <summary>
         /// A prescription image of a patient's case left without a folder is put back into the
         /// patient's prescription folder; deductions left without a folder are filed into the import
-        /// folder of the YOUCASH agent under their receipt number. (Removing orphaned empty folders
+        /// folder of the YOUCASH agent under their receipt number, with or without a suffix after a
+        /// dash. (Removing orphaned empty folders
         /// afterwards deletes entities, whose deletion rules ask the practice data layer for its
         /// locations; there are none here.)
         /// </summary>
@@ -127,6 +128,7 @@ namespace sytevel.Tests.TZalravia.Part1
             database.Insert<RootFolder>("000100000011", ("Parent", "000100000010"));
             database.Insert<Folder>("000100000012", ("Caption", "Import"), ("Parent", "000100000011"));
             database.Insert<DocumentFile>("000100000020", ("Caption", "13028110-218"));
+            database.Insert<DocumentFile>("000100000021", ("Caption", "13028111"));
 
             OnDefaultDataLayer(() => new DBUpdateInvalidImageLinks().Execute());
 
@@ -135,23 +137,8 @@ namespace sytevel.Tests.TZalravia.Part1
                 Assert.Equal("000100000003", unitOfWork.GetObjectByKey<DocumentFile>("000100000004").Parent?.UOID);
                 var deduction = unitOfWork.GetObjectByKey<DocumentFile>("000100000020");
                 Assert.Equal(("000100000012", "Korrekturmitteilung", "13028110"), (deduction.Parent?.UOID, deduction.Caption, deduction.UserKey));
-            }
-        }
-
-        [Fact]
-        public void Deduction_caption_of_eight_characters_without_a_dash_is_repaired_too()
-        {
-            database.Insert<ReadOnlyInstitution>("000100000010", ("UserKey", "YOUCASH%"), ("Cabinet", "000100000011"));
-            database.Insert<RootFolder>("000100000011", ("Parent", "000100000010"));
-            database.Insert<Folder>("000100000012", ("Caption", "Import"), ("Parent", "000100000011"));
-            database.Insert<DocumentFile>("000100000020", ("Caption", "13028110"));
-
-            OnDefaultDataLayer(() => new DBUpdateInvalidImageLinks().Execute());
-
-            using (var unitOfWork = new UnitOfWork(database.DataLayer))
-            {
-                var deduction = unitOfWork.GetObjectByKey<DocumentFile>("000100000020");
-                Assert.Equal(("000100000012", "Korrekturmitteilung", "13028110"), (deduction.Parent?.UOID, deduction.Caption, deduction.UserKey));
+                var withoutDash = unitOfWork.GetObjectByKey<DocumentFile>("000100000021");
+                Assert.Equal(("000100000012", "Korrekturmitteilung", "13028111"), (withoutDash.Parent?.UOID, withoutDash.Caption, withoutDash.UserKey));
             }
         }
 

@@ -95,10 +95,9 @@ namespace sytevel.Tests.TZalravia.Part2
         [Fact]
         public void Renaming_a_service_rewrites_the_key_in_the_planning_tables_and_packages()
         {
-            string[] tables = ServiceTables;
             using (var database = new PracticeDatabase())
             {
-                CreateTables(database, tables, "KG");
+                CreateTables(database, ServiceTables, "KG");
 
                 using (var unitOfWork = new UnitOfWork(database.DataLayer))
                 {
@@ -109,7 +108,7 @@ namespace sytevel.Tests.TZalravia.Part2
                     unitOfWork.CommitChanges();
                 }
 
-                AssertKey(database, tables, "KGG");
+                AssertKey(database, ServiceTables, "KGG");
             }
         }
 
