@@ -33,9 +33,10 @@ namespace sytevel.Client.Core.ui.Converters
                     };
                     string errorTypeString = (string)errorTypeConverter.Convert(err.ErrorContent, typeof(object), null, CultureInfo.CurrentCulture);
                     string errorMsgString = (string)errorMsgConverter.Convert(err.ErrorContent, typeof(object), null, CultureInfo.CurrentCulture);
-                    // The extracted type text must name an ErrorType member exactly. Otherwise
-                    // Enum.Parse throws while the template is being selected.
-                    var errorType = (ErrorType) Enum.Parse(typeof(ErrorType), errorTypeString);
+                    // Content without a type naming an ErrorType member, e.g. a plain validation
+                    // text, goes to the base selector as it is.
+                    if (!Enum.TryParse(errorTypeString, out ErrorType errorType))
+                        return base.SelectTemplate(chrome, context, content);
                     // Rebuilt with the plain message so the template shows only the text, keeping
                     // the exception, row and column of the original.
                     var newErr = new GridCellValidationError(errorMsgString, err.Exception, errorType, err.RowHandle, err.Column);
