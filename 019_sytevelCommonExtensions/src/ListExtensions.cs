@@ -24,12 +24,7 @@ namespace sytevel.Common.Extensions
 
             foreach (var item in sourceList)
             {
-                // Duplicates are dropped, so the copy can be shorter than the source; Contains
-                // makes this quadratic in size.
-                if (!destinationList.Contains(item))
-                {
-                    destinationList.Add(item);
-                }
+                destinationList.Add(item);
             }
 
             return destinationList;

@@ -35,7 +35,7 @@ namespace sytevel.Tests.Extensions
         [Fact]
         public void Lists_copy_merge_and_order_by_weight()
         {
-            Assert.Equal(new[] { 1, 2 }, new List<int> { 1, 2, 1 }.Copy());
+            Assert.Equal(new[] { 1, 2, 1 }, new List<int> { 1, 2, 1 }.Copy());
             Assert.Equal(new[] { 1, 2, 3 }, new List<int> { 1, 2 }.Merge(new List<int> { 2, 3 }));
             Assert.Equal(new[] { "b", "a" }, new[] { "a", "b" }.OrderByWeight(s => s, s => s == "b" ? 0 : 1));
             Assert.Equal(new[] { 1, 2, 3 }, new[] { new[] { 1, 2 }.AsQueryable(), new[] { 2, 3 }.AsQueryable() }.ToMergedList());
