@@ -17,6 +17,8 @@ namespace sytevel.Service.Core.CloudService
         /// </summary>
         private static Dictionary<string, IUserInfo> userInfos;
 
+        private static readonly object userInfosLock = new object();
+
         /// <summary>
         /// Liefert Information zum aktuellen Anwender
         /// </summary>
@@ -38,20 +40,19 @@ namespace sytevel.Service.Core.CloudService
         {
             IUserInfo result = null;
 
-            // Lazy creation is unsynchronised; concurrent first calls may each build a dictionary
-            // and lose entries.
-            if (userInfos == null)
+            // Creation, lookup and add run under one lock, so concurrent calls neither read the
+            // dictionary while another adds nor add the same user twice.
+            lock (userInfosLock)
             {
-                userInfos = new Dictionary<string, IUserInfo>();
-            }
-
-            if (!userInfos.TryGetValue(userName, out result))
-            {
-                // Keyed by result.UserName; if that differs from the argument, the lookup misses
-                // and Add can throw on a duplicate key.
-                result = new Model.UserInfo(userName);
-                lock (userInfos)
+                if (userInfos == null)
                 {
+                    userInfos = new Dictionary<string, IUserInfo>();
+                }
+
+                if (!userInfos.TryGetValue(userName, out result))
+                {
+                    // Keyed by result.UserName, which UserInfo takes from the argument.
+                    result = new Model.UserInfo(userName);
                     userInfos.Add(result.UserName, result);
                 }
             }
