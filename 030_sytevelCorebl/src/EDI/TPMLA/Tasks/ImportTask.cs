@@ -234,15 +234,19 @@ namespace sytevel.Core.bl.EDI.TPMLA.Tasks
 		}
 
 		/// <summary>
-		/// The first directory whose table is reached while no master file exists is copied whole
-		/// as the master. Every later one is appended with INSERT ... SELECT. Running Merge twice
-		/// on an existing master appends the rows again.
+		/// The master is rebuilt: an earlier one is deleted, the first directory's table is copied
+		/// whole as the master, and every later one is appended with INSERT ... SELECT.
 		/// </summary>
 		public void Merge()
 		{
 			try
 			{
 				Settings settings = new Settings();
+
+				if (File.Exists(settings.TPMLADataFile))
+				{
+					File.Delete(settings.TPMLADataFile);
+				}
 
 				foreach (DirectoryInfo outputDirectory in this.GetOutputDirectories())
 				{
