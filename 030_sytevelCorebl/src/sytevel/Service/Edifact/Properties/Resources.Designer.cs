@@ -73,7 +73,7 @@ namespace sytevel.Service.Edifact.Properties {
         ///CREATE INDEX idx_ktr302_hmi_strich_a ON [dbo.ktr302__hmittel] ([N302HMI], [N302MEH], [SHLDDAT], [N302STRICH]) ;
         ///CREATE INDEX idx_ktr302_hmi_ik_strich_a ON [dbo.ktr302__hmittel] ([IKNUM], [SHLDDAT],[N302HMI], [N302MEH],  [N302STRICH]);
         ///
-        ///CREATE INDEX idx_ktr302_pauschale_pos_i ON [dbo.ktr302__pauschale] ([IK], [VALID][SHLDDAT], [NPOS],[HMIART]);
+        ///CREATE INDEX idx_ktr302_pauschale_pos_i ON [dbo.ktr302__pauschale] ([IK], [VALID], [SHLDDAT], [NPOS],[HMIART]);
         ///CREATE INDEX idx_ktr302_pauschale_pos_a ON [dbo.ktr302__pauschale] ([IK], [VALID], [NPOS], [SHLDDA [rest der Zeichenfolge wurde abgeschnitten]&quot;;.
         /// </summary>
         internal static string KTR302IndexScript {
