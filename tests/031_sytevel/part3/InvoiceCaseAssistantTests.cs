@@ -94,7 +94,7 @@ namespace sytevel.Tests.TZalravia.Components
         }
 
         [Fact]
-        public void Scanned_form_header_finds_the_active_patient_by_name_and_the_doctor_by_number() => HmrClientDomain.Create<HeaderImport>().Run();
+        public void Scanned_form_header_finds_the_active_patient_by_name_and_the_doctor_by_number_and_the_signature() => HmrClientDomain.Create<HeaderImport>().Run();
 
         /// <summary>Runs in the domain of <see cref="HmrClientDomain"/>: the form date is checked against the HMR 2020 start.</summary>
         public class HeaderImport : System.MarshalByRefObject
@@ -108,7 +108,7 @@ namespace sytevel.Tests.TZalravia.Components
                     database.Insert<MedicalDoctor>("000100000080", ("Lastname", "Arzt"), ("DoctorsNo", "123456789"), ("IsInactive", false));
                     string file = Path.Combine(database.Folder, "scan.xml");
                     File.WriteAllText(file, "<Dokument><Klassifikation>13</Klassifikation><RezeptKopf><Name>Muster</Name><Vorname>anna lena</Vorname>" +
-                        "<Arztnummer>123456789</Arztnummer><Datum>2021-03-01</Datum></RezeptKopf></Dokument>");
+                        "<Arztnummer>123456789</Arztnummer><Datum>2021-03-01</Datum></RezeptKopf><Unterschrift>Gefunden</Unterschrift></Dokument>");
 
                     using (var unitOfWork = new XPUnitOfWork(database.DataLayer))
                     {
@@ -120,6 +120,7 @@ namespace sytevel.Tests.TZalravia.Components
                         Assert.Equal("Anna Lena", assistant.Firstname);
                         Assert.Equal("000100000080", assistant.MedicalDoctor.UOID);
                         Assert.Equal(new System.DateTime(2021, 3, 1), assistant.CreationDate);
+                        Assert.True(assistant.IsSigned);
                     }
                 }
             }

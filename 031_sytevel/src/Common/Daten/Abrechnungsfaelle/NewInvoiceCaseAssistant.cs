@@ -1005,7 +1005,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 if (!String.IsNullOrEmpty(this.Dokument.RezeptKopf.Arztnummer))
                     this.MedicalDoctor = aerzte.Where(d => d.DoctorsNo == arztnummer).FirstOrDefault();
                 if (this.Dokument.Unterschrift == Unterschrift.Gefunden)
-                    this.IsSigned = false;
+                    this.IsSigned = true;
                 else
                     this.IsSigned = false;
             }

@@ -1350,7 +1350,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
 
                 if (Dokument.Unterschrift == Unterschrift.Gefunden)
                 {
-                    IsSigned = false;
+                    IsSigned = true;
                 }
                 else
                 {
