@@ -166,8 +166,11 @@ namespace sytevel.Tests.TZalravia.Part1
                 Assert.Equal(50m, assistant.NewCashAmount);
                 assistant.Validate(3);
 
+                assistant.CurrentCashAmount = 240m;
+                Assert.Equal(40m, assistant.NewCashAmount);
+
                 assistant.NewCashAmount = -10m;
-                Assert.Equal(260m, assistant.CashDrawingAmount);
+                Assert.Equal(250m, assistant.CashDrawingAmount);
                 Assert.Equal("Der Entnahmebetrag kann nicht größer als der Bargeldbestand sein.", Assert.Throws<InvalidOperationException>(() => assistant.Validate(3)).Message);
             }
         }

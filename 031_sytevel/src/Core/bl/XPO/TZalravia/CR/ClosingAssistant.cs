@@ -154,7 +154,8 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
 
         /// <summary>
         /// CashDrawingAmount and NewCashAmount derive each other from CurrentCashAmount. Example:
-        /// current 500, drawing 300 gives new 200, and entering new 200 gives drawing 300. The
+        /// current 500, drawing 300 gives new 200, and entering new 200 gives drawing 300; a new
+        /// current amount keeps the drawing and derives the new cash again. The
         /// echoed assignment sets the value that just raised the event, which SetPropertyValue is
         /// expected to ignore as unchanged, so the pair does not loop.
         /// </summary>
@@ -167,6 +168,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                 case "Closing":
                 case "CurrentCashAmount":
                     Calculate();
+                    this.NewCashAmount = this.CurrentCashAmount - this.CashDrawingAmount;
                     break;
                 case "CashDrawingAmount":
                     // A null on either side makes the result null, because lifted decimal
