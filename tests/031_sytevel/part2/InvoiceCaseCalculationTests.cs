@@ -78,6 +78,28 @@ namespace sytevel.Tests.TZalravia.Part2
         }
 
         /// <summary>
+        /// A treatment record of a case without price group, whose unit price was not changed by
+        /// hand, has no price list to price it from.
+        /// </summary>
+        [Fact]
+        public void Treatment_record_without_price_group_is_refused()
+        {
+            using (var database = new PracticeDatabase())
+            {
+                database.Insert<SimpleTransitCase>("000100000201", ("CreationDate", new DateTime(2024, 3, 1)));
+                database.Insert<Leistungsvorlage>("000100000221", ("Verordnung", "000100000201"), ("Menge", 3d));
+                database.Insert<Einzelfallnachweis>("000100000222", ("Verordnung", "000100000201"), ("Leistungsvorlage", "000100000221"), ("Datum", new DateTime(2024, 3, 5)));
+
+                using (var unitOfWork = new UnitOfWork(database.DataLayer))
+                {
+                    var record = unitOfWork.GetObjectByKey<Einzelfallnachweis>("000100000222");
+
+                    Assert.StartsWith("Ohne Preisgruppe", Assert.Throws<InvalidOperationException>(() => record.Calculate()).Message);
+                }
+            }
+        }
+
+        /// <summary>
         /// Choosing the service of a template takes price and units from the price list's rate; a
         /// rate without a volume gives one unit.
         /// </summary>

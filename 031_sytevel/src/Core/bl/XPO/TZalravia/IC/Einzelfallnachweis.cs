@@ -250,6 +250,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.IC
             {
                 // Ermittel die Preisliste.
                 preisliste = this.Verordnung.PriceGroup?.GetPriceList(einzelfallnachweisDatum, checkinDate, checkoutDate, creationDate, this.Verordnung.Company, RS.Enumerations.Currency.EUR, throwOnError: true);
+                ExceptionFactory.ThrowIf(preisliste == null, $"Ohne Preisgruppe kann der Einzelfallnachweis '{this.Identity}' nicht berechnet werden.");
 
                 einzelpreis = preisliste.GetRate(this.Leistung, throwOnError: true).Price.Value;
 
