@@ -64,7 +64,7 @@ namespace sytevel.Components.Preislistendienst.bl
     /// Copies the billable items of every list found by Refresh into the practice database. Items
     /// that already exist are left as they are.
     /// </summary>
-    public async void ImportRSItems(CancellationToken cancellationToken)
+    public async Task ImportRSItems(CancellationToken cancellationToken)
     {
       Settings configSourceAds = new Settings();
 
