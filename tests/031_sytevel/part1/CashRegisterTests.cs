@@ -124,6 +124,28 @@ namespace sytevel.Tests.TZalravia.Part1
             }
         }
 
+        /// <summary>
+        /// Strict company separation compares the company of each line's source; a line without
+        /// source (here a deposit) has none to compare.
+        /// </summary>
+        [Fact]
+        public void A_receipt_with_a_line_without_source_is_paid_under_strict_company_separation()
+        {
+            Receipt("000100000090", ReceiptFlowstate.Opened, 0, null, 0m, 0m);
+            Line<CalculatedItem>("000100000091", "000100000090", "00", 0m, 0m, -1);
+            Line<PeripheryItem>("000100000092", "000100000090", "01", 100m, 0m, 1, "Einlage");
+
+            using (var unitOfWork = new UnitOfWork(database.DataLayer))
+            {
+                unitOfWork.GetObjectByKey<Preferences>("000100000001").IsDefiniteCompanyReceiptRequired = true;
+                var receipt = unitOfWork.GetObjectByKey<Receipt>("000100000090");
+
+                receipt.Propagate(1);
+
+                Assert.Equal(ReceiptFlowstate.Payed, receipt.Flowstate);
+            }
+        }
+
         [Fact]
         public void A_closing_sums_the_totals_of_its_receipts_and_their_signed_payments()
         {

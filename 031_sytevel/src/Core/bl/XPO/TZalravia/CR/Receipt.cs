@@ -329,7 +329,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                             throw new NotImplementedException("Ein Stornovorgang für einen Bon ist nicht möglich!");
 
                         //in a strict mode only take items with the same company name
-                        if (GetPreferences().IsDefiniteCompanyReceiptRequired == true && item.ItemSource.Company != null &&
+                        if (GetPreferences().IsDefiniteCompanyReceiptRequired == true && item.ItemSource?.Company != null &&
                             !Company.Equals(item.ItemSource.Company))
                             throw new InvalidOperationException(string.Format(
                                 "Bonpositionen von mehreren Betrieben, obwohl strikte Betriebstrennung."));
