@@ -640,9 +640,8 @@ namespace sytevel.Core.bl.Reporting.Model
             }
             catch(System.NullReferenceException)
             {
-                if (reportDocument != null)
-                    reportDocument.PrintToPrinter(0, false, 1, 1);
                 Logging.Write(string.Format("report '{0}' in file '{1}': failed to export to Stream with a NullReferenceException.", Caption, Identity), LoggingSeverity.Debug);
+                throw;
             }
             finally
             {
