@@ -439,8 +439,7 @@ namespace sytevel.Core.bl.Reporting.Model
             }
             catch (System.NullReferenceException)
             {
-                if (reportDocument != null)
-                    reportDocument.PrintToPrinter(0, false, 1, 1);
+                throw;
             }
             catch (Exception)
             {
