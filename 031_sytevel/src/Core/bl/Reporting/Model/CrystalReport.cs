@@ -437,10 +437,6 @@ namespace sytevel.Core.bl.Reporting.Model
                 }
 
             }
-            catch (System.NullReferenceException)
-            {
-                throw;
-            }
             catch (Exception)
             {
                 throw;
