@@ -20,12 +20,21 @@ namespace sytevel.Tests.CoreBl
 
         public void Dispose() => Directory.Delete(folder, true);
 
+        /// <summary>
+        /// Imports with TPMLA into the localizer's table one cost carrier (01 link to itself) whose paper receipts go
+        /// to another institution (07 link).
+        /// </summary>
+        private void Import(Localizer localizer)
+        {
+            File.WriteAllText(Path.Combine(folder, "KTREDI", "AO05Q224.ke0"), "UNH+1+KOTR:02:001:KV'IDK+108310400+99+AOK+72101'NAM+01+AOK Nordost'"
+                + "ANS+1+14467+Potsdam+Brandenburger Str. 72'VKG+01+108310400+00+99+9999+99'VKG+07+109910000+00+12+8301+22'UNT+7+1'");
+            TPMLAInterface.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TPMLA.exe"), localizer.DataFile, Path.Combine(folder, "KTREDI"), Path.Combine(folder, "MLA"));
+            new ImportTask().Import(localizer);
+        }
+
         [Fact]
         public void A_missing_localizer_is_imported_with_TPMLA_and_then_found()
         {
-            // One cost carrier (01 link to itself) whose paper receipts go to another institution (07 link).
-            File.WriteAllText(Path.Combine(folder, "KTREDI", "AO05Q224.ke0"), "UNH+1+KOTR:02:001:KV'IDK+108310400+99+AOK+72101'NAM+01+AOK Nordost'"
-                + "ANS+1+14467+Potsdam+Brandenburger Str. 72'VKG+01+108310400+00+99+9999+99'VKG+07+109910000+00+12+8301+22'UNT+7+1'");
             var localizer = new Localizer
             {
                 Bundesland = Bundesland.Brandenburg,
@@ -35,8 +44,7 @@ namespace sytevel.Tests.CoreBl
             };
             Assert.Equal("128301224", localizer.Value);
 
-            TPMLAInterface.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TPMLA.exe"), localizer.DataFile, Path.Combine(folder, "KTREDI"), Path.Combine(folder, "MLA"));
-            new ImportTask().Import(localizer);
+            Import(localizer);
             var controller = new Ktr302Controller(folder, AdsServerType.LOCAL);
             controller.RunIndexScript();
 
@@ -52,13 +60,10 @@ namespace sytevel.Tests.CoreBl
         [Fact]
         public void Merging_again_rebuilds_the_master_from_the_per_code_tables()
         {
-            File.WriteAllText(Path.Combine(folder, "KTREDI", "AO05Q224.ke0"), "UNH+1+KOTR:02:001:KV'IDK+108310400+99+AOK+72101'NAM+01+AOK Nordost'"
-                + "VKG+01+108310400+00+99+9999+99'VKG+07+109910000+00+12+8301+22'UNT+6+1'");
             string master = Path.Combine(folder, "KTR302.DBF");
             var localizer = new Localizer { Bundesland = Bundesland.Brandenburg, KV_Bezirk = KV_Bezirk.Brandenburg, Abrechnungscode = Abrechnungscode.Krankengymnast_Physiotherapeut };
             localizer.DataFile = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "KTR302", "21")).FullName, "KTR302.DBF");
-            TPMLAInterface.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TPMLA.exe"), localizer.DataFile, Path.Combine(folder, "KTREDI"), Path.Combine(folder, "MLA"));
-            new ImportTask().Import(localizer);
+            Import(localizer);
 
             string configFile = Path.Combine(folder, "merge.config");
             new XDocument(new XElement("configuration", new XElement("appSettings", new XElement("add",
