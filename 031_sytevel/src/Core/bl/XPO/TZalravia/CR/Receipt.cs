@@ -774,15 +774,15 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
 
                             // The account comes from the item source first, choosing by sign:
                             // revenue for positive totals and expense for negative ones, with the
-                            // other account as fallback. If the source has neither, the cash
-                            // settings are used in the same order.
-                            if (item.Total > 0 && !string.IsNullOrEmpty(itemSource.RevenueAccountNo))
+                            // other account as fallback. If the line has no source or the source
+                            // has neither, the cash settings are used in the same order.
+                            if (item.Total > 0 && !string.IsNullOrEmpty(itemSource?.RevenueAccountNo))
                                 seekAccount = itemSource.RevenueAccountNo;
-                            else if (item.Total < 0 && !string.IsNullOrEmpty(itemSource.ExpenseAccountNo))
+                            else if (item.Total < 0 && !string.IsNullOrEmpty(itemSource?.ExpenseAccountNo))
                                 seekAccount = itemSource.ExpenseAccountNo;
-                            else if (item.Total < 0 && !string.IsNullOrEmpty(itemSource.RevenueAccountNo))
+                            else if (item.Total < 0 && !string.IsNullOrEmpty(itemSource?.RevenueAccountNo))
                                 seekAccount = itemSource.RevenueAccountNo;
-                            else if (item.Total > 0 && !string.IsNullOrEmpty(itemSource.ExpenseAccountNo))
+                            else if (item.Total > 0 && !string.IsNullOrEmpty(itemSource?.ExpenseAccountNo))
                                 seekAccount = itemSource.ExpenseAccountNo;
 
                             // A line whose total is exactly zero gets no account from the source.
@@ -827,7 +827,7 @@ namespace sytevel.Core.bl.XPO.TZalravia.CR
                                         Total = default(decimal),
                                         TotalExclusiveTax = default(decimal),
                                         Tax = default(decimal),
-                                        TaxRate = itemSource.TaxRate,
+                                        TaxRate = itemSource?.TaxRate,
                                         CostCenterNo = costCenterNo,
                                         CostObjectNo = ""
                                     };
