@@ -1425,7 +1425,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 {
                     // If a step after case creation fails, the already committed case is deleted
                     // so no half-priced case remains. The error is then rethrown to the caller.
-                    if (invoiceCase != null)
+                    if (invoiceCase != null && !uow.IsNewObject(invoiceCase))
                     {
                         invoiceCase.Delete();
                         uow.CommitChanges();

@@ -1942,7 +1942,7 @@ namespace sytevel.Common.Daten.Abrechnungsfaelle
                 }
                 catch (Exception)
                 {
-                    if (invoiceCase != null)
+                    if (invoiceCase != null && !uow.IsNewObject(invoiceCase))
                     {
                         invoiceCase.Delete();
                         uow.CommitChanges();
