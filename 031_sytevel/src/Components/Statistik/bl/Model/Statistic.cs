@@ -570,6 +570,8 @@ namespace sytevel.Components.Statistik.bl.Model
                 else if (this.DatabaseType==DatabaseType.EXTENSION)
                 {
                     ExtensionDatabase extensionDatabase=GetExtensionDatabase();
+                    if (extensionDatabase==null)
+                        throw new InvalidOperationException(String.Format("Die Erweiterungsdatenbank '{0}' wurde nicht gefunden.", ExtensionDatabaseCaption));
                     SecureString securePassword=null;
                     AdsConnectionInfo adsConnectionInfo=new AdsConnectionInfo()
                     {
