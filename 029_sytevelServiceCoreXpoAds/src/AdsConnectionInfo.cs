@@ -381,18 +381,19 @@ namespace sytevel.Service.Core.Xpo.Ads
                 if (!string.IsNullOrEmpty(serverName) && DataSourceUri.IsUnc)
                 {
                     List<string> dataSourceDirs = DataSourceUri.AbsolutePath.Replace('/', '\\').Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                    // Drops a leading path segment that equals the alias so it is not duplicated.
+                    // For a table file, drops a leading path segment that equals the alias so it is
+                    // not duplicated when the alias is inserted below.
                     // Example: \\srv\ACME\data\t.adt with alias ACME gives absPath "data\t.adt",
                     // then \\srv.domain\ACME\data\t.adt.
-                    if (dataSourceDirs.IndexOf(serverSideAlias) == 0)
+                    if (dataSourceDirs.IndexOf(serverSideAlias) == 0 && !string.IsNullOrEmpty(Path.GetExtension(DataSource)))
                     {
                         dataSourceDirs.RemoveAt(0);
                     }
                     string absPath = Path.Combine(dataSourceDirs.ToArray());
 
                     string tableExt = Path.GetExtension(DataSource);
-                    // The alias is inserted only for table files; for a directory or dictionary
-                    // the path is rebuilt on the new server without it.
+                    // The alias is inserted only for files (tables, dictionary); a directory keeps
+                    // its whole path, share included, on the new server.
                     if (!string.IsNullOrEmpty(serverSideAlias) && !string.IsNullOrEmpty(tableExt))
                     {
                         connectionStringBuilder.DataSource = string.Format(@"\\{0}\{1}\{2}", GetFullQualifiedServerName(serverName), serverSideAlias, absPath);
