@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Interop;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using NLog;
@@ -93,7 +94,8 @@ namespace sytevel.Client.Core.ui.Settings
 
         /// <summary>
         /// A hidden 10x10 window at the saved position is used to read the DPI of the saved
-        /// location when only a window handle exists.
+        /// location when only a window handle exists. Its handle is created without showing it,
+        /// and it is closed again after the read.
         /// </summary>
         public DpiScale GetDpiScale()
         {
@@ -105,7 +107,9 @@ namespace sytevel.Client.Core.ui.Settings
                 Height = 10
             };
 
+            new WindowInteropHelper(window).EnsureHandle();
             var dpiScale = VisualTreeHelper.GetDpi(window);
+            window.Close();
             _logger.Debug($"GetDpiScale: X: '{dpiScale.DpiScaleX}', Y: '{dpiScale.DpiScaleY}'");
 
             return dpiScale;
