@@ -381,18 +381,18 @@ namespace sytevel.Service.Core.Xpo.Ads
                 if (!string.IsNullOrEmpty(serverName) && DataSourceUri.IsUnc)
                 {
                     List<string> dataSourceDirs = DataSourceUri.AbsolutePath.Replace('/', '\\').Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                    // For a table file, drops a leading path segment that equals the alias so it is
-                    // not duplicated when the alias is inserted below.
+                    string tableExt = Path.GetExtension(DataSource);
+                    // For a file (table or dictionary), drops a leading path segment that equals the
+                    // alias so it is not duplicated when the alias is inserted below.
                     // Example: \\srv\ACME\data\t.adt with alias ACME gives absPath "data\t.adt",
                     // then \\srv.domain\ACME\data\t.adt.
-                    if (dataSourceDirs.IndexOf(serverSideAlias) == 0 && !string.IsNullOrEmpty(Path.GetExtension(DataSource)))
+                    if (dataSourceDirs.IndexOf(serverSideAlias) == 0 && !string.IsNullOrEmpty(tableExt))
                     {
                         dataSourceDirs.RemoveAt(0);
                     }
                     string absPath = Path.Combine(dataSourceDirs.ToArray());
 
-                    string tableExt = Path.GetExtension(DataSource);
-                    // The alias is inserted only for files (tables, dictionary); a directory keeps
+                    // The alias is inserted only for a file; a directory keeps
                     // its whole path, share included, on the new server.
                     if (!string.IsNullOrEmpty(serverSideAlias) && !string.IsNullOrEmpty(tableExt))
                     {
